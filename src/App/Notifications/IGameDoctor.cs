@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using GTA5ModInstaller.Models;
+
+namespace App.Notifications;
+
+public interface IGameDoctor
+{
+    Task<GameDoctorReport> DiagnoseGameAsync(GameInstallInfo gameInfo);
+    /// <summary>
+    /// Repair takes no install, unlike DiagnoseGameAsync.
+    /// </summary>
+    Task<bool> RepairGameAsync();
+}

@@ -1,0 +1,141 @@
+namespace App.Notifications
+{
+    /// <summary>
+    /// Plain settings holder with get/set pairs and no checks; setters store whatever they receive,
+    /// including null, and the getters return it unchanged.
+    /// </summary>
+    public class InstallOptions
+    {
+        public string GetId() => _id;
+        public void SetId(string d) => _id = d;
+
+        /// <summary>
+        /// Text fields start as empty strings, so a fresh instance never returns null from a
+        /// getter.
+        /// </summary>
+        private string _id = "";
+
+        public string GetName() => _name;
+        public void SetName(string d) => _name = d;
+
+        private string _name = "";
+
+        public int GetOwnerId() => _ownerId;
+        public void SetOwnerId(int d) => _ownerId = d;
+
+        /// <summary>
+        /// Owner id starts at 1, while mod id starts at 0.
+        /// </summary>
+        private int _ownerId = 1;
+
+        public int GetModId() => _modId;
+        public void SetModId(int d) => _modId = d;
+
+        private int _modId;
+
+        /// <summary>
+        /// Joins owner id, a separator from the message table and mod id, so the key follows any
+        /// later change to either id. Owner 12 and mod 345 give "12", the separator, then "345";
+        /// the defaults give "1", the separator, then "0".
+        /// </summary>
+        public string GetKey() => $"{GetOwnerId()}{BindingMetadata.Messages.kye()}{GetModId()}";
+
+        public ItemKind GetKind() => _kind;
+        public void SetKind(ItemKind d) => _kind = d;
+
+        private ItemKind _kind;
+
+        public string GetDescription() => _description;
+        public void SetDescription(string d) => _description = d;
+
+        private string _description = "";
+
+        public string GetStatus() => _status;
+        public void SetStatus(string d) => _status = d;
+
+        private string _status = "";
+
+        public string GetDefaultStatus() => _defaultStatus;
+        public void SetDefaultStatus(string d) => _defaultStatus = d;
+
+        private string _defaultStatus = "";
+
+        public string GetDefaultIncludes() => _defaultIncludes;
+        public void SetDefaultIncludes(string d) => _defaultIncludes = d;
+
+        private string _defaultIncludes = "";
+
+        public string GetAuthor() => _author;
+        public void SetAuthor(string d) => _author = d;
+
+        private string _author = "";
+
+        public string GetGuid() => _guid;
+        public void SetGuid(string d) => _guid = d;
+
+        private string _guid = "";
+
+        public string GetIdentifier() => _identifier;
+        public void SetIdentifier(string d) => _identifier = d;
+
+        private string _identifier = "";
+
+        public string GetCreated() => _created;
+        public void SetCreated(string d) => _created = d;
+
+        private string _created = "";
+
+        public string GetModified() => _modified;
+        public void SetModified(string d) => _modified = d;
+
+        private string _modified = "";
+
+        public string GetCategory() => _category;
+        public void SetCategory(string d) => _category = d;
+
+        private string _category = "";
+
+        public string GetVersion() => _version;
+        public void SetVersion(string d) => _version = d;
+
+        private string _version = "";
+
+        public string GetLegacyFolder() => _legacyFolder;
+        public void SetLegacyFolder(string d) => _legacyFolder = d;
+
+        private string _legacyFolder = "";
+
+        public string GetProjectClass() => _projectClass;
+        public void SetProjectClass(string d) => _projectClass = d;
+
+        private string _projectClass = "";
+
+        public string GetNamespace() => _namespace;
+        public void SetNamespace(string d) => _namespace = d;
+
+        private string _namespace = "";
+
+        public string GetAssemblyName() => _assemblyName;
+        public void SetAssemblyName(string d) => _assemblyName = d;
+
+        private string _assemblyName = "";
+
+        public string GetRootNamespace() => _rootNamespace;
+        public void SetRootNamespace(string d) => _rootNamespace = d;
+
+        private string _rootNamespace = "";
+
+        public string GetFrameworkVersion() => _frameworkVersion;
+        public void SetFrameworkVersion(string d) => _frameworkVersion = d;
+
+        private string _frameworkVersion = "";
+
+        /// <summary>
+        /// Starts false; only SetLoaded changes it.
+        /// </summary>
+        public bool IsLoaded() => _isLoaded;
+        public void SetLoaded(bool d) => _isLoaded = d;
+
+        private bool _isLoaded;
+    }
+}

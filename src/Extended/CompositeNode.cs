@@ -1,0 +1,13 @@
+namespace Extended
+{
+    public class CompositeNode : App.Installer.ContainerBase
+    {
+        public override string GetName() => BindingMetadata.Messages.owc();
+
+        /// <summary>
+        /// The count shown is the total across all three child lists glr, gls and glt.
+        /// </summary>
+        public override string ToString() => $"{BindingMetadata.Messages.owd()}{glq()}{BindingMetadata.Messages.kqd()}{glr().Count + gls().Count + glt().Count}{BindingMetadata.Messages.nkw()}";
+
+    }
+}
