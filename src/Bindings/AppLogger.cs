@@ -110,11 +110,11 @@ public class AppLogger : ILogger
             Message = message,
             Details = details
         };
-        // The entry goes through the dispatcher unless there is none or its btx() check passes.
+        // The entry goes through the dispatcher unless there is none or its CheckAccess() check passes.
         // Handlers may therefore see it before it is in the collection.
-        if (AppHost.Instance()?.Dispatcher() != null && !AppHost.Instance().Dispatcher()!.btx())
+        if (AppHost.Instance?.Dispatcher != null && !AppHost.Instance.Dispatcher!.CheckAccess())
         {
-            AppHost.Instance().Dispatcher()!.btx(delegate
+            AppHost.Instance.Dispatcher!.Post(delegate
             {
                 AddEntry(entry2);
             });
@@ -201,9 +201,9 @@ public class AppLogger : ILogger
     public void ClearLog()
     {
         // Clearing follows the same dispatcher rule as adding.
-        if (AppHost.Instance()?.Dispatcher() != null && !AppHost.Instance().Dispatcher()!.btx())
+        if (AppHost.Instance?.Dispatcher != null && !AppHost.Instance.Dispatcher!.CheckAccess())
         {
-            AppHost.Instance().Dispatcher()!.btx(ClearEntries);
+            AppHost.Instance.Dispatcher!.Post(ClearEntries);
         }
         else
         {

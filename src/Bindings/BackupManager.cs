@@ -47,7 +47,7 @@ namespace Bindings
 
                     File.Copy(sourceFile, backupDestPath, true);
                     
-                    _logger.LogDebug($"Backup created: {relativePath} -> {relPathBackup}");
+                    _logger.LogInfo($"Backup created: {relativePath} -> {relPathBackup}");
 
                     return new BackupEntry
                     {

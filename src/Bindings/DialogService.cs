@@ -26,11 +26,11 @@ namespace Bindings
 
         public Func<string, string?, Task<string?>>? PathPromptHandler { get; set; }
 
-        public async Task<string?> PromptForPath(string prompt, string? errorMessage = null)
+        public override async Task<string?> PromptForPath(string prompt, string? errorMessage = null)
         {
             if (PathPromptHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 // With no dispatcher available, or when already on the UI thread, the handler is
                 // called directly on the current thread.
                 if (dispatcher != null && !dispatcher.CheckAccess())
@@ -38,7 +38,7 @@ namespace Bindings
                     // InvokeAsync yields a task of the handler's task. Unwrap makes the await wait
                     // until the dialog itself completes, not just until the handler has been
                     // started on the UI thread.
-                    return await dispatcher.InvokeAsync(() => PathPromptHandler(prompt, errorMessage)).GetTask().Unwrap();
+                    return await dispatcher.InvokeAsync(() => PathPromptHandler(prompt, errorMessage)).TypedTask.Unwrap();
                 }
                 return await PathPromptHandler(prompt, errorMessage);
             }
@@ -50,14 +50,14 @@ namespace Bindings
         /// <summary>
         /// Shows a modern styled confirmation dialog.
         /// </summary>
-        public async Task<bool> Confirm(ModernConfirmDialogConfig config)
+        public override async Task<bool> Confirm(ModernConfirmDialogConfig config)
         {
             if (ConfirmDialogHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    return await dispatcher.InvokeAsync(() => ConfirmDialogHandler(config)).GetTask().Unwrap();
+                    return await dispatcher.InvokeAsync(() => ConfirmDialogHandler(config)).TypedTask.Unwrap();
                 }
                 return await ConfirmDialogHandler(config);
             }
@@ -69,14 +69,14 @@ namespace Bindings
         /// <summary>
         /// With no handler attached this completes at once and copies nothing.
         /// </summary>
-        public async Task CopyFiles(string source, string destination, string mode)
+        public override async Task CopyFiles(string source, string destination, string mode)
         {
             if (CopyFilesHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    await dispatcher.InvokeAsync(() => CopyFilesHandler(source, destination, mode)).GetTask().Unwrap();
+                    await dispatcher.InvokeAsync(() => CopyFilesHandler(source, destination, mode)).TypedTask.Unwrap();
                     // Returning here keeps the handler from running a second time on the calling
                     // thread.
                     return;
@@ -88,28 +88,28 @@ namespace Bindings
         /// <summary>
         /// Shows the crash diagnostic dialog.
         /// </summary>
-        public async Task ReportCrash(CrashDiagnosticResult diagResult, string? gamePath)
+        public override async Task ReportCrash(CrashDiagnosticResult diagResult, string? gamePath)
         {
             if (CrashReportHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    await dispatcher.InvokeAsync(() => CrashReportHandler(diagResult, gamePath)).GetTask().Unwrap();
+                    await dispatcher.InvokeAsync(() => CrashReportHandler(diagResult, gamePath)).TypedTask.Unwrap();
                     return;
                 }
                 await CrashReportHandler(diagResult, gamePath);
             }
         }
 
-        public async Task ShowMessage(string? gamePath)
+        public override async Task ShowMessage(string? gamePath)
         {
             if (MessageHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    await dispatcher.InvokeAsync(() => MessageHandler(gamePath)).GetTask().Unwrap();
+                    await dispatcher.InvokeAsync(() => MessageHandler(gamePath)).TypedTask.Unwrap();
                     return;
                 }
                 await MessageHandler(gamePath);
@@ -119,14 +119,14 @@ namespace Bindings
         /// <summary>
         /// Shows the update dialog.
         /// </summary>
-        public async Task ShowUpdate(UpdateInfo updateInfo)
+        public override async Task ShowUpdate(UpdateInfo updateInfo)
         {
             if (UpdateHandler != null)
             {
-                var dispatcher = AppHost.Instance()?.Dispatcher();
+                var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    await dispatcher.InvokeAsync(() => UpdateHandler(updateInfo)).GetTask().Unwrap();
+                    await dispatcher.InvokeAsync(() => UpdateHandler(updateInfo)).TypedTask.Unwrap();
                     return;
                 }
                 await UpdateHandler(updateInfo);

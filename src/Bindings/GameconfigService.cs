@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -42,20 +46,20 @@ namespace Bindings
             try
             {
                 string sourceLabel = useModsFolder ? "mods-map" : "update.rpf";
-                _logger.Info("Gameconfig lezen uit " + sourceLabel + "...");
+                _logger.LogInfo("Gameconfig lezen uit " + sourceLabel + "...");
 
                 string content = await _downloadService.DownloadToCacheAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", useModsFolder);
                 // An empty or whitespace-only result is treated like a failed read and gives null,
                 // without a warning.
                 if (!string.IsNullOrWhiteSpace(content))
                 {
-                    _logger.Success("Gameconfig gevonden in " + sourceLabel + ".");
+                    _logger.LogSuccess("Gameconfig gevonden in " + sourceLabel + ".");
                     return content;
                 }
             }
             catch (Exception ex)
             {
-                _logger.Warning("Gameconfig lezen mislukt: " + ex.Message);
+                _logger.LogWarning("Gameconfig lezen mislukt: " + ex.Message);
             }
 
             return null;
@@ -72,7 +76,7 @@ namespace Bindings
                 if (string.IsNullOrWhiteSpace(xmlContent))
                     throw new ArgumentException("Gameconfig-inhoud mag niet leeg zijn.");
 
-                _logger.Info("Gameconfig wordt geïnstalleerd...");
+                _logger.LogInfo("Gameconfig wordt geïnstalleerd...");
 
                 try
                 {
@@ -89,7 +93,7 @@ namespace Bindings
                         // second write to the same backup file.
                         string backupFile = Path.Combine(backupDir, $"gameconfig_backup_{DateTime.Now:yyyyMMdd_HHmmss}.xml");
                         await File.WriteAllTextAsync(backupFile, current, Encoding.UTF8);
-                        _logger.Info("Backup van huidige gameconfig gemaakt: " + Path.GetFileName(backupFile));
+                        _logger.LogInfo("Backup van huidige gameconfig gemaakt: " + Path.GetFileName(backupFile));
                     }
                 }
                 catch
@@ -101,11 +105,11 @@ namespace Bindings
                 bool written = await _downloadService.VerifyDownloadAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", xmlContent);
                 if (!written)
                 {
-                    _logger.Error("Gameconfig schrijven naar update.rpf mislukt.", null);
+                    _logger.LogError("Gameconfig schrijven naar update.rpf mislukt.", null);
                     return false;
                 }
 
-                _logger.Success("Gameconfig succesvol geïnstalleerd.");
+                _logger.LogSuccess("Gameconfig succesvol geïnstalleerd.");
 
                 var historyItem = new ModHistoryItem
                 {
@@ -122,12 +126,12 @@ namespace Bindings
                         }
                     }
                 };
-                await _historyStore.AddHistoryItemAsync(gamePath, historyItem);
+                await _historyStore.RecordHistoryAsync(gamePath, historyItem);
                 return true;
             }
             catch (Exception ex)
             {
-                _logger.Error("Gameconfig installeren mislukt: " + ex.Message, ex);
+                _logger.LogError("Gameconfig installeren mislukt: " + ex.Message, ex);
                 return false;
             }
         }
@@ -167,7 +171,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                _logger.Warning("Actieve XML tijdens parsen gameconfig mislukt: " + ex.Message);
+                _logger.LogWarning("Actieve XML tijdens parsen gameconfig mislukt: " + ex.Message);
             }
 
             return model;
@@ -235,7 +239,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                _logger.Error("Reconstitueren van gameconfig mislukt: " + ex.Message, ex);
+                _logger.LogError("Reconstitueren van gameconfig mislukt: " + ex.Message, ex);
                 // On any failure the caller gets back the XML it passed in, unchanged.
                 return currentXml;
             }
@@ -322,7 +326,7 @@ namespace Bindings
                 }
                 catch (Exception ex)
                 {
-                    _logger.Warning("Map scannen op gameconfig mislukt: " + ex.Message);
+                    _logger.LogWarning("Map scannen op gameconfig mislukt: " + ex.Message);
                 }
             }
             else if (File.Exists(modPath))
@@ -369,7 +373,7 @@ namespace Bindings
 
             try
             {
-                _logger.Info("Importeer XML scan uit archief: '" + Path.GetFileName(archivePath) + "'...");
+                _logger.LogInfo("Importeer XML scan uit archief: '" + Path.GetFileName(archivePath) + "'...");
                 ArchiveExtractor.ExtractArchive(archivePath, tempDir);
 
                 // Inside archives only files named exactly gameconfig.xml count, unlike the
@@ -394,11 +398,11 @@ namespace Bindings
 
                 // The count includes every entry in the list passed in; at the only call site that
                 // list starts empty.
-                _logger.Success($"Import in-archief geëxtraheerd: {variants.Count} configuratie variant(en) vonden.");
+                _logger.LogSuccess($"Import in-archief geëxtraheerd: {variants.Count} configuratie variant(en) vonden.");
             }
             catch (Exception ex)
             {
-                _logger.Error("Archief uitpakken voor scan mislukt: " + ex.Message, ex);
+                _logger.LogError("Archief uitpakken voor scan mislukt: " + ex.Message, ex);
             }
 
             return variants;
@@ -473,7 +477,7 @@ namespace Bindings
             string? path = FindGameDirectory();
             if (path == null || !Directory.Exists(path))
             {
-                _logger.Warning("Geen lokale 'Gameconfigs' installatieversies gevonden. Maak een 'Gameconfigs' map bovenin met 3.XX folders.");
+                _logger.LogWarning("Geen lokale 'Gameconfigs' installatieversies gevonden. Maak een 'Gameconfigs' map bovenin met 3.XX folders.");
                 return Array.Empty<string>();
             }
 
@@ -507,7 +511,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                _logger.Error("Versies submappen scannen mislukt: " + ex.Message, null);
+                _logger.LogError("Versies submappen scannen mislukt: " + ex.Message, null);
                 return Array.Empty<string>();
             }
         }
@@ -567,18 +571,18 @@ namespace Bindings
                 string? filePath = NormalizeGameconfigKey(folder);
                 if (filePath == null)
                 {
-                    _logger.Warning("Gameconfig niet gevonden voor versie: " + folder);
+                    _logger.LogWarning("Gameconfig niet gevonden voor versie: " + folder);
                     return null;
                 }
 
                 // Returns the file's content, not its path.
                 string content = await File.ReadAllTextAsync(filePath, Encoding.UTF8);
-                _logger.Success("Gameconfig voor versie '" + folder + "' geladen.");
+                _logger.LogSuccess("Gameconfig voor versie '" + folder + "' geladen.");
                 return content;
             }
             catch (Exception ex)
             {
-                _logger.Error("Gameconfig voor versie '" + folder + "' lezen mislukt: " + ex.Message, ex);
+                _logger.LogError("Gameconfig voor versie '" + folder + "' lezen mislukt: " + ex.Message, ex);
                 return null;
             }
         }

@@ -56,7 +56,7 @@ namespace Bindings
                 return _cachedDetectedInstalls;
             }
 
-            _logService.LogInformation(AppConstants.Messages.StartingFullScan);
+            _logService.LogInfo(AppConstants.Messages.StartingFullScan);
 
             var detectedInstalls = new List<GameInstallInfo>();
             // Dedup keys are a folder path plus "|play" or "|gta5", compared case-insensitively,

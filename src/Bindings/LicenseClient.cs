@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -71,7 +74,7 @@ public partial class LicenseClient : AuthService
         return key.Length <= 4 ? "****" : key.Substring(0, 4) + "****";
     }
 
-    public async Task<LicenseInfo> ActivateAsync(string productKey, string email, string hwid, string channel = "", bool isBeta = false)
+    public override async Task<LicenseInfo> ActivateAsync(string productKey, string email, string hwid, string channel = "", bool isBeta = false)
     {
         // Every input is made non-null and trimmed before validation. Only the key and the email
         // are required here. Hwid and channel can be empty, and they are then sent as empty query
@@ -277,7 +280,7 @@ public partial class LicenseClient : AuthService
         }
     }
 
-    public async Task<LicenseInfo> SignInAsync(string productKey, string email)
+    public override async Task<LicenseInfo> SignInAsync(string productKey, string email)
     {
         // Only the key is required for sign-in. The email may be empty.
         productKey = (productKey ?? string.Empty).Trim();
@@ -418,7 +421,7 @@ public partial class LicenseClient : AuthService
         }
     }
 
-    public async Task<bool> CheckEntitlementAsync(string productKey, string email, string hwid, string channel)
+    public override async Task<bool> CheckEntitlementAsync(string productKey, string email, string hwid, string channel)
     {
         productKey = (productKey ?? string.Empty).Trim();
         email = (email ?? string.Empty).Trim();
@@ -450,7 +453,7 @@ public partial class LicenseClient : AuthService
         }
     }
 
-    public async Task<UserSession?> LoadSessionAsync(string hwid)
+    public override async Task<UserSession?> LoadSessionAsync(string hwid)
     {
         try
         {
@@ -523,7 +526,7 @@ public partial class LicenseClient : AuthService
     /// This is the blocking twin of SaveSessionAsync and follows the same encryption and the same
     /// error rule.
     /// </summary>
-    public void SaveSession(UserSession session)
+    public override void SaveSession(UserSession session)
     {
         try
         {
@@ -542,7 +545,7 @@ public partial class LicenseClient : AuthService
     /// The delete runs synchronously. Any error is swallowed and the returned task has already
     /// completed.
     /// </summary>
-    public Task DeleteSession()
+    public override Task DeleteSession()
     {
         try
         {
@@ -588,11 +591,11 @@ public partial class LicenseClient : AuthService
                         if (!string.IsNullOrWhiteSpace(primaryText) && !string.IsNullOrWhiteSpace(secondaryText))
                         {
                             var contact = new ContactInfo();
-                            contact.SetKey(key);
-                            contact.SetPrimaryText(primaryText);
-                            contact.SetSecondaryText(secondaryText);
-                            contact.SetDefaultLabel(defaultLabel);
-                            contact.SetExtraText(extraText);
+                            contact.Key = key;
+                            contact.PrimaryText = primaryText;
+                            contact.SecondaryText = secondaryText;
+                            contact.DefaultLabel = defaultLabel;
+                            contact.ExtraText = extraText;
                             contacts.Add(contact);
                         }
                     }
@@ -624,7 +627,7 @@ public partial class LicenseClient : AuthService
         }
     }
 
-    public async Task<bool> CheckSeatAsync(int attempts)
+    public override async Task<bool> CheckSeatAsync(int attempts)
     {
         // With one attempt or fewer, the method returns false without contacting the server.
         if (attempts <= 1)
@@ -644,7 +647,7 @@ public partial class LicenseClient : AuthService
         }
     }
 
-    public async Task<(NoticeInfo? Current, NoticeInfo? Pending)> FetchProfilesAsync(string email, string hwid)
+    public override async Task<(NoticeInfo? Current, NoticeInfo? Pending)> FetchProfilesAsync(string email, string hwid)
     {
         try
         {
@@ -698,15 +701,15 @@ public partial class LicenseClient : AuthService
                 return null;
 
             var notice = new NoticeInfo();
-            notice.SetTitle(title);
-            notice.SetPriority(priority);
-            notice.SetMessage(message);
-            notice.SetLinkText(linkText);
-            notice.SetLinkUrl(linkUrl);
-            notice.SetImageUrl(imageUrl);
-            notice.SetActionText(actionText);
-            notice.SetActionUrl(actionUrl);
-            notice.SetIsVisible(isVisible);
+            notice.Title = title;
+            notice.Priority = priority;
+            notice.Message = message;
+            notice.LinkText = linkText;
+            notice.LinkUrl = linkUrl;
+            notice.ImageUrl = imageUrl;
+            notice.ActionText = actionText;
+            notice.ActionUrl = actionUrl;
+            notice.IsVisible = isVisible;
             return notice;
         }
         catch

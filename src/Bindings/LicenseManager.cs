@@ -155,6 +155,8 @@ namespace Bindings
         public string GetMachineId() => GetCurrentSession().Hwid;
         public bool IsOnline() => GetCurrentSession().IsVip;
         public bool IsStudio() => GetCurrentSession().IsStudio;
+        public bool IsLicenseActive() => GetCurrentSession().IsAuthenticated && !GetCurrentSession().IsExpired;
+        public string GetAppVersion() => typeof(LicenseManager).Assembly.GetName().Version?.ToString(3) ?? string.Empty;
 
         public bool CanUseFeature(int amount)
         {
@@ -167,7 +169,7 @@ namespace Bindings
         {
             if (IsOnline())
             {
-                logger.__nabfbd10daf8965c8860b3582(Messages.lzw() + featureName + Messages.lzx());
+                logger.LogInfo(Messages.lzw() + featureName + Messages.lzx());
                 return true;
             }
 
@@ -176,16 +178,16 @@ namespace Bindings
 
             if (GetCurrentSession().TokensRemaining <= 0)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.lzy() + featureName + Messages.kni());
+                logger.LogWarning(Messages.lzy() + featureName + Messages.kni());
                 return false;
             }
 
             GetCurrentSession().TokensRemaining = Math.Max(0, GetCurrentSession().TokensRemaining - 1);
-            logger.__nabfbd10daf8965c8860b3582($"{Messages.lzz()}{featureName}{Messages.maa()}{GetCurrentSession().TokensRemaining}{Messages.mab()}");
+            logger.LogInfo($"{Messages.lzz()}{featureName}{Messages.maa()}{GetCurrentSession().TokensRemaining}{Messages.mab()}");
 
-            authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+            authService.SaveSession(GetCurrentSession());
 
-            try { AppHost.Instance?.Dispatcher?.btx(NotifyTokensChanged); }
+            try { AppHost.Instance?.Dispatcher?.Post(NotifyTokensChanged); }
             catch { tokensChanged?.Invoke(GetCurrentSession().TokensRemaining); }
 
             return true;
@@ -202,10 +204,10 @@ namespace Bindings
                     GetCurrentSession().TokensRemaining = 5; // Default Free tier limit
                     GetCurrentSession().HasClaimedTodayShare = false;
                     GetCurrentSession().LastResetDate = today;
-                    authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
-                    logger.__n52971bcba71a75792dbd36ac($"{Messages.mac()}{today.ToString(Messages.mad())}{Messages.mae()}");
+                    authService.SaveSession(GetCurrentSession());
+                    logger.LogSuccess($"{Messages.mac()}{today.ToString(Messages.mad())}{Messages.mae()}");
 
-                    try { AppHost.Instance?.Dispatcher?.btx(NotifyTokensChanged); }
+                    try { AppHost.Instance?.Dispatcher?.Post(NotifyTokensChanged); }
                     catch { }
                 }
             }
@@ -261,11 +263,11 @@ namespace Bindings
             {
                 try
                 {
-                    await authService.__nabfbd10daf8965c8860b3582(GetCurrentSession().Hwid, GetCurrentSession().Email, shareTarget, deviceCode);
+                    await authService.CheckEntitlementAsync(GetCurrentSession().Hwid, GetCurrentSession().Email, shareTarget, deviceCode);
                 }
                 catch (Exception ex)
                 {
-                    logger.__n21c067dc6baf8054608a6d16(string.Concat(Messages.own(), ex.Message));
+                    logger.LogWarning(string.Concat(Messages.own(), ex.Message));
                 }
             });
 
@@ -279,7 +281,7 @@ namespace Bindings
             {
                 GetCurrentSession().LastFeedbackClaimDate = today;
                 SaveFeedbackClaimDate(today);
-                authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+                authService.SaveSession(GetCurrentSession());
                 return (true, Messages.npo());
             }
 
@@ -287,12 +289,12 @@ namespace Bindings
             SaveFeedbackClaimDate(today);
 
             GetCurrentSession().TokensRemaining += 2;
-            authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+            authService.SaveSession(GetCurrentSession());
 
-            try { AppHost.Instance?.Dispatcher?.btx(NotifyTokensChanged); }
+            try { AppHost.Instance?.Dispatcher?.Post(NotifyTokensChanged); }
             catch { tokensChanged?.Invoke(GetCurrentSession().TokensRemaining); }
 
-            logger.__n52971bcba71a75792dbd36ac($"{Messages.npp()}{GetCurrentSession().TokensRemaining}{Messages.kye()}");
+            logger.LogSuccess($"{Messages.npp()}{GetCurrentSession().TokensRemaining}{Messages.kye()}");
 
             return (true, $"{Messages.npq()}{GetCurrentSession().TokensRemaining}{Messages.npr()}");
         }
@@ -320,11 +322,11 @@ namespace Bindings
 
             // +3 tokens per referral code
             GetCurrentSession().TokensRemaining += 3;
-            authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+            authService.SaveSession(GetCurrentSession());
 
             // Notify UI
             tokensChanged?.Invoke(GetCurrentSession().TokensRemaining);
-            logger.__n52971bcba71a75792dbd36ac($"{Messages.map()}{code}{Messages.maq()}{GetCurrentSession().TokensRemaining}{Messages.kye()}");
+            logger.LogSuccess($"{Messages.map()}{code}{Messages.maq()}{GetCurrentSession().TokensRemaining}{Messages.kye()}");
 
             return (true, $"{Messages.mar()}{code}{Messages.mas()}{GetCurrentSession().TokensRemaining}{Messages.mat()}");
         }
@@ -332,41 +334,41 @@ namespace Bindings
         public async Task<LicenseInfo> SignInAsync(string email, string licenseKey)
         {
             string sessionToken = Guid.NewGuid().ToString(Messages.kom());
-            var res = await authService.__nabfbd10daf8965c8860b3582(email, licenseKey, GetCurrentSession().Hwid, sessionToken, true);
+            var res = await authService.ActivateAsync(licenseKey, email, GetCurrentSession().Hwid, sessionToken, true);
 
-            if (res.GetIsActive())
+            if (res.IsActive)
             {
                 GetCurrentSession().IsAuthenticated = true;
                 GetCurrentSession().Email = email;
                 GetCurrentSession().LicenseKey = licenseKey;
-                GetCurrentSession().SessionToken = !string.IsNullOrEmpty(res.GetWebsite()) ? res.GetWebsite() : sessionToken;
-                GetCurrentSession().Tier = res.GetTier();
-                GetCurrentSession().PlanType = res.GetPlanType();
-                GetCurrentSession().TokensRemaining = res.GetSeatCount();
-                GetCurrentSession().LastKnownCloudTokens = res.GetSeatCount();
-                GetCurrentSession().LastResetDate = res.GetExpiresAt() ?? DateTime.Today;
-                GetCurrentSession().IsAdminDev = res.GetIsTrial();
-                GetCurrentSession().ExpireTime = res.GetRenewsAt();
-                GetCurrentSession().ExpiryDate = res.GetRenewsAt();
+                GetCurrentSession().SessionToken = !string.IsNullOrEmpty(res.Website) ? res.Website : sessionToken;
+                GetCurrentSession().Tier = res.Tier;
+                GetCurrentSession().PlanType = res.PlanType;
+                GetCurrentSession().TokensRemaining = res.SeatCount;
+                GetCurrentSession().LastKnownCloudTokens = res.SeatCount;
+                GetCurrentSession().LastResetDate = res.ExpiresAt ?? DateTime.Today;
+                GetCurrentSession().IsAdminDev = res.IsTrial;
+                GetCurrentSession().ExpireTime = res.RenewsAt;
+                GetCurrentSession().ExpiryDate = res.RenewsAt;
                 GetCurrentSession().Role = GTA5ModInstaller.Models.UserRole.Technician;
                 // Load persisted feedback claim date
                 GetCurrentSession().LastFeedbackClaimDate = LoadFeedbackClaimDate();
-                if (!string.IsNullOrEmpty(res.GetDisplayName()))
-                    GetCurrentSession().WorkshopBranding = res.GetDisplayName();
+                if (!string.IsNullOrEmpty(res.DisplayName))
+                    GetCurrentSession().WorkshopBranding = res.DisplayName;
 
                 SetLicenseTier(GetCurrentSession().Tier);
 
                 ReloadLicense();
                 SaveLicenseState();
 
-                authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+                authService.SaveSession(GetCurrentSession());
                 PrimaryBranding = res.BroadcastNotice;
                 SecondaryBranding = res.PersonalReward;
 
                 try { sessionChanged?.Invoke(); } catch { }
                 try { tokensChanged?.Invoke(GetCurrentSession().TokensRemaining); } catch { }
 
-                logger.__n52971bcba71a75792dbd36ac($"{Messages.npc()}{GetCurrentSession().Tier}{Messages.npd()}{GetCurrentSession().TokensRemaining}");
+                logger.LogSuccess($"{Messages.npc()}{GetCurrentSession().Tier}{Messages.npd()}{GetCurrentSession().TokensRemaining}");
             }
 
             return res;
@@ -375,20 +377,20 @@ namespace Bindings
         public async Task<LicenseInfo> RefreshSessionAsync()
         {
             string sessionToken = Guid.NewGuid().ToString(Messages.kom());
-            var res = await authService.__nabfbd10daf8965c8860b3582(GetCurrentSession().Hwid, sessionToken);
+            var res = await authService.SignInAsync(GetCurrentSession().Hwid, sessionToken);
 
-            if (res.GetIsActive())
+            if (res.IsActive)
             {
                 GetCurrentSession().IsAuthenticated = true;
-                GetCurrentSession().Email = res.GetSupportUrl();
-                GetCurrentSession().LicenseKey = res.GetBadgeText();
-                GetCurrentSession().SessionToken = !string.IsNullOrEmpty(res.GetWebsite()) ? res.GetWebsite() : sessionToken;
-                GetCurrentSession().Tier = res.GetTier();
-                GetCurrentSession().PlanType = res.GetPlanType();
-                GetCurrentSession().TokensRemaining = res.GetSeatCount();
-                GetCurrentSession().LastKnownCloudTokens = res.GetSeatCount();
-                GetCurrentSession().LastResetDate = res.GetExpiresAt() ?? DateTime.Today;
-                GetCurrentSession().IsAdminDev = res.GetIsTrial();
+                GetCurrentSession().Email = res.SupportUrl;
+                GetCurrentSession().LicenseKey = res.BadgeText;
+                GetCurrentSession().SessionToken = !string.IsNullOrEmpty(res.Website) ? res.Website : sessionToken;
+                GetCurrentSession().Tier = res.Tier;
+                GetCurrentSession().PlanType = res.PlanType;
+                GetCurrentSession().TokensRemaining = res.SeatCount;
+                GetCurrentSession().LastKnownCloudTokens = res.SeatCount;
+                GetCurrentSession().LastResetDate = res.ExpiresAt ?? DateTime.Today;
+                GetCurrentSession().IsAdminDev = res.IsTrial;
                 GetCurrentSession().Role = GTA5ModInstaller.Models.UserRole.Technician;
                 GetCurrentSession().LastFeedbackClaimDate = LoadFeedbackClaimDate();
 
@@ -396,14 +398,14 @@ namespace Bindings
 
                 SaveLicenseState();
 
-                authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
+                authService.SaveSession(GetCurrentSession());
                 PrimaryBranding = res.BroadcastNotice;
                 SecondaryBranding = res.PersonalReward;
 
                 try { sessionChanged?.Invoke(); } catch { }
                 try { tokensChanged?.Invoke(GetCurrentSession().TokensRemaining); } catch { }
 
-                logger.__n52971bcba71a75792dbd36ac($"{Messages.npe()}{GetCurrentSession().TokensRemaining}");
+                logger.LogSuccess($"{Messages.npe()}{GetCurrentSession().TokensRemaining}");
             }
 
             return res;
@@ -413,7 +415,7 @@ namespace Bindings
         {
             try
             {
-                var user = await authService.__n52971bcba71a75792dbd36ac(GetCurrentSession().Hwid);
+                var user = await authService.LoadSessionAsync(GetCurrentSession().Hwid);
                 if (user != null && !user.IsExpired && user.IsAuthenticated)
                 {
                     GetCurrentSession().Email = user.Email;
@@ -435,25 +437,25 @@ namespace Bindings
                     ReloadLicense(); // Kiểm tra giới hạn theo ngày lịch
 
                     string sessionToken = Guid.NewGuid().ToString(Messages.kom());
-                    var serverRes = await authService.__nabfbd10daf8965c8860b3582(user.Email, user.LicenseKey, GetCurrentSession().Hwid, sessionToken, false);
+                    var serverRes = await authService.ActivateAsync(user.LicenseKey, user.Email, GetCurrentSession().Hwid, sessionToken, false);
 
-                    if (serverRes.GetIsActive())
+                    if (serverRes.IsActive)
                     {
                         GetCurrentSession().IsAuthenticated = true;
-                        GetCurrentSession().SessionToken = !string.IsNullOrEmpty(serverRes.GetWebsite()) ? serverRes.GetWebsite() : sessionToken;
-                        GetCurrentSession().Tier = serverRes.GetTier();
-                        GetCurrentSession().PlanType = serverRes.GetPlanType();
-                        GetCurrentSession().IsAdminDev = serverRes.GetIsTrial();
-                        GetCurrentSession().ExpireTime = serverRes.GetRenewsAt();
-                        GetCurrentSession().ExpiryDate = serverRes.GetRenewsAt();
-                        GetCurrentSession().WorkshopBranding = serverRes.GetDisplayName();
+                        GetCurrentSession().SessionToken = !string.IsNullOrEmpty(serverRes.Website) ? serverRes.Website : sessionToken;
+                        GetCurrentSession().Tier = serverRes.Tier;
+                        GetCurrentSession().PlanType = serverRes.PlanType;
+                        GetCurrentSession().IsAdminDev = serverRes.IsTrial;
+                        GetCurrentSession().ExpireTime = serverRes.RenewsAt;
+                        GetCurrentSession().ExpiryDate = serverRes.RenewsAt;
+                        GetCurrentSession().WorkshopBranding = serverRes.DisplayName;
                         PrimaryBranding = serverRes.BroadcastNotice;
                         SecondaryBranding = serverRes.PersonalReward;
 
                         var today = DateTime.Today;
                         bool isNewDay = !user.LastResetDate.HasValue
                             || user.LastResetDate.Value.Date < today
-                            || (serverRes.GetExpiresAt().HasValue && serverRes.GetExpiresAt().Value.Date > user.LastResetDate.Value.Date);
+                            || (serverRes.ExpiresAt.HasValue && serverRes.ExpiresAt.Value.Date > user.LastResetDate.Value.Date);
 
                         if (GetCurrentSession().Tier == LicenseTier.Free)
                         {
@@ -463,7 +465,7 @@ namespace Bindings
                                 GetCurrentSession().HasClaimedTodayShare = false;
                                 GetCurrentSession().LastResetDate = today;
                                 GetCurrentSession().LastKnownCloudTokens = 5;
-                                logger.__n52971bcba71a75792dbd36ac($"{Messages.mac()}{today.ToString(Messages.mad())}{Messages.mae()}");
+                                logger.LogSuccess($"{Messages.mac()}{today.ToString(Messages.mad())}{Messages.mae()}");
                             }
                             else
                             {
@@ -472,38 +474,38 @@ namespace Bindings
                                 GetCurrentSession().HasClaimedTodayShare = user.HasClaimedTodayShare;
                                 if (string.IsNullOrWhiteSpace(GetCurrentSession().LastFeedbackClaimDate))
                                     GetCurrentSession().LastFeedbackClaimDate = !string.IsNullOrWhiteSpace(user.LastFeedbackClaimDate) ? user.LastFeedbackClaimDate : LoadFeedbackClaimDate();
-                                logger.__nabfbd10daf8965c8860b3582($"{Messages.nps()}{GetCurrentSession().TokensRemaining}{Messages.npt()}");
+                                logger.LogInfo($"{Messages.nps()}{GetCurrentSession().TokensRemaining}{Messages.npt()}");
                             }
                         }
                         else
                         {
                             GetCurrentSession().TokensRemaining = 999999;
                             GetCurrentSession().LastResetDate = today;
-                            logger.__n52971bcba71a75792dbd36ac($"{Messages.npu()}{GetCurrentSession().Tier}{Messages.npv()}");
+                            logger.LogSuccess($"{Messages.npu()}{GetCurrentSession().Tier}{Messages.npv()}");
                         }
 
                         SetLicenseTier(GetCurrentSession().Tier);
-                        authService.__n52971bcba71a75792dbd36ac(GetCurrentSession());
-                        logger.__n52971bcba71a75792dbd36ac($"{Messages.npw()}{GetCurrentSession().Email}{Messages.npx()}{GetCurrentSession().Tier}{Messages.npd()}{GetCurrentSession().TokensRemaining}{Messages.kqe()}");
+                        authService.SaveSession(GetCurrentSession());
+                        logger.LogSuccess($"{Messages.npw()}{GetCurrentSession().Email}{Messages.npx()}{GetCurrentSession().Tier}{Messages.npd()}{GetCurrentSession().TokensRemaining}{Messages.kqe()}");
                         return true;
                     }
 
-                    if (serverRes.GetHasBanner() || serverRes.GetIsHighlighted() || serverRes.GetAllowsUpgrade())
+                    if (serverRes.HasBanner || serverRes.IsHighlighted || serverRes.AllowsUpgrade)
                     {
-                        logger.__n21c067dc6baf8054608a6d16(string.Concat(Messages.npy(), serverRes.GetPlanName()));
-                        await authService.__n52971bcba71a75792dbd36ac();
+                        logger.LogWarning(string.Concat(Messages.npy(), serverRes.PlanName));
+                        await authService.DeleteSession();
                         GetCurrentSession().IsAuthenticated = false;
                         GetCurrentSession().Email = string.Empty;
                         GetCurrentSession().LicenseKey = string.Empty;
                         GetCurrentSession().TokensRemaining = 0;
-                        if (serverRes.GetHasBanner())
-                            licenseConflict?.Invoke(user.Email, serverRes.GetPlanName());
-                        else if (serverRes.GetIsHighlighted())
-                            licenseRevoked?.Invoke(serverRes.GetPlanName());
+                        if (serverRes.HasBanner)
+                            licenseConflict?.Invoke(user.Email, serverRes.PlanName);
+                        else if (serverRes.IsHighlighted)
+                            licenseRevoked?.Invoke(serverRes.PlanName);
                         return false;
                     }
 
-                    logger.__n21c067dc6baf8054608a6d16(string.Concat(Messages.npz(), serverRes.GetPlanName(), Messages.nqa()));
+                    logger.LogWarning(string.Concat(Messages.npz(), serverRes.PlanName, Messages.nqa()));
                     GetCurrentSession().IsAuthenticated = true;
                     SetLicenseTier(GetCurrentSession().Tier);
                     return true;
@@ -511,7 +513,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                logger.__n21c067dc6baf8054608a6d16(string.Concat(Messages.nqb(), ex.Message));
+                logger.LogWarning(string.Concat(Messages.nqb(), ex.Message));
                 GetCurrentSession().IsAuthenticated = false;
             }
             return false;
@@ -525,8 +527,8 @@ namespace Bindings
             GetCurrentSession().ExpireTime = null;
             GetCurrentSession().Tier = LicenseTier.Free;
             SetLicenseTier(LicenseTier.Free);
-            authService.__n52971bcba71a75792dbd36ac();
-            logger.__nabfbd10daf8965c8860b3582(Messages.mau());
+            authService.DeleteSession();
+            logger.LogInfo(Messages.mau());
         }
 
         public async Task<bool> VerifyTokenAsync(string licenseKey)
@@ -536,20 +538,20 @@ namespace Bindings
             if (string.IsNullOrEmpty(GetCurrentSession().Email)) return false;
 
             var res = await SignInAsync(GetCurrentSession().Email, licenseKey);
-            return res.GetIsActive();
+            return res.IsActive;
         }
 
         public void SetUserRole(UserRole role)
         {
             GetCurrentSession().Role = role;
-            logger.__nabfbd10daf8965c8860b3582($"{Messages.mav()}{(role == UserRole.Boss ? Messages.may() : Messages.maw())}");
+            logger.LogInfo($"{Messages.mav()}{(role == UserRole.Boss ? Messages.may() : Messages.maw())}");
         }
 
         public bool IsUsernameTaken(string feature)
         {
             if (NexusGuardNative.VerifySystemIntegrity() != 1)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.maz());
+                logger.LogWarning(Messages.maz());
                 return false;
             }
 
@@ -606,7 +608,7 @@ namespace Bindings
                 }
             }
 
-            try { AppHost.Instance?.Dispatcher?.btx(NotifySessionChanged); }
+            try { AppHost.Instance?.Dispatcher?.Post(NotifySessionChanged); }
             catch { sessionChanged?.Invoke(); }
         }
 
@@ -635,7 +637,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.mbt() + ex.Message);
+                logger.LogWarning(Messages.mbt() + ex.Message);
             }
         }
 
@@ -739,7 +741,7 @@ namespace Bindings
 
                 if (string.IsNullOrWhiteSpace(cipher) || string.IsNullOrWhiteSpace(sig))
                 {
-                    logger.__n21c067dc6baf8054608a6d16(Messages.mci() + System.IO.Path.GetFileName(path) + Messages.kye());
+                    logger.LogWarning(Messages.mci() + System.IO.Path.GetFileName(path) + Messages.kye());
                     return false;
                 }
 
@@ -753,7 +755,7 @@ namespace Bindings
 
                 if (!actualSig.Equals(sig, StringComparison.OrdinalIgnoreCase))
                 {
-                    logger.__n21c067dc6baf8054608a6d16(Messages.mcj() + System.IO.Path.GetFileName(path) + Messages.mck());
+                    logger.LogWarning(Messages.mcj() + System.IO.Path.GetFileName(path) + Messages.mck());
                     return false;
                 }
 
@@ -788,13 +790,13 @@ namespace Bindings
                     this.GetCurrentSession().ShopSlogan = payload.ShopSlogan ?? string.Empty;
                     this.GetCurrentSession().ShopHotline = payload.ShopHotline ?? string.Empty;
 
-                    logger.__n52971bcba71a75792dbd36ac(Messages.mcl() + System.IO.Path.GetFileName(path) + Messages.kwr() + this.GetCurrentSession().ShopName);
+                    logger.LogSuccess(Messages.mcl() + System.IO.Path.GetFileName(path) + Messages.kwr() + this.GetCurrentSession().ShopName);
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.mcm() + System.IO.Path.GetFileName(path) + Messages.kwr() + ex.Message);
+                logger.LogWarning(Messages.mcm() + System.IO.Path.GetFileName(path) + Messages.kwr() + ex.Message);
             }
 
             return false;
@@ -834,7 +836,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.mcn() + ex.Message);
+                logger.LogWarning(Messages.mcn() + ex.Message);
             }
         }
 
@@ -847,7 +849,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                logger.__n21c067dc6baf8054608a6d16(Messages.mco() + ex.Message);
+                logger.LogWarning(Messages.mco() + ex.Message);
             }
         }
 
@@ -866,12 +868,12 @@ namespace Bindings
 
         public async Task<bool> ConfirmFeatureAsync(int tokenCost)
         {
-            return await authService.__nabfbd10daf8965c8860b3582(tokenCost);
+            return await authService.CheckSeatAsync(tokenCost);
         }
 
         public async Task<(NoticeInfo, NoticeInfo)> RefreshBrandingAsync()
         {
-            var result = await authService.__n52971bcba71a75792dbd36ac(GetCurrentSession().Hwid, GetCurrentSession().Email);
+            var result = await authService.FetchProfilesAsync(GetCurrentSession().Email, GetCurrentSession().Hwid);
             if (result.Item1 != null)
                 PrimaryBranding = result.Item1;
             if (result.Item2 != null)

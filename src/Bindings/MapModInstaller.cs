@@ -1,5 +1,10 @@
 namespace Bindings;
 
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using App.Notifications;
 using GTA5ModInstaller.Models;

@@ -105,7 +105,7 @@ public class ModInstaller : IDlcService
                         }
                     }
                 };
-                await _historyStore.AddHistoryItemAsync(gameInfo.GamePath, historyItem);
+                await _historyStore.RecordHistoryAsync(gameInfo.GamePath, historyItem);
 
                 _logger.LogSuccess(string.Concat(BindingMetadata.Messages.owk(), dlcName, BindingMetadata.Messages.owl()));
                 return true;

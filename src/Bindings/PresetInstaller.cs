@@ -41,7 +41,7 @@ namespace Bindings
         /// <returns>True if export succeeded, false otherwise</returns>
         public async Task<bool> SaveModProfileAsync(GameInstallInfo gameInfo, string outputArchivePath, ModProfile profile)
         {
-            _logger.Info($"Generating mod profile package: {profile.Name}");
+            _logger.LogInfo($"Generating mod profile package: {profile.Name}");
             // The copying and zipping are synchronous file I/O, so they run on a thread-pool
             // thread rather than the caller's.
             return await Task.Run(() =>
@@ -85,7 +85,7 @@ namespace Bindings
                                 }
                                 File.Copy(sourceFile, targetFile, true);
                             }
-                            _logger.Info($"Included DLC '{dlcName}' in preset package.");
+                            _logger.LogInfo($"Included DLC '{dlcName}' in preset package.");
                         }
                     }
 
@@ -115,13 +115,13 @@ namespace Bindings
                     // includeBaseDirectory is false, so profile.json, DLC_Packages and Scripts sit
                     // at the archive root. Import looks for them there.
                     ZipFile.CreateFromDirectory(tempExportDir, outputArchivePath, CompressionLevel.Optimal, false);
-                    _logger.Success($"Mod profile archive exported to: {outputArchivePath}");
+                    _logger.LogSuccess($"Mod profile archive exported to: {outputArchivePath}");
                     
                     return true;
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error($"Failed to export profile archive: {ex.Message}", ex);
+                    _logger.LogError($"Failed to export profile archive: {ex.Message}", ex);
                     return false;
                 }
                 finally
@@ -148,12 +148,12 @@ namespace Bindings
         /// <returns>True if import succeeded, false otherwise</returns>
         public async Task<bool> LoadModProfileAsync(GameInstallInfo gameInfo, string inputArchivePath)
         {
-            _logger.Info($"Importing mod preset package: {Path.GetFileName(inputArchivePath)}");
+            _logger.LogInfo($"Importing mod preset package: {Path.GetFileName(inputArchivePath)}");
 
             // A missing archive fails before any temporary folder is created.
             if (!File.Exists(inputArchivePath))
             {
-                _logger.Error($"Preset archive not found: {inputArchivePath}", null);
+                _logger.LogError($"Preset archive not found: {inputArchivePath}", null);
                 return false;
             }
 
@@ -179,7 +179,7 @@ namespace Bindings
                     loadedProfile = JsonConvert.DeserializeObject<ModProfile>(jsonContent) ?? loadedProfile;
                 }
                 
-                _logger.Info($"Found preset profile '{loadedProfile.Name}' by '{loadedProfile.Author}'");
+                _logger.LogInfo($"Found preset profile '{loadedProfile.Name}' by '{loadedProfile.Author}'");
 
                 // 2. Install Core Files first
                 if (loadedProfile.IncludesCoreMods)
@@ -199,7 +199,7 @@ namespace Bindings
                     foreach (string dlcFolder in Directory.GetDirectories(dlcExtractedDir))
                     {
                         string dlcName = Path.GetFileName(dlcFolder);
-                        await _dlcService.InstallDlcFolderRobustlyAsync(gameInfo, dlcFolder, dlcName);
+                        await _dlcService.InstallFolderAsync(gameInfo, dlcFolder, dlcName);
                     }
                 }
 
@@ -217,7 +217,7 @@ namespace Bindings
                         // Scripts with the same file name already in the game folder are
                         // overwritten.
                         File.Copy(file, destFile, true);
-                        _logger.Info($"Restored mod script: {Path.GetFileName(file)}");
+                        _logger.LogInfo($"Restored mod script: {Path.GetFileName(file)}");
                     }
                 }
 
@@ -234,14 +234,14 @@ namespace Bindings
                 // This is reached only if every earlier step succeeded. An exception before it
                 // skips the history entry and returns false, and anything already installed stays
                 // in place.
-                await _historyStore.RecordModActionAsync(gameInfo.GamePath, historyItem);
-                _logger.Success($"Preset profile '{loadedProfile.Name}' successfully imported.");
+                await _historyStore.RecordHistoryAsync(gameInfo.GamePath, historyItem);
+                _logger.LogSuccess($"Preset profile '{loadedProfile.Name}' successfully imported.");
 
                 return true;
             }
             catch (Exception ex)
             {
-                _logger.Error($"Failed to import preset archive: {ex.Message}", ex);
+                _logger.LogError($"Failed to import preset archive: {ex.Message}", ex);
                 return false;
             }
             finally

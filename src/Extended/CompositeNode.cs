@@ -7,7 +7,7 @@ namespace Extended
         /// <summary>
         /// The count shown is the total across all three child lists glr, gls and glt.
         /// </summary>
-        public override string ToString() => $"{BindingMetadata.Messages.owd()}{glq()}{BindingMetadata.Messages.kqd()}{glr().Count + gls().Count + glt().Count}{BindingMetadata.Messages.nkw()}";
+        public override string ToString() => $"{BindingMetadata.Messages.owd()}{GetTitle()}{BindingMetadata.Messages.kqd()}{GetProperties().Count + GetEventNodes().Count + GetValues().Count}{BindingMetadata.Messages.nkw()}";
 
     }
 }

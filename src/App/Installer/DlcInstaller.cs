@@ -36,7 +36,7 @@ namespace App.Installer
                     if (!System.IO.File.Exists(markerPath))
                     {
                         await System.IO.File.WriteAllTextAsync(markerPath, "***SUPER_MOD***\n");
-                        Owner._logger.LogDebug("Marked patchday_custom for manual repair");
+                        Owner._logger.LogInfo("Marked patchday_custom for manual repair");
                     }
                     // The pack is disabled on every run, even when the marker already existed.
                     await Owner._dlcService.DisableDlcAsync(Install.GamePath, "patchday_custom");
@@ -76,7 +76,7 @@ namespace App.Installer
                     }
                     // History is written only after every copy succeeds. An exception partway
                     // leaves the copied files on disk with no entry.
-                    await Owner._historyStore.AddAsync(Install.GamePath, historyItem);
+                    await Owner._historyStore.RecordHistoryAsync(Install.GamePath, historyItem);
                     Owner._logger.LogSuccess($"✅ {ModName} installed into patchday_custom");
                     return true;
                 }

@@ -677,7 +677,7 @@ namespace App.Installer
                             InstalledFiles = installedPaths.Select(path =>
                                 Path.IsPathRooted(path) ? Path.GetRelativePath(game.GamePath, path) : path).ToList()
                         };
-                        await _historyService.SaveInstalledModAsync(game.GamePath, historyItem);
+                        await _historyService.RecordHistoryAsync(game.GamePath, historyItem);
                     }
                     catch (Exception ex)
                     {

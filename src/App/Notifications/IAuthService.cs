@@ -29,9 +29,9 @@ public interface IAuthService
     void RemoveDownloadProgressHandler(Action<int> handler);
     string GetServerUrl();
     string GetAppVersion();
-    (bool, string) ValidateStoredToken();
-    (bool, string) ValidateKey(string key);
-    Task<(bool, string)> ValidateKeyAsync(string key, string machineId);
+    (bool Success, string message) ValidateStoredToken();
+    (bool Success, string message) ValidateKey(string key);
+    Task<(bool Success, string message)> ValidateKeyAsync(string key, string machineId);
     string GetDisplayName();
     string GetEmail();
     TimeSpan GetSessionLifetime();
@@ -49,10 +49,10 @@ public interface IAuthService
     bool ChangePassword(string currentPassword, string newPassword, string confirmPassword);
     void AddAccountLockedHandler(Action handler);
     void RemoveAccountLockedHandler(Action handler);
-    NoticeInfo Profile { get; }
-    NoticeInfo FallbackProfile { get; }
+    NoticeInfo PrimaryBranding { get; }
+    NoticeInfo SecondaryBranding { get; }
     Task<bool> ConfirmFeatureAsync(int feature);
-    Task<(NoticeInfo, NoticeInfo)> FetchNoticesAsync();
+    Task<(NoticeInfo, NoticeInfo)> RefreshBrandingAsync();
     void SetStatusMessage(string message);
     bool HasPendingRequest(string requestId);
 }

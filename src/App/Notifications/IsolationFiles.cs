@@ -201,16 +201,16 @@ namespace App.Notifications
                     // then uses the built-in name lists.
                     state.IsLoaded = true;
 
-                    logger?.__n52971bcba71a75792dbd36ac($"{Messages.kpp()}{state.SourceFileName}{Messages.kpq()}{(state.IsGameFolder ? Messages.kps() : Messages.kpr())}{Messages.kpt()}{state.Entries.Count}{Messages.kpu()}{state.ModFolderNames.Count}{Messages.kpv()}");
+                    logger?.LogSuccess($"{Messages.kpp()}{state.SourceFileName}{Messages.kpq()}{(state.IsGameFolder ? Messages.kps() : Messages.kpr())}{Messages.kpt()}{state.Entries.Count}{Messages.kpu()}{state.ModFolderNames.Count}{Messages.kpv()}");
                 }
                 catch (Exception ex)
                 {
-                    logger?.__n21c067dc6baf8054608a6d16(Messages.kpw() + nexusFilePath + Messages.kpx() + ex.Message);
+                    logger?.LogWarning(Messages.kpw() + nexusFilePath + Messages.kpx() + ex.Message);
                 }
             }
             else
             {
-                logger?.__n21c067dc6baf8054608a6d16(Messages.kpy() + (state.IsGameFolder ? Messages.koz() : Messages.kov()) + Messages.kpz());
+                logger?.LogWarning(Messages.kpy() + (state.IsGameFolder ? Messages.koz() : Messages.kov()) + Messages.kpz());
             }
 
             return state;
@@ -262,12 +262,12 @@ namespace App.Notifications
                             if (MoveDirectory(dir, target, skippedItems, logger))
                             {
                                 movedFolders++;
-                                logger?.__nabfbd10daf8965c8860b3582(Messages.lvt() + name + Messages.kwe());
+                                logger?.LogInfo(Messages.lvt() + name + Messages.kwe());
                             }
                         }
                         catch (Exception ex)
                         {
-                            logger?.__n21c067dc6baf8054608a6d16(Messages.lvu() + name + Messages.lvv() + ex.Message);
+                            logger?.LogWarning(Messages.lvu() + name + Messages.lvv() + ex.Message);
                         }
                     }
 
@@ -284,12 +284,12 @@ namespace App.Notifications
                             if (MoveFile(file, target, skippedItems, logger))
                             {
                                 movedFiles++;
-                                logger?.__nabfbd10daf8965c8860b3582(Messages.lvw() + name);
+                                logger?.LogInfo(Messages.lvw() + name);
                             }
                         }
                         catch (Exception ex)
                         {
-                            logger?.__n21c067dc6baf8054608a6d16(Messages.lvx() + name + Messages.lvv() + ex.Message);
+                            logger?.LogWarning(Messages.lvx() + name + Messages.lvv() + ex.Message);
                         }
                     }
 
@@ -311,12 +311,12 @@ namespace App.Notifications
                                 if (MoveDirectory(modDir, target, skippedItems, logger))
                                 {
                                     movedFolders++;
-                                    logger?.__nabfbd10daf8965c8860b3582(Messages.lvy() + modName + Messages.kwe());
+                                    logger?.LogInfo(Messages.lvy() + modName + Messages.kwe());
                                 }
                             }
                             catch (Exception ex)
                             {
-                                logger?.__n21c067dc6baf8054608a6d16(Messages.lvz() + modName + Messages.kpx() + ex.Message);
+                                logger?.LogWarning(Messages.lvz() + modName + Messages.kpx() + ex.Message);
                             }
                         }
                     }
@@ -341,12 +341,12 @@ namespace App.Notifications
                                 if (MoveFile(dataFile, target, skippedItems, logger))
                                 {
                                     movedFiles++;
-                                    logger?.__nabfbd10daf8965c8860b3582(Messages.lwa() + fileName);
+                                    logger?.LogInfo(Messages.lwa() + fileName);
                                 }
                             }
                             catch (Exception ex)
                             {
-                                logger?.__n21c067dc6baf8054608a6d16(Messages.lwb() + Path.GetFileName(dataFile) + Messages.kwr() + ex.Message);
+                                logger?.LogWarning(Messages.lwb() + Path.GetFileName(dataFile) + Messages.kwr() + ex.Message);
                             }
                         }
                     }
@@ -371,7 +371,7 @@ namespace App.Notifications
 
                     if (skippedItems.Count > 0)
                     {
-                        logger?.__n21c067dc6baf8054608a6d16($"{Messages.lwc()}{skippedItems.Count}{Messages.lwd()}");
+                        logger?.LogWarning($"{Messages.lwc()}{skippedItems.Count}{Messages.lwd()}");
                     }
 
                     // The tuple holds success, a message, the folders moved and the files moved.
@@ -380,7 +380,7 @@ namespace App.Notifications
                 }
                 catch (Exception ex)
                 {
-                    logger?.__nabfbd10daf8965c8860b3582(Messages.lwh() + ex.Message, ex);
+                    logger?.LogError(Messages.lwh() + ex.Message, ex);
                     return (false, ex.Message, 0, 0);
                 }
             });
@@ -424,7 +424,7 @@ namespace App.Notifications
                             if (MoveDirectory(item, targetItem, skippedItems, logger))
                             {
                                 restoredFolders++;
-                                logger?.__nabfbd10daf8965c8860b3582(Messages.lvj() + folderName + Messages.kwe());
+                                logger?.LogInfo(Messages.lvj() + folderName + Messages.kwe());
                             }
                         }
                         // If this delete fails, the loop below still skips the folder by name, so
@@ -451,7 +451,7 @@ namespace App.Notifications
                             if (MoveFile(file, targetFile, skippedItems, logger))
                             {
                                 restoredFiles++;
-                                logger?.__nabfbd10daf8965c8860b3582(Messages.lvl() + fileName);
+                                logger?.LogInfo(Messages.lvl() + fileName);
                             }
                         }
                         try
@@ -480,7 +480,7 @@ namespace App.Notifications
                         if (MoveDirectory(dir, target, skippedItems, logger))
                         {
                             restoredFolders++;
-                            logger?.__nabfbd10daf8965c8860b3582(Messages.lvm() + name + Messages.kwe());
+                            logger?.LogInfo(Messages.lvm() + name + Messages.kwe());
                         }
                     }
 
@@ -504,7 +504,7 @@ namespace App.Notifications
                         if (MoveFile(filePath, targetPath, skippedItems, logger))
                         {
                             restoredFiles++;
-                            logger?.__nabfbd10daf8965c8860b3582(Messages.lvo() + name);
+                            logger?.LogInfo(Messages.lvo() + name);
                         }
                     }
 
@@ -530,7 +530,7 @@ namespace App.Notifications
                 }
                 catch (Exception ex)
                 {
-                    logger?.__nabfbd10daf8965c8860b3582(Messages.lvs() + ex.Message, ex);
+                    logger?.LogError(Messages.lvs() + ex.Message, ex);
                     return (false, ex.Message);
                 }
             });
@@ -618,7 +618,7 @@ namespace App.Notifications
             }
             catch (Exception ex)
             {
-                logger?.__n21c067dc6baf8054608a6d16($"{Messages.kqb()}{Path.GetFileName(sourceDir)}{Messages.kpx()}{ex.Message}");
+                logger?.LogWarning($"{Messages.kqb()}{Path.GetFileName(sourceDir)}{Messages.kpx()}{ex.Message}");
                 skippedItems?.Add(sourceDir);
                 return false;
             }
@@ -699,7 +699,7 @@ namespace App.Notifications
             }
             catch (Exception ex)
             {
-                logger?.__n21c067dc6baf8054608a6d16($"{Messages.kqc()}{Path.GetFileName(sourcePath)}{Messages.kqd()}{ex.Message}{Messages.kqe()}");
+                logger?.LogWarning($"{Messages.kqc()}{Path.GetFileName(sourcePath)}{Messages.kqd()}{ex.Message}{Messages.kqe()}");
                 skippedItems?.Add(sourcePath);
                 return false;
             }

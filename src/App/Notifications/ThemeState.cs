@@ -25,6 +25,13 @@ public class AppSettings
         get => _installFolder;
         set => _installFolder = value;
     }
+
+    /// <summary>The UI language ("vi-VN" or "en-US"); null until one is chosen.</summary>
+    public string? Language { get; set; }
+
+    public string? GetLanguage() => Language;
+
+    public void SaveLanguage(string language) => Language = language;
 }
 
 public static class SettingsStore

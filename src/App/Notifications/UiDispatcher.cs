@@ -40,6 +40,14 @@ namespace App.Notifications
 		}
 
 		/// <summary>
+		/// Queues the action on the UI thread and returns at once.
+		/// </summary>
+		public void Post(Action action)
+		{
+			Dispatcher.UIThread.Post(action);
+		}
+
+		/// <summary>
 		/// Always queued, even from the UI thread, so the action runs after this returns, not
 		/// before.
 		/// </summary>

@@ -896,12 +896,12 @@ public partial class MainViewModel : BaseViewModel
             await Task.Delay(1000);
 
             // Perform network fetch ONLY if both notices are null (not cached yet)
-            NoticeInfo? noticeToDisplay = _authService.FallbackProfile;
-            NoticeInfo? successNotice = _authService.Profile;
+            NoticeInfo? noticeToDisplay = _authService.SecondaryBranding;
+            NoticeInfo? successNotice = _authService.PrimaryBranding;
 
             if (noticeToDisplay == null && successNotice == null)
             {
-                (successNotice, noticeToDisplay) = await _authService.CheckCloudAnnouncementsAsync();
+                (successNotice, noticeToDisplay) = await _authService.RefreshBrandingAsync();
             }
 
             // noticeToDisplay is queued first, so it appears before the success notice.

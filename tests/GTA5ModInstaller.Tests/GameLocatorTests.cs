@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using App.Notifications;
+using Bindings;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>Finding the game folder (job 1) through the scanner the App registers as IGameLocator.</summary>
+public class GameLocatorTests : IDisposable
+{
+    private readonly string _game = Directory.CreateTempSubdirectory("gta-").FullName;
+    private readonly string _savedPath = Path.Combine(AppContext.BaseDirectory, "last_game_path.txt");
+
+    [Fact]
+    public async Task SavedFolderWithGameExeIsFoundAndSelected()
+    {
+        File.WriteAllBytes(Path.Combine(_game, "GTA5.exe"), Array.Empty<byte>());
+        File.WriteAllText(_savedPath, _game);
+        IGameLocator locator = new InstallScanner(new AppLogger());
+
+        var found = await locator.FindInstallationsAsync(forceRefresh: true);
+
+        Assert.Equal(_game, found[0].GamePath);
+        Assert.Equal("GTA5.exe", found[0].SelectedExeName);
+        Assert.Same(found[0], ((InstallScanner)locator).SelectedInstall);
+    }
+
+    [Fact]
+    public void FolderWithoutAGameExeIsRejected()
+    {
+        File.WriteAllBytes(Path.Combine(_game, "GTA5_Enhanced.exe"), Array.Empty<byte>());
+        IGameLocator locator = new InstallScanner(new AppLogger());
+
+        Assert.Null(locator.GetInstallInfo(_game));
+    }
+
+    public void Dispose()
+    {
+        File.Delete(_savedPath);
+        Directory.Delete(_game, true);
+    }
+}
