@@ -666,7 +666,7 @@ public class MapModInstaller : IMapModService
                         new XmlModificationEntry { InternalPath = AppConfig.DlcListFileName, AddedLine = $"{AppConfig.XmlInsertDataFile} = {AppConfig.DlcPackPlatformPrefix}{map.FolderName}/" }
                     }
                 };
-                await _xmlStorage.LogGameModInstalledAsync(game.GamePath, historyItem);
+                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {
@@ -759,7 +759,7 @@ public class MapModInstaller : IMapModService
                     InstalledAt = map.InstalledAt,
                     InstalledFiles = new List<string> { Path.Combine(AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath)) }
                 };
-                await _xmlStorage.LogGameModInstalledAsync(game.GamePath, historyItem);
+                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {
@@ -925,7 +925,7 @@ public class MapModInstaller : IMapModService
                     InstalledAt = map.InstalledAt,
                     InstalledFiles = sourceFiles.Select(f => Path.GetFileName(f)).ToList()
                 };
-                await _xmlStorage.LogGameModInstalledAsync(game.GamePath, historyItem);
+                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {
@@ -946,6 +946,14 @@ public class MapModInstaller : IMapModService
     #endregion
 
     #region Persistent JSON Storage
+
+    /// <summary>Installs a staged map the way its kind needs.</summary>
+    public Task<bool> InstallMapAsync(GameInstallInfo game, MapModItem map) => map.MapType switch
+    {
+        MapType.Ymap => InstallYmapAsync(game, map),
+        MapType.MenyooXml => InstallMenyooAsync(game, map),
+        _ => InstallAddonDlcAsync(game, map),
+    };
 
     /// <summary>
     /// Loads the persisted list of installed map mods from the map mod library file.

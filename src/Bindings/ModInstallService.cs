@@ -101,7 +101,7 @@ namespace Bindings
             {
                 // Any manifest read or parse failure is only logged. Built-ins still load, and the
                 // manifest is then overwritten without the custom entries that could not be read.
-                _diagnostics.Warning(Messages.nsi() + ex.Message);
+                _diagnostics.LogWarning(Messages.nsi() + ex.Message);
             }
 
             // Load built-ins
@@ -201,7 +201,7 @@ namespace Bindings
             }
             catch (Exception ex)
             {
-                _diagnostics.Error(Messages.nsj() + ex.Message, ex);
+                _diagnostics.LogError(Messages.nsj() + ex.Message, ex);
             }
         }
 
@@ -260,7 +260,7 @@ namespace Bindings
                 IsSelected = false
             };
 
-            _diagnostics.Success($"{Messages.nrl()}{name}{Messages.kqd()}{fileNames.Count}{Messages.nrn()}{newModItem.TargetSummary}{Messages.kye()}");
+            _diagnostics.LogSuccess($"{Messages.nrl()}{name}{Messages.kqd()}{fileNames.Count}{Messages.nrn()}{newModItem.TargetSummary}{Messages.kye()}");
             return newModItem;
         }
 
@@ -274,7 +274,7 @@ namespace Bindings
                     // for them and never touches their staging.
                     if (IsVoiceOrAiMod(mod))
                     {
-                        _diagnostics.Warning(Messages.nrd() + mod.Name + Messages.nre());
+                        _diagnostics.LogWarning(Messages.nrd() + mod.Name + Messages.nre());
                         return false;
                     }
 
@@ -285,14 +285,14 @@ namespace Bindings
                     if (Directory.Exists(storageFolder))
                     {
                         Directory.Delete(storageFolder, true);
-                        _diagnostics.Info(Messages.nrf() + storageFolder);
+                        _diagnostics.LogInfo(Messages.nrf() + storageFolder);
                     }
-                    _diagnostics.Success(Messages.nrg() + mod.Name + Messages.nrh());
+                    _diagnostics.LogSuccess(Messages.nrg() + mod.Name + Messages.nrh());
                     return true;
                 }
                 catch (Exception ex)
                 {
-                    _diagnostics.Error(Messages.nri() + ex.Message, ex);
+                    _diagnostics.LogError(Messages.nri() + ex.Message, ex);
                     return false;
                 }
             });
@@ -307,16 +307,16 @@ namespace Bindings
                 // install still goes ahead.
                 if (NexusGuardNative.VerifySystemIntegrity() != 1 || string.IsNullOrEmpty(NexusGuardNative.DerivePayloadKeyText(Messages.nrq())))
                 {
-                    _diagnostics.Error(Messages.nrr(), null);
+                    _diagnostics.LogError(Messages.nrr(), null);
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                _diagnostics.Warning(Messages.nrs() + ex.Message);
+                _diagnostics.LogWarning(Messages.nrs() + ex.Message);
             }
 
-            _diagnostics.Info($"{Messages.nrt()}{mod.Name}{Messages.kvz()}{mod.TargetSummary}{Messages.kvn()}");
+            _diagnostics.LogInfo($"{Messages.nrt()}{mod.Name}{Messages.kvz()}{mod.TargetSummary}{Messages.kvn()}");
 
             try
             {
@@ -376,7 +376,7 @@ namespace Bindings
                                 {
                                     byte[] bytes = await File.ReadAllBytesAsync(localFilePath);
                                     RpfFile.CreateFile(currentDir, fileName, bytes, true);
-                                    _diagnostics.Success($"{Messages.nrw()}{fileName}{Messages.kvz()}{mod.TargetRpfPath}{Messages.kwf()}{mod.TargetRpfInternalPath}");
+                                    _diagnostics.LogSuccess($"{Messages.nrw()}{fileName}{Messages.kvz()}{mod.TargetRpfPath}{Messages.kwf()}{mod.TargetRpfInternalPath}");
                                 }
                             }
                         }
@@ -420,14 +420,14 @@ namespace Bindings
 
                 // The history entry is written only after every copy succeeds. An exception
                 // partway leaves copied files and backups with no history record.
-                await _historyStore.AddHistoryItemAsync(gameInfo.GamePath, modHistItem);
+                await _historyStore.RecordHistoryAsync(gameInfo.GamePath, modHistItem);
                 mod.IsInstalledInGame = true;
-                _diagnostics.Success(Messages.nrx() + mod.Name);
+                _diagnostics.LogSuccess(Messages.nrx() + mod.Name);
                 return true;
             }
             catch (Exception ex)
             {
-                _diagnostics.Error(Messages.nry() + mod.Name + Messages.kwr() + ex.Message, ex);
+                _diagnostics.LogError(Messages.nry() + mod.Name + Messages.kwr() + ex.Message, ex);
                 return false;
             }
         }
@@ -440,19 +440,19 @@ namespace Bindings
                 // it again.
                 if (NexusGuardNative.VerifySystemIntegrity() != 1 || string.IsNullOrEmpty(NexusGuardNative.DerivePayloadKeyText(Messages.nrq())))
                 {
-                    _diagnostics.Error(Messages.nrr(), null);
+                    _diagnostics.LogError(Messages.nrr(), null);
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                _diagnostics.Warning(Messages.nrs() + ex.Message);
+                _diagnostics.LogWarning(Messages.nrs() + ex.Message);
             }
 
             bool isEnhanced = gameInfo.IsEnhanced;
             string packTypeName = isEnhanced ? Messages.nsa() : Messages.nrz();
 
-            _diagnostics.Info(Messages.nsb() + packTypeName + Messages.nsc());
+            _diagnostics.LogInfo(Messages.nsb() + packTypeName + Messages.nsc());
 
             // This runs before any mod is touched and before ScriptsPath is created.
             await _downloadService.CheckUrlAsync(gameInfo.GamePath);
@@ -464,7 +464,7 @@ namespace Bindings
             var modsToInstall = availableMods.Where(m => isEnhanced ? m.IsIncludedInEnhancedPackage : m.IsIncludedInLegacyPackage).ToList();
             if (modsToInstall.Count == 0)
             {
-                _diagnostics.Warning(Messages.nsd() + packTypeName + Messages.nse());
+                _diagnostics.LogWarning(Messages.nsd() + packTypeName + Messages.nse());
                 return false;
             }
 
@@ -478,7 +478,7 @@ namespace Bindings
                     successCount++;
             }
 
-            _diagnostics.Success($"{Messages.nsf()}{packTypeName}{Messages.nsg()}{successCount}{Messages.kwe()}{modsToInstall.Count}{Messages.nsh()}");
+            _diagnostics.LogSuccess($"{Messages.nsf()}{packTypeName}{Messages.nsg()}{successCount}{Messages.kwe()}{modsToInstall.Count}{Messages.nsh()}");
             return true;
         }
 
@@ -489,7 +489,7 @@ namespace Bindings
         /// </summary>
         public async Task<bool> VerifyCoreModAsync(GameInstallInfo gameInfo, CoreModItem mod)
         {
-            _diagnostics.Info(Messages.nsk() + mod.Name + Messages.nsl());
+            _diagnostics.LogInfo(Messages.nsk() + mod.Name + Messages.nsl());
 
             try
             {
@@ -505,22 +505,22 @@ namespace Bindings
                     if (File.Exists(destPath))
                     {
                         File.Delete(destPath);
-                        _diagnostics.Info(Messages.nsm() + fileName);
+                        _diagnostics.LogInfo(Messages.nsm() + fileName);
                     }
                     else if (Directory.Exists(destPath))
                     {
                         Directory.Delete(destPath, true);
-                        _diagnostics.Info(Messages.nsn() + fileName);
+                        _diagnostics.LogInfo(Messages.nsn() + fileName);
                     }
                 }
 
                 mod.IsInstalledInGame = false;
-                _diagnostics.Success(Messages.nso() + mod.Name);
+                _diagnostics.LogSuccess(Messages.nso() + mod.Name);
                 return true;
             }
             catch (Exception ex)
             {
-                _diagnostics.Error(Messages.nsp() + mod.Name + Messages.kwr() + ex.Message, ex);
+                _diagnostics.LogError(Messages.nsp() + mod.Name + Messages.kwr() + ex.Message, ex);
                 return false;
             }
         }
@@ -637,7 +637,7 @@ namespace Bindings
                         
                         File.Copy(sourcePath, destPath, true);
                         historyItem.InstalledFiles.Add(Path.Combine(mod.TargetSubfolder, fileName));
-                        _diagnostics.Success(Messages.nro() + fileName);
+                        _diagnostics.LogSuccess(Messages.nro() + fileName);
                     }
                     return;
                 }
@@ -645,7 +645,7 @@ namespace Bindings
 
             // This is reached only when the staging folder is missing or holds no usable file. The
             // install is still reported as successful by the caller.
-            _diagnostics.Warning(Messages.nrd() + mod.Name + Messages.nrp());
+            _diagnostics.LogWarning(Messages.nrd() + mod.Name + Messages.nrp());
         }
 
         private void CopyDirectory(string sourceDir, string destDir)

@@ -54,7 +54,7 @@ public class ModManager : IModHistoryStore
             }
             catch (Exception ex)
             {
-                _logger.Log(Messages.HistoryLoadFailed() + ex.Message, ex);
+                _logger.LogError(Messages.HistoryLoadFailed() + ex.Message, ex);
                 return new List<ModHistoryItem>();
             }
         });
@@ -77,7 +77,7 @@ public class ModManager : IModHistoryStore
             }
             catch (Exception ex)
             {
-                _logger.Log(Messages.HistorySaveFailed() + ex.Message, ex);
+                _logger.LogError(Messages.HistorySaveFailed() + ex.Message, ex);
             }
         });
     }
@@ -158,7 +158,7 @@ public class ModManager : IModHistoryStore
 
         if (modToUninstall == null)
         {
-            _logger.Log($"❌ Мод не найден: {modId}", null);
+            _logger.LogError($"❌ Мод не найден: {modId}", null);
             return false;
         }
 
@@ -379,7 +379,7 @@ public class ModManager : IModHistoryStore
         }
         catch (Exception ex)
         {
-            _logger.Log($"❌ Ошибка при удалении мода: {ex.Message}", ex);
+            _logger.LogError($"❌ Ошибка при удалении мода: {ex.Message}", ex);
             return false;
         }
     }
@@ -722,7 +722,7 @@ public class ModManager : IModHistoryStore
         {
             if (!Directory.Exists(gtaPath))
             {
-                _logger.Log(Messages.BackupSourceMissing() + gtaPath, null);
+                _logger.LogError(Messages.BackupSourceMissing() + gtaPath, null);
                 return false;
             }
 
@@ -1046,7 +1046,7 @@ public class ModManager : IModHistoryStore
         }
         catch (Exception ex)
         {
-            _logger.Log(Messages.BackupFailed() + ex.Message, ex);
+            _logger.LogError(Messages.BackupFailed() + ex.Message, ex);
             return false;
         }
     }

@@ -37,7 +37,7 @@ namespace Bindings
                 {
                     if (!File.Exists(filePath))
                     {
-                        logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.ooh()}{filePath}", null);
+                        logger.LogError($"{BindingMetadata.Messages.ooh()}{filePath}", null);
                         return null;
                     }
 
@@ -45,7 +45,7 @@ namespace Bindings
                     // file goes to PackageLoader.
                     if (filePath.EndsWith(BindingMetadata.Messages.lfi(), StringComparison.OrdinalIgnoreCase))
                     {
-                        logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.ooi()}{Path.GetFileName(filePath)}");
+                        logger.LogInfo($"{BindingMetadata.Messages.ooi()}{Path.GetFileName(filePath)}");
 
                         PackageLoader2 package = PackageLoader2.Open(filePath);
                         
@@ -71,12 +71,12 @@ namespace Bindings
                             OivsPackage = package
                         };
 
-                        logger.__n52971bcba71a75792dbd36ac($"{BindingMetadata.Messages.ook()}{manifest.Name}{BindingMetadata.Messages.kqd()}{package.Components.Count}{BindingMetadata.Messages.ool()}{package.Groups.Count}{BindingMetadata.Messages.oom()}");
+                        logger.LogSuccess($"{BindingMetadata.Messages.ook()}{manifest.Name}{BindingMetadata.Messages.kqd()}{package.Components.Count}{BindingMetadata.Messages.ool()}{package.Groups.Count}{BindingMetadata.Messages.oom()}");
                         return manifest;
                     }
                     else
                     {
-                        logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.oon()}{Path.GetFileName(filePath)}");
+                        logger.LogInfo($"{BindingMetadata.Messages.oon()}{Path.GetFileName(filePath)}");
 
                         PackageLoader package = PackageLoader.Open(filePath);
                         
@@ -85,35 +85,35 @@ namespace Bindings
                         var manifest = new OivManifest
                         {
                             IsOivs = false,
-                            IsNexusPackage = package.IsUpdate() || filePath.EndsWith(BindingMetadata.Messages.kzn(), StringComparison.OrdinalIgnoreCase),
-                            Name = !string.IsNullOrWhiteSpace(package.Meta().giu()) ? package.Meta().giu() : Path.GetFileNameWithoutExtension(filePath),
-                            Version = !string.IsNullOrWhiteSpace(package.Meta().giy()) ? package.Meta().giy() : BindingMetadata.Messages.lzk(),
-                            Author = !string.IsNullOrWhiteSpace(package.Meta().gja()) ? package.Meta().gja() : BindingMetadata.Messages.ooo(),
-                            Description = package.Meta().gjg(),
-                            LargeDescription = package.Meta().gjj(),
-                            License = package.Meta().gjm(),
-                            HeaderBackground = package.Meta().gjp(),
-                            IconBackground = package.Meta().gjq(),
-                            UseBlackTextColor = package.Meta().gjr(),
-                            AuthorWeb = package.Meta().gjc(),
-                            AuthorYoutube = package.Meta().gjd(),
+                            IsNexusPackage = package.IsUpdate || filePath.EndsWith(BindingMetadata.Messages.kzn(), StringComparison.OrdinalIgnoreCase),
+                            Name = !string.IsNullOrWhiteSpace(package.Meta.giu()) ? package.Meta.giu() : Path.GetFileNameWithoutExtension(filePath),
+                            Version = !string.IsNullOrWhiteSpace(package.Meta.giy()) ? package.Meta.giy() : BindingMetadata.Messages.lzk(),
+                            Author = !string.IsNullOrWhiteSpace(package.Meta.gja()) ? package.Meta.gja() : BindingMetadata.Messages.ooo(),
+                            Description = package.Meta.gjg(),
+                            LargeDescription = package.Meta.gjj(),
+                            License = package.Meta.gjm(),
+                            HeaderBackground = package.Meta.gjp(),
+                            IconBackground = package.Meta.gjq(),
+                            UseBlackTextColor = package.Meta.gjr(),
+                            AuthorWeb = package.Meta.gjc(),
+                            AuthorYoutube = package.Meta.gjd(),
                             IconBytes = package.IconData,
                             IconPath = package.IconPath,
-                            Metadata = package.Meta(),
+                            Metadata = package.Meta,
                             OivPackage = package
                         };
 
                         // Archives and RootFiles are filled only for single packages. Options
                         // packages leave them empty and log component and group counts instead.
-                        AddManifestActions(manifest, package.Items());
+                        AddManifestActions(manifest, package.Items);
 
-                        logger.__n52971bcba71a75792dbd36ac($"{BindingMetadata.Messages.oop()}{manifest.Name}{BindingMetadata.Messages.kqd()}{manifest.TotalActionsCount}{BindingMetadata.Messages.ooq()}");
+                        logger.LogSuccess($"{BindingMetadata.Messages.oop()}{manifest.Name}{BindingMetadata.Messages.kqd()}{manifest.TotalActionsCount}{BindingMetadata.Messages.ooq()}");
                         return manifest;
                     }
                 }
                 catch (Exception ex)
                 {
-                    logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.oor()}{filePath}{BindingMetadata.Messages.kwr()}{ex.Message}", ex);
+                    logger.LogError($"{BindingMetadata.Messages.oor()}{filePath}{BindingMetadata.Messages.kwr()}{ex.Message}", ex);
                     return null;
                 }
             });
@@ -138,7 +138,7 @@ namespace Bindings
                         // With no selection passed in, the package's current selection is used, so
                         // InstallOivAsync installs whatever that state holds.
                         var selection = oivsSelection ?? manifest.OivsPackage.CaptureCurrentSelection();
-                        logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.oos()}{selection.SelectedNames.Count}{BindingMetadata.Messages.oot()}{selection.Choices.Count}{BindingMetadata.Messages.oou()}");
+                        logger.LogInfo($"{BindingMetadata.Messages.oos()}{selection.SelectedNames.Count}{BindingMetadata.Messages.oot()}{selection.Choices.Count}{BindingMetadata.Messages.oou()}");
                         action = manifest.OivsPackage.CreateInstallPlan(selection);
                     }
                     else if (manifest.OivPackage != null)
@@ -147,7 +147,7 @@ namespace Bindings
                     }
                     else
                     {
-                        logger.__nabfbd10daf8965c8860b3582(BindingMetadata.Messages.oov(), null);
+                        logger.LogError(BindingMetadata.Messages.oov(), null);
                         return false;
                     }
 
@@ -190,12 +190,12 @@ namespace Bindings
                             // The save is awaited synchronously because this code already runs on
                             // a pool thread inside Task.Run. Any exception it throws goes to the
                             // catch below.
-                            historyStore.__nabfbd10daf8965c8860b3582(selectedGame.GamePath, item).GetAwaiter().GetResult();
-                            logger.__n52971bcba71a75792dbd36ac($"{BindingMetadata.Messages.ooy()}{manifest.Name}{BindingMetadata.Messages.ooz()}");
+                            historyStore.RecordHistoryAsync(selectedGame.GamePath, item).GetAwaiter().GetResult();
+                            logger.LogSuccess($"{BindingMetadata.Messages.ooy()}{manifest.Name}{BindingMetadata.Messages.ooz()}");
                         }
                         catch (Exception historyEx)
                         {
-                            logger.__n21c067dc6baf8054608a6d16($"{BindingMetadata.Messages.opa()}{historyEx.Message}");
+                            logger.LogWarning($"{BindingMetadata.Messages.opa()}{historyEx.Message}");
                         }
                     }
 
@@ -203,7 +203,7 @@ namespace Bindings
                 }
                 catch (Exception ex)
                 {
-                    logger.__nabfbd10daf8965c8860b3582($"{BindingMetadata.Messages.opb()}{ex.Message}", ex);
+                    logger.LogError($"{BindingMetadata.Messages.opb()}{ex.Message}", ex);
 
                     // Reporting 100 with IsError lets a progress listener finish and show the
                     // failure. Without it, the listener would stay at its last value.
@@ -294,7 +294,7 @@ namespace Bindings
 
         private void LogInstallMessage(string message)
         {
-            logger.__nabfbd10daf8965c8860b3582(message);
+            logger.LogInfo(message);
         }
     }
 }

@@ -705,7 +705,7 @@ public class PedModInstaller : IPedModService
                 };
                 // InstalledFiles holds a new list copied from FilePaths, or an empty list when
                 // FilePaths is null.
-                await _historyService.RecordInstallationAsync(installInfo.GamePath, installedRecord);
+                await _historyService.RecordHistoryAsync(installInfo.GamePath, installedRecord);
             }
             catch (Exception histEx)
             {

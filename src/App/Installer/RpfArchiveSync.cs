@@ -40,7 +40,7 @@ namespace App.Installer
                     if (!Directory.Exists(stagingPath))
                     {
                         Directory.CreateDirectory(stagingPath);
-                        _loggingService.LogInformation("Created mods_staging directory");
+                        _loggingService.LogInfo("Created mods_staging directory");
                     }
 
                     // Create enabled mods directory
@@ -48,7 +48,7 @@ namespace App.Installer
                     if (!Directory.Exists(enabledModsPath))
                     {
                         Directory.CreateDirectory(enabledModsPath);
-                        _loggingService.LogInformation("Created enabled_mods directory");
+                        _loggingService.LogInfo("Created enabled_mods directory");
                     }
 
                     return true;
@@ -123,7 +123,7 @@ namespace App.Installer
                         return false;
                     }
 
-                    _loggingService.LogDebug($"{Messages.CopyStartPrefix()}{normalizedPath}{Messages.CopyStartMiddle()}{normalizedPath}{Messages.CopyStartSuffix()}");
+                    _loggingService.LogInfo($"{Messages.CopyStartPrefix()}{normalizedPath}{Messages.CopyStartMiddle()}{normalizedPath}{Messages.CopyStartSuffix()}");
 
                     // Ensure directory exists in the staging folder for the file (supports directory hierarchies)
                     string destDir = Path.GetDirectoryName(stagingPath);
@@ -201,7 +201,7 @@ namespace App.Installer
                         actualArchivePath = File.Exists(rootPath) ? rootPath : null;
                         if (actualArchivePath != null)
                         {
-                            _loggingService.LogInformation(Messages.FoundInRootPrefix() + normalizedPath);
+                            _loggingService.LogInfo(Messages.FoundInRootPrefix() + normalizedPath);
                         }
                         else
                         {
@@ -270,7 +270,7 @@ namespace App.Installer
                                         text = Encoding.UTF8.GetString(content);
                                     }
 
-                                    _loggingService.LogDebug($"Extracted {fileName} from archive {Path.GetFileName(actualArchivePath)}{Messages.LogLineEnd()}");
+                                    _loggingService.LogInfo($"Extracted {fileName} from archive {Path.GetFileName(actualArchivePath)}{Messages.LogLineEnd()}");
                                     return text;
                                 }
                             }
@@ -374,7 +374,7 @@ namespace App.Installer
                         }
                     }
 
-                    _loggingService.LogDebug($"{Messages.WriteStartPrefix()}{stagingPath}{Messages.WriteStartMiddle()}{entryPath}{Messages.WriteStartSuffix()}");
+                    _loggingService.LogInfo($"{Messages.WriteStartPrefix()}{stagingPath}{Messages.WriteStartMiddle()}{entryPath}{Messages.WriteStartSuffix()}");
 
                     var rpf = new RpfFile(stagingPath, Path.GetFileName(stagingPath));
                     rpf.ScanStructure(_ => { }, _ => { });

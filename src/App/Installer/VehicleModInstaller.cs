@@ -169,7 +169,7 @@ namespace App.Installer
                             // below override both unconditionally.
                             if (!string.IsNullOrEmpty(modelName) && !modelName.Equals(Messages.neu(), StringComparison.OrdinalIgnoreCase))
                             {
-                                _logger.__nabfbd10daf8965c8860b3582(Messages.otp() + modelName + Messages.mki());
+                                _logger.LogInfo(Messages.otp() + modelName + Messages.mki());
                                 if (string.IsNullOrEmpty(spawnName) || spawnName.Equals(Messages.neu(), StringComparison.OrdinalIgnoreCase))
                                     spawnName = modelName.ToLowerInvariant();
                                 if (string.IsNullOrEmpty(name) || name.Equals(Messages.neu(), StringComparison.OrdinalIgnoreCase))
@@ -181,15 +181,15 @@ namespace App.Installer
                             if (!string.IsNullOrEmpty(metaModelName) && !metaModelName.Equals(Messages.neu(), StringComparison.OrdinalIgnoreCase))
                             {
                                 spawnName = metaModelName.ToLowerInvariant();
-                                _logger.__nabfbd10daf8965c8860b3582(Messages.otq() + metaModelName + Messages.mki());
+                                _logger.LogInfo(Messages.otq() + metaModelName + Messages.mki());
                             }
                             if (!string.IsNullOrEmpty(metaDisplayName) && !metaDisplayName.Equals(Messages.neu(), StringComparison.OrdinalIgnoreCase))
                             {
                                 name = metaDisplayName;
-                                _logger.__nabfbd10daf8965c8860b3582(Messages.otr() + metaDisplayName + Messages.mki());
+                                _logger.LogInfo(Messages.otr() + metaDisplayName + Messages.mki());
                             }
                         }
-                        catch (Exception ex) { _logger.__n21c067dc6baf8054608a6d16(Messages.ots() + ex.Message + Messages.okf()); }
+                        catch (Exception ex) { _logger.LogWarning(Messages.ots() + ex.Message + Messages.okf()); }
                     }
                     if (string.Equals(name, Messages.neu(), StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(name))
                     {
@@ -280,8 +280,8 @@ namespace App.Installer
                     bool hasEls = !string.IsNullOrEmpty(elsXmlPath) && File.Exists(elsXmlPath);
                     var elsFileName = hasEls ? Path.GetFileName(elsXmlPath) : string.Empty;
                     var elsStatus = hasEls ? elsFileName + Messages.otw() : Messages.otv();
-                    var enhancedStatus = (_gameLocator.__nabfbd10daf8965c8860b3582()?.IsEnhanced ?? false) ? Messages.oty() : Messages.otx();
-                    _logger.__n52971bcba71a75792dbd36ac(Messages.otz() + Messages.oua() + name + Messages.kyk() + Messages.oub() + spawnName + Messages.kyk() + Messages.ouc() + dlcFolder + Messages.kyk() + Messages.oud() + metaEntry + Messages.kyk() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
+                    var enhancedStatus = (_gameLocator.SelectedInstall?.IsEnhanced ?? false) ? Messages.oty() : Messages.otx();
+                    _logger.LogSuccess(Messages.otz() + Messages.oua() + name + Messages.kyk() + Messages.oub() + spawnName + Messages.kyk() + Messages.ouc() + dlcFolder + Messages.kyk() + Messages.oud() + metaEntry + Messages.kyk() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
                     return new VehicleModItem
                     {
                         Name = name,
@@ -297,7 +297,7 @@ namespace App.Installer
                         StatusMessage = hasEls ? Messages.ouh() + elsFileName + Messages.oui() : Messages.oug()
                     };
                 }
-                catch (Exception ex) { _logger.__nabfbd10daf8965c8860b3582(Messages.ouj() + ex.Message, ex); return null; }
+                catch (Exception ex) { _logger.LogError(Messages.ouj() + ex.Message, ex); return null; }
             });
         }
 
@@ -431,7 +431,7 @@ namespace App.Installer
                 var ytdStatus = hasPlainData
                     ? (hasTaggedData ? Messages.njk() : Messages.njj())
                     : Messages.nji();
-                _logger.__n52971bcba71a75792dbd36ac(Messages.njl() + modName + Messages.kpx() + files.Count + Messages.njm() + elsLabel + (hasEls ? Messages.njn() + elsFileName + Messages.kqe() : Messages.kll()));
+                _logger.LogSuccess(Messages.njl() + modName + Messages.kpx() + files.Count + Messages.njm() + elsLabel + (hasEls ? Messages.njn() + elsFileName + Messages.kqe() : Messages.kll()));
 
                 result.Add(new VehicleModItem
                 {
@@ -468,7 +468,7 @@ namespace App.Installer
 
         public async Task<bool> InstallVehicleModAsync(GameInstallInfo gameInfo, VehicleModItem mod)
         {
-            _logger.__nabfbd10daf8965c8860b3582(Messages.ouk() + mod.Name + Messages.kqd() + mod.ModeDisplay + Messages.oqd());
+            _logger.LogInfo(Messages.ouk() + mod.Name + Messages.kqd() + mod.ModeDisplay + Messages.oqd());
             try
             {
                 // Keys are loaded before any pack below is opened or created.
@@ -512,7 +512,7 @@ namespace App.Installer
                     // installs.
                     if (gameInfo.IsEnhanced && File.Exists(targetArchive))
                     {
-                        _logger.__nabfbd10daf8965c8860b3582(Messages.oum() + mod.Name + Messages.oku());
+                        _logger.LogInfo(Messages.oum() + mod.Name + Messages.oku());
                         await _archiveTool.ExtractArchiveAsync(targetArchive, OnExtractLog, null);
                     }
                     await _dlcService.DisableDlcAsync(gameInfo.GamePath, dlcName);
@@ -520,12 +520,12 @@ namespace App.Installer
                     if (mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlPath) && File.Exists(mod.ElsXmlPath))
                     {
                         if (ModFileScanner.TryCopyToSubfolder(mod.ElsXmlPath, gameInfo.GamePath, out _))
-                            _logger.__n52971bcba71a75792dbd36ac(Messages.oun() + mod.ElsXmlFileName);
-                        else _logger.__n21c067dc6baf8054608a6d16(Messages.ouo() + mod.ElsXmlFileName);
+                            _logger.LogSuccess(Messages.oun() + mod.ElsXmlFileName);
+                        else _logger.LogWarning(Messages.ouo() + mod.ElsXmlFileName);
                     }
                     var elsStatus = mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlFileName) ? mod.ElsXmlFileName + Messages.oup() : Messages.otv();
                     var enhancedStatus = gameInfo.IsEnhanced ? Messages.ouq() : Messages.otx();
-                    _logger.__n52971bcba71a75792dbd36ac(Messages.our() + Messages.oua() + mod.Name + Messages.kyk() + Messages.oub() + mod.SpawnName + Messages.kyk() + Messages.oqh() + dlcName + Messages.kyk() + Messages.oqi() + dlcName + Messages.ous() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
+                    _logger.LogSuccess(Messages.our() + Messages.oua() + mod.Name + Messages.kyk() + Messages.oub() + mod.SpawnName + Messages.kyk() + Messages.oqh() + dlcName + Messages.kyk() + Messages.oqi() + dlcName + Messages.ous() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
                 }
                 else
                 {
@@ -581,10 +581,10 @@ namespace App.Installer
                         if (gameInfo.IsEnhanced && _archiveTool.WriteArchiveBytes(entryName, data))
                         {
                             var converted = _archiveTool.TransformArchiveBytes(data, entryExt, entryName, OnTransformLog);
-                            if (converted != null) { data = converted; _logger.__n52971bcba71a75792dbd36ac(Messages.olo() + entryName + Messages.olp()); }
+                            if (converted != null) { data = converted; _logger.LogSuccess(Messages.olo() + entryName + Messages.olp()); }
                         }
                         RpfFile.CreateFile(innerArchive.Root, entryName, data, true);
-                        _logger.__nabfbd10daf8965c8860b3582(Messages.ouv() + entryName + Messages.ouw());
+                        _logger.LogInfo(Messages.ouv() + entryName + Messages.ouw());
                     }
                     if (extractDir != null && Directory.Exists(extractDir))
                     {
@@ -593,14 +593,14 @@ namespace App.Installer
                     if (mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlPath) && File.Exists(mod.ElsXmlPath)
                         && ModFileScanner.TryCopyToSubfolder(mod.ElsXmlPath, gameInfo.GamePath, out _))
                     {
-                        _logger.__n52971bcba71a75792dbd36ac(Messages.oun() + mod.ElsXmlFileName);
+                        _logger.LogSuccess(Messages.oun() + mod.ElsXmlFileName);
                     }
                     await _dlcService.DisableDlcAsync(gameInfo.GamePath, Messages.ktw());
                     UpdateVehicleRegistry(gameInfo.GamePath, mod.SpawnName, mod.Name);
                     var elsLabel = Messages.njd();
                     var elsStatus = mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlFileName) ? mod.ElsXmlFileName + Messages.oup() : Messages.otv();
                     var enhancedStatus = gameInfo.IsEnhanced ? Messages.ouq() : Messages.otx();
-                    _logger.__n52971bcba71a75792dbd36ac(Messages.oux() + Messages.oua() + mod.Name + Messages.kyk() + Messages.oub() + mod.SpawnName + Messages.kyk() + Messages.ouy() + files.Count + Messages.olv() + Messages.ouc() + elsLabel + Messages.kyk() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
+                    _logger.LogSuccess(Messages.oux() + Messages.oua() + mod.Name + Messages.kyk() + Messages.oub() + mod.SpawnName + Messages.kyk() + Messages.ouy() + files.Count + Messages.olv() + Messages.ouc() + elsLabel + Messages.kyk() + Messages.oue() + elsStatus + Messages.kyk() + Messages.ouf() + enhancedStatus);
                 }
                 await SaveModToListAsync(mod);
                 // History is best effort. A failure here is logged, and the install still reports
@@ -635,12 +635,12 @@ namespace App.Installer
                     {
                         historyEntry.InstalledFiles.Add(Path.Combine(Messages.koj(), Messages.kok(), mod.ElsXmlFileName));
                     }
-                    await _historyStore.__nabfbd10daf8965c8860b3582(gameInfo.GamePath, historyEntry);
+                    await _historyStore.RecordHistoryAsync(gameInfo.GamePath, historyEntry);
                 }
-                catch (Exception ex) { _logger.__n21c067dc6baf8054608a6d16(Messages.ova() + ex.Message); }
+                catch (Exception ex) { _logger.LogWarning(Messages.ova() + ex.Message); }
                 return true;
             }
-            catch (Exception ex) { _logger.__nabfbd10daf8965c8860b3582(Messages.ovb() + ex.Message, ex); return false; }
+            catch (Exception ex) { _logger.LogError(Messages.ovb() + ex.Message, ex); return false; }
         }
 
         /// <summary>
@@ -702,7 +702,7 @@ namespace App.Installer
 
         public async Task<bool> UninstallVehicleModAsync(GameInstallInfo gameInfo, VehicleModItem mod)
         {
-            _logger.__nabfbd10daf8965c8860b3582(Messages.ovc() + mod.Name + Messages.kqd() + mod.ModeDisplay + Messages.oih());
+            _logger.LogInfo(Messages.ovc() + mod.Name + Messages.kqd() + mod.ModeDisplay + Messages.oih());
             try
             {
                 if (mod.InstallMode == VehicleInstallMode.Addon)
@@ -712,7 +712,7 @@ namespace App.Installer
                     // escaping SpawnName it would otherwise remove DlcPacksPath or a folder
                     // outside it. A failed check skips the delete silently, and the remaining
                     // uninstall steps still run.
-                    if (IsInsideFolder(gameInfo.DlcPacksPath, dlcDir) && Directory.Exists(dlcDir)) { Directory.Delete(dlcDir, true); _logger.__nabfbd10daf8965c8860b3582(Messages.ovd() + mod.SpawnName); }
+                    if (IsInsideFolder(gameInfo.DlcPacksPath, dlcDir) && Directory.Exists(dlcDir)) { Directory.Delete(dlcDir, true); _logger.LogInfo(Messages.ovd() + mod.SpawnName); }
                     await _dlcService.RenameDlcAsync(gameInfo.GamePath, mod.SpawnName);
                 }
                 // Registry entries and ELS files are cleaned up in both modes. For Replace mode
@@ -734,7 +734,7 @@ namespace App.Installer
                             // Each candidate must stay inside elsDir, because Name or
                             // ElsXmlFileName may contain separators. Errors in this block are
                             // swallowed so that the list is still updated.
-                            if (!string.IsNullOrEmpty(elsFile) && IsInsideFolder(elsDir, elsFile) && File.Exists(elsFile)) { File.Delete(elsFile); _logger.__nabfbd10daf8965c8860b3582(Messages.ove() + Path.GetFileName(elsFile)); }
+                            if (!string.IsNullOrEmpty(elsFile) && IsInsideFolder(elsDir, elsFile) && File.Exists(elsFile)) { File.Delete(elsFile); _logger.LogInfo(Messages.ove() + Path.GetFileName(elsFile)); }
                         }
                     }
                 }
@@ -745,10 +745,10 @@ namespace App.Installer
                 vehicles.RemoveAll(vehicle => vehicle.Id == mod.Id || vehicle.SpawnName == mod.SpawnName && vehicle.InstallMode == mod.InstallMode);
                 var json = JsonConvert.SerializeObject(vehicles, Newtonsoft.Json.Formatting.Indented);
                 await File.WriteAllTextAsync(_modListPath, json, Encoding.UTF8);
-                _logger.__n52971bcba71a75792dbd36ac(Messages.ovf() + mod.Name + Messages.ovg());
+                _logger.LogSuccess(Messages.ovf() + mod.Name + Messages.ovg());
                 return true;
             }
-            catch (Exception ex) { _logger.__nabfbd10daf8965c8860b3582(Messages.ovh() + ex.Message, ex); return false; }
+            catch (Exception ex) { _logger.LogError(Messages.ovh() + ex.Message, ex); return false; }
         }
 
         /// <summary>
@@ -1023,11 +1023,11 @@ namespace App.Installer
                 {
                     doc.Save(writer);
                 }
-                _logger.__n52971bcba71a75792dbd36ac(Messages.lzg() + label + Messages.nkb() + key + Messages.nkc() + hash + Messages.lzi());
+                _logger.LogSuccess(Messages.lzg() + label + Messages.nkb() + key + Messages.nkc() + hash + Messages.lzi());
             }
             catch (Exception ex)
             {
-                _logger.__n21c067dc6baf8054608a6d16(Messages.lzj() + ex.Message);
+                _logger.LogWarning(Messages.lzj() + ex.Message);
             }
         }
 
@@ -1088,12 +1088,12 @@ namespace App.Installer
                         doc.Save(writer);
                     }
                     string removedName = !string.IsNullOrEmpty(nameKey) ? nameKey : spawnKey;
-                    _logger.__n52971bcba71a75792dbd36ac(Messages.nkd() + toRemove.Count + Messages.nke() + removedName + Messages.nek());
+                    _logger.LogSuccess(Messages.nkd() + toRemove.Count + Messages.nke() + removedName + Messages.nek());
                 }
             }
             catch (Exception ex)
             {
-                _logger.__n21c067dc6baf8054608a6d16(Messages.nel() + ex.Message);
+                _logger.LogWarning(Messages.nel() + ex.Message);
             }
         }
 
@@ -1172,9 +1172,9 @@ namespace App.Installer
         /// These callbacks route archive, transform and key messages into the logger, using the
         /// warning-level method for key errors.
         /// </summary>
-        private void OnExtractLog(string message) { _logger.__nabfbd10daf8965c8860b3582(message); }
-        private void OnTransformLog(string message) { _logger.__nabfbd10daf8965c8860b3582(message); }
-        private void OnKeysLog(string message) { _logger.__nabfbd10daf8965c8860b3582(message); }
-        private void OnKeysError(string message) { _logger.__n21c067dc6baf8054608a6d16(message); }
+        private void OnExtractLog(string message) { _logger.LogInfo(message); }
+        private void OnTransformLog(string message) { _logger.LogInfo(message); }
+        private void OnKeysLog(string message) { _logger.LogInfo(message); }
+        private void OnKeysError(string message) { _logger.LogWarning(message); }
     }
 }

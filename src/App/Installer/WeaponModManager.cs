@@ -296,7 +296,7 @@ namespace App.Installer
                 // logged.
                 try
                 {
-                    await _historyService.AddAsync(gameInfo.GamePath, historyInfo);
+                    await _historyService.RecordHistoryAsync(gameInfo.GamePath, historyInfo);
                 }
                 catch (Exception histEx)
                 {

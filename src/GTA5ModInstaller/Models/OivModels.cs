@@ -79,8 +79,8 @@ namespace GTA5ModInstaller.Models
                     using var ms = new MemoryStream(IconBytes);
                     var bmp = new DownloadTask();
                     bmp.Reset();
-                    bmp.SetCacheMode(ContentSource.OnLoad);
-                    bmp.SetStream(ms);
+                    bmp.Source = ContentSource.OnLoad;
+                    bmp.Content = ms;
                     bmp.Release();
                     bmp.Finish();
                     return bmp;
@@ -96,8 +96,8 @@ namespace GTA5ModInstaller.Models
                 {
                     var bmp = new DownloadTask();
                     bmp.Reset();
-                    bmp.SetCacheMode(ContentSource.OnLoad);
-                    bmp.SetUri(new Uri(Path.GetFullPath(IconPath)));
+                    bmp.Source = ContentSource.OnLoad;
+                    bmp.Location = new Uri(Path.GetFullPath(IconPath));
                     bmp.Release();
                     bmp.Finish();
                     return bmp;
