@@ -75,7 +75,7 @@ namespace App.Installer
                     await CheckUrlAsync(gameDirectory);
 
                     // Handle both Windows and Unix style separators
-                    string normalizedPath = relativePath.Replace('/', '\\');
+                    string normalizedPath = relativePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
                     // Remove the staging prefix if present
                     if (normalizedPath.StartsWith(Messages.StagingPrefix(), StringComparison.OrdinalIgnoreCase))
@@ -177,7 +177,7 @@ namespace App.Installer
                 try
                 {
                     // Normalize path separators
-                    string normalizedPath = archivePath.Replace('/', '\\');
+                    string normalizedPath = archivePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
                     // Remove the staging prefix if present
                     if (normalizedPath.StartsWith(Messages.StagingPrefix(), StringComparison.OrdinalIgnoreCase))
@@ -336,7 +336,7 @@ namespace App.Installer
                     await DownloadFileAsync(gameDirectory, archivePath, null, false);
 
                     // Normalize path handling both Windows and Unix style separators
-                    string normalizedPath = archivePath.Replace('/', '\\');
+                    string normalizedPath = archivePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
                     // Remove the staging prefix if present
                     if (normalizedPath.StartsWith(Messages.StagingPrefix(), StringComparison.OrdinalIgnoreCase))
@@ -448,7 +448,7 @@ namespace App.Installer
                     }
 
                     // Normalize path handling both Windows and Unix style separators
-                    string normalizedPath = archivePath.Replace('/', '\\');
+                    string normalizedPath = archivePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
                     // Remove the staging prefix if present
                     if (normalizedPath.StartsWith(Messages.StagingPrefix(), StringComparison.OrdinalIgnoreCase))

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Numerics;
 using GTA5ModInstaller.Avalonia.Preview.Model;
 using SkiaSharp;

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using App.Installer;
+using Bindings;
+using CodeWalker.GameFiles;
+using GTA5ModInstaller.Models.Enums;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>RpfArchiveSync (IDownloadService in the App): the staged copy of update.rpf that gameconfig installs write into.</summary>
+public class ArchiveSyncTests
+{
+    [Fact]
+    public async Task WritesAFileIntoTheStagedUpdateArchiveAndReadsItBack()
+    {
+        using var game = new TestGame(("dlclist.xml", "<SMandatoryPacksData/>"));
+        IDownloadService sync = new RpfArchiveSync(new AppLogger());
+
+        Assert.True(await sync.VerifyDownloadAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml", "<CGameConfig/>"));
+
+        var staged = Path.Combine(game.Path, "mods_staging", "update", "update.rpf");
+        Assert.Equal("<CGameConfig/>", TestGame.ReadEntry(staged, "common/data/gameconfig.xml"));
+        Assert.Equal("<SMandatoryPacksData/>", TestGame.ReadEntry(staged, "common/data/dlclist.xml"));
+        Assert.Equal("<CGameConfig/>", await sync.DownloadToCacheAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml"));
+    }
+
+    [Fact]
+    public async Task ANestedArchiveImportedIntoAnArchiveSurvivesAReopen()
+    {
+        using var game = new TestGame();
+        var inner = RpfFile.CreateNew(game.Path, "inner.rpf", RpfEncryption.OPEN);
+        RpfFile.CreateFile(inner.Root, "note.txt", Encoding.UTF8.GetBytes("inside"));
+        IDownloadService sync = new RpfArchiveSync(new AppLogger());
+
+        Assert.True(await sync.ExtractDownloadAsync(game.Path, "update/update.rpf", "x64/inner.rpf", Path.Combine(game.Path, "inner.rpf"), false));
+
+        var reopened = new RpfFile(Path.Combine(game.Path, "update", "update.rpf"), "update.rpf");
+        reopened.ScanStructure(null, null);
+        var nested = Assert.Single(reopened.Children!);
+        var note = nested.AllEntries!.OfType<RpfFileEntry>().Single(e => e.Name == "note.txt");
+        Assert.Equal("inside", Encoding.UTF8.GetString(nested.ExtractFile(note)!));
+    }
+
+    [Fact]
+    public async Task AnEncryptedArchiveIsReportedNotThrown()
+    {
+        using var game = new TestGame();
+        var archive = Path.Combine(game.Path, "update", "update.rpf");
+        var header = new byte[512];
+        BitConverter.GetBytes(0x52504637u).CopyTo(header, 0);   // RPF7
+        BitConverter.GetBytes(1u).CopyTo(header, 4);
+        BitConverter.GetBytes(16u).CopyTo(header, 8);
+        BitConverter.GetBytes(0x0FEFFFFFu).CopyTo(header, 12);  // NG: the table needs the game's keys
+        File.WriteAllBytes(archive, header);
+        var logger = new AppLogger();
+        var local = Path.Combine(game.Path, "x.txt");
+        File.WriteAllText(local, "x");
+
+        Assert.False(await new RpfArchiveSync(logger).ExtractDownloadAsync(game.Path, "update/update.rpf", "common/data/x.txt", local, false));
+        Assert.Contains(logger.GetEntries(), e => e.Level == LogLevel.Error);
+    }
+}
