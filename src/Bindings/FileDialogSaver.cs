@@ -10,14 +10,14 @@ public partial class FileDialogSaver : EntryBase
     // Explorer style, path must exist, prompt before overwriting
     private const int SaveDialogFlags = 0x00080802;
 
-    public override bool? ShowSaveFileDialog()
+    public bool? ShowSaveFileDialog()
     {
         NativeSaveDialogState state = default(NativeSaveDialogState);
         state.StructSize = Marshal.SizeOf<NativeSaveDialogState>(state);
-        state.Filter = EncodeArgument(Category());
-        state.Title = Name();
-        state.InitialDir = string.IsNullOrEmpty(Arguments()) ? null : Arguments();
-        state.DefExt = IconPath();
+        state.Filter = EncodeArgument(Category);
+        state.Title = Name;
+        state.InitialDir = string.IsNullOrEmpty(Arguments) ? null : Arguments;
+        state.DefExt = IconPath;
         state.Flags = SaveDialogFlags;
 
         // Fixed at 2048 characters, which is 4096 bytes.
@@ -30,9 +30,9 @@ public partial class FileDialogSaver : EntryBase
             Marshal.WriteByte(buffer, i, 0);
         }
 
-        if (!string.IsNullOrEmpty(Source()))
+        if (!string.IsNullOrEmpty(Source))
         {
-            byte[] initial = Encoding.Unicode.GetBytes(Source());
+            byte[] initial = Encoding.Unicode.GetBytes(Source);
             // At most 4094 bytes are copied, so the final character stays zero.
             Marshal.Copy(initial, 0, buffer, Math.Min(initial.Length, bufferChars * 2 - 2));
         }

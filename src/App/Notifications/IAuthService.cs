@@ -21,6 +21,9 @@ public interface IAuthService
     bool IsUsernameTaken(string username);
     LicenseTier GetLicenseTier();
     bool IsOnline();
+    bool IsStudio();
+    int GetTokensRemaining();
+    string GetReferralCode();
     bool IsLicenseActive();
     bool CanUseFeature(int feature);
     bool CheckFeatureAccess(int feature, string context);

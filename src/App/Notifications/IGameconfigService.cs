@@ -21,4 +21,5 @@ public interface IGameconfigService
     string GetGameconfigNameAt(int index);
     Task<string> ResolveGameconfigPathAsync(string gamePath);
     string NormalizeGameconfigKey(string key);
+    Task<List<GameconfigVariant>> LoadVariantsAsync(string modPath);
 }

@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GTA5ModInstaller.Models;
 using GTA5ModInstaller.Services;
-using GTA5ModInstaller.Utils;
 
 namespace GTA5ModInstaller.ViewModels;
 
@@ -21,7 +20,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         // running returns here.
         if (StagedMaps.Count == 0 || IsInstallingMap) return;
 
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         // With no game selected, return before any tokens are charged.
         if (game == null) return;
 
@@ -55,7 +54,7 @@ public partial class AddonManagerViewModel : BaseViewModel
                             // non-Enhanced games.
                             _logger.Log($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho DLC Map '{m.Name}'...");
                         }
-                        success = await _mapService.InstallDlcAsync(game, m);
+                        success = await _mapService.InstallAddonDlcAsync(game, m);
                         break;
                     case MapType.Ymap:
                         if (game.IsEnhanced)
@@ -103,7 +102,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         catch (Exception ex)
         {
             // Maps installed before the exception are already removed; the rest stay staged.
-            _logger.Log($"Lỗi cài đặt bản đồ: {ex.Message}", ex);
+            _logger.LogError($"Lỗi cài đặt bản đồ: {ex.Message}", ex);
         }
         finally
         {
@@ -115,7 +114,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         if (StagedMenyooMaps.Count == 0 || IsInstallingMenyooMap) return;
 
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         if (game == null) return;
 
         // One token per file; three staged files cost 3.
@@ -170,7 +169,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         if (StagedPeds.Count == 0 || IsInstallingPed) return;
 
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         if (game == null) { _logger.Log("Chưa chọn thư mục game!"); return; }
 
         int totalFee = StagedPeds.Count;
@@ -193,7 +192,7 @@ public partial class AddonManagerViewModel : BaseViewModel
                 {
                     _logger.Log($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho nhân vật Ped '{p.Name}'...");
                 }
-                if (await _pedService.InstallPedAsync(game, p))
+                if (await _pedService.InstallPedModAsync(game, p))
                 {
                     successCount++;
                     // Runs while the ped is still in StagedPeds, before it is removed.
@@ -229,7 +228,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         if (StagedReplaces.Count == 0 || IsInstallingReplace) return;
 
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         if (game == null) { _logger.Log("Chưa chọn thư mục game!"); return; }
 
         int totalFee = StagedReplaces.Count;
@@ -252,7 +251,7 @@ public partial class AddonManagerViewModel : BaseViewModel
                 {
                     _logger.Log($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho xe Replace '{v.Name}'...");
                 }
-                if (await _vehicleService.InstallVehicleAsync(game, v))
+                if (await _vehicleService.InstallVehicleModAsync(game, v))
                 {
                     successCount++;
                     // Runs while the vehicle is still in StagedReplaces, before it is removed.
@@ -288,7 +287,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         if (StagedScript == null) return;
 
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         if (game == null) return;
 
         // A script costs a flat single token.
@@ -298,7 +297,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         try
         {
             IsInstallingScript = true;
-            bool res = await _scriptService.InstallScriptAsync(game, StagedScript);
+            bool res = await _scriptService.InstallScriptModAsync(game, StagedScript);
             if (res)
             {
                 // Cleared only on success, so a failed script stays staged for another attempt.
@@ -314,7 +313,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _logger.Log($"Lỗi khi cài đặt Script: {ex.Message}", ex);
+            _logger.LogError($"Lỗi khi cài đặt Script: {ex.Message}", ex);
         }
         finally
         {

@@ -18,8 +18,8 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         // Raised first so bindings re-read the edition flag for the current game.
         OnPropertyChanged(nameof(IsEnhancedGame));
-        var gameInfo = _gameDetectionService.CurrentGameInfo;
-        var actualVehicles = await _vehicleService.GetInstalledVehiclesAsync(gameInfo);
+        var gameInfo = _gameDetectionService.SelectedInstall;
+        var actualVehicles = await _vehicleService.GetInstalledVehicleModsAsync(gameInfo);
         
         InstalledVehicles.Clear();
         foreach (var v in actualVehicles)
@@ -40,7 +40,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     {
         // The busy flag blocks a second run while one is still awaiting installs.
         if (StagedWeapons.Count == 0 || IsInstallingWeapon) return;
-        var gameInfo = _gameDetectionService.CurrentGameInfo;
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null)
         {
             _logger.LogError("Chưa chọn thư mục game!");
@@ -64,7 +64,7 @@ public partial class AddonManagerViewModel : BaseViewModel
             for (int i = 0; i < itemsToInstall.Count; i++)
             {
                 var weapon = itemsToInstall[i];
-                var success = await _weaponService.InstallWeaponAsync(gameInfo, weapon);
+                var success = await _weaponService.InstallWeaponModAsync(gameInfo, weapon);
                 if (success)
                 {
                     installedCount++;
@@ -99,7 +99,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task InstallStagedYmapMapAsync()
     {
         if (StagedYmapMaps.Count == 0 || IsInstallingYmapMap) return;
-        var gameInfo = _gameDetectionService.CurrentGameInfo;
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
         int count = StagedYmapMaps.Count;
@@ -149,11 +149,11 @@ public partial class AddonManagerViewModel : BaseViewModel
 
     private async Task LoadInstalledScriptsAsync()
     {
-        var gameInfo = _gameDetectionService.CurrentGameInfo;
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
         try
         {
-            var history = await _historyService.GetInstalledHistoryAsync(gameInfo.GamePath);
+            var history = await _historyService.LoadHistoryAsync(gameInfo.GamePath);
             var combined = new List<ModHistoryItem>();
             // Case-insensitive names dedupe across three sources. History entries win over
             // discovered scripts, and both win over raw folder scans, so this order must be kept.
@@ -165,7 +165,7 @@ public partial class AddonManagerViewModel : BaseViewModel
                 addedNames.Add(h.ModName);
             }
 
-            var discoveredScripts = await _scriptService.DiscoverScriptsAsync();
+            var discoveredScripts = await _scriptService.GetInstalledScriptModsAsync();
             foreach (var script in discoveredScripts)
             {
                 if (!addedNames.Contains(script.Name))

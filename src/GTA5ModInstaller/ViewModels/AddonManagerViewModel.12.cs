@@ -31,7 +31,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         // only warns and copies nothing.
         if (filesToScan.Length == 0 && elsXmls.Count > 0)
         {
-            var detectedELS = _gameDetectionService.GetDetectedInstall();
+            var detectedELS = _gameDetectionService.SelectedInstall;
             if (detectedELS != null)
             {
                 foreach (var xmlPath in elsXmls)
@@ -97,7 +97,7 @@ public partial class AddonManagerViewModel : BaseViewModel
                 
                 try
                 {
-                    var detected = await _vehicleService.DetectAddonAsync(filePath);
+                    var detected = await _vehicleService.ImportVehicleModAsync(filePath);
                     if (detected != null)
                     {
                         if (!detected.HasEls && elsXmls.Count > 0)
@@ -159,7 +159,7 @@ public partial class AddonManagerViewModel : BaseViewModel
 
             // For non-VIP accounts only the first staged vehicle is kept, whatever the batch limit
             // let through.
-            if (!_authService.IsVip && StagedAddons.Count > 1)
+            if (!_authService.IsOnline() && StagedAddons.Count > 1)
             {
                 var firstOnly = StagedAddons[0];
                 StagedAddons.Clear();
@@ -221,7 +221,7 @@ public partial class AddonManagerViewModel : BaseViewModel
 
         // The batch limit is applied before this check. No script is staged without a detected
         // game folder, because detection depends on it.
-        if (_gameDetectionService.GetDetectedInstall() == null)
+        if (_gameDetectionService.SelectedInstall == null)
         {
             MessageDialog.Show("Vui lòng chọn đường dẫn thư mục GTA 5 trước khi cài đặt Script / Plugin!", "Chưa Chọn Game", MessageButtons.OK, MessageButtons2.Warning);
             return;
@@ -230,7 +230,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         try
         {
             _logger.LogInfo($"[*] Đang quét và tự động lập luận định tuyến cho {filesArray.Length} file/thư mục Script...");
-            var staged = await _scriptService.DetectMultipleScriptsAsync(filesArray, "AUTO");
+            var staged = await _scriptService.ImportScriptModsAsync(filesArray, "AUTO");
             // Null means no script or ELS XML was recognized in the drop.
             if (staged != null)
             {
@@ -253,7 +253,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task UninstallMapAsync(MapModItem item)
     {
         if (item == null) return;
-        var gameInfo = _gameDetectionService.GetDetectedInstall();
+        var gameInfo = _gameDetectionService.SelectedInstall;
         // Without a detected install, uninstall quietly does nothing. The same holds for the other
         // uninstall commands.
         if (gameInfo == null) return;
@@ -264,7 +264,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         StatusMessage = "Đang gỡ bỏ bản đồ " + item.Name + "...";
         try
         {
-            bool success = await _mapService.UninstallMapAsync(gameInfo, item);
+            bool success = await _mapService.UninstallModAsync(gameInfo, item);
             if (success)
             {
                 // The item leaves the list only when the service reports success, so a failed
@@ -283,14 +283,14 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task UninstallPedAsync(PedModItem item)
     {
         if (item == null) return;
-        var gameInfo = _gameDetectionService.GetDetectedInstall();
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
         IsBusy = true;
         StatusMessage = "Đang gỡ bỏ ped " + item.Name + "...";
         try
         {
-            bool success = await _pedService.UninstallPedAsync(gameInfo, item);
+            bool success = await _pedService.UninstallPedModAsync(gameInfo, item);
             if (success)
             {
                 InstalledPeds.Remove(item);
@@ -307,7 +307,7 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task RemoveScriptFromHistoryAsync(ModHistoryItem item)
     {
         if (item == null) return;
-        var gameInfo = _gameDetectionService.GetDetectedInstall();
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
         if (MessageDialog.Show("Bạn có chắc chắn muốn gỡ bỏ hoàn toàn Script / Plugin '" + item.ModName + "' khỏi game không?\n\nThao tác này sẽ xóa các file đã cài tương ứng một cách an toàn.", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageButtons2.Question) != MessageResult.Yes)
@@ -317,7 +317,7 @@ public partial class AddonManagerViewModel : BaseViewModel
 
         try
         {
-            await _historyService.RemoveInstallationAsync(gameInfo.GamePath, item.Id, item);
+            await _historyService.UninstallModAsync(gameInfo.GamePath, item.Id, item);
             // The script list is reloaded from history instead of removing the item locally.
             await LoadInstalledScriptsAsync();
             _logger.LogSuccess("[✓] Đã gỡ bỏ thành công Script '" + item.ModName + "'");
@@ -332,14 +332,14 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task UninstallVehicleAsync(VehicleModItem item)
     {
         if (item == null) return;
-        var gameInfo = _gameDetectionService.GetDetectedInstall();
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
         IsBusy = true;
         StatusMessage = "Đang gỡ bỏ xe " + item.Name + "...";
         try
         {
-            bool success = await _vehicleService.RemoveVehicleAsync(gameInfo, item);
+            bool success = await _vehicleService.UninstallVehicleModAsync(gameInfo, item);
             if (success)
             {
                 InstalledVehicles.Remove(item);
@@ -356,14 +356,14 @@ public partial class AddonManagerViewModel : BaseViewModel
     private async Task UninstallWeaponAsync(WeaponModItem item)
     {
         if (item == null) return;
-        var gameInfo = _gameDetectionService.GetDetectedInstall();
+        var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
         IsBusy = true;
         StatusMessage = "Đang gỡ bỏ vũ khí " + item.Name + "...";
         try
         {
-            bool success = await _weaponService.UninstallWeaponAsync(gameInfo, item);
+            bool success = await _weaponService.UninstallWeaponModAsync(gameInfo, item);
             if (success)
             {
                 InstalledWeapons.Remove(item);

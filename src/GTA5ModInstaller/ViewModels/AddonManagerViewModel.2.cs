@@ -143,7 +143,7 @@ namespace GTA5ModInstaller.ViewModels
                 return;
             }
 
-            string gta5Path = _gameDetectionService.GetSelectedGame()?.GamePath ?? string.Empty;
+            string gta5Path = _gameDetectionService.SelectedInstall?.GamePath ?? string.Empty;
             if (string.IsNullOrWhiteSpace(gta5Path) || !Directory.Exists(gta5Path))
             {
                 _logger.LogWarning("Chưa phát hiện đường dẫn thư mục GTA V! Vui lòng chọn game trước.");
@@ -196,7 +196,7 @@ namespace GTA5ModInstaller.ViewModels
         {
             try
             {
-                string gta5Path = _gameDetectionService.GetSelectedGame()?.GamePath ?? string.Empty;
+                string gta5Path = _gameDetectionService.SelectedInstall?.GamePath ?? string.Empty;
                 if (string.IsNullOrWhiteSpace(gta5Path) || !Directory.Exists(gta5Path)) return;
 
                 // Same naming rule as SaveMenyooPreview, but blank names are also skipped, so a
@@ -260,7 +260,7 @@ namespace GTA5ModInstaller.ViewModels
         {
             try
             {
-                string gta5Path = _gameDetectionService.GetSelectedGame()?.GamePath ?? string.Empty;
+                string gta5Path = _gameDetectionService.SelectedInstall?.GamePath ?? string.Empty;
                 if (string.IsNullOrWhiteSpace(gta5Path) || !Directory.Exists(gta5Path)) return;
 
                 // The name is trimmed so stray spaces do not end up in the image file name. With
@@ -505,7 +505,7 @@ namespace GTA5ModInstaller.ViewModels
         /// False when no game is selected. RefreshDlcsAsync raises the change because the selected
         /// game may have changed since the last read.
         /// </summary>
-        public bool IsEnhancedGame => _gameDetectionService.GetSelectedGame()?.IsEnhanced ?? false;
+        public bool IsEnhancedGame => _gameDetectionService.SelectedInstall?.IsEnhanced ?? false;
 
         [ObservableProperty]
         private bool _isGen9AutoConverterActive = true;
@@ -606,7 +606,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 MessageDialog.Show(
                     $"Bạn đã hết lượt sử dụng trong ngày hôm nay!\n\n" +
-                    $"Số lượt còn lại: {_authService.GetRemainingUsageTokens()} lượt\n\n" +
+                    $"Số lượt còn lại: {_authService.GetTokensRemaining()} lượt\n\n" +
                     $"Vui lòng gửi đóng góp ý kiến (+2 lượt) hoặc nâng cấp gói VIP Gamer / Studio Vĩnh Viễn để mod không giới hạn!",
                     "Hết Lượt Sử Dụng Hôm Nay",
                     MessageButtons.OK,

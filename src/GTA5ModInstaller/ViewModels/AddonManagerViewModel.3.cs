@@ -31,7 +31,7 @@ public partial class AddonManagerViewModel : BaseViewModel
 
     public async Task LoadInstalledMapsAsync()
     {
-        var maps = await _mapService.GetMapModsAsync();
+        var maps = await _mapService.LoadModItemsAsync();
         InstalledMaps.Clear();
         foreach (var m in maps)
         {
@@ -128,12 +128,6 @@ public partial class AddonManagerViewModel : BaseViewModel
         {
             IsBatchAddonModalOpen = true;
         }
-    }
-
-    [RelayCommand]
-    public void CloseBatchAddonModal()
-    {
-        IsBatchAddonModalOpen = false;
     }
 
     [RelayCommand]
@@ -288,12 +282,6 @@ public partial class AddonManagerViewModel : BaseViewModel
     }
 
     [RelayCommand]
-    public void CloseBatchReplaceModal()
-    {
-        IsBatchReplaceModalOpen = false;
-    }
-
-    [RelayCommand]
     public void RemoveStagedReplaceItem(VehicleModItem item)
     {
         if (item != null && StagedReplaces.Contains(item))
@@ -357,12 +345,6 @@ public partial class AddonManagerViewModel : BaseViewModel
         {
             IsBatchVehicleModalOpen = true;
         }
-    }
-
-    [RelayCommand]
-    public void CloseBatchVehicleModal()
-    {
-        IsBatchVehicleModalOpen = false;
     }
 
     [RelayCommand]
@@ -520,12 +502,6 @@ public partial class AddonManagerViewModel : BaseViewModel
     }
 
     [RelayCommand]
-    public void CloseBatchPedModal()
-    {
-        IsBatchPedModalOpen = false;
-    }
-
-    [RelayCommand]
     public void RemoveStagedPedItem(PedModItem item)
     {
         if (item != null && StagedPeds.Contains(item))
@@ -616,7 +592,7 @@ public partial class AddonManagerViewModel : BaseViewModel
             // a log entry, so the success count can be lower than the number of packages scanned.
             foreach (var file in filtered)
             {
-                var item = await _mapService.AnalyzeDroppedItemAsync(file);
+                var item = await _mapService.ResolveModItemAsync(file);
                 if (item != null)
                 {
                     StagedAddonMaps.Add(item);
@@ -657,12 +633,6 @@ public partial class AddonManagerViewModel : BaseViewModel
         {
             IsBatchAddonMapModalOpen = true;
         }
-    }
-
-    [RelayCommand]
-    public void CloseBatchAddonMapModal()
-    {
-        IsBatchAddonMapModalOpen = false;
     }
 
     [RelayCommand]

@@ -29,7 +29,7 @@ namespace GTA5ModInstaller.ViewModels
             // the trimmed list, not the raw drop.
             var files = EnforceBatchLimit(rawFiles, "Bản Đồ Menyoo");
 
-            _logger.Info($"[*] Đang quét & bóc tách {files.Length} file/gói Bản Đồ Menyoo... Vui lòng đợi trong giây lát.");
+            _logger.LogInfo($"[*] Đang quét & bóc tách {files.Length} file/gói Bản Đồ Menyoo... Vui lòng đợi trong giây lát.");
             IsScanning = true;
             IsScanningMenyooMap = true;
 
@@ -50,19 +50,19 @@ namespace GTA5ModInstaller.ViewModels
                     // the batch still gets scanned.
                     try
                     {
-                        var item = await _mapService.ParseMenyooXmlAsync(file);
+                        var item = await _mapService.BuildMenyooItemAsync(file);
                         if (item != null)
                         {
                             StagedMenyooMaps.Add(item);
                         }
                         else
                         {
-                            _logger.Warning($"[!] Không tìm thấy file XML bản đồ trong: {fileName}");
+                            _logger.LogWarning($"[!] Không tìm thấy file XML bản đồ trong: {fileName}");
                         }
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error($"Lỗi khi đọc {fileName}: {ex.Message}", ex);
+                        _logger.LogError($"Lỗi khi đọc {fileName}: {ex.Message}", ex);
                     }
                 }
 
@@ -86,7 +86,7 @@ namespace GTA5ModInstaller.ViewModels
                 {
                     // The denominator is the count after EnforceBatchLimit. For example, 2/3 means
                     // one of three files had no map XML or threw while parsing.
-                    _logger.Success($"[✓] Đã nhận diện thành công {StagedMenyooMaps.Count}/{files.Length} bản đồ Menyoo sẵn sàng cài đặt.");
+                    _logger.LogSuccess($"[✓] Đã nhận diện thành công {StagedMenyooMaps.Count}/{files.Length} bản đồ Menyoo sẵn sàng cài đặt.");
                 }
             }
             finally
@@ -111,7 +111,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // Started without awaiting, so the command returns at once. Progress shows through
                 // IsScanning and ScanningStatus.
-                _ = ProcessMenyooMapDropAsync(dialog.FileNames);
+                _ = ProcessMenyooMapDropAsync(dialog.GetFileNames());
             }
         }
 
@@ -123,12 +123,6 @@ namespace GTA5ModInstaller.ViewModels
             {
                 IsBatchMenyooMapModalOpen = true;
             }
-        }
-
-        [RelayCommand]
-        public void CloseBatchMenyooMapModal()
-        {
-            IsBatchMenyooMapModalOpen = false;
         }
 
         [RelayCommand]
@@ -187,7 +181,7 @@ namespace GTA5ModInstaller.ViewModels
 
             var files = EnforceBatchLimit(rawFiles, "Bản Đồ YMAP");
 
-            _logger.Info($"[*] Đang quét & bóc tách {files.Length} file/gói Bản Đồ YMAP... Vui lòng đợi trong giây lát.");
+            _logger.LogInfo($"[*] Đang quét & bóc tách {files.Length} file/gói Bản Đồ YMAP... Vui lòng đợi trong giây lát.");
             IsScanning = true;
             IsScanningYmapMap = true;
             ScanningStatus = "Đang quét & bóc tách file YMAP...";
@@ -206,7 +200,7 @@ namespace GTA5ModInstaller.ViewModels
                 // 1. Process archives individually
                 foreach (var file in zipsAndFolders)
                 {
-                    var item = await _mapService.ParseYmapMapAsync(new[] { file });
+                    var item = await _mapService.BuildYmapItemAsync(new[] { file });
                     if (item != null)
                     {
                         StagedYmapMaps.Add(item);
@@ -216,7 +210,7 @@ namespace GTA5ModInstaller.ViewModels
                 // 2. Process raw loose YMAP files as one batch
                 if (looseFiles.Count > 0)
                 {
-                    var item = await _mapService.ParseYmapMapAsync(looseFiles);
+                    var item = await _mapService.BuildYmapItemAsync(looseFiles);
                     if (item != null)
                     {
                         StagedYmapMaps.Add(item);
@@ -236,12 +230,12 @@ namespace GTA5ModInstaller.ViewModels
 
                 if (HasStagedYmapMap)
                 {
-                    _logger.Success($"[✓] Đã nhận diện thành công {StagedYmapMaps.Count} Bản Đồ YMAP sẵn sàng cài đặt.");
+                    _logger.LogSuccess($"[✓] Đã nhận diện thành công {StagedYmapMaps.Count} Bản Đồ YMAP sẵn sàng cài đặt.");
                 }
                 else
                 {
                     // Logged when neither the archives nor the loose batch produced an item.
-                    _logger.Warning("[!] Không tìm thấy file định dạng YMAP hợp lệ nào trong dữ liệu được chọn.");
+                    _logger.LogWarning("[!] Không tìm thấy file định dạng YMAP hợp lệ nào trong dữ liệu được chọn.");
                 }
             }
             finally
@@ -264,7 +258,7 @@ namespace GTA5ModInstaller.ViewModels
 
             if (dialog.ShowDialog() == true)
             {
-                _ = ProcessYmapMapDropAsync(dialog.FileNames);
+                _ = ProcessYmapMapDropAsync(dialog.GetFileNames());
             }
         }
 
@@ -328,7 +322,7 @@ namespace GTA5ModInstaller.ViewModels
 
             var files = EnforceBatchLimit(rawFiles, "Bản Đồ (Map)");
 
-            _logger.Info($"[*] Đang phân tích thông minh {files.Length} file/gói Bản Đồ (MAP)... Vui lòng đợi trong giây lát.");
+            _logger.LogInfo($"[*] Đang phân tích thông minh {files.Length} file/gói Bản Đồ (MAP)... Vui lòng đợi trong giây lát.");
             IsScanning = true;
             IsScanningMap = true;
             ScanningStatus = "Đang quét & tự động phân loại bản đồ...";
@@ -353,15 +347,15 @@ namespace GTA5ModInstaller.ViewModels
                     // none of the three adds nothing.
                     if (Directory.Exists(file))
                     {
-                        var mapItem = await _mapService.ParseMapDlcAsync(file);
+                        var mapItem = await _mapService.ResolveModItemAsync(file);
                         if (mapItem != null) detectedItems.Add(mapItem);
                         else
                         {
-                            var ymapItem = await _mapService.ParseYmapMapAsync(new[] { file });
+                            var ymapItem = await _mapService.BuildYmapItemAsync(new[] { file });
                             if (ymapItem != null) detectedItems.Add(ymapItem);
                             else
                             {
-                                var menyooItem = await _mapService.ParseMenyooXmlAsync(file);
+                                var menyooItem = await _mapService.BuildMenyooItemAsync(file);
                                 if (menyooItem != null) detectedItems.Add(menyooItem);
                             }
                         }
@@ -376,28 +370,28 @@ namespace GTA5ModInstaller.ViewModels
                         // and a bare .xml only as Menyoo. Any other extension is skipped.
                         if (ArchiveExtractor.IsArchive(file))
                         {
-                            var mapItem = await _mapService.ParseMapDlcAsync(file);
+                            var mapItem = await _mapService.ResolveModItemAsync(file);
                             if (mapItem != null) detectedItems.Add(mapItem);
                             else
                             {
-                                var ymapItem = await _mapService.ParseYmapMapAsync(new[] { file });
+                                var ymapItem = await _mapService.BuildYmapItemAsync(new[] { file });
                                 if (ymapItem != null) detectedItems.Add(ymapItem);
                                 else
                                 {
-                                    var menyooItem = await _mapService.ParseMenyooXmlAsync(file);
+                                    var menyooItem = await _mapService.BuildMenyooItemAsync(file);
                                     if (menyooItem != null) detectedItems.Add(menyooItem);
-                                    else _logger.Warning($"[!] Gói nén '{fileName}' không chứa dlc.rpf, file .ymap, hay .xml bản đồ hợp lệ.");
+                                    else _logger.LogWarning($"[!] Gói nén '{fileName}' không chứa dlc.rpf, file .ymap, hay .xml bản đồ hợp lệ.");
                                 }
                             }
                         }
                         else if (ext == ".rpf")
                         {
-                            var mapItem = await _mapService.ParseMapDlcAsync(file);
+                            var mapItem = await _mapService.ResolveModItemAsync(file);
                             if (mapItem != null) detectedItems.Add(mapItem);
                         }
                         else if (ext == ".xml")
                         {
-                            var menyooItem = await _mapService.ParseMenyooXmlAsync(file);
+                            var menyooItem = await _mapService.BuildMenyooItemAsync(file);
                             if (menyooItem != null) detectedItems.Add(menyooItem);
                         }
                         else if (ext == ".ymap" || ext == ".ytyp" || ext == ".ybn" || ext == ".ydr" || ext == ".ymf")
@@ -412,7 +406,7 @@ namespace GTA5ModInstaller.ViewModels
                 // This is why they are only collected inside the loop.
                 if (looseYmaps.Count > 0)
                 {
-                    var ymapItem = await _mapService.ParseYmapMapAsync(looseYmaps);
+                    var ymapItem = await _mapService.BuildYmapItemAsync(looseYmaps);
                     if (ymapItem != null) detectedItems.Add(ymapItem);
                 }
 
@@ -425,12 +419,12 @@ namespace GTA5ModInstaller.ViewModels
                 // and the merged loose-YMAP item is always appended last. So that bundle survives
                 // the trim only when nothing else was detected. For example, a drop of pack.zip
                 // plus a.ymap and b.ytyp keeps only pack.zip's item.
-                if (!_authService.IsVip() && StagedMaps.Count > 1)
+                if (!_authService.IsOnline() && StagedMaps.Count > 1)
                 {
                     var firstMap = StagedMaps[0];
                     StagedMaps.Clear();
                     StagedMaps.Add(firstMap);
-                    _logger.Warning($"[👑 ĐẶC QUYỀN VIP] Tài khoản FREE chỉ hỗ trợ mod 1 bản đồ mỗi lần. Chỉ giữ lại '{firstMap.Name}'. Vui lòng nâng cấp VIP để cài đặt không giới hạn!");
+                    _logger.LogWarning($"[👑 ĐẶC QUYỀN VIP] Tài khoản FREE chỉ hỗ trợ mod 1 bản đồ mỗi lần. Chỉ giữ lại '{firstMap.Name}'. Vui lòng nâng cấp VIP để cài đặt không giới hạn!");
                 }
 
                 // These flags are set after the free-account trim, so a free account never reaches
@@ -448,17 +442,17 @@ namespace GTA5ModInstaller.ViewModels
                 {
                     // One line per staged map, showing its kind, its name and where it will be
                     // installed.
-                    _logger.Success($"🎉 [THÀNH CÔNG] ĐÃ TỰ ĐỘNG PHÂN LOẠI {StagedMaps.Count} BẢN ĐỒ:\n" +
+                    _logger.LogSuccess($"🎉 [THÀNH CÔNG] ĐÃ TỰ ĐỘNG PHÂN LOẠI {StagedMaps.Count} BẢN ĐỒ:\n" +
                                  string.Join("\n", StagedMaps.Select(m => $"   • [{m.TypeDisplay}] {m.Name} -> {m.TargetDestination}")));
                 }
                 else
                 {
-                    _logger.Warning("[!] Không nhận diện được bản đồ nào hợp lệ (cần dlc.rpf cho Addon, .ymap cho Custom YMAP, hoặc .xml cho Menyoo).");
+                    _logger.LogWarning("[!] Không nhận diện được bản đồ nào hợp lệ (cần dlc.rpf cho Addon, .ymap cho Custom YMAP, hoặc .xml cho Menyoo).");
                 }
             }
             catch (Exception ex)
             {
-                _logger.Error($"Lỗi phân tích bản đồ: {ex.Message}", ex);
+                _logger.LogError($"Lỗi phân tích bản đồ: {ex.Message}", ex);
             }
             finally
             {
@@ -480,7 +474,7 @@ namespace GTA5ModInstaller.ViewModels
 
             if (dialog.ShowDialog() == true)
             {
-                _ = ProcessMapDropAsync(dialog.FileNames);
+                _ = ProcessMapDropAsync(dialog.GetFileNames());
             }
         }
 
@@ -563,19 +557,19 @@ namespace GTA5ModInstaller.ViewModels
             {
                 StagedWeapons.Clear();
 
-                var items = await _weaponService.ParseInputsAsync(files);
+                var items = await _weaponService.ImportWeaponModsAsync(files);
                 foreach (var item in items)
                 {
                     StagedWeapons.Add(item);
                 }
 
                 // FREE ACOUNT LIMIT: Force exactly 1 weapon per operation for non-VIP
-                if (!_authService.IsVip() && StagedWeapons.Count > 1)
+                if (!_authService.IsOnline() && StagedWeapons.Count > 1)
                 {
                     var firstWeapon = StagedWeapons[0];
                     StagedWeapons.Clear();
                     StagedWeapons.Add(firstWeapon);
-                    _logger.Warning($"[👑 ĐẶC QUYỀN VIP] Tài khoản FREE chỉ hỗ trợ mod 1 vũ khí mỗi lần. Chỉ giữ lại '{firstWeapon.Name}'. Vui lòng nâng cấp VIP để cài đặt không giới hạn!");
+                    _logger.LogWarning($"[👑 ĐẶC QUYỀN VIP] Tài khoản FREE chỉ hỗ trợ mod 1 vũ khí mỗi lần. Chỉ giữ lại '{firstWeapon.Name}'. Vui lòng nâng cấp VIP để cài đặt không giới hạn!");
                 }
 
                 HasStagedWeapon = StagedWeapons.Count > 0;
@@ -591,11 +585,11 @@ namespace GTA5ModInstaller.ViewModels
 
                 if (HasStagedWeapon)
                 {
-                    _logger.Success($"[✓] Đã nhận diện thành công {StagedWeapons.Count} vũ khí sẵn sàng cài đặt.");
+                    _logger.LogSuccess($"[✓] Đã nhận diện thành công {StagedWeapons.Count} vũ khí sẵn sàng cài đặt.");
                 }
                 else
                 {
-                    _logger.Warning("[!] Không nhận diện được file Vũ Khí (.ydr, .ytd, .yft).");
+                    _logger.LogWarning("[!] Không nhận diện được file Vũ Khí (.ydr, .ytd, .yft).");
                 }
             }
             finally
@@ -618,7 +612,7 @@ namespace GTA5ModInstaller.ViewModels
 
             if (dialog.ShowDialog() == true)
             {
-                _ = ProcessWeaponDropAsync(dialog.FileNames);
+                _ = ProcessWeaponDropAsync(dialog.GetFileNames());
             }
         }
 

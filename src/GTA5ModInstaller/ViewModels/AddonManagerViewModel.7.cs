@@ -77,85 +77,6 @@ namespace GTA5ModInstaller.ViewModels
         partial void OnSearchFilterChanged(string value) { LoadInstalledVehiclesAsync(); LoadInstalledPedsAsync(); LoadInstalledMapsAsync(); LoadInstalledWeaponsAsync(); }
 
         [RelayCommand]
-        private void SelectPedForReview(PedModItem item) => StagedPed = item;
-
-        [RelayCommand]
-        private void SelectWeaponForReview(WeaponModItem item) => StagedWeapon = item;
-
-        [RelayCommand]
-        private void SaveMenyooPreview()
-        {
-            // A blank entity search opens no window.
-            if (string.IsNullOrWhiteSpace(MenyooEntitySearch)) return;
-            var menyooWin = new GTA5ModInstaller.Views.AddonModals.MenyooPlacerWindow();
-            // Loading is not awaited, so the window is shown while it is still loading.
-            _ = menyooWin.InitializeAndLoadAsync(MenyooEntitySearch, isStaging: true);
-            menyooWin.Show();
-        }
-
-        [RelayCommand]
-        private async Task RefreshDlcsAsync() => await RefreshDlcsAsyncCore();
-
-        [RelayCommand]
-        private void SelectSubView(string viewName) => CurrentSubView = viewName;
-
-        [RelayCommand]
-        private void BrowseAddonFile()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Vehicle Mod",
-                AllowMultiple = false,
-                FileTypeFilter = ModArchiveFileFilters
-            };
-
-            // Null outside a classic desktop lifetime. In that case a null storage provider is
-            // handed to the dialog service.
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            {
-                // Only the first picked file is used. TryGetLocalPath gives null for items with no
-                // local path, and those are ignored.
-                if (files.Count > 0)
-                {
-                    var path = files[0].TryGetLocalPath();
-                    // This only records the path and does not stage it, unlike the other archive
-                    // browse commands.
-                    if (!string.IsNullOrEmpty(path)) AddonArchivePath = path;
-                }
-            });
-        }
-
-        [RelayCommand]
-        private void BrowseVehicleFile()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Vehicle Mod",
-                AllowMultiple = false,
-                FileTypeFilter = ModArchiveFileFilters
-            };
-
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            { if (files.Count > 0) { var path = files[0].TryGetLocalPath(); if (!string.IsNullOrEmpty(path)) { AddonArchivePath = path; StageAddonArchive(path); } } });
-        }
-
-        [RelayCommand]
-        private void OpenBatchAddonModal()
-        {
-            // Opening an already open modal does nothing.
-            if (IsBatchAddonModalOpen)
-                return;
-
-            IsBatchAddonModalOpen = true;
-        }
-
-        [RelayCommand]
         private void CloseBatchAddonModal()
         {
             if (!IsBatchAddonModalOpen)
@@ -176,75 +97,12 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         [RelayCommand]
-        private void RemoveStagedAddonItem(VehicleModItem? item)
-        {
-            if (item == null)
-                return;
-
-            StagedAddonItems.Remove(item);
-            // The old image is dropped first so the removed item's preview is not left on screen
-            // while the next one loads.
-            PreviewImage = null;
-            TriggerPreviewLoad();
-        }
-
-        [RelayCommand]
-        private void CancelStagedAddon()
-        {
-            // Cancelling closes the modal, empties the staging list and drops both preview images.
-            CloseBatchAddonModal();
-            StagedAddonItems.Clear();
-            PreviewImage = null;
-            ModelTexturesPreviewImage = null;
-        }
-
-        [RelayCommand]
-        private void BrowseReplaceFiles()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Replace Files",
-                AllowMultiple = false,
-                FileTypeFilter = ModArchiveFileFilters
-            };
-
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            { if (files.Count > 0) { var path = files[0].TryGetLocalPath(); if (!string.IsNullOrEmpty(path)) { AddonArchivePath = path; StageAddonArchive(path); } } });
-        }
-
-        [RelayCommand]
-        private void OpenBatchReplaceModal()
-        {
-            if (IsBatchReplaceModalOpen)
-                return;
-
-            // Refreshes the scope text before the modal opens, so it shows the current value and
-            // not the one from the last time it opened.
-            OnPropertyChanged(nameof(VehicleSearchScopeInfoText));
-            IsBatchReplaceModalOpen = true;
-        }
-
-        [RelayCommand]
         private void CloseBatchReplaceModal()
         {
             if (!IsBatchReplaceModalOpen)
                 return;
 
             IsBatchReplaceModalOpen = false;
-        }
-
-        [RelayCommand]
-        private void RemoveStagedReplaceItem(VehicleModItem? item)
-        {
-            if (item == null)
-                return;
-
-            StagedReplaceItems.Remove(item);
-            PreviewImage = null;
-            TriggerPreviewLoad();
         }
 
         [RelayCommand]
@@ -257,52 +115,12 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         [RelayCommand]
-        private void CancelStagedReplace()
-        {
-            CloseBatchReplaceModal();
-            StagedReplaceItems.Clear();
-            PreviewImage = null;
-            ModelTexturesPreviewImage = null;
-        }
-
-        [RelayCommand]
-        private void ClearReview()
-        {
-            // Emptying the path also starts a preview load through OnReviewModelPathChanged when
-            // the path was not already empty. ActiveReviewVehicle is left as it is.
-            ReviewModelPath = string.Empty;
-            IsReviewingVehicle = false;
-            PreviewImage = null;
-        }
-
-        [RelayCommand]
-        private void OpenBatchVehicleModal()
-        {
-            if (IsBatchVehicleModalOpen)
-                return;
-
-            OnPropertyChanged(nameof(VehicleSearchScopeInfoText));
-            IsBatchVehicleModalOpen = true;
-        }
-
-        [RelayCommand]
         private void CloseBatchVehicleModal()
         {
             if (!IsBatchVehicleModalOpen)
                 return;
 
             IsBatchVehicleModalOpen = false;
-        }
-
-        [RelayCommand]
-        private void RemoveStagedVehicleItem(VehicleModItem? item)
-        {
-            if (item == null)
-                return;
-
-            StagedVehicleItems.Remove(item);
-            PreviewImage = null;
-            TriggerPreviewLoad();
         }
 
         [RelayCommand]
@@ -315,50 +133,11 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         [RelayCommand]
-        private void ToggleGen9AutoConverter() => Gen9AutoConverterEnabled = !Gen9AutoConverterEnabled;
-
-        [RelayCommand]
-        private void Toggle3DAutoRotate() => Is3DAutoRotateEnabled = !Is3DAutoRotateEnabled;
-
-        [RelayCommand]
-        private void Toggle3DWireframe() => Is3DWireframeEnabled = !Is3DWireframeEnabled;
-
-        [RelayCommand]
-        private void Reset3DCamera() => Trigger3DCameraReset();
-
-        [RelayCommand]
         private async Task InstallReviewVehicleAsync()
         {
             // Does nothing when no vehicle is under review.
             if (ActiveReviewVehicle != null)
                 await InstallVehicles(new List<VehicleModItem> { ActiveReviewVehicle });
-        }
-
-        [RelayCommand]
-        private void BrowsePedFiles()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Ped Mod",
-                AllowMultiple = false,
-                FileTypeFilter = ModArchiveFileFilters
-            };
-
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            { if (files.Count > 0) { var path = files[0].TryGetLocalPath(); if (!string.IsNullOrEmpty(path)) { AddonArchivePath = path; StageAddonArchive(path); } } });
-        }
-
-        [RelayCommand]
-        private void OpenBatchPedModal()
-        {
-            if (IsBatchPedModalOpen)
-                return;
-
-            OnPropertyChanged(nameof(MapSearchScopeInfoText));
-            IsBatchPedModalOpen = true;
         }
 
         [RelayCommand]
@@ -371,58 +150,12 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         [RelayCommand]
-        private void RemoveStagedPedItem(PedModItem? item)
-        {
-            if (item == null)
-                return;
-
-            StagedPedItems.Remove(item);
-            TriggerPreviewLoad();
-        }
-
-        [RelayCommand]
         private async Task InstallStagedPedAsync()
         {
             if (StagedPedItems.Count == 0)
                 return;
 
             await InstallPeds(StagedPedItems.ToList());
-        }
-
-        [RelayCommand]
-        private void CancelStagedPed()
-        {
-            CloseBatchPedModal();
-            StagedPedItems.Clear();
-            PreviewImage = null;
-            ModelTexturesPreviewImage = null;
-        }
-
-        [RelayCommand]
-        private void BrowseAddonMapFile()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Map Mod",
-                AllowMultiple = false,
-                FileTypeFilter = ModArchiveFileFilters
-            };
-
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            { if (files.Count > 0) { var path = files[0].TryGetLocalPath(); if (!string.IsNullOrEmpty(path)) { AddonArchivePath = path; StageAddonArchive(path); } } });
-        }
-
-        [RelayCommand]
-        private void OpenBatchAddonMapModal()
-        {
-            if (IsBatchAddonMapModalOpen)
-                return;
-
-            OnPropertyChanged(nameof(MapAddonsSearchScopeInfoText));
-            IsBatchAddonMapModalOpen = true;
         }
 
         [RelayCommand]
@@ -435,62 +168,12 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         [RelayCommand]
-        private void RemoveStagedAddonMapItem(MapModItem? item)
-        {
-            if (item == null)
-                return;
-
-            StagedAddonMapItems.Remove(item);
-            PreviewImage = null;
-            TriggerPreviewLoad();
-        }
-
-        [RelayCommand]
         private async Task InstallStagedAddonMapAsync()
         {
             if (StagedAddonMapItems.Count == 0)
                 return;
 
             await InstallMaps(StagedAddonMapItems.ToList());
-        }
-
-        [RelayCommand]
-        private void CancelStagedAddonMap()
-        {
-            CloseBatchAddonMapModal();
-            StagedAddonMapItems.Clear();
-            PreviewImage = null;
-            ModelTexturesPreviewImage = null;
-        }
-
-        [RelayCommand]
-        private void BrowseMenyooMapFile()
-        {
-            var dialog = new Avalonia.Platform.Storage.FilePickerOpenOptions
-            {
-                Title = "Select Menyoo Map XML",
-                AllowMultiple = false,
-                FileTypeFilter = new List<Avalonia.Platform.Storage.FilePickerFileType>
-                {
-                    new("Menyoo XML") { Patterns = new List<string> { "*.xml" }, MimeTypes = new List<string> { "text/xml", "application/xml" } },
-                    new("All Files") { Patterns = new List<string> { "*.*" } }
-                }
-            };
-
-            var wrapperView = Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime desktop
-                ? desktop.MainWindow : null;
-
-            _ = GTA5ModInstaller.Services.ThreadSafeDialogService.BrowseFileAsync(dialog, wrapperView?.StorageProvider, (files) =>
-            { if (files.Count > 0) { var path = files[0].TryGetLocalPath(); if (!string.IsNullOrEmpty(path)) { MenyooMapSourceFile = path; CreateMenyooMapFromFile(path); } } });
-        }
-
-        [RelayCommand]
-        private void OpenBatchMenyooMapModal()
-        {
-            if (IsBatchMenyooMapModalOpen)
-                return;
-
-            IsBatchMenyooMapModalOpen = true;
         }
 
         [RelayCommand]

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using GTA5ModInstaller.Helpers;
 using GTA5ModInstaller.Models;
 using Newtonsoft.Json;
 
@@ -23,7 +22,7 @@ namespace GTA5ModInstaller.ViewModels
             if (selectedMaps.Count == 0 || IsInstallingMap)
                 return;
 
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
                 return;
 
@@ -36,7 +35,7 @@ namespace GTA5ModInstaller.ViewModels
             try
             {
                 IsInstallingMap = true;
-                _logger.Info($"⏳ Bắt đầu cài đặt {selectedMaps.Count} Bản Đồ được chọn...");
+                _logger.LogInfo($"⏳ Bắt đầu cài đặt {selectedMaps.Count} Bản Đồ được chọn...");
 
                 int successCount = 0;
                 for (int i = 0; i < selectedMaps.Count; i++)
@@ -51,21 +50,21 @@ namespace GTA5ModInstaller.ViewModels
                         // This only logs. The same service call below runs for both game editions.
                         if (game.IsEnhanced)
                         {
-                            _logger.Info($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho DLC Map '{map.Name}'...");
+                            _logger.LogInfo($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho DLC Map '{map.Name}'...");
                         }
-                        success = await _mapService.InstallAddonDlcMapAsync(game, map);
+                        success = await _mapService.InstallAddonDlcAsync(game, map);
                     }
                     else if (map.MapType == MapType.Ymap)
                     {
                         if (game.IsEnhanced)
                         {
-                            _logger.Info($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho Bản Đồ YMAP '{map.Name}'...");
+                            _logger.LogInfo($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho Bản Đồ YMAP '{map.Name}'...");
                         }
                         success = await _mapService.InstallMapAsync(game, map);
                     }
                     else if (map.MapType == MapType.MenyooXml)
                     {
-                        success = await _mapService.InstallMenyooMapAsync(game, map);
+                        success = await _mapService.InstallMenyooAsync(game, map);
                     }
 
                     if (success)
@@ -86,7 +85,7 @@ namespace GTA5ModInstaller.ViewModels
                 // The installed list is reloaded only when at least one map went in.
                 if (successCount > 0)
                 {
-                    _logger.Success($"🎉 ĐÃ CÀI ĐẶT THÀNH CÔNG {successCount}/{selectedMaps.Count} BẢN ĐỒ ĐÃ CHỌN!");
+                    _logger.LogSuccess($"🎉 ĐÃ CÀI ĐẶT THÀNH CÔNG {successCount}/{selectedMaps.Count} BẢN ĐỒ ĐÃ CHỌN!");
                     await LoadInstalledMapsAsync();
                 }
 
@@ -109,7 +108,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.Error($"Lỗi cài đặt bản đồ đã chọn: {ex.Message}", ex);
+                _logger.LogError($"Lỗi cài đặt bản đồ đã chọn: {ex.Message}", ex);
             }
             finally
             {
@@ -126,14 +125,14 @@ namespace GTA5ModInstaller.ViewModels
             var selectedVehicles = CurrentStagedVehicles.Where(v => v.IsSelected).ToList();
             if (selectedVehicles.Count == 0)
             {
-                _logger.Warning("Chưa có xe nào được chọn để cài đặt!");
+                _logger.LogWarning("Chưa có xe nào được chọn để cài đặt!");
                 return;
             }
 
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
             {
-                _logger.Error("Chưa chọn thư mục game!");
+                _logger.LogError("Chưa chọn thư mục game!");
                 return;
             }
 
@@ -145,7 +144,7 @@ namespace GTA5ModInstaller.ViewModels
             try
             {
                 IsInstallingAddon = true;
-                _logger.Info($"⏳ Bắt đầu cài đặt hàng loạt {selectedVehicles.Count} xe đã chọn vào game...");
+                _logger.LogInfo($"⏳ Bắt đầu cài đặt hàng loạt {selectedVehicles.Count} xe đã chọn vào game...");
 
                 int successCount = 0;
                 for (int i = 0; i < selectedVehicles.Count; i++)
@@ -154,11 +153,11 @@ namespace GTA5ModInstaller.ViewModels
 
                     if (game.IsEnhanced)
                     {
-                        _logger.Info($"⚡ [GEN9 CONVERTER] Tự động nâng cấp Gen9 DX12 cho '{vehicle.Name}'...");
+                        _logger.LogInfo($"⚡ [GEN9 CONVERTER] Tự động nâng cấp Gen9 DX12 cho '{vehicle.Name}'...");
                     }
 
-                    _logger.Info($"[{i + 1}/{selectedVehicles.Count}] Đang cài đặt xe '{vehicle.Name}' ({vehicle.ModeDisplay})...");
-                    bool success = await _vehicleService.InstallVehicleAsync(game, vehicle);
+                    _logger.LogInfo($"[{i + 1}/{selectedVehicles.Count}] Đang cài đặt xe '{vehicle.Name}' ({vehicle.ModeDisplay})...");
+                    bool success = await _vehicleService.InstallVehicleModAsync(game, vehicle);
                     if (success)
                     {
                         successCount++;
@@ -174,7 +173,7 @@ namespace GTA5ModInstaller.ViewModels
 
                 if (successCount > 0)
                 {
-                    _logger.Success($"🎉 Đã hoàn tất cài đặt {successCount}/{selectedVehicles.Count} xe!");
+                    _logger.LogSuccess($"🎉 Đã hoàn tất cài đặt {successCount}/{selectedVehicles.Count} xe!");
                     await LoadInstalledVehiclesAsync();
                 }
 
@@ -215,10 +214,10 @@ namespace GTA5ModInstaller.ViewModels
             if (StagedAddons.Count == 0 || IsInstallingAddon)
                 return;
 
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
             {
-                _logger.Error("Chưa chọn thư mục game!");
+                _logger.LogError("Chưa chọn thư mục game!");
                 return;
             }
 
@@ -230,7 +229,7 @@ namespace GTA5ModInstaller.ViewModels
             try
             {
                 IsInstallingAddon = true;
-                _logger.Info($"⏳ Bắt đầu cài đặt hàng loạt {StagedAddons.Count} Xe Add-on vào game...");
+                _logger.LogInfo($"⏳ Bắt đầu cài đặt hàng loạt {StagedAddons.Count} Xe Add-on vào game...");
 
                 // Install from a snapshot because StagedAddons shrinks as each add-on succeeds.
                 var addonsList = StagedAddons.ToList();
@@ -242,12 +241,12 @@ namespace GTA5ModInstaller.ViewModels
 
                     if (game.IsEnhanced)
                     {
-                        _logger.Info($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho '{addon.Name}'...");
+                        _logger.LogInfo($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho '{addon.Name}'...");
                     }
 
-                    _logger.Info($"[{i + 1}/{addonsList.Count}] Đang tiến hành cài đặt Xe Add-on '{addon.Name}' (Mã spawn: {addon.SpawnName})...");
+                    _logger.LogInfo($"[{i + 1}/{addonsList.Count}] Đang tiến hành cài đặt Xe Add-on '{addon.Name}' (Mã spawn: {addon.SpawnName})...");
 
-                    bool success = await _vehicleService.InstallVehicleAsync(game, addon);
+                    bool success = await _vehicleService.InstallVehicleModAsync(game, addon);
                     if (success)
                     {
                         successCount++;
@@ -259,7 +258,7 @@ namespace GTA5ModInstaller.ViewModels
 
                 if (successCount > 0)
                 {
-                    _logger.Success($"🎉 Đã hoàn tất cài đặt {successCount}/{addonsList.Count} Xe Add-on!");
+                    _logger.LogSuccess($"🎉 Đã hoàn tất cài đặt {successCount}/{addonsList.Count} Xe Add-on!");
                     await LoadInstalledVehiclesAsync();
                 }
 
@@ -285,7 +284,7 @@ namespace GTA5ModInstaller.ViewModels
             if (StagedAddonMaps.Count == 0 || IsInstallingAddonMap)
                 return;
 
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
                 return;
 
@@ -296,7 +295,7 @@ namespace GTA5ModInstaller.ViewModels
             try
             {
                 IsInstallingAddonMap = true;
-                _logger.Info($"⏳ Đang tiến hành cài đặt {StagedAddonMaps.Count} Gói Bản Đồ DLC vào dlcpacks...");
+                _logger.LogInfo($"⏳ Đang tiến hành cài đặt {StagedAddonMaps.Count} Gói Bản Đồ DLC vào dlcpacks...");
 
                 // Install from a snapshot because StagedAddonMaps shrinks as each pack succeeds.
                 var mapsList = StagedAddonMaps.ToList();
@@ -306,9 +305,9 @@ namespace GTA5ModInstaller.ViewModels
                     var map = mapsList[i];
                     if (game.IsEnhanced)
                     {
-                        _logger.Info($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho DLC Map '{map.Name}'...");
+                        _logger.LogInfo($"⚡ [GEN9 CONVERTER] Game là GTA 5 Enhanced -> Tự động kích hoạt luồng nâng cấp Gen9 DX12 cho DLC Map '{map.Name}'...");
                     }
-                    bool success = await _mapService.InstallAddonDlcMapAsync(game, map);
+                    bool success = await _mapService.InstallAddonDlcAsync(game, map);
                     if (success)
                     {
                         successCount++;
@@ -319,7 +318,7 @@ namespace GTA5ModInstaller.ViewModels
 
                 if (successCount > 0)
                 {
-                    _logger.Success($"🎉 Đã hoàn tất cài đặt {successCount}/{mapsList.Count} Bản Đồ Add-on!");
+                    _logger.LogSuccess($"🎉 Đã hoàn tất cài đặt {successCount}/{mapsList.Count} Bản Đồ Add-on!");
                     await LoadInstalledMapsAsync();
                 }
 

@@ -232,12 +232,12 @@ public partial class DashboardViewModel : BaseViewModel
         
         // Both handlers post through the UI dispatcher. If there is no host or dispatcher, the
         // post is skipped without error.
-        _authService.AddAccountLockedHandler(() => AppHost.Instance()?.Dispatcher()?.Post(() => RefreshBranding()));
+        _authService.AddAccountLockedHandler(() => AppHost.Instance?.Dispatcher()?.Post(() => RefreshBranding()));
         L.Changed += () =>
         {
             try
             {
-                AppHost.Instance()?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher()?.Post(() =>
                 {
                     UpdateModIsolationDisplay();
                     UpdateGameProcessDisplay();
@@ -267,7 +267,7 @@ public partial class DashboardViewModel : BaseViewModel
         RefreshBranding();
         // The game is detected first because the isolation check, statistics and launch labels all
         // prefer CurrentGame over a fresh detection.
-        CurrentGame = _gameDetectionService.DetectInstalledGame();
+        CurrentGame = _gameDetectionService.SelectedInstall;
         CheckModIsolationStatus();
         await RunDoctorCheckAsync();
         // Runs after the doctor check because ActivePatchesCount reads the adjuster flags that the
@@ -290,7 +290,7 @@ public partial class DashboardViewModel : BaseViewModel
 
         try
         {
-            CurrentGame = _gameDetectionService.DetectInstalledGame();
+            CurrentGame = _gameDetectionService.SelectedInstall;
             var report = await _doctorService.DiagnoseGameAsync(CurrentGame);
             DoctorReport = report;
 
@@ -388,7 +388,7 @@ public partial class DashboardViewModel : BaseViewModel
                         CancelButtonText = L.Tr("Notice.Postpone", "✕ Để Sau")
                     };
 
-                    bool go = await _overlayDialogService.ShowConfirmAsync(config);
+                    bool go = await _overlayDialogService.Confirm(config);
                     if (go) GoToCoreMods();
                 });
             }
@@ -425,7 +425,7 @@ public partial class DashboardViewModel : BaseViewModel
                         CancelButtonText = L.Tr("Notice.Postpone", "✕ Để Sau")
                     };
 
-                    bool go = await _overlayDialogService.ShowConfirmAsync(config);
+                    bool go = await _overlayDialogService.Confirm(config);
                     if (go) GoToCoreMods();
                 });
             }
@@ -446,7 +446,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         // Navigation happens only when the main window's data context is a MainViewModel.
         // Otherwise the call does nothing.
-        if (AppHost.Instance()?.State?.GetDataContext() is MainViewModel mainViewModel)
+        if (AppHost.Instance?.State?.DataContext is MainViewModel mainViewModel)
         {
             mainViewModel.NavigateTo("CoreMods");
         }
@@ -456,7 +456,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         try
         {
-            var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+            var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
             // With no usable game folder, every counter is reset to zero, including
             // ActivePatchesCount, which starts at 3.
             if (game == null || string.IsNullOrEmpty(game.GamePath) || !Directory.Exists(game.GamePath))
@@ -593,7 +593,7 @@ public partial class DashboardViewModel : BaseViewModel
             }
 
             // HIỂN THỊ POPUP HIỆN ĐẠI MỚI
-            await _overlayDialogService.ShowCrashReportAsync(result, CurrentGame?.GamePath);
+            await _overlayDialogService.ReportCrash(result, CurrentGame?.GamePath);
 
             // Cập nhật lại nhãn lần sự cố gần nhất trên Dashboard
             await RefreshLastCrashDisplayAsync();
@@ -615,7 +615,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         try
         {
-            await _overlayDialogService.ShowCrashHistoryAsync(CurrentGame?.GamePath);
+            await _overlayDialogService.ShowMessage(CurrentGame?.GamePath);
 
             // Sau khi đóng popup lịch sử, tự động cập nhật lại nhãn lần sự cố cuối cùng trên Dashboard
             await RefreshLastCrashDisplayAsync();
@@ -697,7 +697,7 @@ public partial class DashboardViewModel : BaseViewModel
 
     private bool CheckGameProcessRunning()
     {
-        return _launcherService.IsGameRunning();
+        return _launcherService.IsConflictingProcessRunning();
     }
 
     public async Task CheckGameProcessRealtimeAsync()
@@ -867,7 +867,7 @@ public partial class DashboardViewModel : BaseViewModel
 
     public void CheckModIsolationStatus()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         // With no detected game, a null path is passed to the isolation check.
         IsModsIsolated = IsolationFiles.HasIsolatedContent(game?.GamePath);
         UpdateModIsolationDisplay();
@@ -901,7 +901,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         try
         {
-            var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+            var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
             if (game != null)
             {
                 string appDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -937,7 +937,7 @@ public partial class DashboardViewModel : BaseViewModel
 
     public void UpdateLaunchButtonLabels()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game == null)
         {
             LaunchGameBadgeText = "GTA V";
@@ -975,20 +975,20 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public async Task LaunchGameAsync()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game == null || string.IsNullOrWhiteSpace(game.GamePath))
         {
             _logger.LogError(L.Tr("Log.SelectGameFirst", "Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động!"), null);
             return;
         }
 
-        await _launcherService.LaunchGtaAsync(game, true, true, true);
+        await _launcherService.LaunchAsync(game, true, true, true);
     }
 
     [RelayCommand]
     public void SelectLaunchExe()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game == null || string.IsNullOrWhiteSpace(game.GamePath))
         {
             _logger.LogError("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động!", null);
@@ -1006,7 +1006,7 @@ public partial class DashboardViewModel : BaseViewModel
         // ShowDialog returns a nullable bool, and only an explicit true counts as a selection.
         if (dialog.ShowDialog() == true)
         {
-            string selectedPath = dialog.FileName;
+            string selectedPath = dialog.GetFileName();
             // The path is set for this session even if writing the cache below fails. In that case
             // it just won't be restored at the next start.
             game.CustomLaunchExePath = selectedPath;
@@ -1028,7 +1028,7 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public void ResetLaunchExe()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game != null)
         {
             game.CustomLaunchExePath = null;
@@ -1052,14 +1052,14 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public async Task LaunchLspdfrAsync()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game == null || string.IsNullOrWhiteSpace(game.GamePath))
         {
             _logger.LogError(L.Tr("Log.SelectGameFirstLspdfr", "Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động LSPDFR!"), null);
             return;
         }
 
-        bool success = await _launcherService.LaunchLspdfrAsync(game);
+        bool success = await _launcherService.LaunchAsync(game);
         if (!success)
         {
             bool hasCustomPath = !string.IsNullOrWhiteSpace(game.CustomLspdfrExePath) && File.Exists(game.CustomLspdfrExePath);
@@ -1069,7 +1069,7 @@ public partial class DashboardViewModel : BaseViewModel
             // in the game folder exists. Other launch failures are not reported here.
             if (!hasCustomPath && !hasDefaultFile)
             {
-                await _overlayDialogService.ShowConfirmAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Thông Báo LSPDFR",
                     Subtitle = "Không Tìm Thấy RAGEPluginHook",
@@ -1085,7 +1085,7 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public void SelectLspdfrExe()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game == null || string.IsNullOrWhiteSpace(game.GamePath))
         {
             _logger.LogError("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động LSPDFR!", null);
@@ -1102,7 +1102,7 @@ public partial class DashboardViewModel : BaseViewModel
 
         if (dialog.ShowDialog() == true)
         {
-            string selectedPath = dialog.FileName;
+            string selectedPath = dialog.GetFileName();
             game.CustomLspdfrExePath = selectedPath;
             _logger.LogSuccess($"[✓] Đã chỉ định file khởi động LSPDFR: {Path.GetFileName(selectedPath)} ({selectedPath})");
 
@@ -1122,7 +1122,7 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public void ResetLspdfrExe()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         if (game != null)
         {
             game.CustomLspdfrExePath = null;
@@ -1144,7 +1144,7 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public async Task ToggleModIsolationAsync()
     {
-        var game = CurrentGame ?? _gameDetectionService.DetectInstalledGame();
+        var game = CurrentGame ?? _gameDetectionService.SelectedInstall;
         // Isolation moves files inside the game folder, so the folder has to exist before either
         // direction starts.
         if (game == null || string.IsNullOrWhiteSpace(game.GamePath) || !Directory.Exists(game.GamePath))
@@ -1154,10 +1154,10 @@ public partial class DashboardViewModel : BaseViewModel
         }
 
         // Kiểm tra nếu GTA 5 đang chạy
-        if (_launcherService.IsGameRunning())
+        if (_launcherService.IsConflictingProcessRunning())
         {
             _logger.LogWarning("Vui lòng đóng GTA 5 trước khi thao tác bật / tắt cách ly mod!");
-            bool wantsToKill = await _overlayDialogService.ShowConfirmAsync(new ModernConfirmDialogConfig
+            bool wantsToKill = await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
             {
                 Title = L.Tr("Dashboard.CloseGameFirstTitle", "Game Đang Chạy"),
                 Subtitle = L.Tr("Dashboard.CloseGameFirstSub", "Cần đóng game trước khi thao tác"),

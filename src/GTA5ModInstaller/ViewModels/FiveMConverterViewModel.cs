@@ -350,7 +350,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 if (_overlayDialogService != null)
                 {
-                    await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                     {
                         Title = "Tính Năng Dành Riêng Cho Gói STUDIO",
                         Subtitle = "Chuyển Đổi Mod FiveM (Story ⇄ FiveM)",
@@ -361,7 +361,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
                 else
                 {
-                    _logger.Warning("[💎 STUDIO ONLY] Chức năng Chuyển Đổi FiveM chỉ dành riêng cho tài khoản Studio (Pro Shop)!");
+                    _logger.LogWarning("[💎 STUDIO ONLY] Chức năng Chuyển Đổi FiveM chỉ dành riêng cho tài khoản Studio (Pro Shop)!");
                 }
                 // Callers stop on false whether or not the dialog could be shown. Without an
                 // overlay service, the only trace is the log warning.
@@ -385,9 +385,9 @@ namespace GTA5ModInstaller.ViewModels
                 CheckFileExists = false
             };
 
-            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.FileName))
+            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.GetFileName()))
             {
-                await ProcessPackageAsync(dialog.FileName);
+                await ProcessPackageAsync(dialog.GetFileName());
             }
         }
 
@@ -452,7 +452,7 @@ namespace GTA5ModInstaller.ViewModels
                 // ped and weapon checks scan StreamFiles, so calling it earlier would classify the
                 // model from the previous package's files.
                 HasConvertedPackage = true;
-                _logger.Info($"[FiveM Converter] Đã bóc tách thành công '{ResourceName}': {result.TotalFilesCount} tệp sẵn sàng xuất FiveM.");
+                _logger.LogInfo($"[FiveM Converter] Đã bóc tách thành công '{ResourceName}': {result.TotalFilesCount} tệp sẵn sàng xuất FiveM.");
 
                 // KÍCH HOẠT TỰ ĐỘNG HÓA SPAWN-MODEL PREVIEW CHO GÓI MOD FIVEM
                 TriggerPreviewLoadRequested(filePath, ResourceName, ModType);
@@ -463,7 +463,7 @@ namespace GTA5ModInstaller.ViewModels
                 // the exception is dropped with no log entry.
                 if (_overlayDialogService != null)
                 {
-                    await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                     {
                         Title = "Lỗi Chuyển Đổi FiveM",
                         Subtitle = "Không thể phân tích gói mod",
@@ -548,7 +548,7 @@ namespace GTA5ModInstaller.ViewModels
                 InitialFileName = defaultName
             };
 
-            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.FileName))
+            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.GetFileName()))
             {
                 IsBusy = true;
                 BusyStatusText = "Đang đóng gói ZIP Resource FiveM...";
@@ -560,7 +560,7 @@ namespace GTA5ModInstaller.ViewModels
 
                     // The path returned by the service is what gets shown and opened later, not
                     // the name picked in the dialog.
-                    string finalZip = await _converterService.PackageConvertedResourceAsync(_currentResult, dialog.FileName, ResourceName);
+                    string finalZip = await _converterService.PackageConvertedResourceAsync(_currentResult, dialog.GetFileName(), ResourceName);
                     LastExportPath = finalZip;
                     HasExported = true;
                     ExportSuccessMessage = "Đã đóng gói thành công file ZIP:\n" + LastExportPath;
@@ -595,7 +595,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.Warning("[FiveM Converter] Không thể mở thư mục: " + ex.Message);
+                _logger.LogWarning("[FiveM Converter] Không thể mở thư mục: " + ex.Message);
             }
         }
 
@@ -647,9 +647,9 @@ namespace GTA5ModInstaller.ViewModels
                 CheckFileExists = false
             };
 
-            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.FileName))
+            if (dialog.ShowDialog() == true && !string.IsNullOrWhiteSpace(dialog.GetFileName()))
             {
-                await ProcessStoryPackageAsync(dialog.FileName);
+                await ProcessStoryPackageAsync(dialog.GetFileName());
             }
         }
 
@@ -715,7 +715,7 @@ namespace GTA5ModInstaller.ViewModels
                 // inspects. Here the spawn name from the result is used, while mode 0 passes the
                 // resource name.
                 HasStoryConvertedPackage = true;
-                _logger.Info($"[FiveM to Story] Đã bóc tách thành công '{StoryDlcName}': {result.TotalFilesCount} tệp sẵn sàng đóng gói dlc.rpf.");
+                _logger.LogInfo($"[FiveM to Story] Đã bóc tách thành công '{StoryDlcName}': {result.TotalFilesCount} tệp sẵn sàng đóng gói dlc.rpf.");
 
                 // KÍCH HOẠT TỰ ĐỘNG HÓA SPAWN-MODEL PREVIEW CHO FIVEM -> STORY DLC
                 TriggerPreviewLoadRequested(filePath, StorySpawnName, StoryModType);
@@ -725,7 +725,7 @@ namespace GTA5ModInstaller.ViewModels
                 // As in mode 0, without an overlay service the error is dropped with no log entry.
                 if (_overlayDialogService != null)
                 {
-                    await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                     {
                         Title = "Lỗi Phân Tích FiveM",
                         Subtitle = "Không thể bóc tách gói FiveM",
@@ -779,7 +779,7 @@ namespace GTA5ModInstaller.ViewModels
                     // Hiển thị hộp thoại thông báo hoàn tất
                     if (_overlayDialogService != null)
                     {
-                        await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                        await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                         {
                             Title = "Đóng Gói DLC.RPF Thành Công!",
                             Subtitle = $"Gói Add-on '{StoryDlcName}' đã sẵn sàng",
@@ -793,10 +793,10 @@ namespace GTA5ModInstaller.ViewModels
                 {
                     // Unlike the resource exports, a build failure is both logged and shown, and
                     // it does not escape the command.
-                    _logger.Error("[FiveM to Story] Lỗi đóng gói dlc.rpf: " + ex.Message, null);
+                    _logger.LogError("[FiveM to Story] Lỗi đóng gói dlc.rpf: " + ex.Message, null);
                     if (_overlayDialogService != null)
                     {
-                        await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                        await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                         {
                             Title = "Lỗi Đóng Gói dlc.rpf",
                             Subtitle = "Quá trình tạo dlc.rpf thất bại",
@@ -832,7 +832,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.Warning("[FiveM to Story] Không thể mở thư mục: " + ex.Message);
+                _logger.LogWarning("[FiveM to Story] Không thể mở thư mục: " + ex.Message);
             }
         }
 
@@ -847,7 +847,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 if (_overlayDialogService != null)
                 {
-                    await _overlayDialogService.ShowConfirmDialogAsync(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new GTA5ModInstaller.Models.ModernConfirmDialogConfig
                     {
                         Title = "Chưa Có File dlc.rpf",
                         Subtitle = "Vui lòng đóng gói dlc.rpf trước khi nạp",
@@ -902,12 +902,12 @@ namespace GTA5ModInstaller.ViewModels
                             addonManagerVM.ProcessAddonDropAsync(new[] { ExportedStoryDlcPath });
                         }
 
-                        _logger.Info($"[FiveM to Story] Đã tự động chuyển sang Addon Manager với gói '{ExportedStoryDlcPath}'!");
+                        _logger.LogInfo($"[FiveM to Story] Đã tự động chuyển sang Addon Manager với gói '{ExportedStoryDlcPath}'!");
                     }
                 }
                 catch (Exception ex)
                 {
-                    _logger.Warning("[FiveM to Story] Không thể chuyển sang Addon Manager: " + ex.Message);
+                    _logger.LogWarning("[FiveM to Story] Không thể chuyển sang Addon Manager: " + ex.Message);
                 }
             }
         }

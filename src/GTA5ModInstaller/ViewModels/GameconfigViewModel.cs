@@ -136,7 +136,7 @@ namespace GTA5ModInstaller.ViewModels
         /// </summary>
         public async Task InitializeAsync()
         {
-            var game = _gameDetectionService.DetectInstallInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game != null)
             {
                 GameStatusText = $"🎮 Game: {game.GamePath}";
@@ -167,10 +167,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         public async Task ReloadFromVanillaGameAsync()
         {
-            var game = _gameDetectionService.DetectInstallInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
             {
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Chưa Chọn Game",
                     Subtitle = "Chưa phát hiện thư mục GTA 5",
@@ -196,7 +196,7 @@ namespace GTA5ModInstaller.ViewModels
                     LoadedFileDetails = $"Đọc trực tiếp từ update\\update.rpf\\common\\data\\ (Không qua mods)";
                     LoadedSourceBadge = "Game Gốc (Vanilla Clean)";
                     HasLoadedFile = true;
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Đọc Game Gốc Thành Công",
                         Subtitle = "Đã trích xuất cấu hình từ file gốc sạch",
@@ -215,7 +215,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
                 else
                 {
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Không Tìm Thấy File Gốc",
                         Subtitle = "Không thể mở file update\\update.rpf gốc",
@@ -309,7 +309,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // Errors are only logged here, with no dialog. This also covers the unawaited call
                 // from OnSelectedBuiltinConfigChanged.
-                _logger.LogException($"Lỗi nạp config tích hợp: {ex.Message}", ex);
+                _logger.LogError($"Lỗi nạp config tích hợp: {ex.Message}", ex);
             }
             finally
             {
@@ -341,11 +341,11 @@ namespace GTA5ModInstaller.ViewModels
 
             try
             {
-                var variants = await _gameconfigService.ProcessUploadedFileAsync(filePath);
+                var variants = await _gameconfigService.LoadVariantsAsync(filePath);
                 if (variants.Count == 0)
                 {
                     _logger.LogError($"[!] Không tìm thấy file gameconfig.xml hợp lệ trong '{Path.GetFileName(filePath)}'.");
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Gameconfig Không Hợp Lệ",
                         Subtitle = "Không tìm thấy cấu trúc gameconfig phù hợp",
@@ -381,8 +381,8 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.LogException($"Lỗi xử lý file gameconfig: {ex.Message}", ex);
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                _logger.LogError($"Lỗi xử lý file gameconfig: {ex.Message}", ex);
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Lỗi Đọc File",
                     Subtitle = "Không thể phân tích gói cấu hình",
@@ -510,10 +510,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         public async Task InstallToGameAsync()
         {
-            var game = _gameDetectionService.DetectInstallInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null)
             {
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Chưa Chọn Game",
                     Subtitle = "Chưa xác định thư mục cài đặt GTA 5",
@@ -531,7 +531,7 @@ namespace GTA5ModInstaller.ViewModels
             // throwing write never gets there.
             if (!_authService.CanUseFeature(1))
             {
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Hết Lượt Sử Dụng Hôm Nay",
                     Subtitle = "Cần thêm lượt mod để thực hiện tác vụ",
@@ -539,7 +539,7 @@ namespace GTA5ModInstaller.ViewModels
                     PrimaryMessage = "Bạn đã dùng hết lượt mod trong ngày hôm nay!",
                     FeatureBulletPoints = new List<string>
                     {
-                        $"Số lượt còn lại: {_authService.GetRemainingUsages()} lượt"
+                        $"Số lượt còn lại: {_authService.GetTokensRemaining()} lượt"
                     },
                     NoteMessage = "Vui lòng gửi đóng góp ý kiến (+2 lượt) hoặc nâng cấp lên gói VIP Gamer / Studio Vĩnh Viễn để mod không giới hạn.",
                     ConfirmButtonText = "✓ Đã Hiểu",
@@ -551,7 +551,7 @@ namespace GTA5ModInstaller.ViewModels
             // Zero or a negative number in any field blocks the install.
             if (VehiclesCount <= 0 || PedsCount <= 0 || HandlingData <= 0 || CHandlingDataStore <= 0 || VehicleStreamRenderGfx <= 0 || CVehicleModelInfoStore <= 0 || DlcVehicles <= 0)
             {
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Thông Số Chưa Hợp Lệ",
                     Subtitle = "Phát hiện thông số đang bị để trống hoặc nhỏ hơn 1",
@@ -596,7 +596,7 @@ namespace GTA5ModInstaller.ViewModels
                     _activeRawXml = modifiedXml;
                     CurrentConfigName = model.ConfigName;
                     IsModdedConfigInstalled = true;
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Cài Đặt Thành Công",
                         Subtitle = "Hệ thống tự động đã nạp Gameconfig và tối ưu bộ nhớ",
@@ -607,7 +607,7 @@ namespace GTA5ModInstaller.ViewModels
                             $"Vị trí nạp: mods\\update\\update.rpf\\common\\data\\gameconfig.xml",
                             $"Bộ nhớ xe Add-on: HandlingData = {HandlingData:N0}, GFX = {VehicleStreamRenderGfx:N0}",
                             $"Mật độ giao thông: {VehiclesCount} xe, {PedsCount} người đi bộ",
-                            _authService.IsOnline() ? "Đặc quyền VIP: Vô hạn lượt sử dụng" : $"Lượt mod còn lại hôm nay: {_authService.GetRemainingUsages()} lượt"
+                            _authService.IsOnline() ? "Đặc quyền VIP: Vô hạn lượt sử dụng" : $"Lượt mod còn lại hôm nay: {_authService.GetTokensRemaining()} lượt"
                         },
                         NoteMessage = "Bản sao lưu dự phòng tự động đã được lưu trong thư mục Nexus_Backups/Gameconfig.",
                         ConfirmButtonText = "✓ Hoàn Tất",
@@ -616,7 +616,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
                 else
                 {
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Lỗi Cài Đặt",
                         Subtitle = "Không thể ghi dữ liệu vào archive update.rpf",
@@ -630,8 +630,8 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.LogException($"Lỗi nạp gameconfig: {ex.Message}", ex);
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                _logger.LogError($"Lỗi nạp gameconfig: {ex.Message}", ex);
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Lỗi Cài Đặt",
                     Subtitle = "Phát sinh ngoại lệ trong quá trình nạp",
@@ -657,7 +657,7 @@ namespace GTA5ModInstaller.ViewModels
             // Export needs loaded XML as its base text.
             if (string.IsNullOrWhiteSpace(_activeRawXml))
             {
-                await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Thông Báo",
                     Subtitle = "Chưa có dữ liệu XML để xuất",
@@ -696,7 +696,7 @@ namespace GTA5ModInstaller.ViewModels
                     // existing file at the chosen path is overwritten.
                     File.WriteAllText(saveDialog.GetFileName(), modifiedXml, System.Text.Encoding.UTF8);
                     _logger.LogInfo($"[✓] Đã xuất file gameconfig.xml tại: {saveDialog.GetFileName()}");
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Xuất File Hoàn Tất",
                         Subtitle = "Đã lưu tệp gameconfig.xml tùy chỉnh",
@@ -712,8 +712,8 @@ namespace GTA5ModInstaller.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogException($"Lỗi khi ghi file: {ex.Message}", ex);
-                    await _overlayDialogService.ShowAsync(new ModernConfirmDialogConfig
+                    _logger.LogError($"Lỗi khi ghi file: {ex.Message}", ex);
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "Lỗi Xuất File",
                         Subtitle = "Không thể lưu tệp vào ổ đĩa",

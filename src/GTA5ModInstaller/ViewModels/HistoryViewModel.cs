@@ -109,7 +109,7 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         public async Task RefreshHistoryAsync()
         {
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             // With no game found, the lists, totals and busy state stay as they were.
             if (game == null) return;
 
@@ -120,7 +120,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // The store's entries are added first, so they win over any disk scan or JSON
                 // entry with the same name.
-                var items = await _historyService.GetHistoryAsync(game.GamePath);
+                var items = await _historyService.LoadHistoryAsync(game.GamePath);
                 
                 HistoryItems.Clear();
                 // Case-insensitive, and holds both mod names and the bare file names of every
@@ -499,7 +499,7 @@ namespace GTA5ModInstaller.ViewModels
             // A null item comes from UninstallSelectedModAsync, which falls back to SelectedItem.
             // If both are null, the method returns before IsBusy is set.
             var modToUninstall = item ?? SelectedItem;
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null || modToUninstall == null) return;
 
             IsBusy = true;
@@ -609,7 +609,7 @@ namespace GTA5ModInstaller.ViewModels
             // Re-checked here because the command can be invoked whatever the button state.
             if (!CanExecuteReset) return;
 
-            var game = _gameDetectionService.GetCurrentGameInfo();
+            var game = _gameDetectionService.SelectedInstall;
             if (game == null) return;
 
             // The online state is checked again, since it can change between opening the modal and
@@ -631,7 +631,7 @@ namespace GTA5ModInstaller.ViewModels
 
             try
             {
-                var success = await _historyService.ResetGameToOriginalAsync(game.GamePath);
+                var success = await _historyService.BackupDirectoryAsync(game.GamePath);
                 if (success)
                 {
                     _logger.LogInfo("Game đã được khôi phục về trạng thái Bản gốc (Vanilla) nguyên bản!");

@@ -115,7 +115,7 @@ namespace GTA5ModInstaller.ViewModels
             try
             {
                 var result = await _authService.SignInAsync(Email, LicenseKey);
-                if (result.GetIsActive())
+                if (result.IsActive)
                 {
                     ClearSensitiveClipboard();
                     DialogResult = true;
@@ -125,10 +125,10 @@ namespace GTA5ModInstaller.ViewModels
                 {
                     // On an inactive result, the plan name text is shown as the error. The
                     // device-limit dialog opens only when the result carries a banner.
-                    ErrorMessage = result.GetPlanName();
-                    if (result.GetHasBanner())
+                    ErrorMessage = result.PlanName;
+                    if (result.HasBanner)
                     {
-                        _overlayDialogService.ShowModemLimitDialog(Email, MachineHwid, result.GetFooterText());
+                        _overlayDialogService.CopyFiles(Email, MachineHwid, result.FooterText);
                     }
                 }
             }
@@ -158,7 +158,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // Free mode sends no email or key and never opens the device-limit dialog.
                 var result = await _authService.RefreshSessionAsync();
-                if (result.GetIsActive())
+                if (result.IsActive)
                 {
                     ClearSensitiveClipboard();
                     DialogResult = true;
@@ -166,7 +166,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
                 else
                 {
-                    ErrorMessage = result.GetPlanName();
+                    ErrorMessage = result.PlanName;
                 }
             }
             catch (Exception ex)
@@ -198,7 +198,7 @@ namespace GTA5ModInstaller.ViewModels
                     FileName = "https://store.example/p/checkout.html",
                     UseShellExecute = true
                 });
-                _logger.LogActivity("[AUTH] Đã mở trang web Đăng ký tài khoản & Mua Token VIP: https://store.example/p/checkout.html");
+                _logger.LogInfo("[AUTH] Đã mở trang web Đăng ký tài khoản & Mua Token VIP: https://store.example/p/checkout.html");
             }
             catch (Exception ex)
             {
@@ -277,7 +277,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // The HWID stays on the clipboard until the next sign-in, paste or exit wipes it.
                 ClipboardHelper.SetText(MachineHwid);
-                _logger.LogActivity("[AUTH] Đã sao chép mã phần cứng HWID.");
+                _logger.LogInfo("[AUTH] Đã sao chép mã phần cứng HWID.");
             }
             catch { }
         }
@@ -301,7 +301,7 @@ namespace GTA5ModInstaller.ViewModels
                 // Clears, overwrites with a single space, then clears again, all on the UI
                 // dispatcher. If there is no app host or dispatcher, this local wipe is skipped
                 // without any error.
-                AppHost.Instance()?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher()?.Post(() =>
                 {
                     try
                     {

@@ -266,7 +266,7 @@ public partial class MainViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _logger.Error($"Không thể mở trang web Đăng ký tài khoản: {ex.Message}");
+            _logger.LogError($"Không thể mở trang web Đăng ký tài khoản: {ex.Message}");
         }
     }
 
@@ -367,9 +367,9 @@ public partial class MainViewModel : BaseViewModel
         };
 
         // Set through the backing field, so no PropertyChanged is raised for LogMessages here.
-        _logMessages = _logger.GetLogMessages();
+        _logMessages = _logger.GetEntries();
 
-        _logger.AddLogAddedHandler((LogEntry entry) =>
+        _logger.AddLogHandler((LogEntry entry) =>
         {
             // Callbacks reach bound properties only through the UI dispatcher. If there is no app
             // host or dispatcher, the update is dropped.
@@ -381,7 +381,7 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler(() =>
         {
-            AppHost.Instance()?.Dispatcher()?.Post(() =>
+            AppHost.Instance?.Dispatcher()?.Post(() =>
             {
                 HourlyCountdownText = _authService.GetDisplayName();
                 UpdateTokenDisplay();
@@ -390,7 +390,7 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler((int tokens) =>
         {
-            AppHost.Instance()?.Dispatcher()?.Post(() => UpdateTokenDisplay());
+            AppHost.Instance?.Dispatcher()?.Post(() => UpdateTokenDisplay());
         });
 
         // Fills the token widget once before any auth callback arrives, replacing the field
@@ -399,7 +399,7 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler((string reason) =>
         {
-            AppHost.Instance()?.Dispatcher()?.Post(() =>
+            AppHost.Instance?.Dispatcher()?.Post(() =>
             {
                 // A blank reason falls back to the built-in one-device message.
                 SessionKickedMessage = string.IsNullOrWhiteSpace(reason)
@@ -412,15 +412,15 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler((string email, string reason) =>
         {
-            _logger.Warning($"[ACCOUNT_BLOCKED] Tài khoản {email} bị khóa do vi phạm: {reason}");
-            _overlayDialogService.ShowAccountBlocked(email, _authService.GetMachineId(), reason);
+            _logger.LogWarning($"[ACCOUNT_BLOCKED] Tài khoản {email} bị khóa do vi phạm: {reason}");
+            _overlayDialogService.CopyFiles(email, _authService.GetMachineId(), reason);
         });
 
         Localization.L.Changed += () =>
         {
             // A language change re-runs UpdateTokenDisplay, so the plan and feedback texts switch
             // language.
-            AppHost.Instance()?.Dispatcher()?.Post(() => UpdateTokenDisplay());
+            AppHost.Instance?.Dispatcher()?.Post(() => UpdateTokenDisplay());
         };
     }
 
@@ -504,7 +504,7 @@ public partial class MainViewModel : BaseViewModel
     {
         // ReferralCode and ShareUrl are read from the service again on every open.
         ReferralCode = _authService.GetServerUrl();
-        ShareUrl = _authService.GetShareReferralUrl();
+        ShareUrl = _authService.GetReferralCode();
         // Inputs and any old status are cleared, so a reopened modal starts empty.
         FriendReferralInput = string.Empty;
         FeedbackFeatureTitle = string.Empty;
@@ -649,7 +649,7 @@ public partial class MainViewModel : BaseViewModel
     {
         // A clipboard failure is only logged. The token check and the status below still run.
         try { ClipboardHelper.SetText(ShareUrl); }
-        catch (Exception ex) { _logger.Warning("[REFERRAL] Lỗi copy clipboard: " + ex.Message); }
+        catch (Exception ex) { _logger.LogWarning("[REFERRAL] Lỗi copy clipboard: " + ex.Message); }
 
         var (success, message) = _authService.ValidateStoredToken();
         ReferralModalStatusMessage = message;
@@ -735,14 +735,14 @@ public partial class MainViewModel : BaseViewModel
         // A null notice is ignored. A notice whose GetIsVisible is false is dropped when
         // HasPendingRequest returns true for its title.
         if (notice == null) return;
-        if (!notice.GetIsVisible())
+        if (!notice.IsVisible)
         {
-            if (_authService.HasPendingRequest(notice.GetTitle())) return;
+            if (_authService.HasPendingRequest(notice.Title)) return;
         }
 
         // The open-or-queue decision runs on the UI dispatcher, so only one notice dialog is open
         // at a time. Without a dispatcher, the notice is lost.
-        AppHost.Instance()?.Dispatcher()?.Post(() =>
+        AppHost.Instance?.Dispatcher()?.Post(() =>
         {
             if (IsOnlineNoticeModalOpen)
             {
@@ -765,27 +765,27 @@ public partial class MainViewModel : BaseViewModel
     private void DisplayNotice(NoticeInfo notice)
     {
         _currentDisplayingNotice = notice;
-        OnlineNoticeTitle = notice.GetMessage();
-        OnlineNoticeMessage = notice.GetLinkText();
-        OnlineNoticeDetail = notice.GetLinkUrl();
+        OnlineNoticeTitle = notice.Message;
+        OnlineNoticeMessage = notice.LinkText;
+        OnlineNoticeDetail = notice.LinkUrl;
         // These flags drive visibility and follow whether the matching text is blank.
-        HasOnlineNoticeDetail = !string.IsNullOrWhiteSpace(notice.GetLinkUrl());
-        OnlineNoticeActionUrl = notice.GetActionText();
-        HasOnlineNoticeActionUrl = !string.IsNullOrWhiteSpace(notice.GetActionText());
-        IsPersonalReward = notice.GetIsVisible();
+        HasOnlineNoticeDetail = !string.IsNullOrWhiteSpace(notice.LinkUrl);
+        OnlineNoticeActionUrl = notice.ActionText;
+        HasOnlineNoticeActionUrl = !string.IsNullOrWhiteSpace(notice.ActionText);
+        IsPersonalReward = notice.IsVisible;
 
-        if (notice.GetIsVisible())
+        if (notice.IsVisible)
         {
             OnlineNoticeIcon = "🎉";
             OnlineNoticeBadgeText = "🎁 CHÚC MỪNG BẠN NHẬN ĐƯỢC PHẦN QUÀ TỪ TÁC GIẢ";
             OnlineNoticeBadgeBg = "#FAF5FF";
             OnlineNoticeBadgeBorder = "#E9D5FF";
             OnlineNoticeBadgeFg = "#7E22CE";
-            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.GetActionUrl()) ? "🎁 Nhận Quà Ngay" : notice.GetActionUrl();
+            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.ActionUrl) ? "🎁 Nhận Quà Ngay" : notice.GetActionUrl();
         }
         else
         {
-            switch (notice.GetImageUrl()?.ToUpperInvariant())
+            switch (notice.ImageUrl?.ToUpperInvariant())
             {
                 case "REWARD":
                     OnlineNoticeIcon = "🎁";
@@ -811,9 +811,9 @@ public partial class MainViewModel : BaseViewModel
             }
             // A non-blank GetActionUrl becomes the button text. Otherwise the text depends on
             // whether an action is present.
-            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.GetActionUrl())
+            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.ActionUrl)
                 ? (HasOnlineNoticeActionUrl ? "🌐 Mở Link / Nhận Ngay" : "Đã Hiểu")
-                : notice.GetActionUrl();
+                : notice.ActionUrl;
         }
 
         IsOnlineNoticeModalOpen = true;
@@ -826,13 +826,13 @@ public partial class MainViewModel : BaseViewModel
         // use different service calls; untitled broadcasts are not acknowledged.
         if (_currentDisplayingNotice != null)
         {
-            if (_currentDisplayingNotice.GetIsVisible())
+            if (_currentDisplayingNotice.IsVisible)
             {
-                _authService.ConfirmFeatureAsync(_currentDisplayingNotice.GetPriority());
+                _authService.ConfirmFeatureAsync(_currentDisplayingNotice.Priority);
             }
-            else if (!string.IsNullOrWhiteSpace(_currentDisplayingNotice.GetTitle()))
+            else if (!string.IsNullOrWhiteSpace(_currentDisplayingNotice.Title))
             {
-                _authService.SetStatusMessage(_currentDisplayingNotice.GetTitle());
+                _authService.SetStatusMessage(_currentDisplayingNotice.Title);
             }
         }
 
@@ -856,7 +856,7 @@ public partial class MainViewModel : BaseViewModel
     {
         if (_currentDisplayingNotice != null)
         {
-            string actionUrl = _currentDisplayingNotice.GetActionText();
+            string actionUrl = _currentDisplayingNotice.ActionText;
             if (!string.IsNullOrWhiteSpace(actionUrl))
             {
                 // If it is a URL, open browser, otherwise copy text
@@ -865,11 +865,11 @@ public partial class MainViewModel : BaseViewModel
                     try
                     {
                         Process.Start(new ProcessStartInfo { FileName = actionUrl, UseShellExecute = true });
-                        _logger.Success("[NOTICE] Đã mở liên kết: " + actionUrl);
+                        _logger.LogSuccess("[NOTICE] Đã mở liên kết: " + actionUrl);
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error("[NOTICE] Không thể mở liên kết: " + ex.Message);
+                        _logger.LogError("[NOTICE] Không thể mở liên kết: " + ex.Message);
                     }
                 }
                 else
@@ -877,7 +877,7 @@ public partial class MainViewModel : BaseViewModel
                     try
                     {
                         ClipboardHelper.SetText(actionUrl);
-                        _logger.Success("[NOTICE] Đã sao chép mã quà tặng vào bộ nhớ tạm: " + actionUrl);
+                        _logger.LogSuccess("[NOTICE] Đã sao chép mã quà tặng vào bộ nhớ tạm: " + actionUrl);
                     }
                     catch { }
                 }
@@ -911,7 +911,7 @@ public partial class MainViewModel : BaseViewModel
             }
 
             // The success notice is skipped when its title already has a pending request.
-            if (successNotice != null && !_authService.HasPendingRequest(successNotice.GetTitle()))
+            if (successNotice != null && !_authService.HasPendingRequest(successNotice.Title))
             {
                 QueueAndShowNotice(successNotice);
             }
@@ -919,7 +919,7 @@ public partial class MainViewModel : BaseViewModel
         catch (Exception ex)
         {
             // Any failure is only logged as a warning; no notice is shown.
-            _logger.Warning("[NOTICE] Lỗi kiểm tra thông báo online: " + ex.Message);
+            _logger.LogWarning("[NOTICE] Lỗi kiểm tra thông báo online: " + ex.Message);
         }
     }
 
@@ -953,7 +953,7 @@ public partial class MainViewModel : BaseViewModel
             // 2. Handle game selection based on detection results
             if (DetectedGames.Count > 1)
             {
-                _logger.Warning($"[!] Phát hiện {DetectedGames.Count} phiên bản/bản cài GTA 5 trên máy tính. Đang mở giao diện để người dùng lựa chọn bản muốn sử dụng...");
+                _logger.LogWarning($"[!] Phát hiện {DetectedGames.Count} phiên bản/bản cài GTA 5 trên máy tính. Đang mở giao diện để người dùng lựa chọn bản muốn sử dụng...");
                 
                 // 📟 PERSISTENCE CACHE: Load the last used game path from file
                 string appDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -992,7 +992,7 @@ public partial class MainViewModel : BaseViewModel
 
                 if (suppressModal && defaultGame != null)
                 {
-                    _logger.Success($"[✓] Đã ghi nhớ và tự động chọn bản game: {defaultGame.GamePath} ({defaultGame.EditionDisplayName}) - Bỏ qua bảng hỏi theo cài đặt của bạn.");
+                    _logger.LogSuccess($"[✓] Đã ghi nhớ và tự động chọn bản game: {defaultGame.GamePath} ({defaultGame.EditionDisplayName}) - Bỏ qua bảng hỏi theo cài đặt của bạn.");
                     IsBusy = false;
                     StatusMessage = string.Empty;
                     IsSelectGameModalOpen = false;
@@ -1014,12 +1014,12 @@ public partial class MainViewModel : BaseViewModel
             else
             {
                 IsSelectGameModalOpen = false;
-                _logger.Warning("Không tìm thấy game GTA 5 tự động. Vui lòng bấm '📁 Chọn Thư Mục' để trỏ vào thư mục chứa GTA5.exe.");
+                _logger.LogWarning("Không tìm thấy game GTA 5 tự động. Vui lòng bấm '📁 Chọn Thư Mục' để trỏ vào thư mục chứa GTA5.exe.");
             }
         }
         catch (Exception ex)
         {
-            _logger.Error("Lỗi khởi tạo ứng dụng: " + ex.Message, ex);
+            _logger.LogError("Lỗi khởi tạo ứng dụng: " + ex.Message, ex);
         }
         finally
         {
@@ -1047,7 +1047,7 @@ public partial class MainViewModel : BaseViewModel
         }
         _lastAppliedGameKey = gameKey;
 
-        _gameDetectionService.SetCurrentGame(value);
+        _gameDetectionService.SelectedInstall = value;
         GameVersionBadge = $"[{value.Platform}] v{value.ProductVersion} (Build {value.BuildNumber})";
         
         // Isolated content takes precedence over the mods folder when choosing the status badge.
@@ -1059,7 +1059,7 @@ public partial class MainViewModel : BaseViewModel
         {
             GameStatusBadge = Directory.Exists(value.ModsPath) ? "Mở chế độ mods" : "Bản gốc (Vanilla)";
         }
-        _logger.Success($"[✓] Đang làm việc với bản game: {value.GamePath} ({GameVersionBadge})");
+        _logger.LogSuccess($"[✓] Đang làm việc với bản game: {value.GamePath} ({GameVersionBadge})");
 
         // Persist the selected game choice to disk cache
         try
@@ -1182,7 +1182,7 @@ public partial class MainViewModel : BaseViewModel
                         CancelButtonText = Localization.L.Tr("NexusDlc.ActivateLater", "✕ Để Sau / Bỏ Qua")
                     };
 
-                    if (await _overlayDialogService.ShowModernDialogAsync(notice))
+                    if (await _overlayDialogService.Confirm(notice))
                     {
                         _logger.Log($"[*] Bắt đầu nạp gói nền tảng Nexus_ModMaster từ {targetDlcName}...");
                         bool success = await DlcPackManager.InstallDlcFilesAsync(fallbackDir, gameInfo, _logger, _dlcListService);
@@ -1223,7 +1223,7 @@ public partial class MainViewModel : BaseViewModel
                         CancelButtonText = Localization.L.Tr("NexusDlc.ActivateFallbackSkip", "✕ Bỏ Qua / Tôi Sẽ Thêm Thư Mục Sau")
                     };
 
-                    if (await _overlayDialogService.ShowModernDialogAsync(notice))
+                    if (await _overlayDialogService.Confirm(notice))
                     {
                         _logger.Log($"[*] Bắt đầu nạp gói nền tảng Nexus_ModMaster từ {foundFolderName}...");
                         bool success = await DlcPackManager.InstallDlcFilesAsync(fallbackDir, gameInfo, _logger, _dlcListService);
@@ -1260,7 +1260,7 @@ public partial class MainViewModel : BaseViewModel
                         ConfirmButtonText = Localization.L.Tr("DataDlc.Understood", "Đã Hiểu"),
                         CancelButtonText = Localization.L.Tr("Common.Cancel", "✕ Đóng")
                     };
-                    await _overlayDialogService.ShowModernDialogAsync(notice);
+                    await _overlayDialogService.Confirm(notice);
                 }
             }
             else
@@ -1271,7 +1271,7 @@ public partial class MainViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _logger.Error($"Lỗi khi kiểm tra gói Nexus_ModMaster: {ex.Message}", ex);
+            _logger.LogError($"Lỗi khi kiểm tra gói Nexus_ModMaster: {ex.Message}", ex);
         }
         finally
         {
@@ -1329,7 +1329,7 @@ public partial class MainViewModel : BaseViewModel
                     CancelButtonText = Localization.L.Tr("DataDlc.UpdateCancel", "✕ Hủy Bỏ")
                 };
 
-                if (await _overlayDialogService.ShowModernDialogAsync(notice))
+                if (await _overlayDialogService.Confirm(notice))
                 {
                     _logger.Log($"[*] Bắt đầu cập nhật gói nền tảng Nexus_ModMaster từ {foundDlcName}...");
                     var result = await DlcPackManager.SmartUpdateDlcAsync(currentDir, gameInfo, _logger, _dlcListService, _gen9Service);
@@ -1360,7 +1360,7 @@ public partial class MainViewModel : BaseViewModel
                             ConfirmButtonText = Localization.L.Tr("DataDlc.SuccessClose", "✓ Đóng"),
                             CancelButtonText = string.Empty
                         };
-                        await _overlayDialogService.ShowModernDialogAsync(successNotice);
+                        await _overlayDialogService.Confirm(successNotice);
                     }
                     else
                     {
@@ -1375,7 +1375,7 @@ public partial class MainViewModel : BaseViewModel
                             ConfirmButtonText = Localization.L.Tr("DataDlc.Understood", "Đã Hiểu"),
                             CancelButtonText = string.Empty
                         };
-                        await _overlayDialogService.ShowModernDialogAsync(errorNotice);
+                        await _overlayDialogService.Confirm(errorNotice);
                     }
                 }
                 else
@@ -1391,7 +1391,7 @@ public partial class MainViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _logger.Error($"Lỗi khi kiểm tra cập nhật Data_dlc: {ex.Message}", ex);
+            _logger.LogError($"Lỗi khi kiểm tra cập nhật Data_dlc: {ex.Message}", ex);
         }
     }
 
@@ -1400,7 +1400,7 @@ public partial class MainViewModel : BaseViewModel
     {
         // Reads the game from the detection service, which ApplyGameSelection sets, rather than
         // from SelectedGame. With no game or an empty path, nothing happens.
-        var game = _gameDetectionService.GetCurrentGame();
+        var game = _gameDetectionService.SelectedInstall;
         if (game != null && !string.IsNullOrWhiteSpace(game.GamePath))
         {
             // Forget the dismissed update so the prompt is shown again
@@ -1421,7 +1421,7 @@ public partial class MainViewModel : BaseViewModel
             {
                 // The dialog task is not awaited, so this method returns while the dialog is still
                 // shown.
-                _overlayDialogService.ShowModernDialogAsync(new ModernConfirmDialogConfig
+                _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "Tính Năng Dành Riêng Cho Gói STUDIO",
                     Subtitle = "Chuyển Đổi Mod FiveM (Story ⇄ FiveM)",
@@ -1432,7 +1432,7 @@ public partial class MainViewModel : BaseViewModel
             }
             else
             {
-                _logger.Warning("[💎 STUDIO ONLY] Tab Chuyển Đổi FiveM chỉ dành riêng cho tài khoản Studio (Pro Shop)!");
+                _logger.LogWarning("[💎 STUDIO ONLY] Tab Chuyển Đổi FiveM chỉ dành riêng cho tài khoản Studio (Pro Shop)!");
             }
             return;
         }
@@ -1466,11 +1466,11 @@ public partial class MainViewModel : BaseViewModel
             // Any exception from the folder picker switches to the file picker below. A cancelled
             // picker does nothing.
             var dialog = new FolderPicker();
-            dialog.SetTitle("Chọn thư mục cài đặt game GTA 5 (Thư mục chứa GTA5.exe)");
+            dialog.Title = "Chọn thư mục cài đặt game GTA 5 (Thư mục chứa GTA5.exe)";
 
             if (dialog.ShowDialog() == true)
             {
-                var folder = dialog.SelectedPath();
+                var folder = dialog.SelectedPath;
                 ApplyGameFolder(folder);
             }
         }
@@ -1483,7 +1483,7 @@ public partial class MainViewModel : BaseViewModel
             {
                 // Uses the folder of the chosen exe, or the path itself if it has no directory
                 // part.
-                var dir = Path.GetDirectoryName(fallbackDialog.GetPath()) ?? fallbackDialog.GetPath();
+                var dir = Path.GetDirectoryName(fallbackDialog.GetFileName()) ?? fallbackDialog.GetFileName();
                 ApplyGameFolder(dir);
             }
         }
@@ -1512,7 +1512,7 @@ public partial class MainViewModel : BaseViewModel
             ApplyGameSelection(game, force: false);
         }
 
-        _logger.Success($"[✓] Đã chọn làm việc với phiên bản: {game.GamePath} ({game.EditionDisplayName})");
+        _logger.LogSuccess($"[✓] Đã chọn làm việc với phiên bản: {game.GamePath} ({game.EditionDisplayName})");
     }
 
     [RelayCommand]
@@ -1607,7 +1607,7 @@ public partial class MainViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _logger.Error("Lỗi lưu trạng thái ẩn khung chọn game: " + ex.Message);
+            _logger.LogError("Lỗi lưu trạng thái ẩn khung chọn game: " + ex.Message);
         }
     }
 
@@ -1643,11 +1643,11 @@ public partial class MainViewModel : BaseViewModel
             IsSelectGameModalOpen = false;
             GameVersionBadge = $"[{inspected.Platform}] v{inspected.ProductVersion} (Build {inspected.BuildNumber})";
             GameVersionDisplay = GameVersionBadge;
-            _logger.Success("[✓] Đã chọn và xác nhận thư mục GTA 5: " + inspected.GamePath);
+            _logger.LogSuccess("[✓] Đã chọn và xác nhận thư mục GTA 5: " + inspected.GamePath);
         }
         else
         {
-            _logger.Error("Thư mục được chọn không chứa file GTA5.exe hợp lệ: " + folder);
+            _logger.LogError("Thư mục được chọn không chứa file GTA5.exe hợp lệ: " + folder);
             MessageDialog.Show("Thư mục được chọn không chứa file GTA5.exe hợp lệ:\n" + folder + "\n\nVui lòng chọn đúng thư mục chứa game GTA 5!", "Thông Báo", MessageButtons.OK, MessageButtons2.Warning);
         }
     }
@@ -1657,10 +1657,10 @@ public partial class MainViewModel : BaseViewModel
     {
         if (SelectedGame == null)
         {
-            _logger.Error("Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động!");
+            _logger.LogError("Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động!");
             return;
         }
-        await _launcherService.LaunchGameAsync(SelectedGame);
+        await _launcherService.LaunchAsync(SelectedGame);
     }
 
     [RelayCommand]
@@ -1668,7 +1668,7 @@ public partial class MainViewModel : BaseViewModel
     {
         if (SelectedGame == null || string.IsNullOrWhiteSpace(SelectedGame.GamePath))
         {
-            _logger.Error("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động!");
+            _logger.LogError("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động!");
             return;
         }
 
@@ -1676,15 +1676,15 @@ public partial class MainViewModel : BaseViewModel
         dialog.SetTitle("Chọn File Khởi Động GTA 5 Tùy Chỉnh (*.exe)");
         dialog.SetInitialDirectory(SelectedGame.GamePath);
         dialog.SetFilter("File thực thi (*.exe)|*.exe|Tất cả tệp (*.*)|*.*");
-        dialog.SetAllowMultiple(false);
+        dialog.SetMultiselect(false);
 
         if (dialog.ShowDialog() == true)
         {
-            var selectedPath = dialog.GetPath();
+            var selectedPath = dialog.GetFileName();
             // Set in memory first. If saving to last_launch_exe.txt fails, the path still applies
             // for this session.
             SelectedGame.CustomLaunchExePath = selectedPath;
-            _logger.Success($"[✓] Đã chỉ định file khởi động game: {Path.GetFileName(selectedPath)} ({selectedPath})");
+            _logger.LogSuccess($"[✓] Đã chỉ định file khởi động game: {Path.GetFileName(selectedPath)} ({selectedPath})");
 
             // Lưu vào cache
             try
@@ -1723,13 +1723,13 @@ public partial class MainViewModel : BaseViewModel
     {
         if (SelectedGame == null)
         {
-            _logger.Error("Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động LSPDFR!");
+            _logger.LogError("Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động LSPDFR!");
             return;
         }
 
         // On failure, the dialog appears only when no usable custom exe is set and the default
         // hook executable is missing from the game folder. Other failures show nothing here.
-        bool success = await _launcherService.LaunchLspdfrAsync(SelectedGame);
+        bool success = await _launcherService.LaunchAsync(SelectedGame);
         if (!success)
         {
             // Nếu thiếu RPH và chưa cấu hình custom exe, báo cho người dùng cách chọn file
@@ -1749,7 +1749,7 @@ public partial class MainViewModel : BaseViewModel
     {
         if (SelectedGame == null || string.IsNullOrWhiteSpace(SelectedGame.GamePath))
         {
-            _logger.Error("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động LSPDFR!");
+            _logger.LogError("Vui lòng trỏ đường dẫn game trước khi chọn file khởi động LSPDFR!");
             return;
         }
 
@@ -1757,15 +1757,15 @@ public partial class MainViewModel : BaseViewModel
         dialog.SetTitle("Chọn File Khởi Động LSPDFR Tùy Chỉnh (*.exe)");
         dialog.SetInitialDirectory(SelectedGame.GamePath);
         dialog.SetFilter("File thực thi (*.exe)|*.exe|Tất cả tệp (*.*)|*.*");
-        dialog.SetAllowMultiple(false);
+        dialog.SetMultiselect(false);
 
         if (dialog.ShowDialog() == true)
         {
-            var selectedPath = dialog.GetPath();
+            var selectedPath = dialog.GetFileName();
             // Set in memory first. If saving to last_lspdfr_exe.txt fails, the path still applies
             // for this session.
             SelectedGame.CustomLspdfrExePath = selectedPath;
-            _logger.Success($"[✓] Đã chỉ định file khởi động LSPDFR: {Path.GetFileName(selectedPath)} ({selectedPath})");
+            _logger.LogSuccess($"[✓] Đã chỉ định file khởi động LSPDFR: {Path.GetFileName(selectedPath)} ({selectedPath})");
 
             // Lưu vào cache
             try
@@ -1802,7 +1802,7 @@ public partial class MainViewModel : BaseViewModel
     [RelayCommand]
     public void ClearLogs()
     {
-        _logger.Clear();
+        _logger.ClearLog();
         LatestLogText = "Đã xóa toàn bộ nhật ký.";
     }
 
@@ -1811,11 +1811,11 @@ public partial class MainViewModel : BaseViewModel
     {
         var dialog = new FileDialogSaver();
         dialog.SetFilter("Text File (*.txt)|*.txt");
-        dialog.SetInitialFileName($"gta5_mod_log_{DateTime.Now:yyyyMMdd_HHmmss}.txt");
+        dialog.SetFileName($"gta5_mod_log_{DateTime.Now:yyyyMMdd_HHmmss}.txt");
         if (dialog.ShowDialog() == true)
         {
-            File.WriteAllText(dialog.GetPath(), _logger.GetLogsAsText());
-            _logger.Success($"Đã xuất file log ra: {dialog.GetPath()}");
+            File.WriteAllText(dialog.GetFileName(), _logger.ExportText());
+            _logger.LogSuccess($"Đã xuất file log ra: {dialog.GetFileName()}");
         }
     }
 }

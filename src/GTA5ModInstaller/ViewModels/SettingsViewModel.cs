@@ -57,7 +57,7 @@ namespace GTA5ModInstaller.ViewModels
                     FileName = FanpageUrl,
                     UseShellExecute = true
                 });
-                _logger.LogMessage("[FANPAGE] Đã mở trình duyệt tới Fanpage hỗ trợ.");
+                _logger.LogInfo("[FANPAGE] Đã mở trình duyệt tới Fanpage hỗ trợ.");
             }
             catch (System.Exception ex)
             {
@@ -75,7 +75,7 @@ namespace GTA5ModInstaller.ViewModels
                     FileName = "https://register-portal.example/p/checkout.html",
                     UseShellExecute = true
                 });
-                _logger.LogMessage("[SETTINGS] Đã mở trang web Đăng ký tài khoản & Bản quyền: https://register-portal.example/p/checkout.html");
+                _logger.LogInfo("[SETTINGS] Đã mở trang web Đăng ký tài khoản & Bản quyền: https://register-portal.example/p/checkout.html");
             }
             catch (System.Exception ex)
             {
@@ -133,7 +133,7 @@ namespace GTA5ModInstaller.ViewModels
             // there is no app host or dispatcher, the update is dropped without notice.
             _authService.AddDownloadProgressHandler(() =>
             {
-                AppHost.Instance()?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher()?.Post(() =>
                 {
                     MonthlyCountdownText = _authService.GetEmail();
                     UpdateSessionData();
@@ -142,7 +142,7 @@ namespace GTA5ModInstaller.ViewModels
 
             _authService.AddDownloadProgressHandler((tokens) =>
             {
-                AppHost.Instance()?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher()?.Post(() =>
                 {
                     UpdateSessionData();
                 });
@@ -214,7 +214,7 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         public async Task LogoutAsync()
         {
-            var res = await _overlayDialogService.ShowConfirmDialogAsync(new ModernConfirmDialogConfig
+            var res = await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
             {
                 Title = "XÁC NHẬN ĐĂNG XUẤT",
                 Subtitle = "Hủy phiên làm việc và đổi tài khoản",
@@ -277,7 +277,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
 
                 // Shut down current instance
-                AppHost.Instance()?.Shutdown2();
+                AppHost.Instance?.Shutdown2();
             }
         }
 
@@ -287,7 +287,7 @@ namespace GTA5ModInstaller.ViewModels
             // The ID is copied as currently displayed. It is empty if the auth service returned
             // nothing at construction.
             ClipboardHelper.SetText(MachineHwid);
-            _logger.LogMessage("Đã sao chép mã phần cứng (HWID) vào Clipboard.");
+            _logger.LogInfo("Đã sao chép mã phần cứng (HWID) vào Clipboard.");
         }
 
         [RelayCommand]
@@ -308,14 +308,14 @@ namespace GTA5ModInstaller.ViewModels
                     var res = await _authService.SignInAsync(session.Email, session.LicenseKey);
                     // On an inactive result, the displayed session data is left as it was and only
                     // a warning is logged.
-                    if (res.GetIsActive())
+                    if (res.IsActive)
                     {
                         UpdateSessionData();
                         _logger.LogSuccess("[AUTH] Đã cập nhật và làm mới bản quyền thành công!");
                     }
                     else
                     {
-                        _logger.LogWarning($"[AUTH] Làm mới thất bại: {res.GetPlanName()}");
+                        _logger.LogWarning($"[AUTH] Làm mới thất bại: {res.PlanName}");
                     }
                 }
             }
@@ -338,11 +338,11 @@ namespace GTA5ModInstaller.ViewModels
                 // shown in a plain dialog.
                 if (updateInfo != null)
                 {
-                    await _overlayDialogService.ShowUpdateAvailableDialogAsync(updateInfo);
+                    await _overlayDialogService.ShowUpdate(updateInfo);
                 }
                 else
                 {
-                    await _overlayDialogService.ShowConfirmDialogAsync(new ModernConfirmDialogConfig
+                    await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                     {
                         Title = "HỆ THỐNG CẬP NHẬT",
                         Subtitle = "Trạng thái phiên bản",
@@ -354,7 +354,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             catch (Exception ex)
             {
-                await _overlayDialogService.ShowConfirmDialogAsync(new ModernConfirmDialogConfig
+                await _overlayDialogService.Confirm(new ModernConfirmDialogConfig
                 {
                     Title = "LỖI KIỂM TRA CẬP NHẬT",
                     Subtitle = "Kết nối máy chủ GitHub",

@@ -1,0 +1,62 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Bindings;
+
+/// <summary>
+/// The save-file dialog, with the same fields as FileDialogOpener: the common dialog on Windows,
+/// Avalonia's storage provider elsewhere.
+/// </summary>
+public partial class FileDialogSaver
+{
+    public void SetTitle(string title) => Name = title;
+    public void SetFilter(string filter) => Category = filter;
+    public void SetFileName(string fileName) => Source = fileName;
+    public string GetFileName() => Source;
+
+    public bool? ShowDialog() => Evaluate();
+
+    public override bool? Evaluate()
+    {
+        if (OperatingSystem.IsWindows()) return ShowSaveFileDialog();
+        var picked = StorageDialogs.Save(Name, Category, Source, IconPath);
+        if (picked == null) return false;
+        SetFileName(picked);
+        return true;
+    }
+
+    /// <summary>The chosen path arrives through SetFileName; nothing more to record.</summary>
+    public override bool? Evaluate(object parameter) => true;
+
+    [DllImport("comdlg32.dll", EntryPoint = "GetSaveFileNameW", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern bool GetSaveFileName(ref NativeSaveDialogState state);
+}
+
+/// <summary>The Win32 OPENFILENAMEW structure, as the save dialog takes it.</summary>
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+internal struct NativeSaveDialogState
+{
+    public int StructSize;
+    public nint Owner;
+    public nint Instance;
+    public string? Filter;
+    public nint CustomFilter;
+    public int MaxCustomFilter;
+    public int FilterIndex;
+    public nint File;
+    public int MaxFile;
+    public nint FileTitle;
+    public int MaxFileTitle;
+    public string? InitialDir;
+    public string? Title;
+    public int Flags;
+    public short FileOffset;
+    public short FileExtension;
+    public string? DefExt;
+    public nint CustomData;
+    public nint Hook;
+    public nint TemplateName;
+    public nint Reserved;
+    public int ReservedFlags;
+    public int FlagsEx;
+}
