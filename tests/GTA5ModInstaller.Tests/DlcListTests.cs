@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using App.Notifications;
+using Bindings;
+using CodeWalker.GameFiles;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>The dlclist.xml editor the App registers as IDlcService2.</summary>
+public class DlcListTests
+{
+    private static string[] Items(string xml) =>
+        XDocument.Parse(xml).Descendants("Item").Select(i => i.Value).ToArray();
+
+    [Fact]
+    public async Task RegisteredPackIsListedInTheModsCopyAndUnregisteringRemovesIt()
+    {
+        using var game = new DlcGameFolder();
+        IDlcService2 dlc = new DlcListManager(new AppLogger());
+
+        Assert.True(await dlc.DisableDlcAsync(game.Path, "mycar"));
+        Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mpchristmas3/", "dlcpacks:/mycar/" },
+            Items(DlcGameFolder.ReadList(game.ModsArchive)));
+        Assert.Equal(DlcGameFolder.VanillaList, DlcGameFolder.ReadList(game.GameArchive));
+
+        Assert.True(await dlc.RenameDlcAsync(game.Path, "mycar"));
+        Assert.Equal(DlcGameFolder.VanillaList, DlcGameFolder.ReadList(game.ModsArchive));
+    }
+
+    [Fact]
+    public async Task BrokenListIsRepairedKeepingEveryPack()
+    {
+        using var game = new DlcGameFolder(
+            "<SMandatoryPacksData>\n<Paths>\n<Item>platform:/dlcPacks/mpBeach/</Item>\n" +
+            "<Item>dlcpacks:/mycar/</Itm>\n<Item>dlcpacks:/mpchristmas3/\n");
+        IDlcService2 dlc = new DlcListManager(new AppLogger());
+
+        Assert.True(await dlc.ValidateDlcAsync(game.Path));
+
+        Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mycar/", "dlcpacks:/mpchristmas3/" },
+            Items(DlcGameFolder.ReadList(game.ModsArchive)));
+    }
+
+    [Fact]
+    public async Task BatchRemovalCountsTheLinesRemoved()
+    {
+        using var game = new DlcGameFolder();
+        IDlcService2 dlc = new DlcListManager(new AppLogger());
+
+        Assert.Equal(2, await dlc.CopyDlcFilesAsync(game.Path, new[] { "mpbeach", "mpchristmas3", "notlisted" }));
+        Assert.Empty(Items(DlcGameFolder.ReadList(game.ModsArchive)));
+    }
+
+    [Fact]
+    public async Task EncryptedArchiveIsReportedNotEdited()
+    {
+        using var game = new DlcGameFolder();
+        var bytes = File.ReadAllBytes(game.GameArchive);
+        BitConverter.GetBytes((uint)RpfEncryption.NG).CopyTo(bytes, 12); // the header's encryption word
+        File.WriteAllBytes(game.GameArchive, bytes);
+        IDlcService2 dlc = new DlcListManager(new AppLogger());
+
+        Assert.False(await dlc.DisableDlcAsync(game.Path, "mycar"));
+        Assert.False(File.Exists(game.ModsArchive));
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using App.Installer;
+using App.Notifications;
+using BindingMetadata;
+using Bindings;
+using CodeWalker.GameFiles;
+using GTA5ModInstaller.Models;
+using GTA5ModInstaller.Models.Enums;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>Add-on vehicle install (job 11) through VehicleModInstaller joined as the App joins it.</summary>
+public class VehicleInstallTests
+{
+    [Fact]
+    public async Task AddonPackIsCopiedUnderItsSpawnNameAndRegistered()
+    {
+        using var game = new DlcGameFolder();
+        // The pack file carries the name the installer looks for (Messages.ktu(), the placeholder
+        // of the pack file name); ImportVehicleModAsync accepts no file while the extension names
+        // are placeholders, so the item is the one it builds for an add-on.
+        string src = Path.Combine(game.Path, "drop", "mycar");
+        var pack = RpfFile.CreateNew(src, Messages.ktu());
+        RpfFile.CreateFile(pack.Root, "setup2.xml", Encoding.UTF8.GetBytes("<SSetupData><deviceName>dlc_mycar</deviceName><nameHash>mycar</nameHash></SSetupData>"));
+        RpfFile.CreateFile(pack.Root, "content.xml", Encoding.UTF8.GetBytes("<CDataFileMgr__ContentsOfDataFileXml />"));
+        ILogger logger = new AppLogger();
+        IDlcService2 dlc = new DlcListManager(logger);
+        IGameLocator locator = new InstallScanner(logger);
+        IVehicleModService vehicles = new VehicleModInstaller(logger, new RpfArchiveSync(logger), dlc,
+            new ModManager(logger, new BackupManager(logger), dlc), new Gen9ConversionService(logger), locator);
+        var item = new VehicleModItem { Name = "My Car", SpawnName = "mycar", InstallMode = VehicleInstallMode.Addon, SourcePath = src };
+
+        try
+        {
+            Assert.True(await vehicles.InstallVehicleModAsync(locator.GetInstallInfo(game.Path), item));
+        }
+        finally
+        {
+            File.Delete(Path.Combine(AppContext.BaseDirectory, Messages.ndq()));
+        }
+
+        string installed = Path.Combine(game.Path, "mods", "update", "x64", "dlcpacks", "mycar", Messages.ktu());
+        Assert.Equal(File.ReadAllBytes(Path.Combine(src, Messages.ktu())), File.ReadAllBytes(installed));
+        Assert.Contains("<Item>dlcpacks:/mycar/</Item>", DlcGameFolder.ReadList(game.ModsArchive));
+    }
+}
