@@ -62,6 +62,10 @@ public partial class LicenseClient : AuthService
         // The session file sits under the per-user roaming application data folder, and that
         // folder is created here if it does not exist yet.
         _sessionFilePath = Path.Combine(appDataDir, Messages.SessionFileName());
+
+        // GTA5MI_LICENSE_URL points both hosts at another server (e.g. the loopback stand-in); unset keeps the defaults.
+        SetBaseUrl(Environment.GetEnvironmentVariable("GTA5MI_LICENSE_URL"));
+        SetFallbackUrl(Environment.GetEnvironmentVariable("GTA5MI_LICENSE_URL"));
     }
 
     /// <summary>

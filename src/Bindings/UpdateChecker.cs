@@ -13,6 +13,8 @@ namespace Bindings
         private const string GitHubOwner = "dratevan-cmd";
         private const string GitHubRepo = "Nexus_ModMaster";
         private readonly ILogger _logger;
+        // GTA5MI_UPDATE_URL replaces the releases API host (e.g. the loopback stand-in); unset keeps GitHub.
+        private readonly string _apiHost = Environment.GetEnvironmentVariable("GTA5MI_UPDATE_URL") ?? "https://api.github.com";
 
         public UpdateChecker(ILogger logger)
         {
@@ -46,7 +48,7 @@ namespace Bindings
             {
                 _logger.Log("Checking for updates (GitHub)...");
 
-                string url = $"https://api.github.com/repos/{GitHubOwner}/{GitHubRepo}/releases/latest";
+                string url = $"{_apiHost}/repos/{GitHubOwner}/{GitHubRepo}/releases/latest";
                 
                 JsonDocument? doc = null;
                 
@@ -66,7 +68,7 @@ namespace Bindings
                 {
                     // A failed "latest" request falls back to the full release list, and the first
                     // entry is used.
-                    string allUrl = $"https://api.github.com/repos/{GitHubOwner}/{GitHubRepo}/releases";
+                    string allUrl = $"{_apiHost}/repos/{GitHubOwner}/{GitHubRepo}/releases";
                     var allRequest = new HttpRequestMessage(HttpMethod.Get, allUrl);
                     allRequest.Headers.UserAgent.ParseAdd("Nexus-Mod-Installer");
                     

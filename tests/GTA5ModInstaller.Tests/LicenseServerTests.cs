@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using App.Notifications;
+using Bindings;
+using GTA5ModInstaller.Models.Enums;
+using Servers;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>Sign-in, licence activation and the update check against the loopback stand-in, pointed at by the env settings.</summary>
+public class LicenseServerTests
+{
+    /// <summary>Makes a client with one environment variable set, then restores it (the clients read it when made).</summary>
+    private static T WithEnv<T>(string name, string value, Func<T> make)
+    {
+        string? old = Environment.GetEnvironmentVariable(name);
+        Environment.SetEnvironmentVariable(name, value);
+        try { return make(); }
+        finally { Environment.SetEnvironmentVariable(name, old); }
+    }
+
+    // Through the AuthService that LicenseManager calls, with the arguments it passes: LicenseManager's own
+    // RefreshSessionAsync/SignInAsync first format a GUID with a placeholder Messages value, which throws.
+    private static AuthService ClientAt(StandInServer server)
+    {
+        var logger = new AppLogger();
+        return WithEnv("GTA5MI_LICENSE_URL", server.BaseUrl, () => new LicenseClient(logger));
+    }
+
+    [Fact]
+    public async Task FreeSignInIsAcceptedOnTheFreeTierWithItsDailyLimit()
+    {
+        using var server = StandInServer.Start(0, null);
+
+        var res = await ClientAt(server).SignInAsync(DeviceIdentifierProvider.GetDeviceIdentifier(), Guid.NewGuid().ToString());
+
+        Assert.True(res.IsActive);
+        Assert.Equal(LicenseTier.Free, res.Tier);
+        Assert.Equal(5, res.SeatCount);
+    }
+
+    [Fact]
+    public async Task KeyActivationIsRefusedWithNoPlanOrSlots()
+    {
+        using var server = StandInServer.Start(0, null);
+
+        var res = await ClientAt(server).ActivateAsync("ABCD-EFGH-1234", "user@example.com", DeviceIdentifierProvider.GetDeviceIdentifier(), Guid.NewGuid().ToString(), true);
+
+        Assert.False(res.IsActive);
+        Assert.False(res.AllowsRenewal); // a refusal from the server, not a service error
+        Assert.Equal(LicenseTier.Free, res.Tier);
+        Assert.Equal(0, res.SeatCount);
+    }
+
+    [Fact]
+    public async Task UpdateCheckFindsANewerReleaseAndItsAsset()
+    {
+        var folder = Directory.CreateTempSubdirectory("release-").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, StandInServer.ReleaseFileName), "{\"tag_name\":\"v999.0.0\",\"body\":\"notes\"}");
+            File.WriteAllBytes(Path.Combine(folder, "GTA5ModInstaller-Setup.exe"), new byte[] { 1, 2, 3 });
+            using var server = StandInServer.Start(0, folder);
+            var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(new AppLogger()));
+
+            var info = await checker.CheckForUpdatesAsync();
+
+            Assert.Equal("v999.0.0", info!.TagName);
+            Assert.Equal("GTA5ModInstaller-Setup.exe", info.FileName);
+            using var http = new HttpClient();
+            Assert.Equal(new byte[] { 1, 2, 3 }, await http.GetByteArrayAsync(info.DownloadUrl));
+        }
+        finally { Directory.Delete(folder, true); }
+    }
+
+    [Fact]
+    public async Task UpdateCheckWithNoReleaseFindsNoUpdate()
+    {
+        using var server = StandInServer.Start(0, null);
+        var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(new AppLogger()));
+
+        Assert.Null(await checker.CheckForUpdatesAsync());
+    }
+}
