@@ -11,4 +11,6 @@ public class ShvVersionComparison
 /// <summary>The result of an update check of the tool's script hook copy.</summary>
 public class ShvUpdateCheckResult
 {
+    public bool UpdateAvailable { get; set; }
+    public ShvVersionComparison Comparison { get; set; } = new ShvVersionComparison();
 }

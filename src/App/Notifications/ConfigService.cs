@@ -11,7 +11,12 @@ namespace App.Notifications;
 /// </summary>
 public abstract class ConfigService
 {
-    public abstract Task<CrashDiagnosticResult> RunDiagnosticsAsync(GameInstallInfo? gameInfo, bool saveToHistory = true);
+    /// <summary>
+    /// A crash found is kept in the history. isAutomatic: the run comes from a watcher rather than
+    /// from the user (the Dashboard's diagnose button passes false); RequestStopMonitoring pauses
+    /// such runs.
+    /// </summary>
+    public abstract Task<CrashDiagnosticResult> RunDiagnosticsAsync(GameInstallInfo? gameInfo, bool isAutomatic = false);
     public abstract Task<List<CrashHistoryEntry>> GetCrashHistoryAsync(string? gamePath);
     /// <summary>The same entries, newest first.</summary>
     public abstract Task<List<CrashHistoryEntry>> GetRecentCrashHistoryAsync(string? gamePath);
