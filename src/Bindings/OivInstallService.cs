@@ -54,17 +54,17 @@ namespace Bindings
                         var manifest = new OivManifest
                         {
                             IsOivs = true,
-                            Name = !string.IsNullOrWhiteSpace(package.Options.giu()) ? package.Options.giu() : Path.GetFileNameWithoutExtension(filePath),
-                            Version = !string.IsNullOrWhiteSpace(package.Options.giy()) ? package.Options.giy() : BindingMetadata.Messages.lzk(),
-                            Author = !string.IsNullOrWhiteSpace(package.Options.gja()) ? package.Options.gja() : BindingMetadata.Messages.ooj(),
-                            Description = package.Options.gjg(),
-                            LargeDescription = package.Options.gjj(),
-                            License = package.Options.gjm(),
-                            HeaderBackground = package.Options.gjp(),
-                            IconBackground = package.Options.gjq(),
-                            UseBlackTextColor = package.Options.gjr(),
-                            AuthorWeb = package.Options.gjc(),
-                            AuthorYoutube = package.Options.gjd(),
+                            Name = !string.IsNullOrWhiteSpace(package.Options.GetName()) ? package.Options.GetName() : Path.GetFileNameWithoutExtension(filePath),
+                            Version = !string.IsNullOrWhiteSpace(package.Options.VersionText) ? package.Options.VersionText : BindingMetadata.Messages.lzk(),
+                            Author = !string.IsNullOrWhiteSpace(package.Options.GetAuthor()) ? package.Options.GetAuthor() : BindingMetadata.Messages.ooj(),
+                            Description = package.Options.GetDescription(),
+                            LargeDescription = package.Options.LargeDescription,
+                            License = package.Options.License,
+                            HeaderBackground = package.Options.HeaderBackground,
+                            IconBackground = package.Options.IconBackground,
+                            UseBlackTextColor = package.Options.UseBlackTextColor,
+                            AuthorWeb = package.Options.AuthorWeb,
+                            AuthorYoutube = package.Options.AuthorYoutube,
                             IconBytes = package.PackageBytes,
                             IconPath = package.PackagePath,
                             Metadata = package.Options,
@@ -86,17 +86,17 @@ namespace Bindings
                         {
                             IsOivs = false,
                             IsNexusPackage = package.IsUpdate || filePath.EndsWith(BindingMetadata.Messages.kzn(), StringComparison.OrdinalIgnoreCase),
-                            Name = !string.IsNullOrWhiteSpace(package.Meta.giu()) ? package.Meta.giu() : Path.GetFileNameWithoutExtension(filePath),
-                            Version = !string.IsNullOrWhiteSpace(package.Meta.giy()) ? package.Meta.giy() : BindingMetadata.Messages.lzk(),
-                            Author = !string.IsNullOrWhiteSpace(package.Meta.gja()) ? package.Meta.gja() : BindingMetadata.Messages.ooo(),
-                            Description = package.Meta.gjg(),
-                            LargeDescription = package.Meta.gjj(),
-                            License = package.Meta.gjm(),
-                            HeaderBackground = package.Meta.gjp(),
-                            IconBackground = package.Meta.gjq(),
-                            UseBlackTextColor = package.Meta.gjr(),
-                            AuthorWeb = package.Meta.gjc(),
-                            AuthorYoutube = package.Meta.gjd(),
+                            Name = !string.IsNullOrWhiteSpace(package.Meta.GetName()) ? package.Meta.GetName() : Path.GetFileNameWithoutExtension(filePath),
+                            Version = !string.IsNullOrWhiteSpace(package.Meta.VersionText) ? package.Meta.VersionText : BindingMetadata.Messages.lzk(),
+                            Author = !string.IsNullOrWhiteSpace(package.Meta.GetAuthor()) ? package.Meta.GetAuthor() : BindingMetadata.Messages.ooo(),
+                            Description = package.Meta.GetDescription(),
+                            LargeDescription = package.Meta.LargeDescription,
+                            License = package.Meta.License,
+                            HeaderBackground = package.Meta.HeaderBackground,
+                            IconBackground = package.Meta.IconBackground,
+                            UseBlackTextColor = package.Meta.UseBlackTextColor,
+                            AuthorWeb = package.Meta.AuthorWeb,
+                            AuthorYoutube = package.Meta.AuthorYoutube,
                             IconBytes = package.IconData,
                             IconPath = package.IconPath,
                             Metadata = package.Meta,
@@ -245,27 +245,27 @@ namespace Bindings
                 {
                     var archive = new OivArchiveEntry
                     {
-                        Path = archiveEntry.gjw(),
-                        CreateIfNotExist = archiveEntry.gjx()
+                        Path = archiveEntry.GetTitle(),
+                        CreateIfNotExist = archiveEntry.IsEnabled()
                     };
 
                     // The type checks run in this order, and each child goes into at most one
                     // list, the first one that matches. Children of any other type are dropped.
-                    foreach (var child in archiveEntry.gjz())
+                    foreach (var child in archiveEntry.GetEntries())
                     {
                         if (child is BinaryFileEntry fileEntry)
                         {
                             archive.Files.Add(new OivFileEntry
                             {
-                                SourcePath = fileEntry.gkc(),
-                                DestinationPath = fileEntry.gkd()
+                                SourcePath = fileEntry.GetSource(),
+                                DestinationPath = fileEntry.GetTarget()
                             });
                         }
                         else if (child is ContainerBase container)
                         {
                             archive.XmlEdits.Add(new OivXmlEntry
                             {
-                                Path = container.glq(),
+                                Path = container.GetTitle(),
                                 Action = BindingMetadata.Messages.lbi()
                             });
                         }
@@ -273,7 +273,7 @@ namespace Bindings
                         {
                             archive.XmlEdits.Add(new OivXmlEntry
                             {
-                                Path = record.gkm(),
+                                Path = record.GetTitle(),
                                 Action = BindingMetadata.Messages.lbl()
                             });
                         }
@@ -285,8 +285,8 @@ namespace Bindings
                 {
                     manifest.RootFiles.Add(new OivFileEntry
                     {
-                        SourcePath = rootFile.gkc(),
-                        DestinationPath = rootFile.gkd()
+                        SourcePath = rootFile.GetSource(),
+                        DestinationPath = rootFile.GetTarget()
                     });
                 }
             }

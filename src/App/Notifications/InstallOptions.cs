@@ -137,5 +137,38 @@ namespace App.Notifications
         public void SetLoaded(bool d) => _isLoaded = d;
 
         private bool _isLoaded;
+
+        // Package metadata read from the manifest by PackageLoader and PackageLoader2.
+        public int VersionMajor { get; set; }
+        public int VersionMinor { get; set; }
+
+        /// <summary>
+        /// The version's tag, or the whole version text when the manifest gives no major/minor.
+        /// </summary>
+        public string VersionTag { get; set; } = "";
+
+        /// <summary>
+        /// Major.minor followed by the tag; only the tag when no major version was read.
+        /// </summary>
+        public string VersionText => VersionMajor > 0
+            ? $"{VersionMajor}.{VersionMinor}{(string.IsNullOrEmpty(VersionTag) ? "" : " " + VersionTag)}"
+            : VersionTag;
+
+        public string AuthorActionLink { get; set; } = "";
+        public string AuthorWeb { get; set; } = "";
+        public string AuthorYoutube { get; set; } = "";
+        public string AuthorFacebook { get; set; } = "";
+        public string AuthorTwitter { get; set; } = "";
+        public string DescriptionFooterLink { get; set; } = "";
+        public string DescriptionFooterLinkTitle { get; set; } = "";
+        public string LargeDescription { get; set; } = "";
+        public string LargeDescriptionFooterLink { get; set; } = "";
+        public string LargeDescriptionFooterLinkTitle { get; set; } = "";
+        public string License { get; set; } = "";
+        public string LicenseFooterLink { get; set; } = "";
+        public string LicenseFooterLinkTitle { get; set; } = "";
+        public string HeaderBackground { get; set; } = "";
+        public string IconBackground { get; set; } = "";
+        public bool UseBlackTextColor { get; set; }
     }
 }

@@ -282,9 +282,9 @@ public class PackageLoader : IDisposable
             // game setting unchanged.
             var gameValue = gameNode.InnerText.Trim().ToLowerInvariant();
             if (gameValue == BindingMetadata.Messages.lah() || gameValue == BindingMetadata.Messages.lai())
-                Meta.giu(ItemKind.Secondary);
+                Meta.SetKind(ItemKind.Secondary);
             else if (gameValue == BindingMetadata.Messages.laj() || gameValue == BindingMetadata.Messages.lak())
-                Meta.giu(ItemKind.Primary);
+                Meta.SetKind(ItemKind.Primary);
         }
 
         // Parse mod folder component
@@ -300,7 +300,7 @@ public class PackageLoader : IDisposable
     /// </summary>
     private void ParseAttributes(XmlNode node)
     {
-        Meta.giu(GetChildText(node, BindingMetadata.Messages.lal()));
+        Meta.SetName(GetChildText(node, BindingMetadata.Messages.lal()));
 
         //Parse mod version
         var version = node.SelectSingleNode(BindingMetadata.Messages.lam());
@@ -310,54 +310,54 @@ public class PackageLoader : IDisposable
             // 1, for example "0" or "abc" gives 1, while the minor version keeps 0.
             int.TryParse(GetChildText(version, BindingMetadata.Messages.lan()), out int major);
             int.TryParse(GetChildText(version, BindingMetadata.Messages.lao()), out int min);
-            Meta.giu(major>0 ? major : 1);
-            Meta.giv(min);
-            Meta.giv(GetChildText(version, BindingMetadata.Messages.lap()));
+            Meta.VersionMajor = major>0 ? major : 1;
+            Meta.VersionMinor = min;
+            Meta.VersionTag = GetChildText(version, BindingMetadata.Messages.lap());
         }
         //Parse minor version (standalone, only if version element didn't already set the legacy string)
-        if (string.IsNullOrEmpty(Meta.giv()))
-            Meta.giv(GetChildText(node, BindingMetadata.Messages.lap()));
+        if (string.IsNullOrEmpty(Meta.VersionTag))
+            Meta.VersionTag = GetChildText(node, BindingMetadata.Messages.lap());
         //Parse changelog
         var changelog = node.SelectSingleNode(BindingMetadata.Messages.laq());
         if (changelog != null)
         {
-            Meta.gjc(changelog.InnerText);
+            Meta.SetDescription(changelog.InnerText);
             // Missing attributes become empty strings, never null; the same rule holds for the
             // description and license below.
-            Meta.gjd(changelog.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty);
-            Meta.gje(changelog.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty);
+            Meta.DescriptionFooterLink = changelog.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty;
+            Meta.DescriptionFooterLinkTitle = changelog.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty;
         }
 
         //Parse description
         var description = node.SelectSingleNode(BindingMetadata.Messages.lat());
         if (description != null)
         {
-            Meta.gjf(description.InnerText);
-            Meta.gjg(description.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty);
-            Meta.gjh(description.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty);
+            Meta.LargeDescription = description.InnerText;
+            Meta.LargeDescriptionFooterLink = description.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty;
+            Meta.LargeDescriptionFooterLinkTitle = description.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty;
         }
 
         //Parse license
         var license = node.SelectSingleNode(BindingMetadata.Messages.lau());
         if (license != null)
         {
-            Meta.gji(license.InnerText);
-            Meta.gjj(license.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty);
-            Meta.gjk(license.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty);
+            Meta.License = license.InnerText;
+            Meta.LicenseFooterLink = license.Attributes?[BindingMetadata.Messages.lar()]?.Value ?? string.Empty;
+            Meta.LicenseFooterLinkTitle = license.Attributes?[BindingMetadata.Messages.las()]?.Value ?? string.Empty;
         }
 
         //Parse extra fields
         var extraFields = node.SelectSingleNode(BindingMetadata.Messages.lav());
         if (extraFields != null)
         {
-            Meta.giw(GetChildText(extraFields, BindingMetadata.Messages.law()));
-            Meta.gix(GetChildText(extraFields, BindingMetadata.Messages.lax()));
-            if (string.IsNullOrEmpty(Meta.gjb()))
-                Meta.gix(GetChildText(extraFields, BindingMetadata.Messages.lay()));
-            Meta.giy(GetChildText(extraFields, BindingMetadata.Messages.laz()));
-            Meta.giz(GetChildText(extraFields, BindingMetadata.Messages.lba()));
-            Meta.gja(GetChildText(extraFields, BindingMetadata.Messages.lbb()));
-            Meta.gjb(GetChildText(extraFields, BindingMetadata.Messages.lbc()));
+            Meta.SetAuthor(GetChildText(extraFields, BindingMetadata.Messages.law()));
+            Meta.AuthorActionLink = GetChildText(extraFields, BindingMetadata.Messages.lax());
+            if (string.IsNullOrEmpty(Meta.AuthorActionLink))
+                Meta.AuthorActionLink = GetChildText(extraFields, BindingMetadata.Messages.lay());
+            Meta.AuthorWeb = GetChildText(extraFields, BindingMetadata.Messages.laz());
+            Meta.AuthorYoutube = GetChildText(extraFields, BindingMetadata.Messages.lba());
+            Meta.AuthorFacebook = GetChildText(extraFields, BindingMetadata.Messages.lbb());
+            Meta.AuthorTwitter = GetChildText(extraFields, BindingMetadata.Messages.lbc());
         }
     }
     /// <summary>
@@ -368,7 +368,7 @@ public class PackageLoader : IDisposable
         var name = node.SelectSingleNode(BindingMetadata.Messages.lbd());
         if (name != null)
         {
-            Meta.gjl(name.InnerText);
+            Meta.HeaderBackground = name.InnerText;
 
             // The flag is only written when the attribute exists; an unparsable value is stored as
             // false.
@@ -376,10 +376,10 @@ public class PackageLoader : IDisposable
             if (discord != null)
             {
                 bool.TryParse(discord.Value, out bool enableDiscord);
-                Meta.giu(enableDiscord);
+                Meta.UseBlackTextColor = enableDiscord;
             }
         }
-        Meta.gjm(GetChildText(node, BindingMetadata.Messages.lbf()));
+        Meta.IconBackground = GetChildText(node, BindingMetadata.Messages.lbf());
     }
     /// <summary>
     /// Parses child components of the mod folder.
@@ -442,15 +442,15 @@ public class PackageLoader : IDisposable
     private static ArchiveEntry ParseFolder(XmlNode node)
     {
         var folder = new ArchiveEntry();
-        folder.__nabfbd10daf8965c8860b3582(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
+        folder.SetTitle(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
         // A missing attribute falls back to the lbq value rather than an empty string.
-        folder.gjw(node.Attributes?[BindingMetadata.Messages.lbp()]?.Value ?? BindingMetadata.Messages.lbq());
+        folder.SetHeader(node.Attributes?[BindingMetadata.Messages.lbp()]?.Value ?? BindingMetadata.Messages.lbq());
 
         var replace = node.Attributes?[BindingMetadata.Messages.lbr()];
         // The replace flag is applied only when the attribute parses as a boolean; otherwise the
         // entry's default stays.
         if (replace != null && bool.TryParse(replace.Value, out bool val))
-            folder.__nabfbd10daf8965c8860b3582(val);
+            folder.SetEnabled(val);
 
         foreach (XmlNode child in node.ChildNodes)
         {
@@ -460,7 +460,7 @@ public class PackageLoader : IDisposable
             ManifestEntry component = CreateEntry(child);
             if (component != null)
             {
-                folder.gjz().Add(component);
+                folder.GetEntries().Add(component);
             }
         }
 
@@ -482,8 +482,8 @@ public class PackageLoader : IDisposable
             name = Path.GetFileName(src);
 
         var file = new BinaryFileEntry();
-        file.__nabfbd10daf8965c8860b3582(src);
-        file.gkc(name);
+        file.SetSource(src);
+        file.SetTarget(name);
         return file;
     }
 
@@ -493,7 +493,7 @@ public class PackageLoader : IDisposable
     private static DeleteFileEntry ParseDeleteEntry(XmlNode node)
     {
         var entry = new DeleteFileEntry();
-        entry.__nabfbd10daf8965c8860b3582(node.InnerText.Trim());
+        entry.SetPath(node.InnerText.Trim());
         return entry;
     }
 
@@ -503,11 +503,11 @@ public class PackageLoader : IDisposable
     private static RecordNode ParseArchive(XmlNode node)
     {
         var archive = new RecordNode();
-        archive.__nabfbd10daf8965c8860b3582(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
+        archive.SetTitle(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
 
         var replace = node.Attributes?[BindingMetadata.Messages.lbr()];
         if (replace != null && bool.TryParse(replace.Value, out bool val))
-            archive.__nabfbd10daf8965c8860b3582(val);
+            archive.SetEnabled(val);
 
         foreach (XmlNode child in node.ChildNodes)
         {
@@ -519,32 +519,32 @@ public class PackageLoader : IDisposable
             if (child.Name.Equals(BindingMetadata.Messages.lbu(), StringComparison.OrdinalIgnoreCase))
             {
                 var childEntry = new ChildEntry();
-                childEntry.__nabfbd10daf8965c8860b3582(child.Attributes?[BindingMetadata.Messages.lbv()]?.Value ?? BindingMetadata.Messages.lbw());
-                childEntry.gkw(child.Attributes?[BindingMetadata.Messages.lbx()]?.Value ?? string.Empty);
-                childEntry.gkx(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.kym());
-                childEntry.gky(child.InnerText);
-                archive.gko().Add(childEntry);
+                childEntry.SetCategory(child.Attributes?[BindingMetadata.Messages.lbv()]?.Value ?? BindingMetadata.Messages.lbw());
+                childEntry.SetKey(child.Attributes?[BindingMetadata.Messages.lbx()]?.Value ?? string.Empty);
+                childEntry.SetMode(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.kym());
+                childEntry.SetContent(child.InnerText);
+                archive.GetChildren().Add(childEntry);
             }
             else if (child.Name.Equals(BindingMetadata.Messages.lbz(), StringComparison.OrdinalIgnoreCase))
             {
                 var eventEntry = new EventEntry();
-                eventEntry.__nabfbd10daf8965c8860b3582(child.Attributes?[BindingMetadata.Messages.lbx()]?.Value ?? string.Empty);
-                eventEntry.gld(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.lca());
-                eventEntry.gle(child.InnerText);
-                archive.gkp().Add(eventEntry);
+                eventEntry.SetTarget(child.Attributes?[BindingMetadata.Messages.lbx()]?.Value ?? string.Empty);
+                eventEntry.SetMode(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.lca());
+                eventEntry.SetContent(child.InnerText);
+                archive.GetEvents().Add(eventEntry);
             }
             else if (child.Name.Equals(BindingMetadata.Messages.lbh(), StringComparison.OrdinalIgnoreCase))
             {
                 var lineAppend = new LineAppendOperation();
-                lineAppend.__nabfbd10daf8965c8860b3582(child.InnerText);
-                archive.gkq().Add(lineAppend);
+                lineAppend.SetContent(child.InnerText);
+                archive.GetLineAppends().Add(lineAppend);
             }
             else if (child.Name.Equals(BindingMetadata.Messages.lbm(), StringComparison.OrdinalIgnoreCase))
             {
                 var callEntry = new CallEntry();
-                callEntry.__nabfbd10daf8965c8860b3582(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.lca());
-                callEntry.gli(child.InnerText);
-                archive.gkr().Add(callEntry);
+                callEntry.SetMode(child.Attributes?[BindingMetadata.Messages.lby()]?.Value ?? BindingMetadata.Messages.lca());
+                callEntry.SetContent(child.InnerText);
+                archive.GetCalls().Add(callEntry);
             }
         }
 
@@ -557,7 +557,7 @@ public class PackageLoader : IDisposable
     private static ContainerBase ParseContainer(XmlNode node, bool composite)
     {
         ContainerBase container = composite ? new CompositeNode() : new ContainerBase();
-        container.__nabfbd10daf8965c8860b3582(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
+        container.SetTitle(node.Attributes?[BindingMetadata.Messages.lbo()]?.Value ?? string.Empty);
 
         foreach (XmlNode child in node.ChildNodes)
         {
@@ -568,24 +568,24 @@ public class PackageLoader : IDisposable
             if (childName == BindingMetadata.Messages.lbh())
             {
                 var property = new PropertyEntry();
-                property.__nabfbd10daf8965c8860b3582(child.Attributes?[BindingMetadata.Messages.lcb()]?.Value ?? string.Empty);
-                property.glx(child.Attributes?[BindingMetadata.Messages.lcc()]?.Value ?? BindingMetadata.Messages.lcd());
+                property.SetKey(child.Attributes?[BindingMetadata.Messages.lcb()]?.Value ?? string.Empty);
+                property.SetType(child.Attributes?[BindingMetadata.Messages.lcc()]?.Value ?? BindingMetadata.Messages.lcd());
                 // InnerXml keeps any child markup of the element, where InnerText would drop it.
-                property.gly(child.InnerXml);
-                container.glr().Add(property);
+                property.SetValue(child.InnerXml);
+                container.GetProperties().Add(property);
             }
             else if (childName == BindingMetadata.Messages.lbz())
             {
                 var eventNode = new EventNode();
-                eventNode.__nabfbd10daf8965c8860b3582(child.Attributes?[BindingMetadata.Messages.lcb()]?.Value ?? string.Empty);
-                eventNode.gmc(child.InnerXml);
-                container.gls().Add(eventNode);
+                eventNode.SetKey(child.Attributes?[BindingMetadata.Messages.lcb()]?.Value ?? string.Empty);
+                eventNode.SetValue(child.InnerXml);
+                container.GetEventNodes().Add(eventNode);
             }
             else if (childName == BindingMetadata.Messages.lce() || childName == BindingMetadata.Messages.lbm())
             {
                 var valueItem = new ValueItem();
                 valueItem.SetName(child.Attributes?[BindingMetadata.Messages.lcb()]?.Value ?? string.Empty);
-                container.glt().Add(valueItem);
+                container.GetValues().Add(valueItem);
             }
         }
 

@@ -122,11 +122,11 @@ public class PackageLoader2 : IDisposable
             string kind = kindNode.InnerText.Trim().ToLowerInvariant();
             if (kind == Messages.lah() || kind == Messages.lai())
             {
-                Options.giu(ItemKind.Enhanced);
+                Options.SetKind(ItemKind.Enhanced);
             }
             else if (kind == Messages.laj() || kind == Messages.lak())
             {
-                Options.giu(ItemKind.Legacy);
+                Options.SetKind(ItemKind.Legacy);
             }
         }
         XmlNode componentsNode = documentElement.SelectSingleNode(Messages.lcq());
@@ -250,37 +250,37 @@ public class PackageLoader2 : IDisposable
 
     private void ParseMetadata(XmlNode a)
     {
-        Options.giu(GetChildText(a, Messages.lal()));
+        Options.SetName(GetChildText(a, Messages.lal()));
         XmlNode xmlNode = a.SelectSingleNode(Messages.lam());
         if (xmlNode != null)
         {
             int.TryParse(GetChildText(xmlNode, Messages.lan()), out var result);
             int.TryParse(GetChildText(xmlNode, Messages.lao()), out var result2);
-            Options.giu((result > 0) ? result : 1);
-            Options.giv(result2);
-            Options.giv(GetChildText(xmlNode, Messages.lap()));
+            Options.VersionMajor = (result > 0) ? result : 1;
+            Options.VersionMinor = result2;
+            Options.VersionTag = GetChildText(xmlNode, Messages.lap());
         }
         XmlNode xmlNode2 = a.SelectSingleNode(Messages.laq());
         if (xmlNode2 != null)
         {
-            Options.gjc(xmlNode2.InnerText);
+            Options.SetDescription(xmlNode2.InnerText);
         }
         XmlNode xmlNode3 = a.SelectSingleNode(Messages.lau());
         if (xmlNode3 != null)
         {
-            Options.gji(xmlNode3.InnerText);
+            Options.License = xmlNode3.InnerText;
         }
         XmlNode xmlNode4 = a.SelectSingleNode(Messages.lav());
         if (xmlNode4 != null)
         {
-            Options.giw(GetChildText(xmlNode4, Messages.law()));
-            Options.gix(GetChildText(xmlNode4, Messages.lay()));
-            if (string.IsNullOrEmpty(Options.gjb()))
+            Options.SetAuthor(GetChildText(xmlNode4, Messages.law()));
+            Options.AuthorActionLink = GetChildText(xmlNode4, Messages.lay());
+            if (string.IsNullOrEmpty(Options.AuthorActionLink))
             {
-                Options.gix(GetChildText(xmlNode4, Messages.lax()));
+                Options.AuthorActionLink = GetChildText(xmlNode4, Messages.lax());
             }
-            Options.giy(GetChildText(xmlNode4, Messages.laz()));
-            Options.giz(GetChildText(xmlNode4, Messages.lba()));
+            Options.AuthorWeb = GetChildText(xmlNode4, Messages.laz());
+            Options.AuthorYoutube = GetChildText(xmlNode4, Messages.lba());
         }
     }
 
@@ -289,14 +289,14 @@ public class PackageLoader2 : IDisposable
         XmlNode xmlNode = a.SelectSingleNode(Messages.lbd());
         if (xmlNode != null)
         {
-            Options.gjl(xmlNode.InnerText);
+            Options.HeaderBackground = xmlNode.InnerText;
             XmlAttribute xmlAttribute = xmlNode.Attributes?[Messages.lbe()];
             if (xmlAttribute != null && bool.TryParse(xmlAttribute.Value, out var result))
             {
-                Options.giu(result);
+                Options.UseBlackTextColor = result;
             }
         }
-        Options.gjm(GetChildText(a, Messages.lbf()));
+        Options.IconBackground = GetChildText(a, Messages.lbf());
     }
 
     public SelectionState CaptureDefaultSelection()
@@ -383,8 +383,8 @@ public class PackageLoader2 : IDisposable
             {
                 string item = text3.Substring(text2.Length).TrimStart('\\', '/');
                 var entry = new BinaryFileEntry();
-                entry.GetName(Path.Combine(text, item));
-                entry.gkc(item);
+                entry.SetSource(Path.Combine(text, item));
+                entry.SetTarget(item);
                 b.Add(entry);
             }
         }

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
+using App.Notifications;
+using Bindings;
+using CodeWalker.GameFiles;
+using GTA5ModInstaller.Models;
+using Xunit;
+using M = BindingMetadata.Messages;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>
+/// Installing an .oiv package (job 21) through the service the App registers as IOivService. The
+/// package's element and attribute names come through the placeholder table, as PackageLoader reads
+/// them. PackageLoader.Open cannot run with the placeholder table (its temp folder name formats a
+/// Guid with Messages.kom()), so the test parses the package's content node with the loader's own
+/// ParseChildren and hands the result over as a loaded package.
+/// </summary>
+public class OivInstallTests : IDisposable
+{
+    private readonly string _game = Directory.CreateTempSubdirectory("gta-").FullName;
+    private readonly string _package = Directory.CreateTempSubdirectory("oiv-").FullName;
+
+    public OivInstallTests()
+    {
+        File.WriteAllBytes(Path.Combine(_game, "GTA5.exe"), Array.Empty<byte>());
+        var update = RpfFile.CreateNew(_game, Path.Combine("update", "update.rpf"));
+        var data = RpfFile.CreateDirectory(RpfFile.CreateDirectory(update.Root, "common"), "data");
+        RpfFile.CreateFile(data, "dlclist.xml", Encoding.UTF8.GetBytes(
+            "<SMandatoryPacksData>\n  <Paths>\n    <Item>dlcpacks:/mpbeach/</Item>\n  </Paths>\n</SMandatoryPacksData>\n"));
+        File.WriteAllText(Path.Combine(_package, "x.txt"), "loose");
+        File.WriteAllText(Path.Combine(_package, "dlclist_extra.xml"), "<extra/>");
+    }
+
+    [Fact]
+    public async Task PackageFilesAndXmlEditLandInTheGameFolderAndTheModsCopyOfTheArchive()
+    {
+        var manifest = Manifest(
+            $"<{M.lbh()} {M.lbt()}=\"x.txt\">scripts/x.txt</{M.lbh()}>" +
+            $"<{M.lbg()} {M.lbo()}=\"mods/update/update.rpf\" {M.lbr()}=\"True\" {M.lbp()}=\"{M.lbq()}\">" +
+            $"<{M.lbh()} {M.lbt()}=\"dlclist_extra.xml\">common/data/extra.xml</{M.lbh()}>" +
+            $"<{M.lbi()} {M.lbo()}=\"common/data/dlclist.xml\"><{M.lbh()} {M.lcb()}=\"/SMandatoryPacksData/Paths\"><Item>dlcpacks:/extra/</Item></{M.lbh()}></{M.lbi()}>" +
+            $"</{M.lbg()}>");
+
+        bool ok = await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game }, manifest);
+
+        Assert.True(ok);
+        Assert.Equal("loose", File.ReadAllText(Path.Combine(_game, "scripts", "x.txt")));
+        var mods = Open(Path.Combine(_game, "mods", "update", "update.rpf"));
+        Assert.Equal("<extra/>", Read(mods, "extra.xml"));
+        var dlclist = new XmlDocument();
+        dlclist.LoadXml(Read(mods, "dlclist.xml"));
+        Assert.Equal(new[] { "dlcpacks:/mpbeach/", "dlcpacks:/extra/" },
+            dlclist.SelectNodes("/SMandatoryPacksData/Paths/Item")!.Cast<XmlNode>().Select(n => n.InnerText));
+        Assert.Null(Open(Path.Combine(_game, "update", "update.rpf")).AllEntries!.Find(e => e.Name == "extra.xml"));
+    }
+
+    [Fact]
+    public async Task MissingArchiveThatMayNotBeCreatedFailsTheInstall()
+    {
+        var manifest = Manifest(
+            $"<{M.lbg()} {M.lbo()}=\"update/x64/dlcpacks/none/dlc.rpf\" {M.lbr()}=\"False\">" +
+            $"<{M.lbh()} {M.lbt()}=\"x.txt\">x.txt</{M.lbh()}></{M.lbg()}>");
+
+        Assert.False(await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game }, manifest));
+        Assert.False(Directory.Exists(Path.Combine(_game, "mods", "update", "x64")));
+    }
+
+    private static IOivService Service()
+    {
+        var logger = new AppLogger();
+        // The App's IDlcService2 (DlcListManager) is not written yet; recording history does not use it.
+        return new OivInstallService(logger, new ModManager(logger, new BackupManager(logger), null), new Gen9ConversionService(logger));
+    }
+
+    /// <summary>A package whose content node holds the given entries, parsed by PackageLoader.</summary>
+    private OivManifest Manifest(string contentEntries)
+    {
+        var doc = new XmlDocument();
+        doc.LoadXml($"<{M.kqp()} version=\"2.2\" target=\"Five\"><{M.lae()}><{M.lal()}>Test</{M.lal()}></{M.lae()}>" +
+                    $"<{M.kzp()}>{contentEntries}</{M.kzp()}></{M.kqp()}>");
+        var items = new List<ManifestEntry>();
+        PackageLoader.ParseChildren(doc.DocumentElement!.SelectSingleNode(M.kzp())!, items);
+        var meta = new InstallOptions();
+        meta.SetName("Test");
+        return new OivManifest { Name = "Test", OivPackage = PackageLoader.Create(meta, _package, items) };
+    }
+
+    private static RpfFile Open(string path)
+    {
+        var rpf = new RpfFile(path, Path.GetFileName(path));
+        rpf.ScanStructure(null, null);
+        Assert.NotNull(rpf.Root);
+        return rpf;
+    }
+
+    private static string Read(RpfFile rpf, string name) =>
+        Encoding.UTF8.GetString(rpf.ExtractFile((RpfFileEntry)rpf.AllEntries!.Single(e => e.Path.EndsWith(@"\common\data\" + name)))!);
+
+    public void Dispose()
+    {
+        Directory.Delete(_game, true);
+        Directory.Delete(_package, true);
+    }
+}
