@@ -12,6 +12,13 @@ public partial class FileDialogOpener
 {
     private string[] _fileNames = Array.Empty<string>();
 
+    public string Title { get => Name; set => Name = value; }
+    public string Filter { get => Category; set => Category = value; }
+    public bool Multiselect { get => IsPinned; set => IsPinned = value; }
+    public string InitialDirectory { get => Arguments; set => Arguments = value; }
+    /// <summary>Only existing files are returned (the common dialog always requires it).</summary>
+    public bool CheckFileExists { get; set; } = true;
+
     public void SetTitle(string title) => Name = title;
     public void SetFilter(string filter) => Category = filter;
     public void SetMultiselect(bool multiselect) => IsPinned = multiselect;
@@ -26,7 +33,8 @@ public partial class FileDialogOpener
     {
         if (OperatingSystem.IsWindows()) return ShowOpenFileDialog();
         var picked = StorageDialogs.Open(Name, Category, IsPinned, Arguments);
-        if (picked == null) return false;
+        if (picked != null && CheckFileExists) picked = Array.FindAll(picked, System.IO.File.Exists);
+        if (picked == null || picked.Length == 0) return false;
         SetFileName(picked[0]);
         return Evaluate(picked);
     }

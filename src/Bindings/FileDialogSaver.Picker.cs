@@ -9,6 +9,10 @@ namespace Bindings;
 /// </summary>
 public partial class FileDialogSaver
 {
+    public string Title { get => Name; set => Name = value; }
+    public string Filter { get => Category; set => Category = value; }
+    public string InitialFileName { get => Source; set => Source = value; }
+
     public void SetTitle(string title) => Name = title;
     public void SetFilter(string filter) => Category = filter;
     public void SetFileName(string fileName) => Source = fileName;

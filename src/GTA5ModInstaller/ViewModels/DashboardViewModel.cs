@@ -232,12 +232,12 @@ public partial class DashboardViewModel : BaseViewModel
         
         // Both handlers post through the UI dispatcher. If there is no host or dispatcher, the
         // post is skipped without error.
-        _authService.AddAccountLockedHandler(() => AppHost.Instance?.Dispatcher()?.Post(() => RefreshBranding()));
+        _authService.AddAccountLockedHandler(() => AppHost.Instance?.Dispatcher?.Post(() => RefreshBranding()));
         L.Changed += () =>
         {
             try
             {
-                AppHost.Instance?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher?.Post(() =>
                 {
                     UpdateModIsolationDisplay();
                     UpdateGameProcessDisplay();
@@ -446,7 +446,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         // Navigation happens only when the main window's data context is a MainViewModel.
         // Otherwise the call does nothing.
-        if (AppHost.Instance?.State?.DataContext is MainViewModel mainViewModel)
+        if (AppHost.Instance?.State?.Value is MainViewModel mainViewModel)
         {
             mainViewModel.NavigateTo("CoreMods");
         }

@@ -301,7 +301,7 @@ namespace GTA5ModInstaller.ViewModels
                 // Clears, overwrites with a single space, then clears again, all on the UI
                 // dispatcher. If there is no app host or dispatcher, this local wipe is skipped
                 // without any error.
-                AppHost.Instance?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher?.Post(() =>
                 {
                     try
                     {

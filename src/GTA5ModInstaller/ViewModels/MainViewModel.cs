@@ -373,7 +373,7 @@ public partial class MainViewModel : BaseViewModel
         {
             // Callbacks reach bound properties only through the UI dispatcher. If there is no app
             // host or dispatcher, the update is dropped.
-            AppHost.Instance()?.Dispatcher()?.Post(() =>
+            AppHost.Instance?.Dispatcher?.Post(() =>
             {
                 LatestLogText = $"[{entry.FormattedTime}] {entry.LevelPrefix} {entry.Message}";
             });
@@ -381,7 +381,7 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler(() =>
         {
-            AppHost.Instance?.Dispatcher()?.Post(() =>
+            AppHost.Instance?.Dispatcher?.Post(() =>
             {
                 HourlyCountdownText = _authService.GetDisplayName();
                 UpdateTokenDisplay();
@@ -390,7 +390,7 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler((int tokens) =>
         {
-            AppHost.Instance?.Dispatcher()?.Post(() => UpdateTokenDisplay());
+            AppHost.Instance?.Dispatcher?.Post(() => UpdateTokenDisplay());
         });
 
         // Fills the token widget once before any auth callback arrives, replacing the field
@@ -399,14 +399,14 @@ public partial class MainViewModel : BaseViewModel
 
         _authService.AddDownloadProgressHandler((string reason) =>
         {
-            AppHost.Instance?.Dispatcher()?.Post(() =>
+            AppHost.Instance?.Dispatcher?.Post(() =>
             {
                 // A blank reason falls back to the built-in one-device message.
                 SessionKickedMessage = string.IsNullOrWhiteSpace(reason)
                     ? "Tài khoản của bạn vừa đăng nhập trên một thiết bị khác. Theo quy định bản quyền, mỗi thời điểm chỉ có 1 thiết bị được phép hoạt động!"
                     : reason;
                 IsSessionKicked = true;
-                _logger.Warning($"[CONCURRENCY_LOCK] {SessionKickedMessage}");
+                _logger.LogWarning($"[CONCURRENCY_LOCK] {SessionKickedMessage}");
             });
         });
 
@@ -420,7 +420,7 @@ public partial class MainViewModel : BaseViewModel
         {
             // A language change re-runs UpdateTokenDisplay, so the plan and feedback texts switch
             // language.
-            AppHost.Instance?.Dispatcher()?.Post(() => UpdateTokenDisplay());
+            AppHost.Instance?.Dispatcher?.Post(() => UpdateTokenDisplay());
         };
     }
 
@@ -742,7 +742,7 @@ public partial class MainViewModel : BaseViewModel
 
         // The open-or-queue decision runs on the UI dispatcher, so only one notice dialog is open
         // at a time. Without a dispatcher, the notice is lost.
-        AppHost.Instance?.Dispatcher()?.Post(() =>
+        AppHost.Instance?.Dispatcher?.Post(() =>
         {
             if (IsOnlineNoticeModalOpen)
             {
@@ -781,7 +781,7 @@ public partial class MainViewModel : BaseViewModel
             OnlineNoticeBadgeBg = "#FAF5FF";
             OnlineNoticeBadgeBorder = "#E9D5FF";
             OnlineNoticeBadgeFg = "#7E22CE";
-            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.ActionUrl) ? "🎁 Nhận Quà Ngay" : notice.GetActionUrl();
+            OnlineNoticeButtonText = string.IsNullOrWhiteSpace(notice.ActionUrl) ? "🎁 Nhận Quà Ngay" : notice.ActionUrl;
         }
         else
         {

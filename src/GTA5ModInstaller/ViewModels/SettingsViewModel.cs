@@ -133,16 +133,16 @@ namespace GTA5ModInstaller.ViewModels
             // there is no app host or dispatcher, the update is dropped without notice.
             _authService.AddDownloadProgressHandler(() =>
             {
-                AppHost.Instance?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher?.Post(() =>
                 {
                     MonthlyCountdownText = _authService.GetEmail();
                     UpdateSessionData();
                 });
             });
 
-            _authService.AddDownloadProgressHandler((tokens) =>
+            _authService.AddDownloadProgressHandler((int tokens) =>
             {
-                AppHost.Instance?.Dispatcher()?.Post(() =>
+                AppHost.Instance?.Dispatcher?.Post(() =>
                 {
                     UpdateSessionData();
                 });
