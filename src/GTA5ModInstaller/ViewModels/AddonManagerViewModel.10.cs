@@ -283,6 +283,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         }
     }
 
+    [RelayCommand]
     public async Task InstallStagedScriptAsync()
     {
         if (StagedScript == null) return;

@@ -17,7 +17,7 @@ namespace GTA5ModInstaller.ViewModels;
 
 public partial class AddonManagerViewModel : BaseViewModel
 {
-    private async Task ProcessRawFilesForVehicleAsync(string[] rawFiles)
+    public async Task ProcessAddonDropAsync(string[] rawFiles)
     {
         if (rawFiles == null || rawFiles.Length == 0) return;
 
@@ -213,7 +213,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         }
     }
 
-    private async Task ProcessRawFilesForScriptAsync(string[] rawFiles)
+    public async Task ProcessScriptDropAsync(string[] rawFiles)
     {
         if (rawFiles == null || rawFiles.Length == 0) return;
 
@@ -230,7 +230,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         try
         {
             _logger.LogInfo($"[*] Đang quét và tự động lập luận định tuyến cho {filesArray.Length} file/thư mục Script...");
-            var staged = await _scriptService.ImportScriptModsAsync(filesArray, "AUTO");
+            var staged = await _scriptService.ImportScriptModAsync(filesArray, "AUTO");
             // Null means no script or ELS XML was recognized in the drop.
             if (staged != null)
             {

@@ -88,12 +88,12 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private async Task InstallStagedAddonAsync()
         {
-            if (StagedAddonItems.Count == 0)
+            if (StagedAddons.Count == 0)
                 return;
 
             // Passes a snapshot, so changes to the staged collection during the install do not
             // touch the list being installed.
-            await InstallVehicles(StagedAddonItems.ToList());
+            await InstallBatchAddonsAsync();
         }
 
         [RelayCommand]
@@ -108,10 +108,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private async Task InstallStagedReplaceAsync()
         {
-            if (StagedReplaceItems.Count == 0)
+            if (StagedReplaces.Count == 0)
                 return;
 
-            await ReplaceVehicles(StagedReplaceItems.ToList());
+            await InstallStagedReplacesAsync();
         }
 
         [RelayCommand]
@@ -126,10 +126,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private async Task InstallSelectedVehiclesAsync()
         {
-            if (StagedVehicleItems.Count == 0)
+            if (CurrentStagedVehicles.Count == 0)
                 return;
 
-            await InstallVehicles(StagedVehicleItems.ToList());
+            await InstallSelectedBatchAsync();
         }
 
         [RelayCommand]
@@ -137,7 +137,7 @@ namespace GTA5ModInstaller.ViewModels
         {
             // Does nothing when no vehicle is under review.
             if (ActiveReviewVehicle != null)
-                await InstallVehicles(new List<VehicleModItem> { ActiveReviewVehicle });
+                await InstallVehicleAsync();
         }
 
         [RelayCommand]
@@ -152,10 +152,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private async Task InstallStagedPedAsync()
         {
-            if (StagedPedItems.Count == 0)
+            if (StagedPeds.Count == 0)
                 return;
 
-            await InstallPeds(StagedPedItems.ToList());
+            await InstallStagedPedsAsync();
         }
 
         [RelayCommand]
@@ -170,10 +170,10 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private async Task InstallStagedAddonMapAsync()
         {
-            if (StagedAddonMapItems.Count == 0)
+            if (StagedAddonMaps.Count == 0)
                 return;
 
-            await InstallMaps(StagedAddonMapItems.ToList());
+            await InstallBatchAddonMapsAsync();
         }
 
         [RelayCommand]
@@ -189,17 +189,10 @@ namespace GTA5ModInstaller.ViewModels
         private async Task InstallStagedMenyooMapAsync()
         {
             // Nothing is installed until a Menyoo map file has been staged.
-            if (string.IsNullOrWhiteSpace(StagedMenyooMapFile))
+            if (StagedMenyooMaps.Count == 0)
                 return;
 
-            // The staged XML becomes the current archive path for this install.
-            AddonArchivePath = StagedMenyooMapFile;
-            // The selection is replaced only when staged mods exist; with none, the earlier
-            // selection stays in place.
-            if (_stagedMenyooMapMods.Count > 0)
-                _selectedAddonMapItems = _stagedMenyooMapMods.ToList();
-            // Unlike the other installs, this passes the staged list itself, not a copy.
-            await InstallMaps(_stagedMenyooMapMods);
+            await InstallStagedMenyooMapsAsync();
         }
     }
 }

@@ -4,10 +4,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
+using App.Notifications;
+using Bindings;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Newtonsoft.Json.Linq;
@@ -24,6 +27,15 @@ namespace GTA5ModInstaller.ViewModels
 {
     public partial class AddonManagerViewModel : BaseViewModel
     {
+        /// <summary>Cancels a map batch still running when the next one starts.</summary>
+        private CancellationTokenSource? _batchCts;
+
+        /// <summary>The mod name the user enters before installing staged maps.</summary>
+        [ObservableProperty]
+        private string _stagedMapInstallName = string.Empty;
+
+        /// <summary>Runs after each map installs; maps have no follow-up step (vehicles and peds save a Menyoo snapshot).</summary>
+        partial void OnMapInstallCompleted(MapModItem map);
 
         [RelayCommand]
         private async Task InstallStagedMapAsync()
@@ -31,9 +43,9 @@ namespace GTA5ModInstaller.ViewModels
             var selectedItems = StagedMaps.Where(x => x.IsSelected).ToList();
             // Same selection order as the ymap command: checked items, then a name match, then
             // every staged item.
-            if (selectedItems.Count == 0 && !string.IsNullOrWhiteSpace(ActiveAddonName))
+            if (selectedItems.Count == 0 && !string.IsNullOrWhiteSpace(ActiveReviewMap?.Name))
             {
-                selectedItems = StagedMaps.Where(x => string.Equals(x.Name, ActiveAddonName, StringComparison.OrdinalIgnoreCase)).ToList();
+                selectedItems = StagedMaps.Where(x => string.Equals(x.Name, ActiveReviewMap?.Name, StringComparison.OrdinalIgnoreCase)).ToList();
                 if (selectedItems.Count == 0)
                     selectedItems = StagedMaps.ToList();
             }
@@ -72,18 +84,12 @@ namespace GTA5ModInstaller.ViewModels
                         OnMapInstallCompleted(item);
                         await LoadInstalledMapsAsync();
 
-                        CurrentStagedMaps.Remove(item);
-                        HasMultipleStagedMaps = CurrentStagedMaps.Count > 1;
-                        StagedMapInstall = CurrentStagedMaps.FirstOrDefault();
+                        StagedMaps.Remove(item);
+                        OnPropertyChanged(nameof(HasMultipleStagedMaps));
 
-                        ActiveReviewMap = CurrentStagedMaps.FirstOrDefault();
-                        if (ActiveReviewMap == null)
-                        {
-                            IsReviewingMap = false;
-                            ReviewMapPath = string.Empty;
-                        }
+                        ActiveReviewMap = StagedMaps.FirstOrDefault();
                         OnPropertyChanged(nameof(StagedMapsCount));
-                        OnPropertyChanged(nameof(BatchMapsTotalFee));
+                        OnPropertyChanged(nameof(BatchMapTotalFee));
                     }
                 }
                 finally
@@ -98,9 +104,9 @@ namespace GTA5ModInstaller.ViewModels
             _batchCts = new CancellationTokenSource();
             var token = _batchCts.Token;
 
-            IsStaging = true;
-            SelectedNavIndex = 2;
-            OnPropertyChanged(nameof(SelectedNavIndex));
+            IsInstallingMap = true;
+            SelectedTabIndex = 2;
+            OnPropertyChanged(nameof(SelectedTabIndex));
 
             int totalInstalled = 0;
             int successCount = 0;
@@ -158,9 +164,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
 
                 await LoadInstalledMapsAsync();
-                StagedMapInstall = null;
                 ActiveReviewMap = null;
-                IsReviewingMap = false;
                 // This walks backwards so RemoveAt does not skip items; failed items are removed
                 // along with installed ones.
                 for (int i = StagedMaps.Count - 1; i >= 0; i--)
@@ -168,7 +172,7 @@ namespace GTA5ModInstaller.ViewModels
                     if (StagedMaps[i].IsSelected)
                         StagedMaps.RemoveAt(i);
                 }
-                HasMultipleStagedMaps = StagedMaps.Count > 1;
+                OnPropertyChanged(nameof(HasMultipleStagedMaps));
 
                 if (totalInstalled == 0 && StagedMaps.Count > 0)
                 {
@@ -180,7 +184,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
 
                 // The modal stays open after cancellation.
-                IsBatchMapInstallModalOpen = false;
+                IsBatchMapModalOpen = false;
             }
             catch (OperationCanceledException)
             {
@@ -188,7 +192,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             finally
             {
-                IsStaging = false;
+                IsInstallingMap = false;
                 _batchCts?.Dispose();
                 _batchCts = null;
             }
@@ -200,10 +204,10 @@ namespace GTA5ModInstaller.ViewModels
             var selectedItems = StagedMaps.Where(x => x.IsSelected).ToList();
             if (selectedItems.Count == 0) return;
 
-            // The game found at GameInstallPath is tried first, then the preferred game. This
+            // The selected game's folder is read again first, then the selected game is used. This
             // command needs no mod name and has no fallback selection, so it does nothing when
             // nothing is checked.
-            var gameInfo = _gameDetectionService.SelectedInstall = GameInstallPath;
+            var gameInfo = _gameDetectionService.GetInstallInfo(_gameDetectionService.SelectedInstall?.GamePath);
             if (gameInfo == null)
             {
                 gameInfo = _gameDetectionService.SelectedInstall;
@@ -218,9 +222,9 @@ namespace GTA5ModInstaller.ViewModels
             _batchCts = new CancellationTokenSource();
             var token = _batchCts.Token;
 
-            IsStaging = true;
-            SelectedNavIndex = 2;
-            OnPropertyChanged(nameof(SelectedNavIndex));
+            IsInstallingMap = true;
+            SelectedTabIndex = 2;
+            OnPropertyChanged(nameof(SelectedTabIndex));
 
             int totalInstalled = 0;
 
@@ -264,15 +268,13 @@ namespace GTA5ModInstaller.ViewModels
                 }
 
                 await LoadInstalledMapsAsync();
-                StagedMapInstall = null;
                 ActiveReviewMap = null;
-                IsReviewingMap = false;
                 for (int i = StagedMaps.Count - 1; i >= 0; i--)
                 {
                     if (StagedMaps[i].IsSelected)
                         StagedMaps.RemoveAt(i);
                 }
-                HasMultipleStagedMaps = StagedMaps.Count > 1;
+                OnPropertyChanged(nameof(HasMultipleStagedMaps));
 
                 if (totalInstalled == 0 && StagedMaps.Count > 0)
                 {
@@ -289,7 +291,7 @@ namespace GTA5ModInstaller.ViewModels
             }
             finally
             {
-                IsStaging = false;
+                IsInstallingMap = false;
                 _batchCts?.Dispose();
                 _batchCts = null;
             }
@@ -368,48 +370,21 @@ namespace GTA5ModInstaller.ViewModels
         [RelayCommand]
         private void BrowseScriptFiles()
         {
-            var browser = _services?.UIService?.CreateNativeFolderOrFileBrowser(BrowserMode.File);
-            if (browser == null)
-            {
-                StagedScriptPath = string.Empty;
-                return;
-            }
+            var dialog = new FileDialogOpener();
+            dialog.SetTitle("Chọn file mod Script (.dll hoặc .cs)");
+            dialog.SetFilter("Các file Script (*.dll, *.cs)|*.dll;*.cs");
 
-            browser.Title = "Chọn file mod Script (.dll hoặc .cs)";
-            browser.Filters = new List<FileBrowserFilter>
+            if (dialog.ShowDialog().GetValueOrDefault())
             {
-                new FileBrowserFilter("Các file Script (*.dll, *.cs)", new[] { "*.dll", "*.cs" })
-            };
-
-            ulong handle = OpenFileDialogTracker.Register();
-            string rawFolder = browser.GetResultFolder(handle);
-            // The first result is accepted only as an existing .cs or .dll file, matched ignoring
-            // case. The fallback accepts any existing file without an extension check.
-            if (!OpenFileDialogTracker.TryConsumeCancelled(handle) && !string.IsNullOrWhiteSpace(rawFolder) && (rawFolder.EndsWith(".cs", StringComparison.OrdinalIgnoreCase) || rawFolder.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) && File.Exists(rawFolder))
-            {
-                StagedScriptPath = rawFolder;
-            }
-            else
-            {
-                string[] folders = browser.GetResultFolders(handle);
-                if (!OpenFileDialogTracker.TryConsumeCancelled(handle) && folders != null && folders.Length > 0 && folders[0] != null && !string.IsNullOrWhiteSpace(folders[0]) && File.Exists(folders[0]))
-                {
-                    StagedScriptPath = folders[0];
-                }
-                else
-                {
-                    StagedScriptPath = string.Empty;
-                }
+                _ = ProcessScriptDropAsync(dialog.GetFileNames());
             }
         }
 
         [RelayCommand]
         private void CancelStagedScript()
         {
-            StagedScriptPath = string.Empty;
-            StagedScriptName = string.Empty;
-            StagedScriptPack = null;
-            IsReviewingScript = false;
+            StagedScript = null;
+            HasStagedScript = false;
         }
 
         [RelayCommand]
@@ -427,17 +402,17 @@ namespace GTA5ModInstaller.ViewModels
             }
 
             // The prompt appears only after a game folder is found.
-            bool confirmed = await ConfirmUninstallAsync($"Bạn có chắc chắn muốn gỡ cài đặt mod Script '{item.ModName}'?");
+            bool confirmed = MessageDialog.Show($"Bạn có chắc chắn muốn gỡ cài đặt mod Script '{item.ModName}'?", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageButtons2.Question) == MessageResult.Yes;
             if (!confirmed) return;
 
             _logger.LogInfo($"⏳ Đang gỡ hoàn tất file dll của mod script '{item.ModName}'...");
-            bool result = await _scriptService.UninstallScriptModAsync(gameInfo, item);
+            bool result = await _historyService.UninstallModAsync(gameInfo.GamePath, item.Id, item);
             if (result)
             {
                 _logger.LogSuccess($"🎉 Đã gỡ cài thành công mod script '{item.ModName}'!");
 
                 // Remove manually from the active collection or reload:
-                if (InstalledHistoryItems.Contains(item)) InstalledHistoryItems.Remove(item);
+                if (InstalledScripts.Contains(item)) InstalledScripts.Remove(item);
                 
                 await LoadInstalledScriptsAsync();
             }
@@ -454,11 +429,6 @@ namespace GTA5ModInstaller.ViewModels
             }
 
             string scriptsDir = gameInfo.ScriptsPath;
-            // An empty ScriptsPath falls back to the launcher scripts directory.
-            if (string.IsNullOrWhiteSpace(scriptsDir))
-            {
-                scriptsDir = ModToolsPaths.GetLauncherScriptsDirectory();
-            }
 
             try
             {
@@ -469,7 +439,7 @@ namespace GTA5ModInstaller.ViewModels
                     Directory.CreateDirectory(scriptsDir);
                 }
 
-                ModToolsPaths.OpenDirectoryInShell(scriptsDir);
+                Process.Start(new ProcessStartInfo { FileName = scriptsDir, UseShellExecute = true });
                 _logger.LogInfo($"📂 Đã mở thư mục Scripts tại: {scriptsDir}");
             }
             catch (Exception ex)
