@@ -102,9 +102,9 @@ namespace GTA5ModInstaller.ViewModels
         {
             var dialog = new FileDialogOpener
             {
-                Name = "Chọn file Bản Đồ Menyoo Spooner (.xml hoặc file nén .zip/.rar/.7z)",
-                Category = "Bản Đồ Menyoo Spooner (*.xml;*.zip;*.rar;*.7z)|*.xml;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
-                IsPinned = true
+                Title = "Chọn file Bản Đồ Menyoo Spooner (.xml hoặc file nén .zip/.rar/.7z)",
+                Filter = "Bản Đồ Menyoo Spooner (*.xml;*.zip;*.rar;*.7z)|*.xml;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
+                Multiselect = true
             };
 
             if (dialog.ShowDialog() == true)
@@ -251,9 +251,9 @@ namespace GTA5ModInstaller.ViewModels
         {
             var dialog = new FileDialogOpener
             {
-                Name = "Chọn các file YMAP (.ymap, .ytyp, .ybn, .ydr, _manifest.ymf hoặc file nén .zip/.rar/.7z)",
-                Category = "Bản Đồ YMAP (*.ymap;*.ytyp;*.ybn;*.ydr;*.ymf;*.zip;*.rar;*.7z)|*.ymap;*.ytyp;*.ybn;*.ydr;*.ymf;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
-                IsPinned = true
+                Title = "Chọn các file YMAP (.ymap, .ytyp, .ybn, .ydr, _manifest.ymf hoặc file nén .zip/.rar/.7z)",
+                Filter = "Bản Đồ YMAP (*.ymap;*.ytyp;*.ybn;*.ydr;*.ymf;*.zip;*.rar;*.7z)|*.ymap;*.ytyp;*.ybn;*.ydr;*.ymf;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
+                Multiselect = true
             };
 
             if (dialog.ShowDialog() == true)
@@ -467,9 +467,9 @@ namespace GTA5ModInstaller.ViewModels
         {
             var dialog = new FileDialogOpener
             {
-                Name = "Chọn file bản đồ (dlc.rpf, .ymap, .xml hoặc file nén .zip/.rar/.7z)",
-                Category = "Tất Cả Bản Đồ (*.rpf;*.ymap;*.ytyp;*.ybn;*.ydr;*.xml;*.zip;*.rar;*.7z)|*.rpf;*.ymap;*.ytyp;*.ybn;*.ydr;*.xml;*.zip;*.rar;*.7z|Gói DLC Add-on (*.rpf;*.zip;*.rar)|*.rpf;*.zip;*.rar|Bản Đồ YMAP (*.ymap;*.ytyp;*.ybn)|*.ymap;*.ytyp;*.ybn|Menyoo Spooner XML (*.xml)|*.xml|Tất cả file (*.*)|*.*",
-                IsPinned = true
+                Title = "Chọn file bản đồ (dlc.rpf, .ymap, .xml hoặc file nén .zip/.rar/.7z)",
+                Filter = "Tất Cả Bản Đồ (*.rpf;*.ymap;*.ytyp;*.ybn;*.ydr;*.xml;*.zip;*.rar;*.7z)|*.rpf;*.ymap;*.ytyp;*.ybn;*.ydr;*.xml;*.zip;*.rar;*.7z|Gói DLC Add-on (*.rpf;*.zip;*.rar)|*.rpf;*.zip;*.rar|Bản Đồ YMAP (*.ymap;*.ytyp;*.ybn)|*.ymap;*.ytyp;*.ybn|Menyoo Spooner XML (*.xml)|*.xml|Tất cả file (*.*)|*.*",
+                Multiselect = true
             };
 
             if (dialog.ShowDialog() == true)
@@ -605,9 +605,9 @@ namespace GTA5ModInstaller.ViewModels
         {
             var dialog = new FileDialogOpener
             {
-                Name = "Chọn các file model Vũ khí (.ydr, .ytd, .yft hoặc file nén .zip/.rar/.7z)",
-                Category = "File Model Vũ khí (*.ydr;*.ytd;*.yft;*.meta;*.xml;*.zip;*.rar;*.7z)|*.ydr;*.ytd;*.yft;*.meta;*.xml;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
-                IsPinned = true
+                Title = "Chọn các file model Vũ khí (.ydr, .ytd, .yft hoặc file nén .zip/.rar/.7z)",
+                Filter = "File Model Vũ khí (*.ydr;*.ytd;*.yft;*.meta;*.xml;*.zip;*.rar;*.7z)|*.ydr;*.ytd;*.yft;*.meta;*.xml;*.zip;*.rar;*.7z|Tất cả file (*.*)|*.*",
+                Multiselect = true
             };
 
             if (dialog.ShowDialog() == true)
