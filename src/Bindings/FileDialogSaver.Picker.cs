@@ -1,3 +1,5 @@
+// The save dialog takes the same OPENFILENAMEW structure as the open dialog.
+global using NativeSaveDialogState = Bindings.NativeFileDialogState;
 using System;
 using System.Runtime.InteropServices;
 
@@ -34,33 +36,4 @@ public partial class FileDialogSaver
 
     [DllImport("comdlg32.dll", EntryPoint = "GetSaveFileNameW", CharSet = CharSet.Unicode, SetLastError = true)]
     private static extern bool GetSaveFileName(ref NativeSaveDialogState state);
-}
-
-/// <summary>The Win32 OPENFILENAMEW structure, as the save dialog takes it.</summary>
-[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-internal struct NativeSaveDialogState
-{
-    public int StructSize;
-    public nint Owner;
-    public nint Instance;
-    public string? Filter;
-    public nint CustomFilter;
-    public int MaxCustomFilter;
-    public int FilterIndex;
-    public nint File;
-    public int MaxFile;
-    public nint FileTitle;
-    public int MaxFileTitle;
-    public string? InitialDir;
-    public string? Title;
-    public int Flags;
-    public short FileOffset;
-    public short FileExtension;
-    public string? DefExt;
-    public nint CustomData;
-    public nint Hook;
-    public nint TemplateName;
-    public nint Reserved;
-    public int ReservedFlags;
-    public int FlagsEx;
 }
