@@ -39,8 +39,8 @@ namespace GTA5ModInstaller
             // Two characters: GetCleanPedName cuts exactly two (ped prop files "<ped>_p").
             public const string GeneratedRemoveSuffix = "_p";
             public const string GenericDlcName = "dlc";
-            // The shared pack that DlcPackManager.EnsureDlcPackAsync prepares (the folder WeaponModManager opens after the same call).
-            public const string PedPackFolder = "patchday28ng";
+            // The shared pack that DlcPackManager.EnsureDlcPackAsync prepares: the same hidden name it uses.
+            public static readonly string PedPackFolder = BindingMetadata.Messages.ktw();
         }
 
         public static class ExecutableDetection
@@ -53,7 +53,8 @@ namespace GTA5ModInstaller
         public static class FileExtensions
         {
             // A DLC pack's archive; the game loads dlcpacks/<pack>/dlc.rpf.
-            public const string PlayerPedsDlcRpf = "dlc.rpf";
+            // The shared pack's archive, named as DlcPackManager names it.
+            public static readonly string PlayerPedsDlcRpf = BindingMetadata.Messages.ktu();
             public const string Rpf = ".rpf";
             public const string Ydd = ".ydd";
             public const string Yft = ".yft";

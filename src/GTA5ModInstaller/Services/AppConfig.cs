@@ -9,7 +9,8 @@ namespace GTA5ModInstaller.Services
         // Folder above dlcpacks in mods/update/x64/dlcpacks, and the data folder inside a dlc.rpf.
         public const string AddonDlcRootName = "x64";
         public const string CommonRootFolderName = "mods";
-        public const string CustomMapsFolderName = "custom_mod_maps";
+        // YMAP maps go into the shared pack that DlcPackManager.EnsureDlcPackAsync prepares (same hidden name).
+        public static readonly string CustomMapsFolderName = BindingMetadata.Messages.ktw();
         public const string DataFolderName = "update";
         public const string DlcListFileName = "dlclist.xml";
         public const string DlcPackPlatformPrefix = "dlcpacks:/";
@@ -40,7 +41,8 @@ namespace GTA5ModInstaller.Services
         public const string RpfExtension = ".rpf";
         public const string ScriptsFolderName = "scripts";
         // A pack's archive name; also used as a Directory.GetFiles pattern.
-        public const string UpdateRpfPath = "dlc.rpf";
+        // A DLC pack's archive, named as DlcPackManager names it.
+        public static readonly string UpdateRpfPath = BindingMetadata.Messages.ktu();
         // content.xml of a DLC pack: <filename>dlc_name:/…</filename>.
         public const string UpdateXmlAltNamePattern = @"<filename>\s*([^:<]+):/";
         public const string UpdateXmlNamePattern = @"<filename>\s*dlc_([^:<]+):/";
