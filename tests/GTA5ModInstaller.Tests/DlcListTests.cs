@@ -13,52 +13,57 @@ namespace GTA5ModInstaller.Tests;
 /// <summary>The dlclist.xml editor the App registers as IDlcService2.</summary>
 public class DlcListTests
 {
+    internal const string VanillaList =
+        "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n\r\n<SMandatoryPacksData>\r\n\t<Paths>\r\n" +
+        "\t\t<Item>platform:/dlcPacks/mpBeach/</Item>\r\n\t\t<Item>dlcpacks:/mpchristmas3/</Item>\r\n" +
+        "\t</Paths>\r\n</SMandatoryPacksData>\r\n";
+
     private static string[] Items(string xml) =>
         XDocument.Parse(xml).Descendants("Item").Select(i => i.Value).ToArray();
 
     [Fact]
     public async Task RegisteredPackIsListedInTheModsCopyAndUnregisteringRemovesIt()
     {
-        using var game = new DlcGameFolder();
+        using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         IDlcService2 dlc = new DlcListManager(new AppLogger());
 
         Assert.True(await dlc.DisableDlcAsync(game.Path, "mycar"));
         Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mpchristmas3/", "dlcpacks:/mycar/" },
-            Items(DlcGameFolder.ReadList(game.ModsArchive)));
-        Assert.Equal(DlcGameFolder.VanillaList, DlcGameFolder.ReadList(game.GameArchive));
+            Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
+        Assert.Equal(VanillaList, TestGame.ReadEntry(game.GameArchive, "common/data/dlclist.xml"));
 
         Assert.True(await dlc.RenameDlcAsync(game.Path, "mycar"));
-        Assert.Equal(DlcGameFolder.VanillaList, DlcGameFolder.ReadList(game.ModsArchive));
+        Assert.Equal(VanillaList, TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
     }
 
     [Fact]
     public async Task BrokenListIsRepairedKeepingEveryPack()
     {
-        using var game = new DlcGameFolder(
+        using var game = new TestGame(("dlclist.xml", 
             "<SMandatoryPacksData>\n<Paths>\n<Item>platform:/dlcPacks/mpBeach/</Item>\n" +
-            "<Item>dlcpacks:/mycar/</Itm>\n<Item>dlcpacks:/mpchristmas3/\n");
+            "<Item>dlcpacks:/mycar/</Itm>\n<Item>dlcpacks:/mpchristmas3/\n"));
         IDlcService2 dlc = new DlcListManager(new AppLogger());
 
         Assert.True(await dlc.ValidateDlcAsync(game.Path));
 
         Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mycar/", "dlcpacks:/mpchristmas3/" },
-            Items(DlcGameFolder.ReadList(game.ModsArchive)));
+            Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
     }
 
     [Fact]
     public async Task BatchRemovalCountsTheLinesRemoved()
     {
-        using var game = new DlcGameFolder();
+        using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         IDlcService2 dlc = new DlcListManager(new AppLogger());
 
         Assert.Equal(2, await dlc.CopyDlcFilesAsync(game.Path, new[] { "mpbeach", "mpchristmas3", "notlisted" }));
-        Assert.Empty(Items(DlcGameFolder.ReadList(game.ModsArchive)));
+        Assert.Empty(Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
     }
 
     [Fact]
     public async Task EncryptedArchiveIsReportedNotEdited()
     {
-        using var game = new DlcGameFolder();
+        using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         var bytes = File.ReadAllBytes(game.GameArchive);
         BitConverter.GetBytes((uint)RpfEncryption.NG).CopyTo(bytes, 12); // the header's encryption word
         File.WriteAllBytes(game.GameArchive, bytes);

@@ -10,6 +10,8 @@ namespace GTA5ModInstaller.Tests;
 public sealed class TestGame : IDisposable
 {
     public string Path { get; } = Directory.CreateTempSubdirectory("gta-").FullName;
+    public string GameArchive => System.IO.Path.Combine(Path, "update", "update.rpf");
+    public string ModsArchive => System.IO.Path.Combine(Path, "mods", "update", "update.rpf");
 
     public TestGame(params (string Name, string Text)[] commonData)
     {

@@ -19,7 +19,7 @@ public class VehicleInstallTests
     [Fact]
     public async Task AddonPackIsCopiedUnderItsSpawnNameAndRegistered()
     {
-        using var game = new DlcGameFolder();
+        using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         // The pack file carries the name the installer looks for (Messages.ktu(), the placeholder
         // of the pack file name); ImportVehicleModAsync accepts no file while the extension names
         // are placeholders, so the item is the one it builds for an add-on.
@@ -45,6 +45,6 @@ public class VehicleInstallTests
 
         string installed = Path.Combine(game.Path, "mods", "update", "x64", "dlcpacks", "mycar", Messages.ktu());
         Assert.Equal(File.ReadAllBytes(Path.Combine(src, Messages.ktu())), File.ReadAllBytes(installed));
-        Assert.Contains("<Item>dlcpacks:/mycar/</Item>", DlcGameFolder.ReadList(game.ModsArchive));
+        Assert.Contains("<Item>dlcpacks:/mycar/</Item>", TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
     }
 }
