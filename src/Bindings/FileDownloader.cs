@@ -28,7 +28,7 @@ namespace Bindings
             using var handler = new HttpClientHandler { CookieContainer = new System.Net.CookieContainer(), AllowAutoRedirect = true, AutomaticDecompression = System.Net.DecompressionMethods.All };
             using var http = new HttpClient(handler);
             http.Timeout = TimeSpan.FromHours(2);
-            http.DefaultRequestHeaders.Add("User-Agent", "4.0, (Windows NT 10.0, win64, x64) WebView/3.0");
+            http.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "4.0, (Windows NT 10.0, win64, x64) WebView/3.0");
             http.DefaultRequestHeaders.Add("Accept", "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8");
             http.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.5");
 
