@@ -339,7 +339,7 @@ namespace Bindings
                     // The download service is called before the archive is opened, so whatever it
                     // leaves at TargetRpfPath is what gets edited.
                     await _downloadService.DownloadFileAsync(gameInfo.GamePath, mod.TargetRpfPath, null, false);
-                    string rpfPath = Path.Combine(gameInfo.GamePath, mod.TargetRpfPath);
+                    string rpfPath = Path.Combine(gameInfo.GamePath, mod.TargetRpfPath.Replace('\\', Path.DirectorySeparatorChar));
                     // If the archive is still missing, nothing is written, yet the history entry
                     // is saved and the method returns true.
                     if (File.Exists(rpfPath))

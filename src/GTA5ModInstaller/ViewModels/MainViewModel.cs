@@ -1660,7 +1660,7 @@ public partial class MainViewModel : BaseViewModel
             _logger.LogError("Vui lòng chọn hoặc trỏ đường dẫn game trước khi khởi động!");
             return;
         }
-        await _launcherService.LaunchAsync(SelectedGame);
+        await _launcherService.LaunchAsync(SelectedGame, false);
     }
 
     [RelayCommand]

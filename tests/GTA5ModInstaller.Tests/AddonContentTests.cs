@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using App.Installer;
+using App.Notifications;
+using BindingMetadata;
+using Bindings;
+using CodeWalker.GameFiles;
+using GTA5ModInstaller.Models.Enums;
+using GTA5ModInstaller.ViewModels;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>
+/// Ped, add-on DLC map and YMAP installs (jobs 13, 14, 15) through AddonManagerViewModel joined as
+/// the App joins it, for a Free session. Peds and YMAPs go into the shared base pack
+/// (dlcpacks/Messages.ktw()/Messages.ktu()), which the install makes and registers (job 10's pack step).
+/// </summary>
+[Collection(nameof(Serial))]
+public class AddonContentTests : IDisposable
+{
+    private readonly TestGame _game = new(("dlclist.xml", DlcListTests.VanillaList));
+    private readonly string _drop;
+    private readonly AppLogger _logger = new();
+    private readonly IAuthService _auth;
+    private readonly AddonManagerViewModel _vm;
+
+    public AddonContentTests()
+    {
+        _drop = Directory.CreateDirectory(Path.Combine(_game.Path, "drop")).FullName;
+        var logger = _logger;
+        _auth = new LicenseManager(logger, new LicenseClient(logger));
+        _auth.ClearCachedCredentials();
+        var locator = new InstallScanner(logger);
+        locator.SelectedInstall = locator.GetInstallInfo(_game.Path);
+        IDlcService2 dlc = new DlcListManager(logger);
+        var history = new ModManager(logger, new BackupManager(logger), dlc);
+        var sync = new RpfArchiveSync(logger);
+        var gen9 = new Gen9ConversionService(logger);
+        _vm = new AddonManagerViewModel(
+            new VehicleModInstaller(logger, sync, dlc, history, gen9, locator),
+            new PedModInstaller(logger, sync, dlc, history, gen9),
+            new MapModInstaller(logger, sync, dlc, history, gen9),
+            new WeaponModManager(logger, sync, dlc, history, gen9),
+            new ScriptModInstaller(logger, history),
+            history, locator, logger, _auth);
+    }
+
+    private string SharedPack => Path.Combine(_game.Path, "mods", "update", "x64", "dlcpacks", Messages.ktw(), Messages.ktu());
+    private string DlcList => TestGame.ReadEntry(_game.ModsArchive, "common/data/dlclist.xml");
+
+    private static string[] NestedNames(string archive, string nested)
+    {
+        var rpf = new RpfFile(archive, Path.GetFileName(archive));
+        rpf.ScanStructure(null, null);
+        return rpf.Children.Single(c => c.Name == nested).AllEntries.OfType<RpfFileEntry>().Select(e => e.Name).ToArray();
+    }
+
+    private string[] Drop(params string[] names)
+    {
+        foreach (var name in names) File.WriteAllText(Path.Combine(_drop, name), "model");
+        return names.Select(n => Path.Combine(_drop, n)).ToArray();
+    }
+
+    [Fact]
+    public async Task DroppedPedFilesArePackedIntoTheSharedPackForOneToken()
+    {
+        Drop("hero.ydd", "hero.yft", "hero.ytd");
+
+        await _vm.ProcessPedDropAsync(new[] { _drop });
+        await _vm.InstallStagedPedCommand.ExecuteAsync(null);
+
+        Assert.Equal(new[] { "hero.ydd", "hero.yft", "hero.ytd" }, NestedNames(SharedPack, "peds.rpf").OrderBy(n => n));
+        Assert.Contains("<Name>hero</Name>", TestGame.ReadEntry(SharedPack, "common/data/peds.meta"));
+        Assert.Contains($"<Item>dlcpacks:/{Messages.ktw()}/</Item>", DlcList);
+        Assert.Empty(_vm.StagedPeds);
+        Assert.Equal(4, _auth.GetTokensRemaining());
+    }
+
+    [Fact]
+    public async Task AFreeSessionStagesOnlyTheFirstOfTwoPeds()
+    {
+        Drop("hero.ydd", "villain.ydd");
+
+        await _vm.ProcessPedDropAsync(new[] { _drop });
+
+        var kept = Assert.Single(_vm.StagedPeds);
+        Assert.Contains(_logger.GetEntries(), e => e.Level == LogLevel.Warning && e.Message.Contains($"'{kept.Name}'"));
+    }
+
+    [Fact]
+    public async Task DroppedAddonMapPackIsCopiedUnderItsNameAndRegistered()
+    {
+        string source = Path.Combine(_drop, "mymap");
+        var pack = RpfFile.CreateNew(source, "dlc.rpf");
+        RpfFile.CreateFile(pack.Root, "setup2.xml", Encoding.UTF8.GetBytes("<SSetupData><deviceName>dlc_mymap</deviceName><nameHash>mymap</nameHash></SSetupData>"));
+
+        await _vm.ProcessAddonMapDropAsync(new[] { Path.Combine(source, "dlc.rpf") });
+        await _vm.InstallStagedAddonMapCommand.ExecuteAsync(null);
+
+        string installed = Path.Combine(_game.Path, "mods", "update", "x64", "dlcpacks", "mymap", Messages.ktu());
+        Assert.Equal(File.ReadAllBytes(Path.Combine(source, "dlc.rpf")), File.ReadAllBytes(installed));
+        Assert.Contains("<Item>dlcpacks:/mymap/</Item>", DlcList);
+        Assert.Equal(4, _auth.GetTokensRemaining());
+    }
+
+    [Fact]
+    public async Task DroppedYmapIsPackedIntoTheSharedPacksMapArchive()
+    {
+        await _vm.ProcessYmapMapDropAsync(Drop("beach.ymap"));
+        await _vm.InstallStagedYmapMapCommand.ExecuteAsync(null);
+
+        Assert.Equal(new[] { "beach.ymap" }, NestedNames(SharedPack, "maps.rpf"));
+        Assert.Contains($"<Item>dlcpacks:/{Messages.ktw()}/</Item>", DlcList);
+        Assert.Equal(4, _auth.GetTokensRemaining());
+    }
+
+    public void Dispose()
+    {
+        File.Delete(Path.Combine(AppContext.BaseDirectory, "installed_peds.json"));
+        File.Delete(Path.Combine(AppContext.BaseDirectory, "MapModLibrary.json"));
+        _game.Dispose();
+    }
+}

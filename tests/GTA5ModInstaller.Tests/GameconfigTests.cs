@@ -1,0 +1,78 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using App.Installer;
+using App.Notifications;
+using Bindings;
+using GTA5ModInstaller.ViewModels;
+using Xunit;
+
+namespace GTA5ModInstaller.Tests;
+
+/// <summary>Gameconfig editor (job 22) through GameconfigViewModel joined as the App joins it.</summary>
+public class GameconfigTests
+{
+    private static string Config(int handling, int vehicles) => "<GameconfigFile><gameconfigname>Stock</gameconfigname><GameconfigList>" +
+        $"<Item><name>HANDLING_FILE</name><value value=\"{handling}\" /></Item><Item><name>Vehicles</name><value value=\"{vehicles}\" /></Item>" +
+        "</GameconfigList></GameconfigFile>";
+
+    private static string Staged(TestGame game) => Path.Combine(game.Path, "mods_staging", "update", "update.rpf");
+
+    private static string Value(string xml, string name) => XDocument.Parse(xml).Descendants("Item")
+        .First(i => (string)i.Element("name") == name).Element("value").Attribute("value").Value;
+
+    private static (GameconfigViewModel Vm, IAuthService Auth) Build(TestGame game)
+    {
+        var logger = new AppLogger();
+        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
+        auth.ClearCachedCredentials();
+        var locator = new InstallScanner(logger);
+        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
+        var backups = new BackupManager(logger);
+        var service = new GameConfigService(new RpfArchiveSync(logger), backups,
+            new ModManager(logger, backups, new DlcListManager(logger)), logger);
+        return (new GameconfigViewModel(service, locator, auth, logger, new DialogService()), auth);
+    }
+
+    [Fact]
+    public async Task PackageVariantIsEditedAndWrittenIntoTheStagedArchiveForOneTokenWhileVanillaStaysReadable()
+    {
+        using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
+        var (vm, auth) = Build(game);
+        string zip = Path.Combine(game.Path, "pack.zip");
+        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            foreach (var (folder, handling) in new[] { ("2x traffic", 12000), ("1x traffic", 8000) })
+                using (var w = new StreamWriter(archive.CreateEntry(folder + "/gameconfig.xml").Open()))
+                    w.Write(Config(handling, 240));
+
+        await vm.ProcessFileDropAsync(zip);
+        Assert.True(vm.HasMultipleVariants);
+        Assert.Equal(8000, vm.HandlingData);
+        vm.SelectedTrafficPreset = vm.TrafficPresets[3];
+        await vm.InstallToGameCommand.ExecuteAsync(null);
+        await vm.ReloadFromVanillaGameCommand.ExecuteAsync(null);
+
+        var written = TestGame.ReadEntry(Staged(game), "common/data/gameconfig.xml");
+        Assert.Equal("8000", Value(written, "HANDLING_FILE"));
+        Assert.Equal("360", Value(written, "Vehicles"));
+        Assert.Single(Directory.GetFiles(Path.Combine(game.Path, "Backups", "Gameconfigs")));
+        Assert.Equal(4, auth.GetTokensRemaining());
+        Assert.Equal(2000, vm.HandlingData);
+    }
+
+    [Fact]
+    public async Task NoTokensLeftWritesNothing()
+    {
+        using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
+        var (vm, auth) = Build(game);
+        while (auth.CheckFeatureAccess(1, "other")) { }
+
+        await vm.ReloadFromVanillaGameCommand.ExecuteAsync(null);
+        await vm.InstallToGameCommand.ExecuteAsync(null);
+
+        Assert.False(File.Exists(Staged(game)));
+        Assert.False(vm.IsModdedConfigInstalled);
+    }
+}
