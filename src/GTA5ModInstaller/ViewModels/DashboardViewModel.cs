@@ -504,7 +504,7 @@ public partial class DashboardViewModel : BaseViewModel
             int historyCount = 0;
             int addonVehicles = 0;
             int replaceVehicles = 0;
-            string historyPath = Path.Combine(game.GamePath, "mod_history.json");
+            string historyPath = Path.Combine(game.GamePath, "history.json");
             if (File.Exists(historyPath))
             {
                 try
