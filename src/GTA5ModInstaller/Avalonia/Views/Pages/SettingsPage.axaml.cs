@@ -66,7 +66,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Pages
         /// </summary>
         private void UpdateButtonStyles()
         {
-            bool isDark = ThemeManager.IsDarkThemeActive();
+            bool isDark = ThemeManager.IsDarkThemeActive;
             // Any language other than vi-VN highlights the English button.
             bool isVi = L.Current == "vi-VN";
 
