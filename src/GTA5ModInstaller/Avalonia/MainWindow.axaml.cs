@@ -69,6 +69,8 @@ namespace GTA5ModInstaller.Avalonia
             _updateChecker = updateChecker;
 
             DataContext = _mainViewModel;
+            // DashboardViewModel.GoToCoreMods reads the main window's data context from here.
+            AppHost.Instance.State.Value = _mainViewModel;
 
             // Drag and Drop support for OIV files
             AddHandler(global::Avalonia.Input.DragDrop.DropEvent, MainWindow_Drop,
@@ -116,7 +118,7 @@ namespace GTA5ModInstaller.Avalonia
                 // Show free mode warning if needed
                 if (_authService?.GetCurrentSession().Tier == LicenseTier.Free)
                 {
-                    var warningOverlay = FindControl<WorkstationFreeWarningOverlay>(BindingMetadata.Messages.lgc());
+                    var warningOverlay = this.FindControl<WorkstationFreeWarningOverlay>(BindingMetadata.Messages.lgc());
                     if (warningOverlay != null)
                         await warningOverlay.ShowAndWaitAsync();
                 }
@@ -233,20 +235,20 @@ namespace GTA5ModInstaller.Avalonia
                 await global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => ShowLicenseBlockedDialogAsync(title, hwid, supportEmail));
                 return;
             }
-            var overlay = FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
+            var overlay = this.FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
             if (overlay != null)
                 await overlay.ShowAndWaitAsync(title, hwid, supportEmail);
         }
 
         private async Task ShowCrashDiagnosticDialogAsync(CrashDiagnosticResult diagnostic, string path)
         {
-            var overlay = FindControl<WorkstationCrashDiagnosticOverlay>(BindingMetadata.Messages.lfz());
+            var overlay = this.FindControl<WorkstationCrashDiagnosticOverlay>(BindingMetadata.Messages.lfz());
             if (overlay != null) await overlay.ShowAndWaitAsync(diagnostic, path);
         }
 
         private async Task ShowLogReportedAsync(string path)
         {
-            var overlay = FindControl<WorkstationCrashHistoryOverlay>(BindingMetadata.Messages.lga());
+            var overlay = this.FindControl<WorkstationCrashHistoryOverlay>(BindingMetadata.Messages.lga());
             if (overlay != null) await overlay.ShowAndWaitAsync(path);
         }
 
@@ -283,7 +285,7 @@ namespace GTA5ModInstaller.Avalonia
                 // overlay.
                 return null;
             }
-            return await _dialogService.__nabfbd10daf8965c8860b3582(s, err);
+            return await _dialogService.PromptForPath(s, err);
         }
 
         private void LicenseService_LicenseLoggedOut(string title, string supportEmail)
@@ -293,7 +295,7 @@ namespace GTA5ModInstaller.Avalonia
             // thread blocks that thread until then.
             global::Avalonia.Threading.Dispatcher.UIThread.Invoke<Task>(async () =>
             {
-                var overlay = FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
+                var overlay = this.FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
                 if (overlay != null)
                 {
                     await overlay.ShowAndWaitAsync(title, _authService.GetCurrentSession().Hwid, supportEmail);
@@ -304,7 +306,7 @@ namespace GTA5ModInstaller.Avalonia
         // ── Login overlay ──
         private async Task<bool> ShowLoginOverlayAsync()
         {
-            var loginOverlay = FindControl<WorkstationLoginOverlay>(BindingMetadata.Messages.lgd());
+            var loginOverlay = this.FindControl<WorkstationLoginOverlay>(BindingMetadata.Messages.lgd());
             // False here means the overlay or view model is missing, and both callers treat it
             // like a cancelled login and exit the process.
             if (_loginViewModel == null || loginOverlay == null)
@@ -327,8 +329,8 @@ namespace GTA5ModInstaller.Avalonia
         // ── Splash overlay (startup sequence) ──
         private async Task ShowSplashOverlayAsync()
         {
-            var splash = FindControl<WorkstationSplashOverlay>(BindingMetadata.Messages.lgf());
-            var freeWarn = FindControl<WorkstationFreeWarningOverlay>(BindingMetadata.Messages.lgc());
+            var splash = this.FindControl<WorkstationSplashOverlay>(BindingMetadata.Messages.lgf());
+            var freeWarn = this.FindControl<WorkstationFreeWarningOverlay>(BindingMetadata.Messages.lgc());
 
             // Without the splash control the whole startup is skipped: no game search, no sign-in
             // and no view-model initialization.
@@ -383,7 +385,7 @@ namespace GTA5ModInstaller.Avalonia
             else
             {
                 // If the account-blocked overlay is showing, only dismiss the splash
-                var blockedOverlay = FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
+                var blockedOverlay = this.FindControl<WorkstationAccountBlockedOverlay>(BindingMetadata.Messages.lge());
                 // The splash is removed and nothing else happens on this branch: no login, no
                 // InitializeAsync and no update check.
                 if (blockedOverlay != null && blockedOverlay.IsVisible)
@@ -502,7 +504,7 @@ namespace GTA5ModInstaller.Avalonia
                     // The dialog must be opened on the UI thread. Any failure, network or dialog,
                     // is swallowed so it never reaches the user.
                     await global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
-                        _dialogService.__nabfbd10daf8965c8860b3582(updateInfo));
+                        _dialogService.ShowUpdate(updateInfo));
                 }
             }
             catch

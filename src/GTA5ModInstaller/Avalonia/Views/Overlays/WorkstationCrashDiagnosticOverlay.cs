@@ -443,7 +443,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             }
 
             // 👑 VIP COMMERCIAL CHECK – TÍNH NĂNG TỰ ĐỘNG KHẮC PHỤC LỖI SẬP GAME CHỈ DÀNH CHO GÓI VIP GAMER & STUDIO
-            var serviceProvider2 = App.GetServiceProvider();
+            var serviceProvider2 = App.GetServiceProvider;
             // The gate applies only when the auth service resolves and reports offline. If no
             // service is registered, the fixes proceed.
             var authService = serviceProvider2?.GetService<IAuthService>();
@@ -566,7 +566,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
 
                             if (confirm)
                             {
-                                var serviceProvider = App.GetServiceProvider();
+                                var serviceProvider = App.GetServiceProvider;
                                 var dlcListService = serviceProvider?.GetService<IDlcService2>();
                                 int removedCount = 0;
                                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
@@ -931,7 +931,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             KillHungGtaProcesses();
             try
             {
-                var serviceProvider = App.GetServiceProvider();
+                var serviceProvider = App.GetServiceProvider;
                 var dlcListService = serviceProvider?.GetService<IDlcService2>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {
@@ -951,7 +951,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             KillHungGtaProcesses();
             try
             {
-                var serviceProvider = App.GetServiceProvider();
+                var serviceProvider = App.GetServiceProvider;
                 var dlcListService = serviceProvider?.GetService<IDlcService2>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {
@@ -1041,7 +1041,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             }
             try
             {
-                var serviceProvider = App.GetServiceProvider();
+                var serviceProvider = App.GetServiceProvider;
                 var dlcListService = serviceProvider?.GetService<IDlcService2>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {

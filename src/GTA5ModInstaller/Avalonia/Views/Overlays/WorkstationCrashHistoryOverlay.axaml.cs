@@ -65,7 +65,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
         {
             try
             {
-                var historyService = App.GetServiceProvider()?.GetService<ConfigService>();
+                var historyService = App.GetServiceProvider?.GetService<ConfigService>();
                 if (historyService == null) return;
 
                 var history = await historyService.GetCrashHistoryAsync(_gamePath);
@@ -105,10 +105,10 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             if (sender is Button btn && btn.Tag is CrashHistoryEntry entry)
             {
                 var result = entry.ToDiagnosticResult();
-                var previewService = App.GetServiceProvider()?.GetService<OverlayDialogService>();
+                var previewService = App.GetServiceProvider?.GetService<OverlayDialogService>();
                 if (previewService != null)
                 {
-                    await previewService.ShowPreviewAsync(result, _gamePath);
+                    await previewService.ReportCrash(result, _gamePath);
                 }
             }
         }
@@ -158,7 +158,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
 
         private async void BtnClearHistory_Click(object? sender, RoutedEventArgs e)
         {
-            var dialogService = App.GetServiceProvider()?.GetService<OverlayDialogService>();
+            var dialogService = App.GetServiceProvider?.GetService<OverlayDialogService>();
             var config = new ModernConfirmDialogConfig
             {
                 Title = L.Tr("CrashHistory.ConfirmClearTitle", "Xác Nhận Xóa Lịch Sử"),
@@ -169,9 +169,9 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             };
 
             // With no dialog service available, the history is cleared without asking.
-            if (dialogService == null || await dialogService.ShowDialogAsync(config))
+            if (dialogService == null || await dialogService.Confirm(config))
             {
-                var historyService = App.GetServiceProvider()?.GetService<ConfigService>();
+                var historyService = App.GetServiceProvider?.GetService<ConfigService>();
                 if (historyService != null)
                 {
                     await historyService.ClearCrashHistoryAsync(_gamePath);
