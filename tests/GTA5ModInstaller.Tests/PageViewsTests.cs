@@ -1,35 +1,22 @@
 using System.Collections.Generic;
 using System.Linq;
-using App.Installer;
 using App.Notifications;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Logging;
 using Avalonia.LogicalTree;
-using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
-using Bindings;
 using GTA5ModInstaller.Avalonia.Views.Pages;
 using GTA5ModInstaller.Models;
 using GTA5ModInstaller.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-
-[assembly: AvaloniaTestApplication(typeof(GTA5ModInstaller.Tests.HeadlessTestApp))]
+using ProgramApp = GTA5ModInstaller.Avalonia.App;
 
 namespace GTA5ModInstaller.Tests;
-
-/// <summary>Test-only application for the headless view tests: Fluent theme, no services.</summary>
-public class HeadlessTestApp : Application
-{
-    public override void Initialize() => Styles.Add(new FluentTheme());
-
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<HeadlessTestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
-}
 
 /// <summary>
 /// Runs after the parallel tests: once the headless UI thread exists, AppLogger posts entries
@@ -38,7 +25,7 @@ public class HeadlessTestApp : Application
 [CollectionDefinition(nameof(PageViewsTests), DisableParallelization = true)]
 public class PageViewsCollection { }
 
-/// <summary>The eleven page views, each shown in a window with its view model built as the App builds it.</summary>
+/// <summary>The eleven page views, each shown in a window with its view model from the App's own container.</summary>
 [Collection(nameof(PageViewsTests))]
 public class PageViewsTests
 {
@@ -103,38 +90,13 @@ public class PageViewsTests
     public void EveryPageLoadsWithItsViewModelAndBindsItsCommands()
     {
         using var game = new TestGame();
-        var logger = new AppLogger();
-        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
-        auth.ClearCachedCredentials();
-        var locator = new InstallScanner(logger);
+        var services = ProgramApp.GetServiceProvider;
+        T Get<T>() where T : notnull => services.GetRequiredService<T>();
+        Get<IAuthService>().ClearCachedCredentials();
+        var locator = Get<IGameLocator>();
         locator.SelectedInstall = locator.GetInstallInfo(game.Path);
-        var dlc = new DlcListManager(logger);
-        var backup = new BackupManager(logger);
-        var history = new ModManager(logger, backup, dlc);
-        var sync = new RpfArchiveSync(logger);
-        var gen9 = new Gen9ConversionService(logger);
-        var dialogs = new DialogService();
-        var doctor = new GameDoctor(logger);
-        var launcher = new GameLauncher(logger);
-
-        var dashboard = new DashboardViewModel(doctor, new DelayHelper(logger), locator, launcher, auth, logger, dialogs, new FileWatcher(logger));
-        var coreMods = new CoreModsViewModel(new ModInstallService(logger, backup, history, sync), locator, logger);
-        var gameconfig = new GameconfigViewModel(new GameConfigService(sync, backup, history, logger), locator, auth, logger, dialogs);
-        var handling = new HandlingEditorViewModel(new HandlingFileService(logger), locator, logger, auth, dialogs);
-        var addons = new AddonManagerViewModel(
-            new VehicleModInstaller(logger, sync, dlc, history, gen9, locator),
-            new PedModInstaller(logger, sync, dlc, history, gen9),
-            new MapModInstaller(logger, sync, dlc, history, gen9),
-            new WeaponModManager(logger, sync, dlc, history, gen9),
-            new ScriptModInstaller(logger, history),
-            history, locator, logger, auth);
-        var replace = new ReplaceModViewModel(new FileDownloader(logger), logger);
-        var fiveM = new FiveMConverterViewModel(new FiveMConverter(logger), new FiveMConverter2(logger), logger, dialogs, null, auth);
-        var oiv = new OivInstallerViewModel(new OivInstallService(logger, history, gen9), locator, logger);
-        var historyVm = new HistoryViewModel(history, locator, logger, auth);
-        var settings = new SettingsViewModel(auth, logger, new UpdateChecker(logger), dialogs);
-        var main = new MainViewModel(locator, doctor, launcher, logger, auth, dlc, dialogs, gen9,
-            dashboard, coreMods, gameconfig, addons, replace, fiveM, oiv, historyVm, settings, handling);
+        var (dashboard, coreMods, addons, oiv, replace) = (Get<DashboardViewModel>(), Get<CoreModsViewModel>(), Get<AddonManagerViewModel>(), Get<OivInstallerViewModel>(), Get<ReplaceModViewModel>());
+        var (fiveM, gameconfig, handling, historyVm, main, settings) = (Get<FiveMConverterViewModel>(), Get<GameconfigViewModel>(), Get<HandlingEditorViewModel>(), Get<HistoryViewModel>(), Get<MainViewModel>(), Get<SettingsViewModel>());
 
         var pages = new (UserControl Page, object ViewModel, string? Named)[]
         {
