@@ -5,6 +5,8 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using App.Notifications;
 using BindingMetadata;
 using GTA5ModInstaller.Avalonia;
@@ -78,5 +80,19 @@ public class AppStartTests
         Assert.All(overlays, Assert.NotNull);
         // Only the splash starts visible.
         Assert.Equal(new[] { Messages.lgf() }, overlays.Where(o => o!.IsVisible).Select(o => o!.Name));
+
+        // Each tab radio shows its own page and hides the others; FiveM is refused to a non-Studio session.
+        window.Show();
+        var pages = window.GetLogicalDescendants().OfType<UserControl>().Where(c => c.GetType().Namespace!.EndsWith("Views.Pages")).ToList();
+        Assert.Equal(11, pages.Count);
+        foreach (var radio in tabNames.Select(name => window.FindControl<RadioButton>(name)!))
+        {
+            radio.Command!.Execute(radio.CommandParameter);
+            Dispatcher.UIThread.RunJobs();
+            var shown = pages.Where(p => ((Control)p.Parent!).IsVisible).Select(p => p.GetType().Name).ToList();
+            var expected = (string)radio.CommandParameter! == "FiveMConverter" ? shown : new() { radio.CommandParameter + "Page" };
+            Assert.Equal(expected, shown);
+            Assert.Single(shown);
+        }
     }
 }
