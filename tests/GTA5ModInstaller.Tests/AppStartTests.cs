@@ -5,6 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using App.Notifications;
@@ -93,6 +94,17 @@ public class AppStartTests
             var expected = (string)radio.CommandParameter! == "FiveMConverter" ? shown : new() { radio.CommandParameter + "Page" };
             Assert.Equal(expected, shown);
             Assert.Single(shown);
+        }
+
+        // The title bar's theme and language toggles switch the theme variant and the UI language, and back.
+        foreach (var (button, read) in new (string, System.Func<object>)[] {
+            ("ThemeToggleButton", () => ThemeManager.IsDarkThemeActive), ("LanguageToggleButton", () => GTA5ModInstaller.Localization.L.Current) })
+        {
+            var before = read();
+            window.FindControl<Button>(button)!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.NotEqual(before, read());
+            window.FindControl<Button>(button)!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal(before, read());
         }
     }
 }
