@@ -3,10 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using App.Installer;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
-using Bindings;
 using CodeWalker.GameFiles;
 using GTA5ModInstaller.Models.Enums;
 using GTA5ModInstaller.ViewModels;
@@ -15,38 +14,22 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Ped, add-on DLC map and YMAP installs (jobs 13, 14, 15) through AddonManagerViewModel joined as
-/// the App joins it, for a Free session. Peds and YMAPs go into the shared base pack
+/// Ped, add-on DLC map, YMAP and Menyoo map installs (jobs 13, 14, 15) through the App's
+/// AddonManagerViewModel, for a Free session. Peds and YMAPs go into the shared base pack
 /// (dlcpacks/Messages.ktw()/Messages.ktu()), which the install makes and registers (job 10's pack step).
 /// </summary>
-[Collection(nameof(Serial))]
+[Collection(nameof(PageViewsTests))]
 public class AddonContentTests : IDisposable
 {
     private readonly TestGame _game = new(("dlclist.xml", DlcListTests.VanillaList));
     private readonly string _drop;
-    private readonly AppLogger _logger = new();
-    private readonly IAuthService _auth;
-    private readonly AddonManagerViewModel _vm;
+    private readonly IAuthService _auth = AppServices.FreeSession();
+    private readonly AddonManagerViewModel _vm = AppServices.Get<AddonManagerViewModel>();
 
     public AddonContentTests()
     {
         _drop = Directory.CreateDirectory(Path.Combine(_game.Path, "drop")).FullName;
-        var logger = _logger;
-        _auth = new LicenseManager(logger, new LicenseClient(logger));
-        _auth.ClearCachedCredentials();
-        var locator = new InstallScanner(logger);
-        locator.SelectedInstall = locator.GetInstallInfo(_game.Path);
-        IDlcService2 dlc = new DlcListManager(logger);
-        var history = new ModManager(logger, new BackupManager(logger), dlc);
-        var sync = new RpfArchiveSync(logger);
-        var gen9 = new Gen9ConversionService(logger);
-        _vm = new AddonManagerViewModel(
-            new VehicleModInstaller(logger, sync, dlc, history, gen9, locator),
-            new PedModInstaller(logger, sync, dlc, history, gen9),
-            new MapModInstaller(logger, sync, dlc, history, gen9),
-            new WeaponModManager(logger, sync, dlc, history, gen9),
-            new ScriptModInstaller(logger, history),
-            history, locator, logger, _auth);
+        AppServices.Select(_game);
     }
 
     private string SharedPack => Path.Combine(_game.Path, "mods", "update", "x64", "dlcpacks", Messages.ktw(), Messages.ktu());
@@ -65,7 +48,7 @@ public class AddonContentTests : IDisposable
         return names.Select(n => Path.Combine(_drop, n)).ToArray();
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task DroppedPedFilesArePackedIntoTheSharedPackForOneToken()
     {
         Drop("hero.ydd", "hero.yft", "hero.ytd");
@@ -80,7 +63,7 @@ public class AddonContentTests : IDisposable
         Assert.Equal(4, _auth.GetTokensRemaining());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task AFreeSessionStagesOnlyTheFirstOfTwoPeds()
     {
         Drop("hero.ydd", "villain.ydd");
@@ -88,10 +71,10 @@ public class AddonContentTests : IDisposable
         await _vm.ProcessPedDropAsync(new[] { _drop });
 
         var kept = Assert.Single(_vm.StagedPeds);
-        Assert.Contains(_logger.GetEntries(), e => e.Level == LogLevel.Warning && e.Message.Contains($"'{kept.Name}'"));
+        Assert.Contains(AppServices.Get<ILogger>().GetEntries(), e => e.Level == LogLevel.Warning && e.Message.Contains($"'{kept.Name}'"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task DroppedAddonMapPackIsCopiedUnderItsNameAndRegistered()
     {
         string source = Path.Combine(_drop, "mymap");
@@ -107,7 +90,7 @@ public class AddonContentTests : IDisposable
         Assert.Equal(4, _auth.GetTokensRemaining());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task DroppedYmapIsPackedIntoTheSharedPacksMapArchive()
     {
         await _vm.ProcessYmapMapDropAsync(Drop("beach.ymap"));
@@ -115,6 +98,21 @@ public class AddonContentTests : IDisposable
 
         Assert.Equal(new[] { "beach.ymap" }, NestedNames(SharedPack, "maps.rpf"));
         Assert.Contains($"<Item>dlcpacks:/{Messages.ktw()}/</Item>", DlcList);
+        Assert.Equal(4, _auth.GetTokensRemaining());
+    }
+
+    [AvaloniaFact]
+    public async Task DroppedMenyooMapIsInstalledIntoTheSpoonerFolderForOneToken()
+    {
+        var xml = Path.Combine(_drop, "beach_party.xml");
+        File.WriteAllText(xml, "<SpoonerPlacements />");
+
+        await _vm.ProcessMenyooMapDropAsync(new[] { xml });
+        await _vm.InstallStagedMenyooMapCommand.ExecuteAsync(null);
+
+        Assert.Equal("<SpoonerPlacements />", File.ReadAllText(Path.Combine(_game.Path, "menyooStuff", "Spooner", "beach_party.xml")));
+        Assert.Empty(_vm.StagedMenyooMaps);
+        Assert.Contains(_vm.InstalledMaps, m => m.Name == "beach_party");
         Assert.Equal(4, _auth.GetTokensRemaining());
     }
 

@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using App.Installer;
+using App.Notifications;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Bindings;
 using CodeWalker.GameFiles;
 using GTA5ModInstaller.Models.Enums;
@@ -12,13 +14,14 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>RpfArchiveSync (IDownloadService in the App): the staged copy of update.rpf that gameconfig installs write into.</summary>
+[Collection(nameof(PageViewsTests))]
 public class ArchiveSyncTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task WritesAFileIntoTheStagedUpdateArchiveAndReadsItBack()
     {
         using var game = new TestGame(("dlclist.xml", "<SMandatoryPacksData/>"));
-        IDownloadService sync = new RpfArchiveSync(new AppLogger());
+        var sync = AppServices.Get<IDownloadService>();
 
         Assert.True(await sync.VerifyDownloadAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml", "<CGameConfig/>"));
 
@@ -28,13 +31,13 @@ public class ArchiveSyncTests
         Assert.Equal("<CGameConfig/>", await sync.DownloadToCacheAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ANestedArchiveImportedIntoAnArchiveSurvivesAReopen()
     {
         using var game = new TestGame();
         var inner = RpfFile.CreateNew(game.Path, "inner.rpf", RpfEncryption.OPEN);
         RpfFile.CreateFile(inner.Root, "note.txt", Encoding.UTF8.GetBytes("inside"));
-        IDownloadService sync = new RpfArchiveSync(new AppLogger());
+        var sync = AppServices.Get<IDownloadService>();
 
         Assert.True(await sync.ExtractDownloadAsync(game.Path, "update/update.rpf", "x64/inner.rpf", Path.Combine(game.Path, "inner.rpf"), false));
 
@@ -45,7 +48,7 @@ public class ArchiveSyncTests
         Assert.Equal("inside", Encoding.UTF8.GetString(nested.ExtractFile(note)!));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task AnEncryptedArchiveIsReportedNotThrown()
     {
         using var game = new TestGame();
@@ -56,11 +59,13 @@ public class ArchiveSyncTests
         BitConverter.GetBytes(16u).CopyTo(header, 8);
         BitConverter.GetBytes(0x0FEFFFFFu).CopyTo(header, 12);  // NG: the table needs the game's keys
         File.WriteAllBytes(archive, header);
-        var logger = new AppLogger();
+        var logger = AppServices.Get<ILogger>();
+        logger.ClearLog();
         var local = Path.Combine(game.Path, "x.txt");
         File.WriteAllText(local, "x");
 
-        Assert.False(await new RpfArchiveSync(logger).ExtractDownloadAsync(game.Path, "update/update.rpf", "common/data/x.txt", local, false));
+        Assert.False(await AppServices.Get<IDownloadService>().ExtractDownloadAsync(game.Path, "update/update.rpf", "common/data/x.txt", local, false));
+        Dispatcher.UIThread.RunJobs();
         Assert.Contains(logger.GetEntries(), e => e.Level == LogLevel.Error);
     }
 }

@@ -1,18 +1,20 @@
 using System;
 using System.IO;
 using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>Console log (job 36): the logger the App registers as ILogger, whose text ExportLogs writes and ClearLogs empties.</summary>
+[Collection(nameof(PageViewsTests))]
 public class ConsoleLogTests
 {
-    [Fact]
+    [AvaloniaFact]
     public void LoggedLinesAreExportedWithErrorDetailsAndClearedAgain()
     {
-        ILogger logger = new AppLogger();
+        var logger = AppServices.Get<ILogger>();
+        logger.ClearLog();
         logger.LogInfo("Scanning game folder");
         logger.LogError("Install failed", new InvalidOperationException("archive locked"));
 

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using App.Installer;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
-using Bindings;
 using CodeWalker.GameFiles;
 using GTA5ModInstaller.Models;
 using GTA5ModInstaller.Models.Enums;
@@ -16,22 +15,19 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Core mods (job 20) through CoreModsViewModel joined as the App joins it. The add form's file list
+/// Core mods (job 20) through the App's CoreModsViewModel. The add form's file list
 /// is filled only by the file dialog, so the component is added through the two service calls its
 /// confirm command makes (AddCoreModAsync, SaveCoreModsAsync).
 /// </summary>
+[Collection(nameof(PageViewsTests))]
 public class CoreModsTests : IDisposable
 {
-    private readonly AppLogger _logger = new();
     private readonly List<string> _added = new();
 
-    private async Task<(CoreModsViewModel Vm, CoreModItem Mod, ModManager History)> AddAndLoad(TestGame game, ModDestinationType destination, string rpfPath, string fileName)
+    private async Task<(CoreModsViewModel Vm, CoreModItem Mod)> AddAndLoad(TestGame game, ModDestinationType destination, string rpfPath, string fileName)
     {
-        var locator = new InstallScanner(_logger);
-        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
-        var backups = new BackupManager(_logger);
-        var history = new ModManager(_logger, backups, new DlcListManager(_logger));
-        ICoreModService service = new ModInstallService(_logger, backups, history, new RpfArchiveSync(_logger));
+        AppServices.Select(game);
+        var service = AppServices.Get<ICoreModService>();
         string file = Path.Combine(game.Path, "drop", fileName);
         Directory.CreateDirectory(Path.GetDirectoryName(file));
         File.WriteAllText(file, "preset");
@@ -39,30 +35,30 @@ public class CoreModsTests : IDisposable
         _added.Add(added.Id);
         await service.SaveCoreModsAsync(new List<CoreModItem> { added });
 
-        var vm = new CoreModsViewModel(service, locator, _logger);
+        var vm = AppServices.Get<CoreModsViewModel>();
         await vm.InitializeAsync();
         var mod = vm.CoreMods.Single(m => m.Id == added.Id);
         mod.IsSelected = true;
         await vm.InstallSelectedCommand.ExecuteAsync(null);
-        return (vm, mod, history);
+        return (vm, mod);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task CustomComponentIsCopiedIntoTheGameRootAndRemovedAgain()
     {
         using var game = new TestGame();
-        var (vm, mod, history) = await AddAndLoad(game, ModDestinationType.GameRoot, "", "SharpPreset.ini");
+        var (vm, mod) = await AddAndLoad(game, ModDestinationType.GameRoot, "", "SharpPreset.ini");
 
         Assert.Equal("preset", File.ReadAllText(Path.Combine(game.Path, "SharpPreset.ini")));
         Assert.True(mod.IsInstalledInGame);
-        Assert.Equal(new[] { "SharpPreset.ini" }, (await history.LoadHistoryAsync(game.Path)).Single().InstalledFiles);
+        Assert.Equal(new[] { "SharpPreset.ini" }, (await AppServices.Get<IModHistoryStore>().LoadHistoryAsync(game.Path)).Single().InstalledFiles);
 
         await vm.RemoveFromGameCommand.ExecuteAsync(mod);
         Assert.False(File.Exists(Path.Combine(game.Path, "SharpPreset.ini")));
         Assert.False(mod.IsInstalledInGame);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ComponentForInsideAnArchiveIsWrittenIntoTheDefaultDataArchive()
     {
         using var game = new TestGame();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
 using Bindings;
 using CodeWalker.GameFiles;
@@ -16,6 +17,7 @@ namespace GTA5ModInstaller.Tests;
 /// Crash diagnosis and history (jobs 6, 7) through the service the App registers as ConfigService,
 /// and the ScriptHookV comparison of the Game Doctor (job 4) through its IAppUpdater.
 /// </summary>
+[Collection(nameof(PageViewsTests))]
 public class CrashDiagnosisTests : IDisposable
 {
     private readonly string _game = Directory.CreateTempSubdirectory("gta-").FullName;
@@ -27,7 +29,7 @@ public class CrashDiagnosisTests : IDisposable
         _info = new GameInstallInfo { GamePath = _game };
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ScriptCrashInTheDotNetLogIsFoundKeptAndCleared()
     {
         Directory.CreateDirectory(Path.Combine(_game, "scripts"));
@@ -40,7 +42,7 @@ public class CrashDiagnosisTests : IDisposable
             "   at TrafficMod.Main.OnTick(Object sender, EventArgs e)\n" +
             "   at SHVDN.Script.MainLoop()\n" +
             "[20:15:40] [WARNING] Aborted script TrafficMod.Main.\n");
-        ConfigService service = new DelayHelper(new AppLogger());
+        var service = AppServices.Get<ConfigService>();
 
         var result = await service.RunDiagnosticsAsync(_info, false);
         await service.RunDiagnosticsAsync(_info, false);
@@ -56,14 +58,14 @@ public class CrashDiagnosisTests : IDisposable
         Assert.Empty(await service.GetCrashHistoryAsync(_game));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PackDeclaredInDlcListWithoutFolderIsReported()
     {
         var rpf = RpfFile.CreateNew(_game, Path.Combine("update", "update.rpf"));
         var data = RpfFile.CreateDirectory(RpfFile.CreateDirectory(rpf.Root!, "common"), "data");
         RpfFile.CreateFile(data, "dlclist.xml", Encoding.UTF8.GetBytes(
             "<SMandatoryPacksData><Paths><Item>dlcpacks:/mycar/</Item></Paths></SMandatoryPacksData>"));
-        ConfigService service = new DelayHelper(new AppLogger());
+        var service = AppServices.Get<ConfigService>();
 
         var result = await service.RunDiagnosticsAsync(_info, false);
         await service.ClearCrashHistoryAsync(_game);
@@ -72,7 +74,7 @@ public class CrashDiagnosisTests : IDisposable
         Assert.Equal(new[] { "mycar" }, result.OrphanDlcs);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task OlderInstalledScriptHookIsUpdatedFromTheToolCopy()
     {
         // Two managed assemblies stand in for the two ScriptHookV.dll builds: their file versions
@@ -83,7 +85,7 @@ public class CrashDiagnosisTests : IDisposable
         {
             File.Copy(typeof(Assert).Assembly.Location, Path.Combine(_game, Messages.ScriptHookVFileName()));
             File.Copy(typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, Path.Combine(repo, Messages.ScriptHookVFileName()));
-            IAppUpdater updater = new FileWatcher(new AppLogger());
+            var updater = AppServices.Get<IAppUpdater>();
 
             var before = updater.PrepareUpdateContext(_info);
             bool applied = await updater.ApplyAppUpdateAsync();

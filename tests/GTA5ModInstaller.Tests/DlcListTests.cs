@@ -4,13 +4,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using CodeWalker.GameFiles;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>The dlclist.xml editor the App registers as IDlcService2.</summary>
+[Collection(nameof(PageViewsTests))]
 public class DlcListTests
 {
     internal const string VanillaList =
@@ -21,11 +22,11 @@ public class DlcListTests
     private static string[] Items(string xml) =>
         XDocument.Parse(xml).Descendants("Item").Select(i => i.Value).ToArray();
 
-    [Fact]
+    [AvaloniaFact]
     public async Task RegisteredPackIsListedInTheModsCopyAndUnregisteringRemovesIt()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
-        IDlcService2 dlc = new DlcListManager(new AppLogger());
+        var dlc = AppServices.Get<IDlcService2>();
 
         Assert.True(await dlc.DisableDlcAsync(game.Path, "mycar"));
         Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mpchristmas3/", "dlcpacks:/mycar/" },
@@ -36,13 +37,13 @@ public class DlcListTests
         Assert.Equal(VanillaList, TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task BrokenListIsRepairedKeepingEveryPack()
     {
         using var game = new TestGame(("dlclist.xml", 
             "<SMandatoryPacksData>\n<Paths>\n<Item>platform:/dlcPacks/mpBeach/</Item>\n" +
             "<Item>dlcpacks:/mycar/</Itm>\n<Item>dlcpacks:/mpchristmas3/\n"));
-        IDlcService2 dlc = new DlcListManager(new AppLogger());
+        var dlc = AppServices.Get<IDlcService2>();
 
         Assert.True(await dlc.ValidateDlcAsync(game.Path));
 
@@ -50,24 +51,24 @@ public class DlcListTests
             Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task BatchRemovalCountsTheLinesRemoved()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
-        IDlcService2 dlc = new DlcListManager(new AppLogger());
+        var dlc = AppServices.Get<IDlcService2>();
 
         Assert.Equal(2, await dlc.CopyDlcFilesAsync(game.Path, new[] { "mpbeach", "mpchristmas3", "notlisted" }));
         Assert.Empty(Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task EncryptedArchiveIsReportedNotEdited()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         var bytes = File.ReadAllBytes(game.GameArchive);
         BitConverter.GetBytes((uint)RpfEncryption.NG).CopyTo(bytes, 12); // the header's encryption word
         File.WriteAllBytes(game.GameArchive, bytes);
-        IDlcService2 dlc = new DlcListManager(new AppLogger());
+        var dlc = AppServices.Get<IDlcService2>();
 
         Assert.False(await dlc.DisableDlcAsync(game.Path, "mycar"));
         Assert.False(File.Exists(game.ModsArchive));

@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using GTA5ModInstaller.Models;
 using GTA5ModInstaller.ViewModels;
 using Servers;
@@ -11,16 +10,16 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>The Replace Mod tab's download library: a mod's link is downloaded through FileDownloader (served on loopback).</summary>
+[Collection(nameof(PageViewsTests))]
 public class DownloadLibraryTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task AModIsDownloadedFromItsLinkAndKeptInTheLibrary()
     {
         var served = Directory.CreateTempSubdirectory("served-").FullName;
         File.WriteAllBytes(Path.Combine(served, "car.zip"), new byte[] { 0x50, 0x4B, 3, 4, 1, 2, 3, 4 });
         using var server = StandInServer.Start(0, served);
-        var logger = new AppLogger();
-        var vm = new ReplaceModViewModel(new FileDownloader(logger), logger);
+        var vm = AppServices.Get<ReplaceModViewModel>();
         var mod = new DownloadModItem { Name = "car", DownloadUrl = server.BaseUrl + "car.zip" };
         vm.Mods.Add(mod);
         try

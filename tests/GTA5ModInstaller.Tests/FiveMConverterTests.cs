@@ -1,7 +1,6 @@
 using System.IO;
 using System.Threading.Tasks;
-using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using GTA5ModInstaller.ViewModels;
 using Xunit;
 
@@ -11,21 +10,20 @@ namespace GTA5ModInstaller.Tests;
 /// FiveM conversion both ways (jobs 25, 26) is a Studio feature; a Free session (the only kind the
 /// loopback stand-in grants) is refused before any package is read.
 /// </summary>
+[Collection(nameof(PageViewsTests))]
 public class FiveMConverterTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task AFreeSessionIsRefusedBothConversions()
     {
         using var game = new TestGame();
-        var logger = new AppLogger();
-        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
-        auth.ClearCachedCredentials();
-        var vm = new FiveMConverterViewModel(new FiveMConverter(logger), new FiveMConverter2(logger), logger, new DialogService(), null, auth);
+        AppServices.FreeSession();
+        var vm = AppServices.Get<FiveMConverterViewModel>();
         string package = Directory.CreateDirectory(Path.Combine(game.Path, "mycar")).FullName;
         File.WriteAllText(Path.Combine(package, "mycar.yft"), "model");
 
-        await vm.ProcessPackageAsync(package);
-        await vm.ProcessStoryPackageAsync(package);
+        await AppServices.Confirming(() => vm.ProcessPackageAsync(package));
+        await AppServices.Confirming(() => vm.ProcessStoryPackageAsync(package));
 
         Assert.False(vm.HasConvertedPackage);
         Assert.False(vm.HasStoryConvertedPackage);

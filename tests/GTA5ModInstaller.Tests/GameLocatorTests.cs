@@ -2,38 +2,37 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>Finding the game folder (job 1) through the scanner the App registers as IGameLocator.</summary>
+[Collection(nameof(PageViewsTests))]
 public class GameLocatorTests : IDisposable
 {
     private readonly string _game = Directory.CreateTempSubdirectory("gta-").FullName;
     private readonly string _savedPath = Path.Combine(AppContext.BaseDirectory, "last_game_path.txt");
 
-    [Fact]
+    [AvaloniaFact]
     public async Task SavedFolderWithGameExeIsFoundAndSelected()
     {
         File.WriteAllBytes(Path.Combine(_game, "GTA5.exe"), Array.Empty<byte>());
         File.WriteAllText(_savedPath, _game);
-        IGameLocator locator = new InstallScanner(new AppLogger());
+        var locator = AppServices.Get<IGameLocator>();
 
         var found = await locator.FindInstallationsAsync(forceRefresh: true);
 
         Assert.Equal(_game, found[0].GamePath);
         Assert.Equal("GTA5.exe", found[0].SelectedExeName);
-        Assert.Same(found[0], ((InstallScanner)locator).SelectedInstall);
+        Assert.Same(found[0], locator.SelectedInstall);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void FolderWithoutAGameExeIsRejected()
     {
         File.WriteAllBytes(Path.Combine(_game, "GTA5_Enhanced.exe"), Array.Empty<byte>());
-        IGameLocator locator = new InstallScanner(new AppLogger());
-
-        Assert.Null(locator.GetInstallInfo(_game));
+        Assert.Null(AppServices.Get<IGameLocator>().GetInstallInfo(_game));
     }
 
     public void Dispose()

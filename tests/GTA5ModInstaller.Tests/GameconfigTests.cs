@@ -3,15 +3,15 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using App.Installer;
 using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using GTA5ModInstaller.ViewModels;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Gameconfig editor (job 22) through GameconfigViewModel joined as the App joins it.</summary>
+/// <summary>Gameconfig editor (job 22) through the App's GameconfigViewModel.</summary>
+[Collection(nameof(PageViewsTests))]
 public class GameconfigTests
 {
     private static string Config(int handling, int vehicles) => "<GameconfigFile><gameconfigname>Stock</gameconfigname><GameconfigList>" +
@@ -25,18 +25,11 @@ public class GameconfigTests
 
     private static (GameconfigViewModel Vm, IAuthService Auth) Build(TestGame game)
     {
-        var logger = new AppLogger();
-        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
-        auth.ClearCachedCredentials();
-        var locator = new InstallScanner(logger);
-        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
-        var backups = new BackupManager(logger);
-        var service = new GameConfigService(new RpfArchiveSync(logger), backups,
-            new ModManager(logger, backups, new DlcListManager(logger)), logger);
-        return (new GameconfigViewModel(service, locator, auth, logger, new DialogService()), auth);
+        AppServices.Select(game);
+        return (AppServices.Get<GameconfigViewModel>(), AppServices.FreeSession());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PackageVariantIsEditedAndWrittenIntoTheStagedArchiveForOneTokenWhileVanillaStaysReadable()
     {
         using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
@@ -51,8 +44,8 @@ public class GameconfigTests
         Assert.True(vm.HasMultipleVariants);
         Assert.Equal(8000, vm.HandlingData);
         vm.SelectedTrafficPreset = vm.TrafficPresets[3];
-        await vm.InstallToGameCommand.ExecuteAsync(null);
-        await vm.ReloadFromVanillaGameCommand.ExecuteAsync(null);
+        await AppServices.Confirming(() => vm.InstallToGameCommand.ExecuteAsync(null));
+        await AppServices.Confirming(() => vm.ReloadFromVanillaGameCommand.ExecuteAsync(null));
 
         var written = TestGame.ReadEntry(Staged(game), "common/data/gameconfig.xml");
         Assert.Equal("8000", Value(written, "HANDLING_FILE"));
@@ -62,15 +55,16 @@ public class GameconfigTests
         Assert.Equal(2000, vm.HandlingData);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task NoTokensLeftWritesNothing()
     {
         using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
         var (vm, auth) = Build(game);
         while (auth.CheckFeatureAccess(1, "other")) { }
+        vm.IsModdedConfigInstalled = false; // the shared view model only ever sets it
 
-        await vm.ReloadFromVanillaGameCommand.ExecuteAsync(null);
-        await vm.InstallToGameCommand.ExecuteAsync(null);
+        await AppServices.Confirming(() => vm.ReloadFromVanillaGameCommand.ExecuteAsync(null));
+        await AppServices.Confirming(() => vm.InstallToGameCommand.ExecuteAsync(null));
 
         Assert.False(File.Exists(Staged(game)));
         Assert.False(vm.IsModdedConfigInstalled);

@@ -5,13 +5,14 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using CodeWalker.GameFiles;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>Handling editor (job 24) through the HandlingFileService the App registers as HandlingService.</summary>
+[Collection(nameof(PageViewsTests))]
 public class HandlingServiceTests : IDisposable
 {
     private const string Meta =
@@ -22,9 +23,9 @@ public class HandlingServiceTests : IDisposable
         "      <fDriveBiasFront value=\"0.200000\" />\n    </Item>\n  </HandlingData>\n</CHandlingDataMgr>\n";
 
     private readonly string _dir = Directory.CreateTempSubdirectory("handling-").FullName;
-    private readonly HandlingService _service = new HandlingFileService(new AppLogger());
+    private readonly HandlingService _service = AppServices.Get<HandlingService>();
 
-    [Fact]
+    [AvaloniaFact]
     public async Task EditedValueOfAMetaFileIsSavedInPlace()
     {
         string path = Path.Combine(_dir, "handling.meta");
@@ -43,7 +44,7 @@ public class HandlingServiceTests : IDisposable
         Assert.Equal(Meta, File.ReadAllText(path + ".bak"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task InstalledAddonPackIsListedAndSavedInsideItsRpf()
     {
         string packDir = Path.Combine(_dir, "mods", "update", "x64", "dlcpacks", "mycar");
@@ -63,7 +64,7 @@ public class HandlingServiceTests : IDisposable
         Assert.Equal(2000f, reloaded.Vehicles[1].Mass);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task HandlingInsideAZipIsReadButNotSavedBackIntoIt()
     {
         string zipPath = Path.Combine(_dir, "mod.zip");

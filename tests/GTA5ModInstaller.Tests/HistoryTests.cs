@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using App.Installer;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
 using Bindings;
 using GTA5ModInstaller.Models;
@@ -12,32 +12,28 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>History, uninstall and reset to vanilla (jobs 27, 28) through HistoryViewModel joined as the App joins it.</summary>
+/// <summary>History, uninstall and reset to vanilla (jobs 27, 28) through the App's HistoryViewModel.</summary>
+[Collection(nameof(PageViewsTests))]
 public class HistoryTests
 {
-    private readonly AppLogger _logger = new();
-
-    private (HistoryViewModel Vm, ModManager Store, InstallScanner Locator) Build(TestGame game)
+    private static HistoryViewModel Build(TestGame game)
     {
-        IAuthService auth = new LicenseManager(_logger, new LicenseClient(_logger));
-        auth.ClearCachedCredentials();
-        var locator = new InstallScanner(_logger);
-        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
-        var store = new ModManager(_logger, new BackupManager(_logger), new DlcListManager(_logger));
-        return (new HistoryViewModel(store, locator, _logger, auth), store, locator);
+        AppServices.FreeSession();
+        AppServices.Select(game);
+        return AppServices.Get<HistoryViewModel>();
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task InstalledScriptIsListedOnceAndUninstallingRemovesItsFileAndRecord()
     {
         using var game = new TestGame();
-        var (vm, store, locator) = Build(game);
+        var vm = Build(game);
         string source = Path.Combine(game.Path, "Trainer.dll");
         File.WriteAllText(source, "x");
         var item = new ScriptModItem { Name = "Trainer", TargetSubfolder = "scripts", FilePaths = { source } };
         try
         {
-            Assert.True(await new ScriptModInstaller(_logger, store).InstallScriptModAsync(locator.SelectedInstall, item));
+            Assert.True(await AppServices.Get<IScriptModService>().InstallScriptModAsync(AppServices.Get<IGameLocator>().SelectedInstall, item));
         }
         finally
         {
@@ -50,16 +46,16 @@ public class HistoryTests
         await vm.UninstallModItemCommand.ExecuteAsync(listed);
 
         Assert.False(File.Exists(Path.Combine(game.Path, "scripts", "Trainer.dll")));
-        Assert.Empty(await store.LoadHistoryAsync(game.Path));
+        Assert.Empty(await AppServices.Get<IModHistoryStore>().LoadHistoryAsync(game.Path));
         Assert.Empty(vm.HistoryItems);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task UnrecordedPackFolderIsListedAsAddonAndUninstallingUnregistersIt()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
-        var (vm, _, _) = Build(game);
-        Assert.True(await new DlcListManager(_logger).DisableDlcAsync(game.Path, "mycar"));
+        var vm = Build(game);
+        Assert.True(await AppServices.Get<IDlcService2>().DisableDlcAsync(game.Path, "mycar"));
         string pack = Directory.CreateDirectory(Path.Combine(game.Path, "mods", "update", "x64", "dlcpacks", "mycar")).FullName;
         File.WriteAllText(Path.Combine(pack, "dlc.rpf"), "x");
 
@@ -72,11 +68,11 @@ public class HistoryTests
         Assert.DoesNotContain("mycar", TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task ResetToVanillaIsRefusedToAFreeSession()
     {
         using var game = new TestGame();
-        var (vm, _, _) = Build(game);
+        var vm = Build(game);
         string script = Directory.CreateDirectory(Path.Combine(game.Path, "scripts")).FullName;
         File.WriteAllText(Path.Combine(script, "Trainer.dll"), "x");
 

@@ -1,31 +1,28 @@
 using System.IO;
 using System.Threading.Tasks;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
-using Bindings;
 using GTA5ModInstaller.ViewModels;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Mod isolation (job 8) through DashboardViewModel joined as the App joins it. With no vanilla
+/// Mod isolation (job 8) through the App's DashboardViewModel. With no vanilla
 /// file list beside the program, only the built-in mod folder and file names move; the test's
 /// mod folder and file carry two of those hidden names (Messages.kqg(), Messages.kqt()).
 /// </summary>
+[Collection(nameof(PageViewsTests))]
 public class IsolationTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task ModsAreMovedAsideAndBackWhileGameFilesStay()
     {
         using var game = new TestGame();
-        var logger = new AppLogger();
-        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
-        auth.ClearCachedCredentials();
-        var locator = new InstallScanner(logger);
-        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
-        var vm = new DashboardViewModel(new GameDoctor(logger), new DelayHelper(logger), locator, new GameLauncher(logger),
-            auth, logger, new DialogService(), new FileWatcher(logger));
+        var vm = AppServices.Get<DashboardViewModel>();
+        // The dashboard prefers its CurrentGame to the locator's selection.
+        vm.CurrentGame = AppServices.Select(game);
         string modFolder = Directory.CreateDirectory(Path.Combine(game.Path, Messages.kqg())).FullName;
         File.WriteAllText(Path.Combine(modFolder, "Trainer.dll"), "x");
         File.WriteAllText(Path.Combine(game.Path, Messages.kqt()), "hook");

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using GTA5ModInstaller.Avalonia.Converters;
 using GTA5ModInstaller.Localization;
 using Xunit;
@@ -5,10 +6,11 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>The title bar's language toggle (job 37): L and the converter the views translate through.</summary>
-[Collection(nameof(Serial))]
+// Not from the App's container: L and the converter are static; the App only hooks its resources into L.
+[Collection(nameof(PageViewsTests))]
 public class LanguageTests
 {
-    [Fact]
+    [AvaloniaFact]
     public void ToggleSwitchesBetweenVietnameseAndEnglishText()
     {
         int changes = 0;

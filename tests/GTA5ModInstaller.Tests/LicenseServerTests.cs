@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using Bindings;
 using GTA5ModInstaller.Models.Enums;
 using Servers;
@@ -11,6 +12,8 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>Sign-in, licence activation and the update check against the loopback stand-in, pointed at by the env settings.</summary>
+// Not from the App's container: LicenseClient and UpdateChecker read the stand-in's address from an env variable when made.
+[Collection(nameof(PageViewsTests))]
 public class LicenseServerTests
 {
     /// <summary>Makes a client with one environment variable set, then restores it (the clients read it when made).</summary>
@@ -26,11 +29,10 @@ public class LicenseServerTests
     // RefreshSessionAsync/SignInAsync first format a GUID with a placeholder Messages value, which throws.
     private static AuthService ClientAt(StandInServer server)
     {
-        var logger = new AppLogger();
-        return WithEnv("GTA5MI_LICENSE_URL", server.BaseUrl, () => new LicenseClient(logger));
+        return WithEnv("GTA5MI_LICENSE_URL", server.BaseUrl, () => new LicenseClient(AppServices.Get<ILogger>()));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task FreeSignInIsAcceptedOnTheFreeTierWithItsDailyLimit()
     {
         using var server = StandInServer.Start(0, null);
@@ -42,7 +44,7 @@ public class LicenseServerTests
         Assert.Equal(5, res.SeatCount);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task KeyActivationIsRefusedWithNoPlanOrSlots()
     {
         using var server = StandInServer.Start(0, null);
@@ -55,7 +57,7 @@ public class LicenseServerTests
         Assert.Equal(0, res.SeatCount);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task UpdateCheckFindsANewerReleaseAndItsAsset()
     {
         var folder = Directory.CreateTempSubdirectory("release-").FullName;
@@ -64,7 +66,7 @@ public class LicenseServerTests
             File.WriteAllText(Path.Combine(folder, StandInServer.ReleaseFileName), "{\"tag_name\":\"v999.0.0\",\"body\":\"notes\"}");
             File.WriteAllBytes(Path.Combine(folder, "GTA5ModInstaller-Setup.exe"), new byte[] { 1, 2, 3 });
             using var server = StandInServer.Start(0, folder);
-            var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(new AppLogger()));
+            var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(AppServices.Get<ILogger>()));
 
             var info = await checker.CheckForUpdatesAsync();
 
@@ -76,11 +78,11 @@ public class LicenseServerTests
         finally { Directory.Delete(folder, true); }
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task UpdateCheckWithNoReleaseFindsNoUpdate()
     {
         using var server = StandInServer.Start(0, null);
-        var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(new AppLogger()));
+        var checker = WithEnv("GTA5MI_UPDATE_URL", server.BaseUrl.TrimEnd('/'), () => new UpdateChecker(AppServices.Get<ILogger>()));
 
         Assert.Null(await checker.CheckForUpdatesAsync());
     }

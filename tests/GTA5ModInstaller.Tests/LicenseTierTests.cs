@@ -1,18 +1,16 @@
-using App.Notifications;
-using Bindings;
+using Avalonia.Headless.XUnit;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>The free tier's daily allowance, as LicenseManager applies it to every gated action.</summary>
+[Collection(nameof(PageViewsTests))]
 public class LicenseTierTests
 {
-    [Fact]
+    [AvaloniaFact]
     public void FreeTierAllowsFiveActionsADayAndRefusesTheSixth()
     {
-        var logger = new AppLogger();
-        IAuthService auth = new LicenseManager(logger, new LicenseClient(logger));
-        auth.ClearCachedCredentials();
+        var auth = AppServices.FreeSession();
 
         for (int i = 0; i < 5; i++)
             Assert.True(auth.CheckFeatureAccess(1, "install"));

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using Bindings;
 using CodeWalker.GameFiles;
 using GTA5ModInstaller.Models;
@@ -21,23 +22,19 @@ namespace GTA5ModInstaller.Tests;
 /// Guid with Messages.kom()), so the test parses the package's content node with the loader's own
 /// ParseChildren and hands the result over as a loaded package.
 /// </summary>
+[Collection(nameof(PageViewsTests))]
 public class OivInstallTests : IDisposable
 {
-    private readonly string _game = Directory.CreateTempSubdirectory("gta-").FullName;
+    private readonly TestGame _game = new(("dlclist.xml", "<SMandatoryPacksData>\n  <Paths>\n    <Item>dlcpacks:/mpbeach/</Item>\n  </Paths>\n</SMandatoryPacksData>\n"));
     private readonly string _package = Directory.CreateTempSubdirectory("oiv-").FullName;
 
     public OivInstallTests()
     {
-        File.WriteAllBytes(Path.Combine(_game, "GTA5.exe"), Array.Empty<byte>());
-        var update = RpfFile.CreateNew(_game, Path.Combine("update", "update.rpf"));
-        var data = RpfFile.CreateDirectory(RpfFile.CreateDirectory(update.Root, "common"), "data");
-        RpfFile.CreateFile(data, "dlclist.xml", Encoding.UTF8.GetBytes(
-            "<SMandatoryPacksData>\n  <Paths>\n    <Item>dlcpacks:/mpbeach/</Item>\n  </Paths>\n</SMandatoryPacksData>\n"));
         File.WriteAllText(Path.Combine(_package, "x.txt"), "loose");
         File.WriteAllText(Path.Combine(_package, "dlclist_extra.xml"), "<extra/>");
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task PackageFilesAndXmlEditLandInTheGameFolderAndTheModsCopyOfTheArchive()
     {
         var manifest = Manifest(
@@ -47,36 +44,31 @@ public class OivInstallTests : IDisposable
             $"<{M.lbi()} {M.lbo()}=\"common/data/dlclist.xml\"><{M.lbh()} {M.lcb()}=\"/SMandatoryPacksData/Paths\"><Item>dlcpacks:/extra/</Item></{M.lbh()}></{M.lbi()}>" +
             $"</{M.lbg()}>");
 
-        bool ok = await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game }, manifest);
+        bool ok = await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game.Path }, manifest);
 
         Assert.True(ok);
-        Assert.Equal("loose", File.ReadAllText(Path.Combine(_game, "scripts", "x.txt")));
-        var mods = Open(Path.Combine(_game, "mods", "update", "update.rpf"));
+        Assert.Equal("loose", File.ReadAllText(Path.Combine(_game.Path, "scripts", "x.txt")));
+        var mods = Open(_game.ModsArchive);
         Assert.Equal("<extra/>", Read(mods, "extra.xml"));
         var dlclist = new XmlDocument();
         dlclist.LoadXml(Read(mods, "dlclist.xml"));
         Assert.Equal(new[] { "dlcpacks:/mpbeach/", "dlcpacks:/extra/" },
             dlclist.SelectNodes("/SMandatoryPacksData/Paths/Item")!.Cast<XmlNode>().Select(n => n.InnerText));
-        Assert.Null(Open(Path.Combine(_game, "update", "update.rpf")).AllEntries!.Find(e => e.Name == "extra.xml"));
+        Assert.Null(Open(_game.GameArchive).AllEntries!.Find(e => e.Name == "extra.xml"));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task MissingArchiveThatMayNotBeCreatedFailsTheInstall()
     {
         var manifest = Manifest(
             $"<{M.lbg()} {M.lbo()}=\"update/x64/dlcpacks/none/dlc.rpf\" {M.lbr()}=\"False\">" +
             $"<{M.lbh()} {M.lbt()}=\"x.txt\">x.txt</{M.lbh()}></{M.lbg()}>");
 
-        Assert.False(await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game }, manifest));
-        Assert.False(Directory.Exists(Path.Combine(_game, "mods", "update", "x64")));
+        Assert.False(await Service().InstallOivSelectionAsync(new GameInstallInfo { GamePath = _game.Path }, manifest));
+        Assert.False(Directory.Exists(Path.Combine(_game.Path, "mods", "update", "x64")));
     }
 
-    private static IOivService Service()
-    {
-        var logger = new AppLogger();
-        // The App's IDlcService2 (DlcListManager) is not written yet; recording history does not use it.
-        return new OivInstallService(logger, new ModManager(logger, new BackupManager(logger), null), new Gen9ConversionService(logger));
-    }
+    private static IOivService Service() => AppServices.Get<IOivService>();
 
     /// <summary>A package whose content node holds the given entries, parsed by PackageLoader.</summary>
     private OivManifest Manifest(string contentEntries)
@@ -104,7 +96,7 @@ public class OivInstallTests : IDisposable
 
     public void Dispose()
     {
-        Directory.Delete(_game, true);
+        _game.Dispose();
         Directory.Delete(_package, true);
     }
 }

@@ -19,8 +19,8 @@ using ProgramApp = GTA5ModInstaller.Avalonia.App;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Runs after the parallel tests: once the headless UI thread exists, AppLogger posts entries
-/// written on other threads to it instead of adding them at once.
+/// Every test uses the App's one shared container, whose singletons keep their state between
+/// tests, so they run here one at a time.
 /// </summary>
 [CollectionDefinition(nameof(PageViewsTests), DisableParallelization = true)]
 public class PageViewsCollection { }
@@ -92,9 +92,8 @@ public class PageViewsTests
         using var game = new TestGame();
         var services = ProgramApp.GetServiceProvider;
         T Get<T>() where T : notnull => services.GetRequiredService<T>();
-        Get<IAuthService>().ClearCachedCredentials();
-        var locator = Get<IGameLocator>();
-        locator.SelectedInstall = locator.GetInstallInfo(game.Path);
+        AppServices.FreeSession();
+        AppServices.Select(game);
         var (dashboard, coreMods, addons, oiv, replace) = (Get<DashboardViewModel>(), Get<CoreModsViewModel>(), Get<AddonManagerViewModel>(), Get<OivInstallerViewModel>(), Get<ReplaceModViewModel>());
         var (fiveM, gameconfig, handling, historyVm, main, settings) = (Get<FiveMConverterViewModel>(), Get<GameconfigViewModel>(), Get<HandlingEditorViewModel>(), Get<HistoryViewModel>(), Get<MainViewModel>(), Get<SettingsViewModel>());
 

@@ -2,13 +2,14 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
-using Bindings;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>Extra tokens of a Free session (job 33): the referral and feedback claims of the referral modal, through LicenseManager.</summary>
+[Collection(nameof(PageViewsTests))]
 public class TokenTests : IDisposable
 {
     private readonly string _claimFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Messages.kun(), Messages.lzq());
@@ -16,14 +17,11 @@ public class TokenTests : IDisposable
 
     public TokenTests()
     {
-        var logger = new AppLogger();
         File.Delete(_claimFile);
-        _auth = new LicenseManager(logger, new LicenseClient(logger));
-        _auth.ClearCachedCredentials();
-        _auth.ReloadLicense();
+        _auth = AppServices.FreeSession();
     }
 
-    [Fact]
+    [AvaloniaFact]
     public void AFriendsCodeGivesThreeTokensOnceAndTheOwnCodeNone()
     {
         Assert.True(_auth.ValidateKey("nm-friend1").Success);
@@ -32,7 +30,7 @@ public class TokenTests : IDisposable
         Assert.Equal(8, _auth.GetTokensRemaining());
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task FeedbackGivesTwoTokensOnlyOnce()
     {
         Assert.True((await _auth.ValidateKeyAsync("Map idea", "Please add a night map theme")).Success);

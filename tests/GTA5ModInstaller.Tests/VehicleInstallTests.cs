@@ -2,8 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using App.Installer;
-using App.Notifications;
+using Avalonia.Headless.XUnit;
 using BindingMetadata;
 using Bindings;
 using CodeWalker.GameFiles;
@@ -13,10 +12,11 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Add-on vehicle install (job 11) through VehicleModInstaller joined as the App joins it.</summary>
+/// <summary>Add-on vehicle install (job 11) through the VehicleModInstaller the App registers as IVehicleModService.</summary>
+[Collection(nameof(PageViewsTests))]
 public class VehicleInstallTests
 {
-    [Fact]
+    [AvaloniaFact]
     public async Task AddonPackIsCopiedUnderItsSpawnNameAndRegistered()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
@@ -27,16 +27,11 @@ public class VehicleInstallTests
         var pack = RpfFile.CreateNew(src, Messages.ktu());
         RpfFile.CreateFile(pack.Root, "setup2.xml", Encoding.UTF8.GetBytes("<SSetupData><deviceName>dlc_mycar</deviceName><nameHash>mycar</nameHash></SSetupData>"));
         RpfFile.CreateFile(pack.Root, "content.xml", Encoding.UTF8.GetBytes("<CDataFileMgr__ContentsOfDataFileXml />"));
-        ILogger logger = new AppLogger();
-        IDlcService2 dlc = new DlcListManager(logger);
-        IGameLocator locator = new InstallScanner(logger);
-        IVehicleModService vehicles = new VehicleModInstaller(logger, new RpfArchiveSync(logger), dlc,
-            new ModManager(logger, new BackupManager(logger), dlc), new Gen9ConversionService(logger), locator);
         var item = new VehicleModItem { Name = "My Car", SpawnName = "mycar", InstallMode = VehicleInstallMode.Addon, SourcePath = src };
 
         try
         {
-            Assert.True(await vehicles.InstallVehicleModAsync(locator.GetInstallInfo(game.Path), item));
+            Assert.True(await AppServices.Get<IVehicleModService>().InstallVehicleModAsync(AppServices.Select(game), item));
         }
         finally
         {
