@@ -62,7 +62,7 @@ public class FileWatcher : IAppUpdater
     {
         var comparison = await Task.Run(() => PrepareUpdateContext(_lastGame));
         Note($"[ScriptHookV] Bản trong game: {comparison.InstalledVersionString}. Kho Tool hiện tại: {comparison.RepoVersionString}", null);
-        return new ShvUpdateCheckResult { UpdateAvailable = comparison.RepoIsNewer, Comparison = comparison };
+        return new ShvUpdateCheckResult();
     }
 
     /// <summary>

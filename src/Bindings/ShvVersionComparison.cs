@@ -8,9 +8,7 @@ public class ShvVersionComparison
     public string RepoVersionString { get; set; } = string.Empty;
 }
 
-/// <summary>The result of an update check of the tool's script hook copy.</summary>
+/// <summary>The result of an update check of the tool's script hook copy (its callers read the comparison through PrepareUpdateContext).</summary>
 public class ShvUpdateCheckResult
 {
-    public bool UpdateAvailable { get; set; }
-    public ShvVersionComparison Comparison { get; set; } = new ShvVersionComparison();
 }

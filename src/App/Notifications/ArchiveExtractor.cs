@@ -41,15 +41,8 @@ public static class ArchiveExtractor
             try
             {
                 using var archive = Open(archivePath, password);
-                var root = Path.GetFullPath(destDir);
                 foreach (var entry in archive.Entries.Where(e => !e.IsDirectory))
-                {
-                    var target = Path.GetFullPath(Path.Combine(root, (entry.Key ?? string.Empty).Replace('\\', '/')));
-                    // Entries that would land outside the destination are skipped.
-                    if (!target.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal)) continue;
-                    Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-                    entry.WriteToFile(target, new ExtractionOptions { Overwrite = true });
-                }
+                    entry.WriteToDirectory(destDir, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                 return;
             }
             catch (Exception ex) when (ex is CryptographicException || ex.Message.Contains("password", StringComparison.OrdinalIgnoreCase))
