@@ -1,7 +1,8 @@
 namespace BindingMetadata;
 
 /// <summary>
-/// The program's hidden string table, written as a placeholder: each member returns its own name.
+/// The program's hidden string table, written as a placeholder: each member returns its own name
+/// (kom(), read only as a GUID format, returns the empty string, the default format).
 /// No value is decoded or guessed (see README).
 /// </summary>
 public static class Messages
@@ -516,7 +517,7 @@ public static class Messages
     public static string koh() => nameof(koh);
     public static string koj() => nameof(koj);
     public static string kok() => nameof(kok);
-    public static string kom() => nameof(kom);
+    public static string kom() => string.Empty; // read only as a GUID format, which its own name is not: the default format
     public static string kop() => nameof(kop);
     public static string koq() => nameof(koq);
     public static string kor() => nameof(kor);

@@ -25,35 +25,39 @@ public class LicenseServerTests
         finally { Environment.SetEnvironmentVariable(name, old); }
     }
 
-    // Through the AuthService that LicenseManager calls, with the arguments it passes: LicenseManager's own
-    // RefreshSessionAsync/SignInAsync first format a GUID with a placeholder Messages value, which throws.
-    private static AuthService ClientAt(StandInServer server)
+    /// <summary>The App's LicenseManager, its LicenseClient pointed at the stand-in as GTA5MI_LICENSE_URL points it.</summary>
+    private static IAuthService ManagerAt(StandInServer server)
     {
-        return WithEnv("GTA5MI_LICENSE_URL", server.BaseUrl, () => new LicenseClient(AppServices.Get<ILogger>()));
+        var client = (LicenseClient)AppServices.Get<AuthService>();
+        client.SetBaseUrl(server.BaseUrl);
+        client.SetFallbackUrl(server.BaseUrl);
+        return AppServices.Get<IAuthService>();
     }
 
     [AvaloniaFact]
     public async Task FreeSignInIsAcceptedOnTheFreeTierWithItsDailyLimit()
     {
         using var server = StandInServer.Start(0, null);
+        var auth = ManagerAt(server);
 
-        var res = await ClientAt(server).SignInAsync(DeviceIdentifierProvider.GetDeviceIdentifier(), Guid.NewGuid().ToString());
+        // As the login overlay's "Free" button calls it.
+        var res = await auth.RefreshSessionAsync();
 
         Assert.True(res.IsActive);
-        Assert.Equal(LicenseTier.Free, res.Tier);
-        Assert.Equal(5, res.SeatCount);
+        Assert.Equal(LicenseTier.Free, auth.GetCurrentSession().Tier);
+        Assert.Equal(5, auth.GetCurrentSession().TokensRemaining);
     }
 
     [AvaloniaFact]
-    public async Task KeyActivationIsRefusedWithNoPlanOrSlots()
+    public async Task KeyLoginIsRefusedWithTheServersMessage()
     {
         using var server = StandInServer.Start(0, null);
 
-        var res = await ClientAt(server).ActivateAsync("ABCD-EFGH-1234", "user@example.com", DeviceIdentifierProvider.GetDeviceIdentifier(), Guid.NewGuid().ToString(), true);
+        var res = await ManagerAt(server).SignInAsync("user@example.com", "ABCD-EFGH-1234");
 
         Assert.False(res.IsActive);
         Assert.False(res.AllowsRenewal); // a refusal from the server, not a service error
-        Assert.Equal(LicenseTier.Free, res.Tier);
+        Assert.Equal("This stand-in server accepts no licence keys.", res.PlanName); // the login overlay's error text
         Assert.Equal(0, res.SeatCount);
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -18,9 +19,7 @@ namespace GTA5ModInstaller.Tests;
 /// <summary>
 /// Installing an .oiv package (job 21) through the service the App registers as IOivService. The
 /// package's element and attribute names come through the placeholder table, as PackageLoader reads
-/// them. PackageLoader.Open cannot run with the placeholder table (its temp folder name formats a
-/// Guid with Messages.kom()), so the test parses the package's content node with the loader's own
-/// ParseChildren and hands the result over as a loaded package.
+/// them. The package is a zip file loaded as the OIV tab loads it (LoadOivManifestAsync, PackageLoader.Open).
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class OivInstallTests : IDisposable
@@ -28,16 +27,10 @@ public class OivInstallTests : IDisposable
     private readonly TestGame _game = new(("dlclist.xml", "<SMandatoryPacksData>\n  <Paths>\n    <Item>dlcpacks:/mpbeach/</Item>\n  </Paths>\n</SMandatoryPacksData>\n"));
     private readonly string _package = Directory.CreateTempSubdirectory("oiv-").FullName;
 
-    public OivInstallTests()
-    {
-        File.WriteAllText(Path.Combine(_package, "x.txt"), "loose");
-        File.WriteAllText(Path.Combine(_package, "dlclist_extra.xml"), "<extra/>");
-    }
-
     [AvaloniaFact]
     public async Task PackageFilesAndXmlEditLandInTheGameFolderAndTheModsCopyOfTheArchive()
     {
-        var manifest = Manifest(
+        var manifest = await Manifest(
             $"<{M.lbh()} {M.lbt()}=\"x.txt\">scripts/x.txt</{M.lbh()}>" +
             $"<{M.lbg()} {M.lbo()}=\"mods/update/update.rpf\" {M.lbr()}=\"True\" {M.lbp()}=\"{M.lbq()}\">" +
             $"<{M.lbh()} {M.lbt()}=\"dlclist_extra.xml\">common/data/extra.xml</{M.lbh()}>" +
@@ -60,7 +53,7 @@ public class OivInstallTests : IDisposable
     [AvaloniaFact]
     public async Task MissingArchiveThatMayNotBeCreatedFailsTheInstall()
     {
-        var manifest = Manifest(
+        var manifest = await Manifest(
             $"<{M.lbg()} {M.lbo()}=\"update/x64/dlcpacks/none/dlc.rpf\" {M.lbr()}=\"False\">" +
             $"<{M.lbh()} {M.lbt()}=\"x.txt\">x.txt</{M.lbh()}></{M.lbg()}>");
 
@@ -70,17 +63,19 @@ public class OivInstallTests : IDisposable
 
     private static IOivService Service() => AppServices.Get<IOivService>();
 
-    /// <summary>A package whose content node holds the given entries, parsed by PackageLoader.</summary>
-    private OivManifest Manifest(string contentEntries)
+    /// <summary>A package file whose manifest's content node holds the given entries, loaded by the service.</summary>
+    private async Task<OivManifest> Manifest(string contentEntries)
     {
-        var doc = new XmlDocument();
-        doc.LoadXml($"<{M.kqp()} version=\"2.2\" target=\"Five\"><{M.lae()}><{M.lal()}>Test</{M.lal()}></{M.lae()}>" +
-                    $"<{M.kzp()}>{contentEntries}</{M.kzp()}></{M.kqp()}>");
-        var items = new List<ManifestEntry>();
-        PackageLoader.ParseChildren(doc.DocumentElement!.SelectSingleNode(M.kzp())!, items);
-        var meta = new InstallOptions();
-        meta.SetName("Test");
-        return new OivManifest { Name = "Test", OivPackage = PackageLoader.Create(meta, _package, items) };
+        string root = Directory.CreateDirectory(Path.Combine(_package, "src")).FullName;
+        File.WriteAllText(Path.Combine(root, M.kzq()),
+            $"<{M.kqp()} version=\"2.2\" target=\"Five\"><{M.lae()}><{M.lal()}>Test</{M.lal()}></{M.lae()}>" +
+            $"<{M.kzp()}>{contentEntries}</{M.kzp()}></{M.kqp()}>");
+        string content = Directory.CreateDirectory(Path.Combine(root, M.kzp())).FullName;
+        File.WriteAllText(Path.Combine(content, "x.txt"), "loose");
+        File.WriteAllText(Path.Combine(content, "dlclist_extra.xml"), "<extra/>");
+        string file = Path.Combine(_package, "test.oiv");
+        ZipFile.CreateFromDirectory(root, file);
+        return (await Service().LoadOivManifestAsync(file))!;
     }
 
     private static RpfFile Open(string path)
