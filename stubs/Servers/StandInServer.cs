@@ -1,7 +1,8 @@
 // Stand-in for the sign-in/licence server and the update host, on loopback only. It speaks the licence
 // protocol through the same BindingMetadata.Messages members as Bindings.LicenseClient: the free sign-in is
 // accepted (the client keeps it on the Free tier), every licence activation is refused, and no key is ever
-// made or accepted. The update host answers GitHub-style releases built from a folder and serves its files.
+// made or accepted. The profiles call (notices) is answered with the content of a given JSON file, else {}.
+// The update host answers GitHub-style releases built from a folder and serves its files.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,15 +32,18 @@ public sealed class StandInServer : IDisposable
     public int Port { get; }
     public string BaseUrl => $"http://127.0.0.1:{Port}/";
     public string? ReleaseFolder { get; }
+    /// <summary>A JSON file whose content answers the profiles (notices) call; null: {}.</summary>
+    public string? NoticesFile { get; }
 
-    private StandInServer(int port, string? releaseFolder)
+    private StandInServer(int port, string? releaseFolder, string? noticesFile)
     {
         Port = port;
         ReleaseFolder = releaseFolder == null ? null : Path.GetFullPath(releaseFolder);
+        NoticesFile = noticesFile == null ? null : Path.GetFullPath(noticesFile);
     }
 
     /// <summary>Starts listening on 127.0.0.1:<paramref name="port"/> (0 picks a free port). Without a release folder there is no release.</summary>
-    public static StandInServer Start(int port, string? releaseFolder)
+    public static StandInServer Start(int port, string? releaseFolder, string? noticesFile = null)
     {
         if (port == 0)
         {
@@ -49,7 +53,7 @@ public sealed class StandInServer : IDisposable
             probe.Stop();
         }
 
-        var server = new StandInServer(port, releaseFolder);
+        var server = new StandInServer(port, releaseFolder, noticesFile);
         server._listener.Prefixes.Add(server.BaseUrl);
         server._listener.Start();
         _ = server.AcceptLoopAsync();
@@ -149,7 +153,7 @@ public sealed class StandInServer : IDisposable
     };
 
     /// <summary>The JSON answer for a licence call, or null when the target is none of them.</summary>
-    private static JsonObject? AnswerLicenceCall(string rawTarget)
+    private JsonNode? AnswerLicenceCall(string rawTarget)
     {
         foreach (var target in new[] { Uri.UnescapeDataString(rawTarget), rawTarget })
         {
@@ -169,8 +173,11 @@ public sealed class StandInServer : IDisposable
                     return AnswerFreeSignIn(ValueAfter(target, best.Positions, best.Pieces, 0));
                 case LicenceCall.Activate:
                     return AnswerActivation();
+                case LicenceCall.Profiles when NoticesFile != null:
+                    // The notices as given, read on each call; the stand-in makes none up.
+                    return JsonNode.Parse(File.ReadAllText(NoticesFile));
                 default:
-                    // Notices, feedback/entitlement, seat, plans and attempts: nothing to report.
+                    // Notices (no file), feedback/entitlement, seat, plans and attempts: nothing to report.
                     return new JsonObject();
             }
         }
