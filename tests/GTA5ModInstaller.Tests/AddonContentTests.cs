@@ -64,6 +64,19 @@ public class AddonContentTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task TheSixthInstallOfAFreeDayIsRefusedAndInstallsNothing()
+    {
+        Drop("hero.ydd");
+        for (int i = 0; i < 5; i++) _auth.CheckFeatureAccess(1, "install");
+
+        await _vm.ProcessPedDropAsync(new[] { _drop });
+        await _vm.InstallStagedPedCommand.ExecuteAsync(null);
+
+        Assert.False(File.Exists(SharedPack));
+        Assert.Single(_vm.StagedPeds);
+    }
+
+    [AvaloniaFact]
     public async Task AFreeSessionStagesOnlyTheFirstOfTwoPeds()
     {
         Drop("hero.ydd", "villain.ydd");

@@ -76,12 +76,12 @@ public class HistoryTests
         string script = Directory.CreateDirectory(Path.Combine(game.Path, "scripts")).FullName;
         File.WriteAllText(Path.Combine(script, "Trainer.dll"), "x");
 
-        // Both gates refuse with a Windows message box; off Windows that call throws instead of showing.
-        Record.Exception(() => vm.OpenResetModalCommand.Execute(null));
+        // Both gates refuse with a message box (off Windows the user32 stand-in writes it to standard error).
+        vm.OpenResetModalCommand.Execute(null);
         Assert.False(vm.IsResetModalOpen);
         vm.IsResetAcknowledged = true;
         vm.ResetConfirmText = "RESET";
-        await Record.ExceptionAsync(() => vm.ConfirmAndExecuteResetCommand.ExecuteAsync(null));
+        await vm.ConfirmAndExecuteResetCommand.ExecuteAsync(null);
 
         Assert.True(File.Exists(Path.Combine(script, "Trainer.dll")));
         Assert.NotEqual(3, vm.ResetStep);
