@@ -1,12 +1,20 @@
+using System.Linq;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using GTA5ModInstaller.Avalonia;
 using GTA5ModInstaller.Avalonia.Converters;
 using GTA5ModInstaller.Localization;
+using GTA5ModInstaller.ViewModels;
 using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>The title bar's language toggle (job 37): L and the converter the views translate through.</summary>
-// Not from the App's container: L and the converter are static; the App only hooks its resources into L.
+// The first test is not from the App's container: L and the converter are static; the App only hooks its resources into L.
+// The second goes through the App's main window, whose bindings put the view models' texts through the converter.
 [Collection(nameof(PageViewsTests))]
 public class LanguageTests
 {
@@ -35,6 +43,30 @@ public class LanguageTests
         finally
         {
             L.Changed -= Count;
+            L.Use("vi-VN");
+        }
+    }
+
+    [AvaloniaFact]
+    public void TitleBarToggleShowsTheViewModelsStatusBadgeInEnglishAndBack()
+    {
+        var window = AppServices.Get<MainWindow>();
+        var main = (MainViewModel)window.DataContext!;
+        window.Show();
+        L.Use("vi-VN");
+        main.GameStatusBadge = "Bản gốc (Vanilla)";
+        bool Shows(string text) { Dispatcher.UIThread.RunJobs(); return window.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text); }
+        var toggle = window.FindControl<Button>("LanguageToggleButton")!;
+        try
+        {
+            toggle.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.True(Shows("Vanilla Stock Game"));
+
+            toggle.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.True(Shows("Bản gốc (Vanilla)"));
+        }
+        finally
+        {
             L.Use("vi-VN");
         }
     }
