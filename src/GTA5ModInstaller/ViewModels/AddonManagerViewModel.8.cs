@@ -371,8 +371,9 @@ namespace GTA5ModInstaller.ViewModels
         private void BrowseScriptFiles()
         {
             var dialog = new FileDialogOpener();
-            dialog.SetTitle("Chọn file mod Script (.dll hoặc .cs)");
-            dialog.SetFilter("Các file Script (*.dll, *.cs)|*.dll;*.cs");
+            dialog.SetTitle("Chọn tệp Script / Plugin (.dll, .asi, .cs, .xml, .zip, .rar, .7z)");
+            dialog.SetFilter("Tệp Script & Plugin (*.dll;*.asi;*.cs;*.xml;*.zip;*.rar;*.7z)|*.dll;*.asi;*.cs;*.xml;*.zip;*.rar;*.7z|Tất cả tệp (*.*)|*.*");
+            dialog.SetMultiselect(true);
 
             if (dialog.ShowDialog().GetValueOrDefault())
             {
