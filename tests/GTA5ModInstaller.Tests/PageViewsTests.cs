@@ -116,8 +116,9 @@ public class PageViewsTests
         Logger.Sink = sink;
         foreach (var (page, viewModel, named) in pages)
         {
-            var window = new Window { Content = page };
             page.DataContext = viewModel;
+            // The main window's own data context, which a page reaches through $parent[Window].
+            var window = new Window { DataContext = main, Content = page };
             window.Show();
             Dispatcher.UIThread.RunJobs();
 
