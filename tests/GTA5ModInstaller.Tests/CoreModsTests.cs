@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using App.Notifications;
 using Avalonia.Headless.XUnit;
@@ -67,6 +68,30 @@ public class CoreModsTests : IDisposable
         await AddAndLoad(game, ModDestinationType.InsideRpf, "", "carcols.meta");
 
         Assert.Equal("preset", TestGame.ReadEntry(Path.Combine(game.Path, "x64", "data.rpf"), "common/data/carcols.meta"));
+    }
+
+    [AvaloniaFact]
+    public async Task ScriptsDestinationComponentIsCopiedIntoTheScriptsFolder()
+    {
+        using var game = new TestGame();
+        AppServices.Select(game);
+        string file = Path.Combine(game.Path, "drop", "SharpTrainer.ini");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "preset");
+        var vm = AppServices.Get<CoreModsViewModel>();
+        await vm.InitializeAsync();
+        vm.OpenAddComponentModalCommand.Execute(null);
+        vm.NewComponentName = "Sharp Trainer";
+        vm.NewComponentDestTypeIndex = (int)ModDestinationType.ScriptsFolder;
+        // The form's file list is filled by the file dialog only.
+        ((List<string>)typeof(CoreModsViewModel).GetField("_newComponentFiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm)).Add(file);
+        await vm.ConfirmAddCustomComponentCommand.ExecuteAsync(null);
+        var mod = vm.CoreMods.Last();
+        _added.Add(mod.Id);
+
+        mod.IsSelected = true;
+        await vm.InstallSelectedCommand.ExecuteAsync(null);
+        Assert.Equal("preset", File.ReadAllText(Path.Combine(game.Path, "scripts", "SharpTrainer.ini")));
     }
 
     public void Dispose()

@@ -138,7 +138,7 @@ public partial class CoreModsViewModel : BaseViewModel
         if (string.IsNullOrWhiteSpace(NewComponentName) || _newComponentFiles.Count == 0) return;
         var destination = (ModDestinationType)Math.Clamp(NewComponentDestTypeIndex, 0, 3);
         var mod = await _coreModService.AddCoreModAsync(NewComponentName.Trim(), NewComponentDescription, "Custom", destination,
-            NewComponentCustomFolder, NewComponentRpfPath, NewComponentRpfInternalPath, _newComponentFiles.ToList());
+            destination == ModDestinationType.ScriptsFolder ? "scripts" : NewComponentCustomFolder, NewComponentRpfPath, NewComponentRpfInternalPath, _newComponentFiles.ToList());
         CoreMods.Add(mod);
         await _coreModService.SaveCoreModsAsync(CoreMods.ToList());
         IsAddComponentModalOpen = false;
