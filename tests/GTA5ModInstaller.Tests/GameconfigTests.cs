@@ -56,6 +56,22 @@ public class GameconfigTests
     }
 
     [AvaloniaFact]
+    public async Task ShippedGameconfigIsListedLoadedAndInstalled()
+    {
+        using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
+        var (vm, _) = Build(game);
+
+        await vm.InitializeAsync();
+        Assert.Equal("3095", Assert.Single(vm.BuiltinConfigs).Version);
+        Assert.Equal("Gameconfig (Build 3095)", vm.LoadedFileName);
+        await AppServices.Confirming(() => vm.InstallToGameCommand.ExecuteAsync(null));
+
+        var written = XDocument.Parse(TestGame.ReadEntry(Staged(game), "common/data/gameconfig.xml"));
+        Assert.Equal("3095", written.Root.Element("version").Value);
+        Assert.Equal("4000", Value(written.ToString(), "HANDLING_FILE"));
+    }
+
+    [AvaloniaFact]
     public async Task NoTokensLeftWritesNothing()
     {
         using var game = new TestGame(("gameconfig.xml", Config(2000, 240)));
