@@ -282,8 +282,8 @@ public partial class DashboardViewModel : BaseViewModel
     [RelayCommand]
     public async Task RunDoctorCheckAsync()
     {
-        // Re-entry guard. Any caller that has already set IsBusy makes this return at once without
-        // checking.
+        // Re-entry guard: returns at once while a check or action holds IsBusy, so the actions that
+        // re-check afterwards release it first.
         if (IsBusy) return;
         IsBusy = true;
         StatusMessage = "Đang kiểm tra hệ thống & môi trường game...";
@@ -789,6 +789,7 @@ public partial class DashboardViewModel : BaseViewModel
             await _doctorService.RepairGameAsync();
 
             await CheckGameProcessRealtimeAsync();
+            IsBusy = false;
             await RunDoctorCheckAsync();
         }
         finally
@@ -1210,6 +1211,7 @@ public partial class DashboardViewModel : BaseViewModel
 
             CheckModIsolationStatus();
             await RefreshRealModStatisticsAsync();
+            IsBusy = false;
             await RunDoctorCheckAsync();
         }
         finally
