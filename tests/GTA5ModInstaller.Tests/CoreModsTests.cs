@@ -18,7 +18,8 @@ namespace GTA5ModInstaller.Tests;
 /// <summary>
 /// Core mods (job 20) through the App's CoreModsViewModel. The add form's file list
 /// is filled only by the file dialog, so the component is added through the two service calls its
-/// confirm command makes (AddCoreModAsync, SaveCoreModsAsync).
+/// confirm command makes (AddCoreModAsync, SaveCoreModsAsync); the scripts-destination test, whose fault
+/// lies in that command, fills the list as the dialog does and runs the command itself.
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class CoreModsTests : IDisposable
@@ -83,7 +84,7 @@ public class CoreModsTests : IDisposable
         vm.OpenAddComponentModalCommand.Execute(null);
         vm.NewComponentName = "Sharp Trainer";
         vm.NewComponentDestTypeIndex = (int)ModDestinationType.ScriptsFolder;
-        // The form's file list is filled by the file dialog only.
+        // As the file dialog fills the form's file list.
         ((List<string>)typeof(CoreModsViewModel).GetField("_newComponentFiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm)).Add(file);
         await vm.ConfirmAddCustomComponentCommand.ExecuteAsync(null);
         var mod = vm.CoreMods.Last();
