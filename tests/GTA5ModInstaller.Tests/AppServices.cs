@@ -21,7 +21,7 @@ namespace GTA5ModInstaller.Tests;
 /// The App's own container, as the headless App built it, and the resets of its shared singletons
 /// that tests start from. Tests using it run in the non-parallel PageViewsTests collection.
 /// </summary>
-internal static class AppServices
+public static class AppServices
 {
     public static T Get<T>() where T : notnull => ProgramApp.GetServiceProvider.GetRequiredService<T>();
 
@@ -37,6 +37,15 @@ internal static class AppServices
         session.LastFeedbackClaimDate = string.Empty;
         auth.ReloadLicense();
         return auth;
+    }
+
+    /// <summary>
+    /// The Free sessions the tests sign in are saved to the user's session file; it is removed when the
+    /// collection ends, so that the next run of the program or the tests starts signed out.
+    /// </summary>
+    public sealed class SessionRemovedAtTheEnd : IDisposable
+    {
+        public void Dispose() => Get<Bindings.AuthService>().DeleteSession();
     }
 
     /// <summary>Makes the made game the shared IGameLocator's selected install.</summary>

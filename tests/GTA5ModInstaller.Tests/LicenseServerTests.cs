@@ -49,6 +49,29 @@ public class LicenseServerTests
     }
 
     [AvaloniaFact]
+    public async Task TheSavedFreeSessionIsRestoredAtTheNextStartWithTheActionsLeft()
+    {
+        using var server = StandInServer.Start(0, null);
+        var auth = ManagerAt(server);
+        try
+        {
+            Assert.True((await auth.RefreshSessionAsync()).IsActive);
+            Assert.True(auth.CheckFeatureAccess(1, "install")); // as an install spends one action
+
+            // A new run starts signed out with no actions; the start's restore reads the session file.
+            var session = auth.GetCurrentSession();
+            session.IsAuthenticated = false;
+            session.TokensRemaining = 0;
+            Assert.True(await auth.SignOutAsync());
+
+            Assert.True(session.IsAuthenticated);
+            Assert.Equal(LicenseTier.Free, session.Tier);
+            Assert.Equal(4, session.TokensRemaining);
+        }
+        finally { auth.ClearCachedCredentials(); } // logs out: no later test or run starts with this session
+    }
+
+    [AvaloniaFact]
     public async Task KeyLoginIsRefusedWithTheServersMessage()
     {
         using var server = StandInServer.Start(0, null);

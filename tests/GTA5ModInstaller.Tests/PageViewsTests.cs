@@ -23,7 +23,7 @@ namespace GTA5ModInstaller.Tests;
 /// tests, so they run here one at a time.
 /// </summary>
 [CollectionDefinition(nameof(PageViewsTests), DisableParallelization = true)]
-public class PageViewsCollection { }
+public class PageViewsCollection : ICollectionFixture<AppServices.SessionRemovedAtTheEnd> { }
 
 /// <summary>The eleven page views, each shown in a window with its view model from the App's own container.</summary>
 [Collection(nameof(PageViewsTests))]
