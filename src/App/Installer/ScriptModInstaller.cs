@@ -425,7 +425,7 @@ namespace App.Installer
                         }
                     }
 
-                    var dbMods = await GetInstalledScriptModsAsync();
+                    var dbMods = await ReadScriptModsAsync();
                     // Removes entries with the same Id, and also any entry sharing Name and
                     // ScriptType, matching the rule used when installing.
                     dbMods.RemoveAll(m => m.Id == item.Id || (m.Name == item.Name && m.ScriptType == item.ScriptType));
@@ -572,7 +572,8 @@ namespace App.Installer
                             }
                             else
                             {
-                                var targetDir = string.IsNullOrEmpty(item.TargetSubfolder) ? Messages.kll() : item.TargetSubfolder;
+                                var fileEntry = item.DetailedFiles?.FirstOrDefault(d => string.Equals(d.RelativePath, Path.GetRelativePath(item.SourcePath, filePath), StringComparison.OrdinalIgnoreCase) || string.Equals(d.FileName, fileName, StringComparison.OrdinalIgnoreCase));
+                                var targetDir = fileEntry != null && !string.IsNullOrEmpty(fileEntry.DestinationFolder) && !fileEntry.DestinationFolder.Contains(Messages.pdh(), StringComparison.OrdinalIgnoreCase) ? fileEntry.DestinationFolder : string.IsNullOrEmpty(item.TargetSubfolder) ? Messages.kll() : item.TargetSubfolder;
                                 var subDir = Path.GetDirectoryName(relativePath);
                                 if (!string.IsNullOrEmpty(subDir))
                                 {
@@ -653,7 +654,7 @@ namespace App.Installer
                     item.FilePaths = installedPaths;
 
                     // 3. Update de script mods database op schijf
-                    var dbMods = await GetInstalledScriptModsAsync();
+                    var dbMods = await ReadScriptModsAsync();
                     // Any earlier entry with the same Id, or the same Name and ScriptType, is
                     // replaced. The newest install goes first in the list.
                     dbMods.RemoveAll(m => m.Id == item.Id || (m.Name == item.Name && m.ScriptType == item.ScriptType));
@@ -725,6 +726,13 @@ namespace App.Installer
                 _logger.LogError(Messages.otl() + ex.Message, ex);
                 return new List<ScriptModItem>();
             }
+        }
+
+        private async Task<List<ScriptModItem>> ReadScriptModsAsync()
+        {
+            if (!File.Exists(_databasePath)) return new List<ScriptModItem>();
+            var json = await File.ReadAllTextAsync(_databasePath, Encoding.UTF8);
+            return JsonConvert.DeserializeObject<List<ScriptModItem>>(json) ?? new List<ScriptModItem>();
         }
 
         /// <summary>
