@@ -53,6 +53,7 @@ namespace App.Installer {
         }
 
         public void ResetTheme() {
+            this.SetThemeConfig(new ThemeConfig());
             var handler = this.themeChanged;
             if (handler != null) {
                 handler();
