@@ -312,8 +312,8 @@ namespace App.Installer
         /// <summary>
         /// Builds Replace-mode items from folders, archives, loose model files and loose ELS files.
         /// Files are grouped by NormalizeModName, so one item is produced per normalized name.
-        /// SourcePath on every item is the first folder or archive seen, or the folder of the first
-        /// loose file.
+        /// SourcePath on an item is the folder or archive its first file came from, or the folder of
+        /// that loose file.
         /// </summary>
         public List<VehicleModItem> ImportVehicleMods(string[] paths)
         {
@@ -323,6 +323,7 @@ namespace App.Installer
             var modFiles = new List<string>();
             var elsFiles = new List<string>();
             string primarySourcePath = null;
+            var fileSources = new Dictionary<string, string>();
 
             foreach (var raw in paths)
             {
@@ -331,6 +332,7 @@ namespace App.Installer
                     primarySourcePath ??= raw;
                     modFiles.AddRange(Directory.GetFiles(raw, Messages.klk(), SearchOption.AllDirectories)
                         .Where(IsSupportedModFile).ToList());
+                    foreach (var file in modFiles) fileSources.TryAdd(file, raw);
                     foreach (var candidate in ModFileScanner.FindCandidateFiles(raw))
                         elsFiles.Add(ModFileScanner.CopyToScratch(candidate));
                 }
@@ -345,6 +347,7 @@ namespace App.Installer
                         Directory.CreateDirectory(tempDir);
                         ArchiveExtractor.ExtractArchive(raw, tempDir);
                         modFiles.AddRange(Directory.GetFiles(tempDir, Messages.klk(), SearchOption.AllDirectories).Where(IsSupportedModFile).ToList());
+                        foreach (var file in modFiles) fileSources.TryAdd(file, raw);
                         foreach (var candidate in ModFileScanner.FindCandidateFiles(tempDir))
                             elsFiles.Add(ModFileScanner.CopyToScratch(candidate));
                     }
@@ -352,6 +355,7 @@ namespace App.Installer
                     {
                         modFiles.Add(raw);
                         primarySourcePath ??= Path.GetDirectoryName(raw);
+                        fileSources.TryAdd(raw, Path.GetDirectoryName(raw));
                         var modDir = Path.GetDirectoryName(raw);
                         if (!string.IsNullOrEmpty(modDir) && Directory.Exists(modDir))
                         {
@@ -438,7 +442,7 @@ namespace App.Installer
                     Name = modName,
                     SpawnName = modName,
                     InstallMode = VehicleInstallMode.Replace,
-                    SourcePath = primarySourcePath ?? string.Empty,
+                    SourcePath = fileSources.TryGetValue(files[0], out var itemSource) ? itemSource : primarySourcePath ?? string.Empty,
                     FilePaths = files,
                     FormattedSize = formattedSize,
                     IsValid = isValid,
@@ -547,8 +551,9 @@ namespace App.Installer
                         innerArchive = RpfFile.CreateNew(packRootDir, Messages.lwi(), RpfEncryption.OPEN);
                     var files = new List<string>();
                     string extractDir = null;
-                    // When SourcePath is an archive, it is extracted again and every model and
-                    // data file in it is written. FilePaths is then not used.
+                    // When SourcePath is an archive, it is extracted again and the model and
+                    // data files whose normalized name matches this item are written. FilePaths
+                    // is then not used.
                     if (ArchiveExtractor.IsArchive(mod.SourcePath))
                     {
                         var tempPath = Path.GetTempPath();
@@ -559,7 +564,8 @@ namespace App.Installer
                             .Where(file =>
                             {
                                 var fileExt = Path.GetExtension(file).ToLowerInvariant();
-                                return fileExt == Messages.kuc() || fileExt == Messages.kud() || fileExt == Messages.kue();
+                                return (fileExt == Messages.kuc() || fileExt == Messages.kud() || fileExt == Messages.kue())
+                                    && string.Equals(NormalizeModName(file), mod.SpawnName, StringComparison.OrdinalIgnoreCase);
                             }).ToList();
                         files.AddRange(extracted);
                     }
