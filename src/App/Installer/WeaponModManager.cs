@@ -71,6 +71,7 @@ namespace App.Installer
                 {
                     var allFiles = new List<string>();
                     string? sourcePath = null;
+                    var fileSources = new Dictionary<string, string>();
 
                     foreach (var pathOrArchive in pathsOrArchives)
                     {
@@ -82,6 +83,7 @@ namespace App.Installer
                                 .Where(f => IsSupportedModFile(f))
                                 .ToList();
                             allFiles.AddRange(files);
+                            foreach (var f in files) fileSources[f] = pathOrArchive;
                         }
                         else if (File.Exists(pathOrArchive))
                         {
@@ -100,11 +102,13 @@ namespace App.Installer
                                     .Where(f => IsSupportedModFile(f))
                                     .ToList();
                                 allFiles.AddRange(files);
+                                foreach (var f in files) fileSources[f] = pathOrArchive;
                             }
                             else if (IsSupportedModFile(pathOrArchive))
                             {
                                 // Single file mode
                                 allFiles.Add(pathOrArchive);
+                                fileSources[pathOrArchive] = Path.GetDirectoryName(pathOrArchive) ?? string.Empty;
                                 sourcePath ??= Path.GetDirectoryName(pathOrArchive);
                             }
                         }
@@ -134,7 +138,7 @@ namespace App.Installer
                         results.Add(new WeaponModItem
                         {
                             Name = identifiedName,
-                            SourcePath = sourcePath ?? string.Empty,
+                            SourcePath = distinctFiles.Count > 0 && fileSources.TryGetValue(distinctFiles[0], out var itemSource) ? itemSource : sourcePath ?? string.Empty,
                             FilePaths = distinctFiles,
                             FormattedSize = formattedSize,
                             IsValid = true,
@@ -216,9 +220,8 @@ namespace App.Installer
                 var filesToProcess = new List<string>();
                 string? tempExtractedDir = null;
 
-                // When SourcePath is an archive, it is extracted again and every supported file in
-                // it is packed, not only this item's FilePaths. An archive that held several
-                // weapons therefore installs all of them.
+                // When SourcePath is an archive, it is extracted again and the supported files of
+                // this item's weapon group in it are packed, not FilePaths.
                 if (ArchiveExtractor.IsArchive(weaponMod.SourcePath))
                 {
                     // Decompress the archive to a temporary directory
@@ -231,7 +234,8 @@ namespace App.Installer
                     var extractedFiles = Directory.GetFiles(tempExtractedDir, "*.*", SearchOption.AllDirectories)
                         .Where(f => IsSupportedModFile(f))
                         .ToList();
-                    filesToProcess.AddRange(extractedFiles);
+                    if (GroupFilesByWeaponName(extractedFiles).TryGetValue(weaponMod.Name, out var weaponFiles))
+                        filesToProcess.AddRange(weaponFiles);
                 }
                 else
                 {
