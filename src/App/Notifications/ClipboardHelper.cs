@@ -29,6 +29,18 @@ namespace App.Notifications
 		private static extern bool CloseClipboard();
 
 		/// <summary>
+		/// Creates a window; used here as a message-only clipboard owner.
+		/// </summary>
+		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
+		private static extern IntPtr CreateWindowEx(uint dwExStyle, string lpClassName, string lpWindowName, uint dwStyle, int x, int y, int nWidth, int nHeight, IntPtr hWndParent, IntPtr hMenu, IntPtr hInstance, IntPtr lpParam);
+
+		/// <summary>
+		/// Destroys a window.
+		/// </summary>
+		[DllImport("user32.dll")]
+		private static extern bool DestroyWindow(IntPtr hWnd);
+
+		/// <summary>
 		/// Retrieves data from the clipboard in a specified format.
 		/// </summary>
 		[DllImport("user32.dll")]
@@ -127,8 +139,10 @@ namespace App.Notifications
 
 			try
 			{
-				if (!OpenClipboard(IntPtr.Zero))
+				IntPtr owner = CreateWindowEx(0, "STATIC", string.Empty, 0, 0, 0, 0, 0, new IntPtr(-3), IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+				if (!OpenClipboard(owner))
 				{
+					DestroyWindow(owner);
 					return;
 				}
 
@@ -140,13 +154,17 @@ namespace App.Notifications
 
 					// Allocate global memory for the string
 					IntPtr pointer = Marshal.StringToHGlobalUni(text);
-					// The memory is not freed here. Once it is placed on the clipboard, it belongs
-					// to the system.
-					SetClipboardData(UnicodeText, pointer);
+					// The memory is freed here only when placing it fails. Once it is placed on the
+					// clipboard, it belongs to the system.
+					if (SetClipboardData(UnicodeText, pointer) == IntPtr.Zero)
+					{
+						Marshal.FreeHGlobal(pointer);
+					}
 				}
 				finally
 				{
 					CloseClipboard();
+					DestroyWindow(owner);
 				}
 			}
 			catch
