@@ -583,6 +583,7 @@ namespace App.Notifications
                 // Only files are enumerated, so empty subdirectories are not recreated in the
                 // target. They go with the recursive delete below.
                 var files = Directory.GetFiles(sourceDir, Messages.kqa(), SearchOption.AllDirectories);
+                var allMoved = true;
                 foreach (var file in files)
                 {
                     var relativePath = Path.GetRelativePath(sourceDir, file);
@@ -594,15 +595,18 @@ namespace App.Notifications
                         Directory.CreateDirectory(targetFileDir);
                     }
 
-                    // The result is ignored. A file that fails to move is recorded in skippedItems
-                    // by MoveFile, and the directory still counts as moved.
-                    MoveFile(file, targetFile, skippedItems, logger);
+                    // A file that fails to move is recorded in skippedItems by MoveFile, and the
+                    // directory still counts as moved.
+                    if (!MoveFile(file, targetFile, skippedItems, logger))
+                    {
+                        allMoved = false;
+                    }
                 }
 
-                // Remove the source directory with whatever is left in it
+                // Remove the source directory with whatever is left in it, but only when every file was moved or copied
                 try
                 {
-                    if (Directory.Exists(sourceDir))
+                    if (allMoved && Directory.Exists(sourceDir))
                     {
                         Directory.Delete(sourceDir, true);
                     }
