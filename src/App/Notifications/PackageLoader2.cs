@@ -304,7 +304,7 @@ public class PackageLoader2 : IDisposable
         var state = new SelectionState();
         foreach (ComponentItem component in Components)
         {
-            if (!component.IsSelected && component.IsRequired)
+            if (component.IsSelected || component.IsRequired)
             {
                 state.SelectedNames.Add(component.Name);
             }
@@ -374,8 +374,9 @@ public class PackageLoader2 : IDisposable
                 continue;
             }
             string text = folderPath.Replace(Messages.kwe(), Messages.kwf()).TrimStart('\\');
-            string text2 = Path.Combine(ContentRoot, text);
-            if (!Directory.Exists(text2))
+            string text2 = Path.GetFullPath(Path.Combine(ContentRoot, text));
+            string root = Path.GetFullPath(ContentRoot).TrimEnd('\\', '/');
+            if (!Directory.Exists(text2) || (!text2.Equals(root, StringComparison.OrdinalIgnoreCase) && !text2.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)))
             {
                 continue;
             }
