@@ -99,7 +99,7 @@ namespace Bindings
                     if (lowerFileName.EndsWith(".meta") || lowerFileName == "carvariations.xml" || lowerFileName == "vehicles.meta" ||
                         lowerFileName == "vehiclelayouts.meta" || lowerFileName == "carcols.meta" || lowerFileName == "handling.meta" ||
                         lowerFileName == "vehiclemetadata.meta" || lowerFileName == "strings.gxt2" || lowerFileName == "dlctext.meta" ||
-                        lowerFileName == "vehicle_names.meta")
+                        lowerFileName == "vehicle_names.meta" || lowerFileName == "handling.xml")
                     {
                         string destMetaFile = Path.Combine(outputDataFolder, fileName);
                         // Files are flattened by name into data/ and stream/ with overwrite. Two
