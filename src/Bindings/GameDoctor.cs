@@ -40,7 +40,7 @@ namespace Bindings
         {
             // The wait comes before the restore message and process termination, so nothing is
             // logged or closed until it returns.
-            DelayHelper.Wait(TimeSpan.FromSeconds(25.0));
+            await Task.Delay(TimeSpan.FromSeconds(25.0));
             logger.LogInfo("Executing clean game restore...");
             // Returns true only if at least one process was killed; false when none were running.
             return await Task.Run<bool>(new Func<bool>(this.TerminateGameProcesses));
