@@ -31,7 +31,7 @@ public class GameLauncher : IConfigReader
     public async Task<bool> LaunchAsync(GameInstallInfo gameInfo, bool ignoreInstallerRunning = false, bool releaseLogOnClose = false, bool saveLogging = false)
     {
         // This check runs on the calling thread, before any work is queued.
-        if (IsConflictingProcessRunning())
+        if (!ignoreInstallerRunning && IsConflictingProcessRunning())
         {
             logger.LogWarning(Messages.oiy());
             return false;
