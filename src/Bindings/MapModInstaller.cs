@@ -728,6 +728,20 @@ public class MapModInstaller : IMapModService
                 {
                 }
             }
+            else if (Directory.Exists(map.SourceFilePath))
+            {
+                foreach (string xml in Directory.GetFiles(map.SourceFilePath, AppConfig.XmlExt, SearchOption.AllDirectories))
+                {
+                    string cleanName = Path.GetFileName(xml).ToLowerInvariant();
+                    if (cleanName == AppConfig.DlcListFileName || cleanName == AppConfig.UpdateXmlPath || cleanName == AppConfig.ItemSetsFileName || cleanName.EndsWith(AppConfig.MapMetaExt))
+                    {
+                        continue;
+                    }
+
+                    File.Copy(xml, Path.Combine(mapsDir, Path.GetFileName(xml)), true);
+                    _installLog.LogInfo($"[INFO] Copied Menyoo map XML: {Path.GetFileName(xml)}");
+                }
+            }
             else
             {
                 // A plain file is copied under its own name and overwrites an existing copy.
@@ -840,6 +854,11 @@ public class MapModInstaller : IMapModService
                     .Where(HasSupportedExtension)
                     .ToList();
                 sourceFiles.AddRange(extracted);
+            }
+            else if (Directory.Exists(map.SourceFilePath))
+            {
+                sourceFiles.AddRange(Directory.GetFiles(map.SourceFilePath, AppConfig.MapFileSearchPattern, SearchOption.AllDirectories)
+                    .Where(HasSupportedExtension));
             }
             else
             {
@@ -1026,11 +1045,20 @@ public class MapModInstaller : IMapModService
                     break;
 
                 case MapType.MenyooXml:
-                    // Delete the XML map file from the game's Menyoo folder
+                    // Delete the XML map files from the game's Menyoo folder
                     string menyooFile = Path.Combine(game.GamePath, AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath));
                     if (File.Exists(menyooFile))
                     {
                         File.Delete(menyooFile);
+                    }
+
+                    foreach (string file in map.FileNames ?? new List<string>())
+                    {
+                        string copiedXml = Path.Combine(game.GamePath, AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(file));
+                        if (File.Exists(copiedXml))
+                        {
+                            File.Delete(copiedXml);
+                        }
                     }
 
                     break;
