@@ -616,8 +616,8 @@ public class PedModInstaller : IPedModService
                 var filesToAdd = new List<string>();
                 string? tempExtractDir = null;
                 
-                // When the source is an archive, it is extracted again and every ped file in it is
-                // added, not only this item's FilePaths.
+                // When the source is an archive, it is extracted again and the ped files in it
+                // whose cleaned name is this item's name are added; FilePaths is then not used.
                 if (ArchiveExtractor.IsArchive(pedMod.SourcePath))
                 {
                     tempExtractDir = Path.Combine(Path.GetTempPath(), $"pedmod_inst_{Guid.NewGuid()}");
@@ -625,7 +625,7 @@ public class PedModInstaller : IPedModService
                     ArchiveExtractor.ExtractArchive(pedMod.SourcePath, tempExtractDir);
                     
                     var extractedFiles = Directory.GetFiles(tempExtractDir, AppConstants.FileFilters.PedModFiles, SearchOption.AllDirectories)
-                                                  .Where(f => IsValidPedFile(f))
+                                                  .Where(f => IsValidPedFile(f) && GetCleanPedName(f).Equals(pedMod.Name, StringComparison.OrdinalIgnoreCase))
                                                   .ToList();
                     filesToAdd.AddRange(extractedFiles);
                 }
@@ -799,15 +799,15 @@ public class PedModInstaller : IPedModService
                 var pedRpf = dlcRpf.Children?.FirstOrDefault(c => string.Equals(c.NameLower, AppConstants.RpfPaths.PedStreamRpf, StringComparison.OrdinalIgnoreCase));
                 if (pedRpf != null)
                 {
-                    // Matching uses a case-insensitive prefix: "hero" removes "hero.ydd" and also
-                    // "heroine.ytd".
-                    var pedEntries = pedRpf.Root.Files.Where(f => f.Name.StartsWith(pedMod.Name, StringComparison.OrdinalIgnoreCase)).ToList();
+                    // Matching compares the cleaned base name, ignoring case: "hero" removes
+                    // "hero.ydd" but not "heroine.ytd".
+                    var pedEntries = pedRpf.Root.Files.Where(f => GetCleanPedName(f.Name).Equals(pedMod.Name.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
                     foreach (var entry in pedEntries)
                     {
                         try
                         {
                             // Errors removing a single entry are ignored.
-                            pedRpf.Root.Files.Remove(entry);
+                            RpfFile.DeleteEntry(entry);
                         }
                         catch { }
                     }
