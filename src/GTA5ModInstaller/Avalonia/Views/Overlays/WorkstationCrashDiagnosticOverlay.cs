@@ -613,7 +613,11 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
                         
                         if (confirm)
                         {
-                            await DisableDlcPackAsync(dlcName);
+                            if (!await DisableDlcPackAsync(dlcName))
+                            {
+                                await ShowDialogAlertAsync("Không Thể Vô Hiệu Hóa", $"Không thể đổi tên thư mục '{dlcName}'. Vui lòng kiểm tra quyền Administrator hoặc quyền ghi ổ đĩa.", false);
+                                return;
+                            }
                             authService?.CheckFeatureAccess(1, $"Vô hiệu hóa thư mục rỗng '{dlcName}'");
                             if (_btnAutoFix != null) { _btnAutoFix.IsEnabled = false; _btnAutoFix.Content = "✓ Đã Xử Lý Xong"; }
                             await ShowDialogAlertAsync("Khắc Phục Thành Công", $"Đã vô hiệu hóa thành công thư mục '{dlcName}', gỡ khỏi 'dlclist.xml' và dọn sạch khỏi Menu Menyoo F8!\n" +
@@ -634,7 +638,11 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
                         
                         if (confirm)
                         {
-                            await DisableDlcPackAsync(dlcName);
+                            if (!await DisableDlcPackAsync(dlcName))
+                            {
+                                await ShowDialogAlertAsync("Không Thể Vô Hiệu Hóa", $"Không thể đổi tên thư mục '{dlcName}'. Vui lòng kiểm tra quyền Administrator hoặc quyền ghi ổ đĩa.", false);
+                                return;
+                            }
                             authService?.CheckFeatureAccess(1, $"Vô hiệu hóa gói DLC hỏng '{dlcName}'");
                             if (_btnAutoFix != null) { _btnAutoFix.IsEnabled = false; _btnAutoFix.Content = "✓ Đã Xử Lý Xong"; }
                             await ShowDialogAlertAsync("Khắc Phục Thành Công", $"Đã vô hiệu hóa thành công gói mod hỏng '{dlcName}', gỡ khỏi 'dlclist.xml' và dọn sạch khỏi Menu Menyoo F8!\n" +
@@ -655,7 +663,11 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
                         
                     if (confirmGeneric)
                     {
-                        await DisableDlcPackAsync(dlcName);
+                        if (!await DisableDlcPackAsync(dlcName))
+                        {
+                            await ShowDialogAlertAsync("Không Thể Vô Hiệu Hóa", $"Không thể đổi tên thư mục '{dlcName}'. Vui lòng kiểm tra quyền Administrator hoặc quyền ghi ổ đĩa.", false);
+                            return;
+                        }
                         authService?.CheckFeatureAccess(1, $"Tự động cô lập gói mod '{dlcName}'");
                         if (_btnAutoFix != null) { _btnAutoFix.IsEnabled = false; _btnAutoFix.Content = "✓ Đã Xử Lý Xong"; }
                         await ShowDialogAlertAsync("Khắc Phục Thành Công", $"Đã tạm thời vô hiệu hóa gói '{dlcName}', gỡ khỏi 'dlclist.xml' và dọn sạch khỏi Menu Menyoo F8!\n" +
