@@ -188,9 +188,9 @@ namespace GTA5ModInstaller.ViewModels
         }
 
         /// <summary>
-        /// Tries the live 3D preview first. If nothing is loaded or saving it fails, it loads a
-        /// model from disk and renders that instead. Every exception ends as a warning and is never
-        /// rethrown to the caller.
+        /// Tries the live 3D preview first when it shows this vehicle. Otherwise, or if saving it
+        /// fails, it loads a model from disk and renders that instead. Every exception ends as a
+        /// warning and is never rethrown to the caller.
         /// </summary>
         public void EnsureMenyooSnapshotSaved(VehicleModItem vehicle)
         {
@@ -208,7 +208,7 @@ namespace GTA5ModInstaller.ViewModels
                 string savePath = Path.Combine(previewDir, $"{safeName}.png");
 
                 bool success = false;
-                if (Preview.Model != null)
+                if (Preview.Model != null && ReferenceEquals(ActiveReviewVehicle, vehicle))
                 {
                     if (VehicleThumbnailRenderer.SaveThumbnail(Preview.Model, savePath, 640, 360))
                     {
