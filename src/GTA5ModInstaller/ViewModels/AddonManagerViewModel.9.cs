@@ -118,7 +118,7 @@ namespace GTA5ModInstaller.ViewModels
 
         private async Task InstallSelectedBatchAsync()
         {
-            if (CurrentStagedVehicles.Count == 0) return;
+            if (CurrentStagedVehicles.Count == 0 || IsInstallingAddon) return;
 
             // The selection is copied because installed vehicles are removed from
             // CurrentStagedVehicles inside the loop.
