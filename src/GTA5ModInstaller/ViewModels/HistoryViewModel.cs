@@ -248,6 +248,7 @@ namespace GTA5ModInstaller.ViewModels
                                 if (!string.IsNullOrEmpty(veh.SpawnName) && registeredNames.Contains(veh.SpawnName)) continue;
 
                                 bool isAddon = veh.InstallMode == VehicleInstallMode.Addon;
+                                bool hasPack = isAddon && !string.IsNullOrEmpty(veh.SpawnName);
                                 var syntheticVeh = new ModHistoryItem
                                 {
                                     Id = veh.Id,
@@ -256,9 +257,9 @@ namespace GTA5ModInstaller.ViewModels
                                     Author = "Vehicle Mod",
                                     InstalledAt = DateTime.UtcNow,
                                     InstalledFiles = isAddon
-                                        ? new List<string> { Path.Combine("mods", "update", "x64", "dlcpacks", veh.SpawnName) }
+                                        ? (hasPack ? new List<string> { Path.Combine("mods", "update", "x64", "dlcpacks", veh.SpawnName) } : new List<string>())
                                         : veh.FilePaths ?? new List<string>(),
-                                    XmlModifications = isAddon
+                                    XmlModifications = hasPack
                                         ? new List<XmlModificationEntry>
                                         {
                                             new XmlModificationEntry
@@ -295,6 +296,7 @@ namespace GTA5ModInstaller.ViewModels
 
                                 bool isAddon = map.MapType == MapType.AddonDlc;
                                 bool isYmap = map.MapType == MapType.Ymap;
+                                bool hasPack = isAddon && !string.IsNullOrEmpty(map.FolderName);
                                 var syntheticMap = new ModHistoryItem
                                 {
                                     Id = map.Id,
@@ -302,10 +304,10 @@ namespace GTA5ModInstaller.ViewModels
                                     ModType = isAddon ? ModType.AddonDlc : (isYmap ? ModType.Replace : ModType.Script),
                                     Author = "Map Community",
                                     InstalledAt = map.InstalledAt,
-                                    InstalledFiles = isAddon
+                                    InstalledFiles = hasPack
                                         ? new List<string> { Path.Combine("mods", "update", "x64", "dlcpacks", map.FolderName) }
                                         : new List<string>(),
-                                    XmlModifications = isAddon
+                                    XmlModifications = hasPack
                                         ? new List<XmlModificationEntry>
                                         {
                                             new XmlModificationEntry
