@@ -361,12 +361,9 @@ namespace Bindings
                 return;
             var file = dir.Files.FirstOrDefault(f => f.Name.Equals(parts[^1], StringComparison.OrdinalIgnoreCase));
             var folder = dir.Directories.FirstOrDefault(d => d.Name.Equals(parts[^1], StringComparison.OrdinalIgnoreCase));
-            if (file != null)
-                dir.Files.Remove(file);
-            else if (folder != null)
-                dir.Directories.Remove(folder);
-            else
+            if (file == null && folder == null)
                 return;
+            RpfFile.DeleteEntry((RpfEntry?)file ?? folder!);
             log($"Deleted {inner} from {location}");
         }
 

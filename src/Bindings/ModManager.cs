@@ -643,7 +643,7 @@ public class ModManager : IModHistoryStore
 
                     foreach (var entry in entriesToRemove)
                     {
-                        child.Root.Files.Remove(entry);
+                        RpfFile.DeleteEntry(entry);
                         _logger.Log(Messages.RpfEntryRemoved() + entry.Name + Messages.RpfEntryRemovedSuffix());
                     }
                 }
