@@ -64,6 +64,19 @@ public class AddonContentTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task UninstallingAPedRemovesOnlyItsOwnFilesFromTheSharedPack()
+    {
+        await _vm.ProcessPedDropAsync(Drop("hero.ydd", "hero.ytd"));
+        await _vm.InstallStagedPedCommand.ExecuteAsync(null);
+        await _vm.ProcessPedDropAsync(Drop("heroine.ydd"));
+        await _vm.InstallStagedPedCommand.ExecuteAsync(null);
+
+        await _vm.UninstallPedCommand.ExecuteAsync(_vm.InstalledPeds.Single(p => p.Name == "hero"));
+
+        Assert.Equal(new[] { "heroine.ydd" }, NestedNames(SharedPack, "peds.rpf"));
+    }
+
+    [AvaloniaFact]
     public async Task TheSixthInstallOfAFreeDayIsRefusedAndInstallsNothing()
     {
         Drop("hero.ydd");
@@ -127,6 +140,22 @@ public class AddonContentTests : IDisposable
         Assert.Empty(_vm.StagedMenyooMaps);
         Assert.Contains(_vm.InstalledMaps, m => m.Name == "beach_party");
         Assert.Equal(4, _auth.GetTokensRemaining());
+    }
+
+    [AvaloniaFact]
+    public async Task DroppedFolderOfMenyooMapsIsInstalledAndUninstalledAgain()
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(_drop, "party")).FullName;
+        File.WriteAllText(Path.Combine(folder, "beach.xml"), "<SpoonerPlacements />");
+        File.WriteAllText(Path.Combine(folder, "pier.xml"), "<SpoonerPlacements />");
+        string spooner = Path.Combine(_game.Path, "menyooStuff", "Spooner");
+
+        await _vm.ProcessMenyooMapDropAsync(new[] { folder });
+        await _vm.InstallStagedMenyooMapCommand.ExecuteAsync(null);
+        Assert.Equal(new[] { "beach.xml", "pier.xml" }, Directory.GetFiles(spooner).Select(Path.GetFileName).OrderBy(n => n));
+
+        await _vm.UninstallMapCommand.ExecuteAsync(_vm.InstalledMaps.Single(m => m.MapType == MapType.MenyooXml));
+        Assert.Empty(Directory.GetFiles(spooner));
     }
 
     public void Dispose()

@@ -51,6 +51,27 @@ public class HistoryTests
     }
 
     [AvaloniaFact]
+    public async Task AnUnreadableScriptRecordFileIsNotOverwrittenByAnInstall()
+    {
+        using var game = new TestGame();
+        Build(game);
+        string source = Path.Combine(game.Path, "Trainer.dll");
+        File.WriteAllText(source, "x");
+        string records = Path.Combine(AppContext.BaseDirectory, Messages.ndy());
+        File.WriteAllText(records, "[{\"Name\":");
+        try
+        {
+            var item = new ScriptModItem { Name = "Trainer", TargetSubfolder = "scripts", FilePaths = { source } };
+            Assert.False(await AppServices.Get<IScriptModService>().InstallScriptModAsync(AppServices.Get<IGameLocator>().SelectedInstall, item));
+            Assert.Equal("[{\"Name\":", File.ReadAllText(records));
+        }
+        finally
+        {
+            File.Delete(records);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task UnrecordedPackFolderIsListedAsAddonAndUninstallingUnregistersIt()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
@@ -66,6 +87,28 @@ public class HistoryTests
 
         Assert.False(Directory.Exists(pack));
         Assert.DoesNotContain("mycar", TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
+    }
+
+    [AvaloniaFact]
+    public async Task UninstallingAnAddonVehicleRecordWithoutASpawnNameLeavesTheOtherPacks()
+    {
+        using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
+        var vm = Build(game);
+        string other = Directory.CreateDirectory(Path.Combine(game.Path, "mods", "update", "x64", "dlcpacks", "othercar")).FullName;
+        File.WriteAllText(Path.Combine(other, "dlc.rpf"), "x");
+        string records = Path.Combine(AppContext.BaseDirectory, "installed_vehicles.json");
+        File.WriteAllText(records, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new VehicleModItem { Name = "My Car", SpawnName = "", InstallMode = VehicleInstallMode.Addon } }));
+        try
+        {
+            await vm.RefreshHistoryCommand.ExecuteAsync(null);
+            await vm.UninstallModItemCommand.ExecuteAsync(Assert.Single(vm.HistoryItems, h => h.ModName == "My Car"));
+        }
+        finally
+        {
+            File.Delete(records);
+        }
+
+        Assert.True(File.Exists(Path.Combine(other, "dlc.rpf")));
     }
 
     [AvaloniaFact]
