@@ -682,7 +682,7 @@ public class PedModInstaller : IPedModService
             }
             
             // Put the new one FIRST in the installed peds list
-            var savedMods = await GetInstalledPedModsAsync();
+            var savedMods = await ReadPedModsAsync();
             // Drops any earlier record with the same Id or exactly the same (case-sensitive) name,
             // then inserts at the front. The list keeps one record per ped, newest first.
             savedMods.RemoveAll(m => m.Id == pedMod.Id || m.Name == pedMod.Name);
@@ -756,6 +756,13 @@ public class PedModInstaller : IPedModService
         }
     }
     
+    private async Task<List<PedModItem>> ReadPedModsAsync()
+    {
+        if (!File.Exists(_saveFilePath)) return new List<PedModItem>();
+        string json = await File.ReadAllTextAsync(_saveFilePath, Encoding.UTF8);
+        return JsonConvert.DeserializeObject<List<PedModItem>>(json) ?? new List<PedModItem>();
+    }
+    
     /// <summary>
     /// Saves the list of installed peds to the save file.
     /// </summary>
@@ -820,7 +827,7 @@ public class PedModInstaller : IPedModService
             // Ped list cleanup runs even when the pack RPF does not exist.
             UnregisterContentEntry(installInfo.GamePath, pedMod.Name);
             
-            var savedMods = await GetInstalledPedModsAsync();
+            var savedMods = await ReadPedModsAsync();
             // The name comparison ignores case here, unlike the one during installation.
             savedMods.RemoveAll(m => m.Id == pedMod.Id || m.Name.Equals(pedMod.Name, StringComparison.OrdinalIgnoreCase));
             await SavePedModsAsync(savedMods);
