@@ -643,7 +643,7 @@ public class MapModInstaller : IMapModService
             map.InstalledAt = DateTime.UtcNow;
 
             // Save to library file
-            var mapList = await LoadModItemsAsync();
+            var mapList = await ReadModItemsAsync();
             // Keeps one entry per DLC folder. Reinstalling into the same folder replaces the older
             // entry, whatever its Id, and the newest entry goes first.
             mapList.RemoveAll(m => m.Id == map.Id || (m.FolderName == map.FolderName && m.MapType == MapType.AddonDlc));
@@ -754,7 +754,7 @@ public class MapModInstaller : IMapModService
             map.InstalledAt = DateTime.UtcNow;
 
             // Save to library file
-            var mapList = await LoadModItemsAsync();
+            var mapList = await ReadModItemsAsync();
             // Menyoo entries are unique by name, so a new drop with the same name replaces the
             // older entry.
             mapList.RemoveAll(m => m.Id == map.Id || (m.Name == map.Name && m.MapType == MapType.MenyooXml));
@@ -926,7 +926,7 @@ public class MapModInstaller : IMapModService
             map.InstalledAt = DateTime.UtcNow;
 
             // Save to library file
-            var mapList = await LoadModItemsAsync();
+            var mapList = await ReadModItemsAsync();
             // Ymap entries are unique by name as well, and the newest entry goes first.
             mapList.RemoveAll(m => m.Id == map.Id || (m.Name == map.Name && m.MapType == MapType.Ymap));
             mapList.Insert(0, map);
@@ -993,11 +993,18 @@ public class MapModInstaller : IMapModService
         }
         catch (Exception ex)
         {
-            // An unreadable or malformed library also yields an empty list. The next save then
-            // replaces the file with only the entries passed to it.
+            // An unreadable or malformed library also yields an empty list here; installs and
+            // uninstalls read it through ReadModItemsAsync and fail instead of overwriting it.
             _installLog.LogError($"[ERROR] Failed to load Map Mod library: {ex.Message}", ex);
             return new List<MapModItem>();
         }
+    }
+
+    private async Task<List<MapModItem>> ReadModItemsAsync()
+    {
+        if (!File.Exists(_mapModLibraryFilePath)) return new List<MapModItem>();
+        string json = await File.ReadAllTextAsync(_mapModLibraryFilePath, System.Text.Encoding.UTF8);
+        return JsonConvert.DeserializeObject<List<MapModItem>>(json) ?? new List<MapModItem>();
     }
 
     /// <summary>
@@ -1069,7 +1076,7 @@ public class MapModInstaller : IMapModService
             map.IsInstalled = false;
 
             // Update library file
-            var mapList = await LoadModItemsAsync();
+            var mapList = await ReadModItemsAsync();
             // The entry is removed by Id only. A missing file or folder still counts as a
             // successful uninstall.
             mapList.RemoveAll(m => m.Id == map.Id);
