@@ -279,7 +279,7 @@ namespace App.Installer
                 _log?.LogSuccess($"[{AppConstants.LogTags.CodeWalker}] Installation completed: {weaponMod.Name} ({filesToProcess.Count} files){AppConstants.WeaponModIds.Unknown}");
 
                 // Put the installed mod at the top of the cached list
-                var weaponMods = await GetInstalledWeaponModsAsync();
+                var weaponMods = await ReadWeaponModsAsync();
                 // Matching on Name as well as Id replaces an earlier install of the same weapon
                 // under another Id. Insert(0) keeps the latest install first.
                 weaponMods.RemoveAll(m => m.Id == weaponMod.Id || m.Name == weaponMod.Name);
@@ -487,11 +487,18 @@ namespace App.Installer
             }
             catch (Exception ex)
             {
-                // An unreadable cache reads as empty. The next save then replaces the file with a
-                // list that lacks the older entries.
+                // An unreadable cache reads as empty here; installs and uninstalls read it through
+                // ReadWeaponModsAsync and fail instead of overwriting it.
                 _log?.LogError($"[{AppConstants.LogTags.CodeWalker}] Loading cache failed: {ex.Message}", ex);
                 return new List<WeaponModItem>();
             }
+        }
+
+        private async Task<List<WeaponModItem>> ReadWeaponModsAsync()
+        {
+            if (!File.Exists(_weaponModsCacheFile)) return new List<WeaponModItem>();
+            var json = await File.ReadAllTextAsync(_weaponModsCacheFile, System.Text.Encoding.UTF8);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<WeaponModItem>>(json) ?? new List<WeaponModItem>();
         }
 
         /// <summary>
@@ -519,7 +526,7 @@ namespace App.Installer
         {
             try
             {
-                var weaponMods = await GetInstalledWeaponModsAsync();
+                var weaponMods = await ReadWeaponModsAsync();
                 // Matches on Id only. Only the cached list changes; files already packed stay in
                 // the DLC archive.
                 weaponMods.RemoveAll(m => m.Id == weaponMod.Id);
