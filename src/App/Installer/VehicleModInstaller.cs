@@ -687,14 +687,20 @@ namespace App.Installer
             return vehicles;
         }
 
+        private async Task<List<VehicleModItem>> ReadVehicleModsAsync()
+        {
+            if (!File.Exists(_modListPath)) return new List<VehicleModItem>();
+            var json = await File.ReadAllTextAsync(_modListPath, Encoding.UTF8);
+            return JsonConvert.DeserializeObject<List<VehicleModItem>>(json) ?? new List<VehicleModItem>();
+        }
+
         private async Task SaveModToListAsync(VehicleModItem mod)
         {
             try
             {
-                // Passing null reads only the saved JSON. Entries that
-                // GetInstalledVehicleModsAsync synthesises from the DLC scan are therefore never
-                // written back into the list file.
-                var vehicles = await GetInstalledVehicleModsAsync(null);
+                // Only the saved JSON is read. Entries that GetInstalledVehicleModsAsync synthesises
+                // from the DLC scan are therefore never written back into the list file.
+                var vehicles = await ReadVehicleModsAsync();
                 // At most one entry per SpawnName and mode, matched case-sensitively, and the
                 // newest install is placed first. Any failure is swallowed, so the list file can
                 // lag behind what is actually installed.
@@ -745,7 +751,7 @@ namespace App.Installer
                     }
                 }
                 catch { }
-                var vehicles = await GetInstalledVehicleModsAsync(null);
+                var vehicles = await ReadVehicleModsAsync();
                 // An entry is removed when its Id matches, or when both its SpawnName and its mode
                 // match (&& binds before ||).
                 vehicles.RemoveAll(vehicle => vehicle.Id == mod.Id || vehicle.SpawnName == mod.SpawnName && vehicle.InstallMode == mod.InstallMode);
