@@ -105,7 +105,7 @@ namespace Bindings
             
             // Header signature check, then the version field.
             uint sig = BitConverter.ToUInt32(data, 0);
-            if (sig != 0x37435352)
+            if (sig != RpfResourceHelpers.ResourceMagic)
                 return false;
                 
             int version = BitConverter.ToInt32(data, 4);
