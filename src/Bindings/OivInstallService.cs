@@ -47,7 +47,7 @@ namespace Bindings
                     {
                         logger.LogInfo($"{BindingMetadata.Messages.ooi()}{Path.GetFileName(filePath)}");
 
-                        PackageLoader2 package = PackageLoader2.Open(filePath);
+                        OivsPackage package = OivsPackage.Open(filePath);
                         
                         // A blank or whitespace name falls back to the file name without its
                         // extension. Version and author fall back to fixed texts.

@@ -138,7 +138,7 @@ namespace App.Notifications
 
         private bool _isLoaded;
 
-        // Package metadata read from the manifest by PackageLoader and PackageLoader2.
+        // Package metadata read from the manifest by PackageLoader and OivsPackage.
         public int VersionMajor { get; set; }
         public int VersionMinor { get; set; }
 

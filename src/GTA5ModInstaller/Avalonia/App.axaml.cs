@@ -86,7 +86,7 @@ public partial class App : Application
         services.AddSingleton<IPackageDownloader, FileDownloader>();
         services.AddSingleton<IAppUpdater, FileWatcher>();
         services.AddSingleton<IFiveMConverter, FiveMConverter>();
-        services.AddSingleton<IFiveMStoryConverter, FiveMConverter2>();
+        services.AddSingleton<IFiveMStoryConverter, FiveMStoryConverter>();
         services.AddSingleton<OverlayDialogService, DialogService>();
 
         // ViewModels

@@ -111,7 +111,7 @@ namespace GTA5ModInstaller.Models
         // ----------------- RAW CODE TABS -----------------
         public InstallOptions? Metadata { get; set; }
         public PackageLoader? OivPackage { get; set; }
-        public PackageLoader2? OivsPackage { get; set; }
+        public OivsPackage? OivsPackage { get; set; }
 
         // ----------------- UI OPTIONS -----------------
         public bool UseBlackTextColor { get; set; }

@@ -11,11 +11,11 @@ using Messages = BindingMetadata.Messages;
 
 namespace Bindings
 {
-    public class FiveMConverter2 : IFiveMStoryConverter
+    public class FiveMStoryConverter : IFiveMStoryConverter
     {
         private readonly ILogger _ids;
 
-        public FiveMConverter2(ILogger ids)
+        public FiveMStoryConverter(ILogger ids)
         {
             _ids = ids;
         }

@@ -7,7 +7,7 @@ using App.Installer;
 using Messages = BindingMetadata.Messages;
 
 namespace App.Notifications;
-public class PackageLoader2 : IDisposable
+public class OivsPackage : IDisposable
 {
     private byte[] packageBytes;
     private string packagePath;
@@ -49,9 +49,9 @@ public class PackageLoader2 : IDisposable
         }
     }
 
-    public static PackageLoader2 Open(string a)
+    public static OivsPackage Open(string a)
     {
-        var instance = new PackageLoader2();
+        var instance = new OivsPackage();
         instance.Load(a);
         return instance;
     }
