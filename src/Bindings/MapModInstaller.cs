@@ -19,7 +19,7 @@ public class MapModInstaller : IMapModService
 {
     private readonly ILogger _installLog;
     private readonly IDownloadService _downloadService;
-    private readonly IDlcService2 _dlcService;
+    private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _xmlStorage;
     private readonly IArchiveTool _archiveTool;
     private readonly string _mapModLibraryFilePath;
@@ -28,7 +28,7 @@ public class MapModInstaller : IMapModService
     public MapModInstaller(
         ILogger installLog,
         IDownloadService downloadService,
-        IDlcService2 dlcService,
+        IDlcListService dlcService,
         IModHistoryStore xmlStorage,
         IArchiveTool archiveTool)
     {
@@ -633,7 +633,7 @@ public class MapModInstaller : IMapModService
             }
 
             // A false result is only logged. The install still completes and returns true.
-            bool injected = await _dlcService.DisableDlcAsync(game.GamePath, map.FolderName);
+            bool injected = await _dlcService.AddDlcListEntryAsync(game.GamePath, map.FolderName);
             if (!injected)
             {
                 _installLog.LogWarning("[ERROR] Failed to inject Addon DLC map pack to dlclist.xml");
@@ -920,7 +920,7 @@ public class MapModInstaller : IMapModService
 
             // The result is not checked here, unlike the add-on install, which logs a warning on
             // false.
-            await _dlcService.DisableDlcAsync(game.GamePath, AppConfig.CustomMapsFolderName);
+            await _dlcService.AddDlcListEntryAsync(game.GamePath, AppConfig.CustomMapsFolderName);
 
             map.IsInstalled = true;
             map.InstalledAt = DateTime.UtcNow;
@@ -1048,7 +1048,7 @@ public class MapModInstaller : IMapModService
 
                     // Called after the pack folder is gone, with the same folder name used at
                     // install.
-                    await _dlcService.RenameDlcAsync(game.GamePath, map.FolderName);
+                    await _dlcService.RemoveDlcListEntryAsync(game.GamePath, map.FolderName);
                     break;
 
                 case MapType.MenyooXml:

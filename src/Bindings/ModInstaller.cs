@@ -15,10 +15,10 @@ public class ModInstaller : IDlcService
 {
     private readonly ILogger _logger;
     private readonly IDownloadService _downloadService;
-    private readonly IDlcService2 _dlcService;
+    private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _historyStore;
 
-    public ModInstaller(ILogger logger, IDownloadService downloadService, IDlcService2 dlcService, IModHistoryStore historyStore)
+    public ModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore)
     {
         _logger = logger;
         _downloadService = downloadService;
@@ -83,7 +83,7 @@ public class ModInstaller : IDlcService
                 File.Copy(sourceRpf, targetRpf, true);
                 _logger.LogSuccess(string.Concat(BindingMetadata.Messages.owg(), dlcName, BindingMetadata.Messages.owh()));
 
-                await _dlcService.DisableDlcAsync(gameInfo.GamePath, dlcName);
+                await _dlcService.AddDlcListEntryAsync(gameInfo.GamePath, dlcName);
                 // This logs its own errors as a warning and does not rethrow, so the install still
                 // reports success and is still recorded in history.
                 RegisterDlcInList(gameInfo.GamePath, dlcName);

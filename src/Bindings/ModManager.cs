@@ -25,9 +25,9 @@ public class ModManager : IModHistoryStore
 {
     private readonly ILogger _logger;
     private readonly IBackupStore _backupStore;
-    private readonly IDlcService2 _dlcService;
+    private readonly IDlcListService _dlcService;
 
-    public ModManager(ILogger logger, IBackupStore backupStore, IDlcService2 dlcService)
+    public ModManager(ILogger logger, IBackupStore backupStore, IDlcListService dlcService)
     {
         _logger = logger;
         _backupStore = backupStore;
@@ -265,9 +265,9 @@ public class ModManager : IModHistoryStore
                 // 3. Отключаем DLC и убираем запись из списка DLC
                 try
                 {
-                    // Both calls share one try block, so if RenameDlcAsync throws, the list entry
+                    // Both calls share one try block, so if RemoveDlcListEntryAsync throws, the list entry
                     // for this name is left in place.
-                    await _dlcService.RenameDlcAsync(gtaPath, modNameToClean);
+                    await _dlcService.RemoveDlcListEntryAsync(gtaPath, modNameToClean);
                     RemoveDlcListEntry(gtaPath, modNameToClean);
                 }
                 catch (Exception ex)
@@ -314,7 +314,7 @@ public class ModManager : IModHistoryStore
                             continue;
 
                         var dlcName = match.Groups[1].Value.Trim();
-                        await _dlcService.RenameDlcAsync(gtaPath, dlcName);
+                        await _dlcService.RemoveDlcListEntryAsync(gtaPath, dlcName);
                         RemoveDlcListEntry(gtaPath, dlcName);
                     }
                     catch (Exception ex)

@@ -24,7 +24,7 @@ public class PedModInstaller : IPedModService
 {
     private readonly ILogger _logger;
     private readonly IDownloadService _downloadService;
-    private readonly IDlcService2 _dlcService;
+    private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _historyService;
     private readonly IArchiveTool _archiveTool;
     
@@ -35,7 +35,7 @@ public class PedModInstaller : IPedModService
     /// Both paths are resolved against the application base directory, so the installed-peds list
     /// and the template pack sit beside the executable rather than in a user profile.
     /// </summary>
-    public PedModInstaller(ILogger logger, IDownloadService downloadService, IDlcService2 dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
+    public PedModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
     {
         _logger = logger;
         _downloadService = downloadService;
@@ -574,7 +574,7 @@ public class PedModInstaller : IPedModService
                     await _archiveTool.ExtractArchiveAsync(targetDlcRpfPath, message => _logger.Log(message), null);
                 }
                 
-                await _dlcService.DisableDlcAsync(installInfo.GamePath, cleanPackName);
+                await _dlcService.AddDlcListEntryAsync(installInfo.GamePath, cleanPackName);
                 
                 _logger.LogSuccess($"✅ Ped mod installed successfully: {pedMod.Name} ({txt}) | DLC pack: {cleanPackName} | Registered as: {cleanPackName}");
             }
@@ -675,7 +675,7 @@ public class PedModInstaller : IPedModService
                 // Errors inside are logged, not thrown, so installation continues.
                 AddContentEntry(dlcRpf, pedMod.Name, pedMod.IsFemale);
                 
-                await _dlcService.DisableDlcAsync(installInfo.GamePath, AppConstants.DlcNaming.PedPackFolder);
+                await _dlcService.AddDlcListEntryAsync(installInfo.GamePath, AppConstants.DlcNaming.PedPackFolder);
                 
                 string genderTag = "GTAO";
                 _logger.LogSuccess($"✅ Ped mod installed successfully: {pedMod.Name} ({txt}) | Files added: {filesToAdd.Count} | Target: {genderTag}");

@@ -19,15 +19,15 @@ namespace Bindings
     {
         private readonly ILogger _logger;
         private readonly ICoreModService _coreModService;
-        private readonly IDlcService2 _dlcService2;
+        private readonly IDlcListService _dlcListService;
         private readonly IModHistoryStore _historyStore;
         private readonly IDlcService _dlcService;
 
-        public PresetInstaller(ILogger logger, ICoreModService coreModService, IDlcService2 dlcService2, IModHistoryStore historyStore, IDlcService dlcService)
+        public PresetInstaller(ILogger logger, ICoreModService coreModService, IDlcListService dlcListService, IModHistoryStore historyStore, IDlcService dlcService)
         {
             _logger = logger;
             _coreModService = coreModService;
-            _dlcService2 = dlcService2;
+            _dlcListService = dlcListService;
             _historyStore = historyStore;
             _dlcService = dlcService;
         }

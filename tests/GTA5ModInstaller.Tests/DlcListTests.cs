@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>The dlclist.xml editor the App registers as IDlcService2.</summary>
+/// <summary>The dlclist.xml editor the App registers as IDlcListService.</summary>
 [Collection(nameof(PageViewsTests))]
 public class DlcListTests
 {
@@ -26,14 +26,14 @@ public class DlcListTests
     public async Task RegisteredPackIsListedInTheModsCopyAndUnregisteringRemovesIt()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
-        var dlc = AppServices.Get<IDlcService2>();
+        var dlc = AppServices.Get<IDlcListService>();
 
-        Assert.True(await dlc.DisableDlcAsync(game.Path, "mycar"));
+        Assert.True(await dlc.AddDlcListEntryAsync(game.Path, "mycar"));
         Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mpchristmas3/", "dlcpacks:/mycar/" },
             Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
         Assert.Equal(VanillaList, TestGame.ReadEntry(game.GameArchive, "common/data/dlclist.xml"));
 
-        Assert.True(await dlc.RenameDlcAsync(game.Path, "mycar"));
+        Assert.True(await dlc.RemoveDlcListEntryAsync(game.Path, "mycar"));
         Assert.Equal(VanillaList, TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml"));
     }
 
@@ -43,9 +43,9 @@ public class DlcListTests
         using var game = new TestGame(("dlclist.xml", 
             "<SMandatoryPacksData>\n<Paths>\n<Item>platform:/dlcPacks/mpBeach/</Item>\n" +
             "<Item>dlcpacks:/mycar/</Itm>\n<Item>dlcpacks:/mpchristmas3/\n"));
-        var dlc = AppServices.Get<IDlcService2>();
+        var dlc = AppServices.Get<IDlcListService>();
 
-        Assert.True(await dlc.ValidateDlcAsync(game.Path));
+        Assert.True(await dlc.RepairDlcListAsync(game.Path));
 
         Assert.Equal(new[] { "platform:/dlcPacks/mpBeach/", "dlcpacks:/mycar/", "dlcpacks:/mpchristmas3/" },
             Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
@@ -55,9 +55,9 @@ public class DlcListTests
     public async Task BatchRemovalCountsTheLinesRemoved()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
-        var dlc = AppServices.Get<IDlcService2>();
+        var dlc = AppServices.Get<IDlcListService>();
 
-        Assert.Equal(2, await dlc.CopyDlcFilesAsync(game.Path, new[] { "mpbeach", "mpchristmas3", "notlisted" }));
+        Assert.Equal(2, await dlc.RemoveDlcListEntriesAsync(game.Path, new[] { "mpbeach", "mpchristmas3", "notlisted" }));
         Assert.Empty(Items(TestGame.ReadEntry(game.ModsArchive, "common/data/dlclist.xml")));
     }
 
@@ -68,9 +68,9 @@ public class DlcListTests
         var bytes = File.ReadAllBytes(game.GameArchive);
         BitConverter.GetBytes((uint)RpfEncryption.NG).CopyTo(bytes, 12); // the header's encryption word
         File.WriteAllBytes(game.GameArchive, bytes);
-        var dlc = AppServices.Get<IDlcService2>();
+        var dlc = AppServices.Get<IDlcListService>();
 
-        Assert.False(await dlc.DisableDlcAsync(game.Path, "mycar"));
+        Assert.False(await dlc.AddDlcListEntryAsync(game.Path, "mycar"));
         Assert.False(File.Exists(game.ModsArchive));
     }
 }

@@ -76,7 +76,7 @@ public class HistoryTests
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
         var vm = Build(game);
-        Assert.True(await AppServices.Get<IDlcService2>().DisableDlcAsync(game.Path, "mycar"));
+        Assert.True(await AppServices.Get<IDlcListService>().AddDlcListEntryAsync(game.Path, "mycar"));
         string pack = Directory.CreateDirectory(Path.Combine(game.Path, "mods", "update", "x64", "dlcpacks", "mycar")).FullName;
         File.WriteAllText(Path.Combine(pack, "dlc.rpf"), "x");
 

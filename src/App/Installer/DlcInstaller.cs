@@ -12,11 +12,11 @@ namespace App.Installer
     /// <summary>
     /// Installs mod files into the "patchday_custom" DLC pack and disables that pack on removal.
     /// </summary>
-    public class DlcInstaller(ILogger logger, IDownloadService downloadService, IDlcService2 dlcService, IModHistoryStore historyStore) : IModInstallService
+    public class DlcInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore) : IModInstallService
     {
         private readonly ILogger _logger = logger;
         private readonly IDownloadService _downloadService = downloadService;
-        private readonly IDlcService2 _dlcService = dlcService;
+        private readonly IDlcListService _dlcService = dlcService;
         private readonly IModHistoryStore _historyStore = historyStore;
 
         private const string DlcName = "patchday_custom";
@@ -39,7 +39,7 @@ namespace App.Installer
                         Owner._logger.LogInfo("Marked patchday_custom for manual repair");
                     }
                     // The pack is disabled on every run, even when the marker already existed.
-                    await Owner._dlcService.DisableDlcAsync(Install.GamePath, "patchday_custom");
+                    await Owner._dlcService.AddDlcListEntryAsync(Install.GamePath, "patchday_custom");
                     return true;
                 }
                 catch (System.Exception ex) { Owner._logger.LogError("EnsureSuperModDlc failed: " + ex.Message, ex); return false; }

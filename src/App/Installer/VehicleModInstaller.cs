@@ -25,14 +25,14 @@ namespace App.Installer
     {
         private readonly ILogger _logger;
         private readonly IDownloadService _downloadService;
-        private readonly IDlcService2 _dlcService;
+        private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyStore;
         private readonly IArchiveTool _archiveTool;
         private readonly IGameLocator _gameLocator;
         private readonly string _modListPath;
         private readonly string _dlcTemplatePath;
 
-        public VehicleModInstaller(ILogger logger, IDownloadService downloadService, IDlcService2 dlcService, IModHistoryStore historyStore, IArchiveTool archiveTool, IGameLocator gameLocator)
+        public VehicleModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore, IArchiveTool archiveTool, IGameLocator gameLocator)
         {
             _logger = logger;
             _downloadService = downloadService;
@@ -519,7 +519,7 @@ namespace App.Installer
                         _logger.LogInfo(Messages.oum() + mod.Name + Messages.oku());
                         await _archiveTool.ExtractArchiveAsync(targetArchive, OnExtractLog, null);
                     }
-                    await _dlcService.DisableDlcAsync(gameInfo.GamePath, dlcName);
+                    await _dlcService.AddDlcListEntryAsync(gameInfo.GamePath, dlcName);
                     UpdateVehicleRegistry(gameInfo.GamePath, mod.SpawnName, mod.Name);
                     if (mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlPath) && File.Exists(mod.ElsXmlPath))
                     {
@@ -601,7 +601,7 @@ namespace App.Installer
                     {
                         _logger.LogSuccess(Messages.oun() + mod.ElsXmlFileName);
                     }
-                    await _dlcService.DisableDlcAsync(gameInfo.GamePath, Messages.ktw());
+                    await _dlcService.AddDlcListEntryAsync(gameInfo.GamePath, Messages.ktw());
                     UpdateVehicleRegistry(gameInfo.GamePath, mod.SpawnName, mod.Name);
                     var elsLabel = Messages.njd();
                     var elsStatus = mod.HasEls && !string.IsNullOrEmpty(mod.ElsXmlFileName) ? mod.ElsXmlFileName + Messages.oup() : Messages.otv();
@@ -725,7 +725,7 @@ namespace App.Installer
                     // outside it. A failed check skips the delete silently, and the remaining
                     // uninstall steps still run.
                     if (IsInsideFolder(gameInfo.DlcPacksPath, dlcDir) && Directory.Exists(dlcDir)) { Directory.Delete(dlcDir, true); _logger.LogInfo(Messages.ovd() + mod.SpawnName); }
-                    await _dlcService.RenameDlcAsync(gameInfo.GamePath, mod.SpawnName);
+                    await _dlcService.RemoveDlcListEntryAsync(gameInfo.GamePath, mod.SpawnName);
                 }
                 // Registry entries and ELS files are cleaned up in both modes. For Replace mode
                 // nothing under DlcPacksPath is touched here.

@@ -21,7 +21,7 @@ namespace App.Installer
 
         private readonly ILogger _log;
         private readonly IDownloadService _downloadService;
-        private readonly IDlcService2 _dlcService;
+        private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyService;
         private readonly IArchiveTool _archiveTool;
 
@@ -30,7 +30,7 @@ namespace App.Installer
 
         #endregion
 
-        public WeaponModManager(ILogger log, IDownloadService downloadService, IDlcService2 dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
+        public WeaponModManager(ILogger log, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
         {
             _log = log;
             _downloadService = downloadService;
@@ -274,7 +274,7 @@ namespace App.Installer
                     catch { /* Ignore cleanup errors - temp files will be cleaned by system */ }
                 }
 
-                await _dlcService.DisableDlcAsync(gameInfo.GamePath, "patchday28ng");
+                await _dlcService.AddDlcListEntryAsync(gameInfo.GamePath, "patchday28ng");
 
                 _log?.LogSuccess($"[{AppConstants.LogTags.CodeWalker}] Installation completed: {weaponMod.Name} ({filesToProcess.Count} files){AppConstants.WeaponModIds.Unknown}");
 

@@ -15,14 +15,13 @@ namespace App.Notifications
     /// Edits the game's list of DLC packs, common/data/dlclist.xml inside update.rpf. The list is read
     /// from mods/update/update.rpf when that copy exists (the game then uses it) and from
     /// update/update.rpf otherwise. Every change is written to the mods copy, which is first made from
-    /// update/update.rpf when missing, so the game's own archive stays as shipped. The members are
-    /// used under these meanings: GetDlcNameAsync returns the whole list text, DisableDlcAsync and
-    /// EnableDlcAsync register a pack, RenameDlcAsync unregisters one, CopyDlcFilesAsync removes
-    /// several and returns how many lines went, ValidateDlcAsync repairs a list that is not valid XML.
+    /// update/update.rpf when missing, so the game's own archive stays as shipped. EnableDlcAsync
+    /// registers a pack as AddDlcListEntryAsync does; RemoveDlcListEntriesAsync returns how many lines
+    /// went; RepairDlcListAsync repairs a list that is not valid XML.
     /// Failures (no archive, an encrypted archive, no list inside) are logged and give false, zero,
     /// an empty text or an empty list.
     /// </summary>
-    public class DlcListManager : IDlcService2
+    public class DlcListManager : IDlcListService
     {
         private const string ListFolder = "common";
         private const string ListSubFolder = "data";
@@ -40,7 +39,7 @@ namespace App.Notifications
             _logger = logger;
         }
 
-        public Task<string> GetDlcNameAsync(string gamePath)
+        public Task<string> ReadDlcListTextAsync(string gamePath)
         {
             return Task.Run(() => ReadDlcList(gamePath) ?? string.Empty);
         }
@@ -92,17 +91,17 @@ namespace App.Notifications
             });
         }
 
-        /// <summary>Never called; registers the pack like DisableDlcAsync.</summary>
+        /// <summary>Never called; registers the pack like AddDlcListEntryAsync.</summary>
         public Task<bool> EnableDlcAsync(string gamePath, string dlcName)
         {
-            return DisableDlcAsync(gamePath, dlcName);
+            return AddDlcListEntryAsync(gamePath, dlcName);
         }
 
         /// <summary>
         /// Registers the pack: inserts &lt;Item&gt;dlcpacks:/name/&lt;/Item&gt; before &lt;/Paths&gt;. A pack
         /// already listed (under any prefix, ignoring case) is left as it is and gives true.
         /// </summary>
-        public Task<bool> DisableDlcAsync(string gamePath, string dlcName)
+        public Task<bool> AddDlcListEntryAsync(string gamePath, string dlcName)
         {
             return Task.Run(() =>
             {
@@ -138,13 +137,13 @@ namespace App.Notifications
         /// Unregisters the pack: removes every item naming it. True when the list no longer holds
         /// it, including when it was not listed.
         /// </summary>
-        public Task<bool> RenameDlcAsync(string gamePath, string dlcName)
+        public Task<bool> RemoveDlcListEntryAsync(string gamePath, string dlcName)
         {
             return Task.Run(() => RemoveEntries(gamePath, new[] { dlcName }) >= 0);
         }
 
         /// <summary>Removes the items of all the named packs and returns how many lines were removed.</summary>
-        public Task<int> CopyDlcFilesAsync(string gamePath, IEnumerable<string> dlcNames)
+        public Task<int> RemoveDlcListEntriesAsync(string gamePath, IEnumerable<string> dlcNames)
         {
             return Task.Run(() => Math.Max(0, RemoveEntries(gamePath, dlcNames)));
         }
@@ -170,7 +169,7 @@ namespace App.Notifications
                     return false;
                 }
                 await Task.Run(() => DlcPackManager.CopyDirectoryTree(sourcePath, target, overwrite));
-                return await DisableDlcAsync(gamePath, name);
+                return await AddDlcListEntryAsync(gamePath, name);
             }
             catch (Exception ex)
             {
@@ -184,7 +183,7 @@ namespace App.Notifications
         /// text is kept once, in order, and the list is written again in the game's layout. A valid
         /// list is left as it is and gives true; a text with no pack path at all is not written.
         /// </summary>
-        public Task<bool> ValidateDlcAsync(string gamePath)
+        public Task<bool> RepairDlcListAsync(string gamePath)
         {
             return Task.Run(() =>
             {

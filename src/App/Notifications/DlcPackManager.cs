@@ -110,7 +110,7 @@ namespace App.Notifications
         /// throws, including a missing source folder.
         /// </summary>
         public static async Task<bool> InstallDlcFilesAsync(string sourcePath, GameInstallInfo installInfo,
-            ILogger log, IDlcService2 dlcService)
+            ILogger log, IDlcListService dlcService)
         {
             try
             {
@@ -133,7 +133,7 @@ namespace App.Notifications
                     return false;
                 }
 
-                await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+                await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
                 WriteDlcInfoFile(installInfo.DlcPacksPath, Messages.ktw(), installInfo.IsEnhanced, sourcePath);
                 log.LogSuccess(Messages.lwx());
                 return true;
@@ -244,7 +244,7 @@ namespace App.Notifications
         }
 
         public static async Task<SmartUpdateDlcResult> SmartUpdateDlcAsync(
-            string sourcePath, GameInstallInfo installInfo, ILogger log, IDlcService2 dlcService,
+            string sourcePath, GameInstallInfo installInfo, ILogger log, IDlcListService dlcService,
             IArchiveTool gen9Service = null)
         {
             try
@@ -355,7 +355,7 @@ namespace App.Notifications
                     log.LogInfo(Messages.lxg());
                     log.LogInfo(Messages.lxh());
                     CopyDirectoryTree(sourcePath, packDirectory, true);
-                    await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+                    await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
                     WriteDlcInfoFile(installInfo.DlcPacksPath, Messages.ktw(), 
                         installInfo.IsEnhanced, sourcePath);
                     log.LogSuccess(Messages.lxi());
@@ -695,7 +695,7 @@ namespace App.Notifications
 
                     // This runs only after the archive has been rewritten, so the info file
                     // records the source that is now installed.
-                    await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+                    await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
                     WriteDlcInfoFile(installInfo.DlcPacksPath, Messages.ktw(), 
                         installInfo.IsEnhanced, sourcePath);
 
@@ -758,10 +758,10 @@ namespace App.Notifications
         /// <summary>
         /// Tries in order: keep an existing archive, install from the bundled folder of the game's
         /// edition or else the other edition, copy the template file, and lastly create an empty
-        /// archive. Every path calls DisableDlcAsync for the pack.
+        /// archive. Every path calls AddDlcListEntryAsync for the pack.
         /// </summary>
         public static async Task EnsureDlcPackAsync(GameInstallInfo installInfo, ILogger log,
-            IDlcService2 dlcService, string fallbackTemplatePath = null)
+            IDlcListService dlcService, string fallbackTemplatePath = null)
         {
             string packDirectory = Path.Combine(installInfo.DlcPacksPath, Messages.ktw());
             if (!Directory.Exists(packDirectory))
@@ -772,7 +772,7 @@ namespace App.Notifications
             string packRpfPath = Path.Combine(packDirectory, Messages.ktu());
             if (File.Exists(packRpfPath))
             {
-                await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+                await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
                 return;
             }
 
@@ -790,7 +790,7 @@ namespace App.Notifications
             {
                 File.Copy(fallbackTemplatePath, packRpfPath, true);
                 log.LogInfo(Messages.lwz());
-                await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+                await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
                 return;
             }
 
@@ -798,7 +798,7 @@ namespace App.Notifications
             // is written here.
             RpfFile.CreateNew(packDirectory, Messages.ktu(), RpfEncryption.OPEN);
             log.LogInfo(Messages.lxa());
-            await dlcService.DisableDlcAsync(installInfo.GamePath, Messages.ktw());
+            await dlcService.AddDlcListEntryAsync(installInfo.GamePath, Messages.ktw());
         }
     }
 }

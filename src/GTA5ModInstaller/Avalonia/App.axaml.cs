@@ -66,7 +66,7 @@ public partial class App : Application
         services.AddSingleton<IGameDoctor, GameDoctor>();
         services.AddSingleton<IBackupStore, BackupManager>();
         services.AddSingleton<IDownloadService, RpfArchiveSync>();
-        services.AddSingleton<IDlcService2, DlcListManager>();
+        services.AddSingleton<IDlcListService, DlcListManager>();
         services.AddSingleton<ConfigService, DelayHelper>();
         services.AddSingleton<IModHistoryStore, ModManager>();
         services.AddSingleton<ICoreModService, ModInstallService>();

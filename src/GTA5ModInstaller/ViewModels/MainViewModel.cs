@@ -236,7 +236,7 @@ public partial class MainViewModel : BaseViewModel
     /// </summary>
     private string? _lastAppliedGameKey = null;
 
-    private readonly IDlcService2 _dlcListService;
+    private readonly IDlcListService _dlcListService;
     private readonly IArchiveTool _gen9Service;
 
     private bool _isCheckingNexusModMaster;
@@ -304,7 +304,7 @@ public partial class MainViewModel : BaseViewModel
         IConfigReader launcherService,
         ILogger logger,
         IAuthService authService,
-        IDlcService2 dlcListService,
+        IDlcListService dlcListService,
         OverlayDialogService overlayDialogService,
         IArchiveTool gen9Service,
         DashboardViewModel dashboardVM,
@@ -1134,7 +1134,7 @@ public partial class MainViewModel : BaseViewModel
             {
                 // If reading the list fails, isRegistered stays false, which routes into the
                 // activation branch below.
-                var currentDlcList = await _dlcListService.GetDlcNameAsync(gameInfo.GamePath);
+                var currentDlcList = await _dlcListService.ReadDlcListTextAsync(gameInfo.GamePath);
                 isRegistered = currentDlcList.Contains("Nexus_ModMaster", StringComparison.OrdinalIgnoreCase);
             }
             catch { }
@@ -1144,7 +1144,7 @@ public partial class MainViewModel : BaseViewModel
                 // Register the existing DLC in dlclist.xml
                 try
                 {
-                    await _dlcListService.DisableDlcAsync(gameInfo.GamePath, "Nexus_ModMaster");
+                    await _dlcListService.AddDlcListEntryAsync(gameInfo.GamePath, "Nexus_ModMaster");
                     // isRegistered becomes true only when the call returns without throwing.
                     isRegistered = true;
                 }

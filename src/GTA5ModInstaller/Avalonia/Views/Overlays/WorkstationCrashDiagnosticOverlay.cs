@@ -567,13 +567,13 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
                             if (confirm)
                             {
                                 var serviceProvider = App.GetServiceProvider;
-                                var dlcListService = serviceProvider?.GetService<IDlcService2>();
+                                var dlcListService = serviceProvider?.GetService<IDlcListService>();
                                 int removedCount = 0;
                                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                                 {
                                     // The returned count is taken as the number of lines removed;
                                     // zero is shown as a failure below.
-                                    removedCount = await dlcListService.CopyDlcFilesAsync(_gamePath, culpritList);
+                                    removedCount = await dlcListService.RemoveDlcListEntriesAsync(_gamePath, culpritList);
                                 }
 
                                 if (removedCount > 0)
@@ -944,10 +944,10 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             try
             {
                 var serviceProvider = App.GetServiceProvider;
-                var dlcListService = serviceProvider?.GetService<IDlcService2>();
+                var dlcListService = serviceProvider?.GetService<IDlcListService>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {
-                    return await dlcListService.RenameDlcAsync(_gamePath, dlcName);
+                    return await dlcListService.RemoveDlcListEntryAsync(_gamePath, dlcName);
                 }
             }
             catch (Exception) { }
@@ -964,10 +964,10 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             try
             {
                 var serviceProvider = App.GetServiceProvider;
-                var dlcListService = serviceProvider?.GetService<IDlcService2>();
+                var dlcListService = serviceProvider?.GetService<IDlcListService>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {
-                    return await dlcListService.ValidateDlcAsync(_gamePath);
+                    return await dlcListService.RepairDlcListAsync(_gamePath);
                 }
             }
             catch (Exception) { }
@@ -1054,10 +1054,10 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             try
             {
                 var serviceProvider = App.GetServiceProvider;
-                var dlcListService = serviceProvider?.GetService<IDlcService2>();
+                var dlcListService = serviceProvider?.GetService<IDlcListService>();
                 if (dlcListService != null && !string.IsNullOrWhiteSpace(_gamePath))
                 {
-                    await dlcListService.RenameDlcAsync(_gamePath, dlcName);
+                    await dlcListService.RemoveDlcListEntryAsync(_gamePath, dlcName);
                 }
             }
             catch { }
