@@ -13,7 +13,7 @@ namespace Bindings
     /// Service for handling Gen9 (Enhanced Edition) to Legacy format conversions.
     /// This enables seamless use of Enhanced-optimized mods on Legacy GTA V installations.
     /// </summary>
-    public class Gen9ConversionService : IArchiveTool
+    public class Gen9ConversionService : IGen9ConversionService
     {
         private readonly ILogger _loggingService;
         
@@ -64,7 +64,7 @@ namespace Bindings
         /// <summary>
         /// Detects if a directory contains Gen9 Enhanced Edition content.
         /// </summary>
-        public bool IsArchiveFile(string directoryPath)
+        public bool IsGen9Folder(string directoryPath)
         {
             // Null, blank or missing directories are never reported. The last two checks match the
             // path text itself, so any existing directory whose path contains either word counts.
@@ -83,7 +83,7 @@ namespace Bindings
         /// <summary>
         /// Checks if a game installation is Gen9 (Enhanced Edition).
         /// </summary>
-        public bool IsGameInstallValid(GameInstallInfo installInfo)
+        public bool IsGen9Install(GameInstallInfo installInfo)
         {
             if (installInfo == null)
                 return false;
@@ -94,7 +94,7 @@ namespace Bindings
         /// <summary>
         /// Checks if a file extension/content indicates a Gen9 archive that might cause issues.
         /// </summary>
-        public bool WriteArchiveBytes(string fileName, byte[] data)
+        public bool NeedsGen9Conversion(string fileName, byte[] data)
         {
             // The header reads need 8 bytes, but anything shorter than 16 is rejected outright.
             if (data == null || data.Length < 16)
@@ -125,7 +125,7 @@ namespace Bindings
         /// <summary>
         /// Converts Gen9 data to Legacy format.
         /// </summary>
-        public byte[] TransformArchiveBytes(byte[] data, string filePath, string outputPath = "", Action<string> log = null)
+        public byte[] ConvertToLegacy(byte[] data, string filePath, string outputPath = "", Action<string> log = null)
         {
             if (data == null || data.Length == 0)
                 return null;
@@ -171,7 +171,7 @@ namespace Bindings
         /// <summary>
         /// Batch converts a folder of files using the native Gen9Converter.
         /// </summary>
-        public async Task<bool> CompressArchiveAsync(string inputFolder, string outputFolder, bool overwriteExisting = true, Action<string> log = null, Action<float> progress = null)
+        public async Task<bool> ConvertFolderToLegacyAsync(string inputFolder, string outputFolder, bool overwriteExisting = true, Action<string> log = null, Action<float> progress = null)
         {
             EnsureConversionDataLoaded();
 
@@ -214,7 +214,7 @@ namespace Bindings
         /// Directly converts a Gen9 RPF archive (on disk) to a Legacy format incrementally in place.
         /// This method recursively scans nested RPFs and modifies them so they no longer require Gen9.
         /// </summary>
-        public async Task<bool> ExtractArchiveAsync(string rpfPath, Action<string> log = null, Action<float> progress = null)
+        public async Task<bool> ConvertRpfToLegacyAsync(string rpfPath, Action<string> log = null, Action<float> progress = null)
         {
             if (!File.Exists(rpfPath))
             {
@@ -310,7 +310,7 @@ namespace Bindings
                             // Extracted data is raw, we must compress it and add the resource header so it can be written and read correctly!
                             data = ResourceBuilder.Compress(data);
                             // After these two steps the bytes have the same shape TryConvert
-                            // receives from TransformArchiveBytes.
+                            // receives from ConvertToLegacy.
                             data = ResourceBuilder.AddResourceHeader(entry, data);
 
                             // Convert

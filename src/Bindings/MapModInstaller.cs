@@ -21,7 +21,7 @@ public class MapModInstaller : IMapModService
     private readonly IDownloadService _downloadService;
     private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _xmlStorage;
-    private readonly IArchiveTool _archiveTool;
+    private readonly IGen9ConversionService _gen9Service;
     private readonly string _mapModLibraryFilePath;
     private readonly string _extractedRpfPath;
 
@@ -30,13 +30,13 @@ public class MapModInstaller : IMapModService
         IDownloadService downloadService,
         IDlcListService dlcService,
         IModHistoryStore xmlStorage,
-        IArchiveTool archiveTool)
+        IGen9ConversionService gen9Service)
     {
         _installLog = installLog;
         _downloadService = downloadService;
         _dlcService = dlcService;
         _xmlStorage = xmlStorage;
-        _archiveTool = archiveTool;
+        _gen9Service = gen9Service;
 
         // Library and extraction paths hang off the application's base directory, not the working
         // directory, so they stay the same however the tool is started.
@@ -629,7 +629,7 @@ public class MapModInstaller : IMapModService
             if (game.IsEnhanced && File.Exists(destRpf))
             {
                 _installLog.LogInfo($"[INFO] Automatically converting Addon/DLC Map Mod '{map.Name}' to Enhanced format...");
-                await _archiveTool.ExtractArchiveAsync(destRpf, (msg) => _installLog.LogInfo(msg), null);
+                await _gen9Service.ConvertRpfToLegacyAsync(destRpf, (msg) => _installLog.LogInfo(msg), null);
             }
 
             // A false result is only logged. The install still completes and returns true.
@@ -890,9 +890,9 @@ public class MapModInstaller : IMapModService
                 string lowerExt = Path.GetExtension(fileName).ToLowerInvariant();
 
                 // Convert files to Enhanced format if Enhanced universe is active
-                if (game.IsEnhanced && _archiveTool.WriteArchiveBytes(fileName, fileData))
+                if (game.IsEnhanced && _gen9Service.NeedsGen9Conversion(fileName, fileData))
                 {
-                    byte[]? converted = _archiveTool.TransformArchiveBytes(fileData, lowerExt, fileName, (msg) => _installLog.LogInfo(msg));
+                    byte[]? converted = _gen9Service.ConvertToLegacy(fileData, lowerExt, fileName, (msg) => _installLog.LogInfo(msg));
                     if (converted != null)
                     {
                         fileData = converted;

@@ -24,7 +24,7 @@ namespace Bindings
         private readonly PackageLoader package;
         private readonly bool createBackups;
         private readonly Action<string> log;
-        private readonly IArchiveTool archiveTool;
+        private readonly IGen9ConversionService gen9Service;
 
         private readonly List<string> writtenPaths = new List<string>();
         private readonly List<BackupEntry> backupEntries = new List<BackupEntry>();
@@ -38,13 +38,13 @@ namespace Bindings
         private int totalSteps;
         private int doneSteps;
 
-        public ModInstallSession(string gamePath, PackageLoader package, bool createBackups, Action<string> log, IArchiveTool archiveTool)
+        public ModInstallSession(string gamePath, PackageLoader package, bool createBackups, Action<string> log, IGen9ConversionService gen9Service)
         {
             this.gamePath = gamePath;
             this.package = package;
             this.createBackups = createBackups;
             this.log = log;
-            this.archiveTool = archiveTool;
+            this.gen9Service = gen9Service;
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace Bindings
             doneSteps = 0;
             try
             {
-                isEnhanced = archiveTool.IsArchiveFile(gamePath);
+                isEnhanced = gen9Service.IsGen9Folder(gamePath);
                 ApplyEntries(package.Items, null, string.Empty);
                 log($"Package installed: {writtenPaths.Count} file(s) written, {xmlModifications.Count} XML addition(s), {backupEntries.Count} backup(s).");
                 progress?.Report(new OivProgressReport { Percentage = 100, CurrentStep = package.Meta.GetName(), IsSuccess = true });
@@ -323,9 +323,9 @@ namespace Bindings
             foreach (var part in parts.Take(parts.Length - 1))
                 dir = RpfFile.CreateDirectory(dir, part);
             string name = parts[^1];
-            if (isEnhanced && archiveTool.WriteArchiveBytes(name, data))
+            if (isEnhanced && gen9Service.NeedsGen9Conversion(name, data))
             {
-                var converted = archiveTool.TransformArchiveBytes(data, Path.GetExtension(name).ToLowerInvariant(), name, log);
+                var converted = gen9Service.ConvertToLegacy(data, Path.GetExtension(name).ToLowerInvariant(), name, log);
                 if (converted != null)
                     data = converted;
             }

@@ -18,13 +18,13 @@ namespace Bindings
     {
         private readonly ILogger logger;
         private readonly IModHistoryStore historyStore;
-        private readonly IArchiveTool archiveTool;
+        private readonly IGen9ConversionService gen9Service;
 
-        public OivInstallService(ILogger logger, IModHistoryStore historyStore, IArchiveTool archiveTool)
+        public OivInstallService(ILogger logger, IModHistoryStore historyStore, IGen9ConversionService gen9Service)
         {
             this.logger = logger;
             this.historyStore = historyStore;
-            this.archiveTool = archiveTool;
+            this.gen9Service = gen9Service;
         }
 
         public async Task<OivManifest?> LoadOivManifestAsync(string filePath)
@@ -158,7 +158,7 @@ namespace Bindings
                         action, 
                         createBackups, 
                         LogInstallMessage, 
-                        archiveTool
+                        gen9Service
                     );
 
                     bool success = installer.RunInstallation(progress);

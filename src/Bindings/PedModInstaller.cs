@@ -26,7 +26,7 @@ public class PedModInstaller : IPedModService
     private readonly IDownloadService _downloadService;
     private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _historyService;
-    private readonly IArchiveTool _archiveTool;
+    private readonly IGen9ConversionService _gen9Service;
     
     private readonly string _saveFilePath;
     private readonly string _templateRpfPath;
@@ -35,13 +35,13 @@ public class PedModInstaller : IPedModService
     /// Both paths are resolved against the application base directory, so the installed-peds list
     /// and the template pack sit beside the executable rather than in a user profile.
     /// </summary>
-    public PedModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
+    public PedModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
     {
         _logger = logger;
         _downloadService = downloadService;
         _dlcService = dlcService;
         _historyService = historyService;
-        _archiveTool = archiveTool;
+        _gen9Service = gen9Service;
         
         // Save file path for persistence (portable)
         string baseDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -571,7 +571,7 @@ public class PedModInstaller : IPedModService
                 if (installInfo.IsEnhanced && File.Exists(targetDlcRpfPath))
                 {
                     _logger.Log($"✨ Applying Early Access header edits to temporary pack: {pedMod.Name}");
-                    await _archiveTool.ExtractArchiveAsync(targetDlcRpfPath, message => _logger.Log(message), null);
+                    await _gen9Service.ConvertRpfToLegacyAsync(targetDlcRpfPath, message => _logger.Log(message), null);
                 }
                 
                 await _dlcService.AddDlcListEntryAsync(installInfo.GamePath, cleanPackName);
@@ -644,9 +644,9 @@ public class PedModInstaller : IPedModService
                     
                     // Conversion happens only for Enhanced installs and only for files the tool
                     // accepts. A null result keeps the original bytes.
-                    if (installInfo.IsEnhanced && _archiveTool.WriteArchiveBytes(fileName, data))
+                    if (installInfo.IsEnhanced && _gen9Service.NeedsGen9Conversion(fileName, data))
                     {
-                        var converted = _archiveTool.TransformArchiveBytes(data, ext, fileName, message => _logger.Log(message));
+                        var converted = _gen9Service.ConvertToLegacy(data, ext, fileName, message => _logger.Log(message));
                         if (converted != null)
                         {
                             data = converted;

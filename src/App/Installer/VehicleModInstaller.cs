@@ -27,18 +27,18 @@ namespace App.Installer
         private readonly IDownloadService _downloadService;
         private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyStore;
-        private readonly IArchiveTool _archiveTool;
+        private readonly IGen9ConversionService _gen9Service;
         private readonly IGameLocator _gameLocator;
         private readonly string _modListPath;
         private readonly string _dlcTemplatePath;
 
-        public VehicleModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore, IArchiveTool archiveTool, IGameLocator gameLocator)
+        public VehicleModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore, IGen9ConversionService gen9Service, IGameLocator gameLocator)
         {
             _logger = logger;
             _downloadService = downloadService;
             _dlcService = dlcService;
             _historyStore = historyStore;
-            _archiveTool = archiveTool;
+            _gen9Service = gen9Service;
             _gameLocator = gameLocator;
 
             // Both paths are resolved against the application folder, not the working directory,
@@ -517,7 +517,7 @@ namespace App.Installer
                     if (gameInfo.IsEnhanced && File.Exists(targetArchive))
                     {
                         _logger.LogInfo(Messages.oum() + mod.Name + Messages.oku());
-                        await _archiveTool.ExtractArchiveAsync(targetArchive, OnExtractLog, null);
+                        await _gen9Service.ConvertRpfToLegacyAsync(targetArchive, OnExtractLog, null);
                     }
                     await _dlcService.AddDlcListEntryAsync(gameInfo.GamePath, dlcName);
                     UpdateVehicleRegistry(gameInfo.GamePath, mod.SpawnName, mod.Name);
@@ -583,10 +583,10 @@ namespace App.Installer
                         if (entryName.EndsWith(Messages.kud(), StringComparison.OrdinalIgnoreCase)) { entryName = Path.ChangeExtension(entryName, Messages.kuc()); }
                         var entryExt = Path.GetExtension(entryName).ToLowerInvariant();
                         // Conversion is attempted only for Enhanced installs and only where
-                        // WriteArchiveBytes returns true. A null result keeps the original bytes.
-                        if (gameInfo.IsEnhanced && _archiveTool.WriteArchiveBytes(entryName, data))
+                        // NeedsGen9Conversion returns true. A null result keeps the original bytes.
+                        if (gameInfo.IsEnhanced && _gen9Service.NeedsGen9Conversion(entryName, data))
                         {
-                            var converted = _archiveTool.TransformArchiveBytes(data, entryExt, entryName, OnTransformLog);
+                            var converted = _gen9Service.ConvertToLegacy(data, entryExt, entryName, OnTransformLog);
                             if (converted != null) { data = converted; _logger.LogSuccess(Messages.olo() + entryName + Messages.olp()); }
                         }
                         RpfFile.CreateFile(innerArchive.Root, entryName, data, true);

@@ -23,20 +23,20 @@ namespace App.Installer
         private readonly IDownloadService _downloadService;
         private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyService;
-        private readonly IArchiveTool _archiveTool;
+        private readonly IGen9ConversionService _gen9Service;
 
         private readonly string _weaponModsCacheFile;
         private readonly string _dlcTemplatePath;
 
         #endregion
 
-        public WeaponModManager(ILogger log, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IArchiveTool archiveTool)
+        public WeaponModManager(ILogger log, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
         {
             _log = log;
             _downloadService = downloadService;
             _dlcService = dlcService;
             _historyService = historyService;
-            _archiveTool = archiveTool;
+            _gen9Service = gen9Service;
 
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             _weaponModsCacheFile = Path.Combine(baseDirectory, AppConstants.Paths.WeaponModsCacheFile);
@@ -251,9 +251,9 @@ namespace App.Installer
                     var ext = Path.GetExtension(fileName).ToLowerInvariant();
 
                     // Enhanced edition: convert the resource before packing
-                    if (gameInfo.IsEnhanced && _archiveTool.WriteArchiveBytes(fileName, fileData))
+                    if (gameInfo.IsEnhanced && _gen9Service.NeedsGen9Conversion(fileName, fileData))
                     {
-                        var converted = _archiveTool.TransformArchiveBytes(fileData, ext, fileName, msg => _log?.LogInfo(msg));
+                        var converted = _gen9Service.ConvertToLegacy(fileData, ext, fileName, msg => _log?.LogInfo(msg));
                         if (converted != null)
                         {
                             fileData = converted;

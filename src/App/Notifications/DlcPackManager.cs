@@ -245,7 +245,7 @@ namespace App.Notifications
 
         public static async Task<SmartUpdateDlcResult> SmartUpdateDlcAsync(
             string sourcePath, GameInstallInfo installInfo, ILogger log, IDlcListService dlcService,
-            IArchiveTool gen9Service = null)
+            IGen9ConversionService gen9Service = null)
         {
             try
             {
@@ -529,11 +529,11 @@ namespace App.Notifications
                         if (installInfo.IsEnhanced)
                         {
                             // Conversion runs only for the enhanced edition, only when a service
-                            // is given, and only when WriteArchiveBytes accepts the file. A null
+                            // is given, and only when NeedsGen9Conversion accepts the file. A null
                             // conversion result keeps the original bytes.
-                            if (gen9Service?.WriteArchiveBytes(fileName, data) ?? false)
+                            if (gen9Service?.NeedsGen9Conversion(fileName, data) ?? false)
                             {
-                                byte[] converted = gen9Service.TransformArchiveBytes(data,
+                                byte[] converted = gen9Service.ConvertToLegacy(data,
                                     Path.GetExtension(fileName), fileName, 
                                     message => log.LogInfo(message));
                                 if (converted != null)
@@ -558,9 +558,9 @@ namespace App.Notifications
 
                         if (installInfo.IsEnhanced)
                         {
-                            if (gen9Service?.WriteArchiveBytes(fileName, data) ?? false)
+                            if (gen9Service?.NeedsGen9Conversion(fileName, data) ?? false)
                             {
-                                byte[] converted = gen9Service.TransformArchiveBytes(data,
+                                byte[] converted = gen9Service.ConvertToLegacy(data,
                                     Path.GetExtension(fileName), fileName, 
                                     message => log.LogInfo(message));
                                 if (converted != null)
@@ -583,9 +583,9 @@ namespace App.Notifications
 
                         if (installInfo.IsEnhanced)
                         {
-                            if (gen9Service?.WriteArchiveBytes(fileName, data) ?? false)
+                            if (gen9Service?.NeedsGen9Conversion(fileName, data) ?? false)
                             {
-                                byte[] converted = gen9Service.TransformArchiveBytes(data, 
+                                byte[] converted = gen9Service.ConvertToLegacy(data, 
                                     Path.GetExtension(fileName), fileName, 
                                     message => log.LogInfo(message));
                                 if (converted != null)

@@ -81,7 +81,7 @@ public partial class App : Application
         services.AddSingleton<IConfigReader, GameLauncher>();
         services.AddSingleton<IModProfileService, PresetInstaller>();
         services.AddSingleton<IGameconfigService, GameConfigService>();
-        services.AddSingleton<IArchiveTool, Gen9ConversionService>();
+        services.AddSingleton<IGen9ConversionService, Gen9ConversionService>();
         services.AddSingleton<HandlingService, HandlingFileService>();
         services.AddSingleton<IPackageDownloader, FileDownloader>();
         services.AddSingleton<IAppUpdater, FileWatcher>();

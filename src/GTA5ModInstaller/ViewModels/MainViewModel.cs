@@ -237,7 +237,7 @@ public partial class MainViewModel : BaseViewModel
     private string? _lastAppliedGameKey = null;
 
     private readonly IDlcListService _dlcListService;
-    private readonly IArchiveTool _gen9Service;
+    private readonly IGen9ConversionService _gen9Service;
 
     private bool _isCheckingNexusModMaster;
 
@@ -306,7 +306,7 @@ public partial class MainViewModel : BaseViewModel
         IAuthService authService,
         IDlcListService dlcListService,
         OverlayDialogService overlayDialogService,
-        IArchiveTool gen9Service,
+        IGen9ConversionService gen9Service,
         DashboardViewModel dashboardVM,
         CoreModsViewModel coreModsVM,
         GameconfigViewModel gameconfigVM,
