@@ -19,18 +19,18 @@ namespace Bindings
     /// </summary>
     public class GameConfigService : IGameconfigService
     {
-        private readonly IDownloadService _downloadService;
+        private readonly IRpfArchiveSync _archiveSync;
         private readonly IBackupStore _backupStore;
         private readonly IModHistoryStore _historyStore;
         private readonly ILogger _logger;
 
         public GameConfigService(
-            IDownloadService downloadService,
+            IRpfArchiveSync archiveSync,
             IBackupStore backupStore,
             IModHistoryStore historyStore,
             ILogger logger)
         {
-            _downloadService = downloadService;
+            _archiveSync = archiveSync;
             _backupStore = backupStore;
             _historyStore = historyStore;
             _logger = logger;
@@ -48,7 +48,7 @@ namespace Bindings
                 string sourceLabel = useModsFolder ? "mods-map" : "update.rpf";
                 _logger.LogInfo("Gameconfig lezen uit " + sourceLabel + "...");
 
-                string content = await _downloadService.DownloadToCacheAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", useModsFolder);
+                string content = await _archiveSync.ReadArchiveEntryTextAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", useModsFolder);
                 // An empty or whitespace-only result is treated like a failed read and gives null,
                 // without a warning.
                 if (!string.IsNullOrWhiteSpace(content))
@@ -82,7 +82,7 @@ namespace Bindings
                 {
                     // The backup always comes from update.rpf, regardless of where
                     // ReadGameconfigAsync would read from.
-                    string current = await _downloadService.DownloadToCacheAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", false);
+                    string current = await _archiveSync.ReadArchiveEntryTextAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", false);
                     if (!string.IsNullOrWhiteSpace(current))
                     {
                         string backupDir = Path.Combine(gamePath, "Backups", "Gameconfigs");
@@ -102,7 +102,7 @@ namespace Bindings
 
                 // Success depends only on this result. History is recorded only after it returns
                 // true.
-                bool written = await _downloadService.VerifyDownloadAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", xmlContent);
+                bool written = await _archiveSync.WriteArchiveEntryTextAsync(gamePath, "update\\update.rpf", "common\\data\\gameconfig.xml", xmlContent);
                 if (!written)
                 {
                     _logger.LogError("Gameconfig schrijven naar update.rpf mislukt.", null);

@@ -18,7 +18,7 @@ using Newtonsoft.Json;
 public class MapModInstaller : IMapModService
 {
     private readonly ILogger _installLog;
-    private readonly IDownloadService _downloadService;
+    private readonly IRpfArchiveSync _archiveSync;
     private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _xmlStorage;
     private readonly IGen9ConversionService _gen9Service;
@@ -27,13 +27,13 @@ public class MapModInstaller : IMapModService
 
     public MapModInstaller(
         ILogger installLog,
-        IDownloadService downloadService,
+        IRpfArchiveSync archiveSync,
         IDlcListService dlcService,
         IModHistoryStore xmlStorage,
         IGen9ConversionService gen9Service)
     {
         _installLog = installLog;
-        _downloadService = downloadService;
+        _archiveSync = archiveSync;
         _dlcService = dlcService;
         _xmlStorage = xmlStorage;
         _gen9Service = gen9Service;
@@ -805,7 +805,7 @@ public class MapModInstaller : IMapModService
             // The archive reads and writes below need the game keys, so they are loaded before any
             // archive is opened.
             EnsureKeysLoaded(game.GamePath);
-            await _downloadService.CheckUrlAsync(game.GamePath);
+            await _archiveSync.EnsureStagingFoldersAsync(game.GamePath);
 
             string targetDlcPackPath = Path.Combine(game.DlcPacksPath, AppConfig.CustomMapsFolderName);
             if (!Directory.Exists(targetDlcPackPath))

@@ -21,7 +21,7 @@ namespace Bindings
         private readonly ILogger _diagnostics;
         private readonly IBackupStore _backupManager;
         private readonly IModHistoryStore _historyStore;
-        private readonly IDownloadService _downloadService;
+        private readonly IRpfArchiveSync _archiveSync;
         
         private readonly string _manifestPath;
         private readonly string _modFilesDir;
@@ -31,12 +31,12 @@ namespace Bindings
         /// the manifest stay beside the executable however the app is started. The mod files folder
         /// is created up front because AddCoreModAsync and GetModStorageFolder expect it to exist.
         /// </summary>
-        public ModInstallService(ILogger diagnostics, IBackupStore backupManager, IModHistoryStore historyStore, IDownloadService downloadService)
+        public ModInstallService(ILogger diagnostics, IBackupStore backupManager, IModHistoryStore historyStore, IRpfArchiveSync archiveSync)
         {
             _diagnostics = diagnostics;
             _backupManager = backupManager;
             _historyStore = historyStore;
-            _downloadService = downloadService;
+            _archiveSync = archiveSync;
             
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
             _manifestPath = Path.Combine(baseDir, Messages.mcv());
@@ -338,7 +338,7 @@ namespace Bindings
                 {
                     // The download service is called before the archive is opened, so whatever it
                     // leaves at TargetRpfPath is what gets edited.
-                    await _downloadService.DownloadFileAsync(gameInfo.GamePath, mod.TargetRpfPath, null, false);
+                    await _archiveSync.StageArchiveAsync(gameInfo.GamePath, mod.TargetRpfPath, null, false);
                     string rpfPath = Path.Combine(gameInfo.GamePath, mod.TargetRpfPath.Replace('\\', Path.DirectorySeparatorChar));
                     // If the archive is still missing, nothing is written, yet the history entry
                     // is saved and the method returns true.
@@ -455,7 +455,7 @@ namespace Bindings
             _diagnostics.LogInfo(Messages.nsb() + packTypeName + Messages.nsc());
 
             // This runs before any mod is touched and before ScriptsPath is created.
-            await _downloadService.CheckUrlAsync(gameInfo.GamePath);
+            await _archiveSync.EnsureStagingFoldersAsync(gameInfo.GamePath);
 
             if (!Directory.Exists(gameInfo.ScriptsPath)) Directory.CreateDirectory(gameInfo.ScriptsPath);
 

@@ -14,14 +14,14 @@ namespace Bindings;
 public class ModInstaller : IDlcService
 {
     private readonly ILogger _logger;
-    private readonly IDownloadService _downloadService;
+    private readonly IRpfArchiveSync _archiveSync;
     private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _historyStore;
 
-    public ModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore)
+    public ModInstaller(ILogger logger, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyStore)
     {
         _logger = logger;
-        _downloadService = downloadService;
+        _archiveSync = archiveSync;
         _dlcService = dlcService;
         _historyStore = historyStore;
     }
@@ -70,7 +70,7 @@ public class ModInstaller : IDlcService
                 _logger.LogInfo(string.Concat(BindingMetadata.Messages.owf(), dlcName, BindingMetadata.Messages.mki()));
                 // Awaited before anything is copied; if it throws, nothing is written for this
                 // pack.
-                await _downloadService.CheckUrlAsync(gameInfo.GamePath);
+                await _archiveSync.EnsureStagingFoldersAsync(gameInfo.GamePath);
 
                 var targetDir = Path.Combine(gameInfo.DlcPacksPath, dlcName);
                 if (!Directory.Exists(targetDir))

@@ -23,7 +23,7 @@ namespace Bindings;
 public class PedModInstaller : IPedModService
 {
     private readonly ILogger _logger;
-    private readonly IDownloadService _downloadService;
+    private readonly IRpfArchiveSync _archiveSync;
     private readonly IDlcListService _dlcService;
     private readonly IModHistoryStore _historyService;
     private readonly IGen9ConversionService _gen9Service;
@@ -35,10 +35,10 @@ public class PedModInstaller : IPedModService
     /// Both paths are resolved against the application base directory, so the installed-peds list
     /// and the template pack sit beside the executable rather than in a user profile.
     /// </summary>
-    public PedModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
+    public PedModInstaller(ILogger logger, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
     {
         _logger = logger;
-        _downloadService = downloadService;
+        _archiveSync = archiveSync;
         _dlcService = dlcService;
         _historyService = historyService;
         _gen9Service = gen9Service;
@@ -543,7 +543,7 @@ public class PedModInstaller : IPedModService
         {
             // Make sure the game keys are loaded before RPF read/write
             EnsureGameKeys(installInfo.GamePath);
-            await _downloadService.CheckUrlAsync(installInfo.GamePath);
+            await _archiveSync.EnsureStagingFoldersAsync(installInfo.GamePath);
             
             // Both conditions are required. A standalone item whose RPF file no longer exists
             // takes the shared-pack branch instead.

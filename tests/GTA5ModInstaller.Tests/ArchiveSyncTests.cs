@@ -13,7 +13,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>RpfArchiveSync (IDownloadService in the App): the staged copy of update.rpf that gameconfig installs write into.</summary>
+/// <summary>RpfArchiveSync (IRpfArchiveSync in the App): the staged copy of update.rpf that gameconfig installs write into.</summary>
 [Collection(nameof(PageViewsTests))]
 public class ArchiveSyncTests
 {
@@ -21,14 +21,14 @@ public class ArchiveSyncTests
     public async Task WritesAFileIntoTheStagedUpdateArchiveAndReadsItBack()
     {
         using var game = new TestGame(("dlclist.xml", "<SMandatoryPacksData/>"));
-        var sync = AppServices.Get<IDownloadService>();
+        var sync = AppServices.Get<IRpfArchiveSync>();
 
-        Assert.True(await sync.VerifyDownloadAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml", "<CGameConfig/>"));
+        Assert.True(await sync.WriteArchiveEntryTextAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml", "<CGameConfig/>"));
 
         var staged = Path.Combine(game.Path, "mods_staging", "update", "update.rpf");
         Assert.Equal("<CGameConfig/>", TestGame.ReadEntry(staged, "common/data/gameconfig.xml"));
         Assert.Equal("<SMandatoryPacksData/>", TestGame.ReadEntry(staged, "common/data/dlclist.xml"));
-        Assert.Equal("<CGameConfig/>", await sync.DownloadToCacheAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml"));
+        Assert.Equal("<CGameConfig/>", await sync.ReadArchiveEntryTextAsync(game.Path, "update/update.rpf", "common/data/gameconfig.xml"));
     }
 
     [AvaloniaFact]
@@ -37,9 +37,9 @@ public class ArchiveSyncTests
         using var game = new TestGame();
         var inner = RpfFile.CreateNew(game.Path, "inner.rpf", RpfEncryption.OPEN);
         RpfFile.CreateFile(inner.Root, "note.txt", Encoding.UTF8.GetBytes("inside"));
-        var sync = AppServices.Get<IDownloadService>();
+        var sync = AppServices.Get<IRpfArchiveSync>();
 
-        Assert.True(await sync.ExtractDownloadAsync(game.Path, "update/update.rpf", "x64/inner.rpf", Path.Combine(game.Path, "inner.rpf"), false));
+        Assert.True(await sync.ImportFileIntoArchiveAsync(game.Path, "update/update.rpf", "x64/inner.rpf", Path.Combine(game.Path, "inner.rpf"), false));
 
         var reopened = new RpfFile(Path.Combine(game.Path, "update", "update.rpf"), "update.rpf");
         reopened.ScanStructure(null, null);
@@ -64,7 +64,7 @@ public class ArchiveSyncTests
         var local = Path.Combine(game.Path, "x.txt");
         File.WriteAllText(local, "x");
 
-        Assert.False(await AppServices.Get<IDownloadService>().ExtractDownloadAsync(game.Path, "update/update.rpf", "common/data/x.txt", local, false));
+        Assert.False(await AppServices.Get<IRpfArchiveSync>().ImportFileIntoArchiveAsync(game.Path, "update/update.rpf", "common/data/x.txt", local, false));
         Dispatcher.UIThread.RunJobs();
         Assert.Contains(logger.GetEntries(), e => e.Level == LogLevel.Error);
     }

@@ -12,10 +12,10 @@ namespace App.Installer
     /// <summary>
     /// Installs mod files into the "patchday_custom" DLC pack and disables that pack on removal.
     /// </summary>
-    public class DlcInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore) : IModInstallService
+    public class DlcInstaller(ILogger logger, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyStore) : IModInstallService
     {
         private readonly ILogger _logger = logger;
-        private readonly IDownloadService _downloadService = downloadService;
+        private readonly IRpfArchiveSync _archiveSync = archiveSync;
         private readonly IDlcListService _dlcService = dlcService;
         private readonly IModHistoryStore _historyStore = historyStore;
 
@@ -28,7 +28,7 @@ namespace App.Installer
             {
                 try
                 {
-                    await Owner._downloadService.CheckUrlAsync(Install.GamePath);
+                    await Owner._archiveSync.EnsureStagingFoldersAsync(Install.GamePath);
                     string dlcDir = System.IO.Path.Combine(Install.DlcPacksPath, "patchday_custom");
                     if (!System.IO.Directory.Exists(dlcDir)) System.IO.Directory.CreateDirectory(dlcDir);
                     string markerPath = System.IO.Path.Combine(dlcDir, "patchday_custom_content.txt");

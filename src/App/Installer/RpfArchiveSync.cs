@@ -12,9 +12,9 @@ namespace App.Installer
 {
     /// <summary>
     /// Mirrors game archives into gameDirectory\mods_staging and reads or writes entries inside RPF
-    /// archives. The IDownloadService members are implemented as local file and archive operations.
+    /// archives.
     /// </summary>
-    public class RpfArchiveSync : IDownloadService
+    public class RpfArchiveSync : IRpfArchiveSync
     {
         private readonly ILogger _loggingService;
 
@@ -26,7 +26,7 @@ namespace App.Installer
         /// <summary>
         /// Ensures all required staging directories exist in the game directory
         /// </summary>
-        public async Task<bool> CheckUrlAsync(string gameDirectory)
+        public async Task<bool> EnsureStagingFoldersAsync(string gameDirectory)
         {
             // CreateDirectory also creates any missing intermediate folders, so the nested
             // enabled-mods path needs no separate parent step. Any failure is logged and reported
@@ -64,7 +64,7 @@ namespace App.Installer
         /// <summary>
         /// Stages an archive from the game directory into the staging folder.
         /// </summary>
-        public async Task<bool> DownloadFileAsync(string gameDirectory, string relativePath, IProgress<double> progress = null, bool createIfMissing = false)
+        public async Task<bool> StageArchiveAsync(string gameDirectory, string relativePath, IProgress<double> progress = null, bool createIfMissing = false)
         {
             // All failures, including I/O errors mid-copy, are logged and returned as false rather
             // than thrown.
@@ -72,7 +72,7 @@ namespace App.Installer
             {
                 try
                 {
-                    await CheckUrlAsync(gameDirectory);
+                    await EnsureStagingFoldersAsync(gameDirectory);
 
                     // Handle both Windows and Unix style separators
                     string normalizedPath = relativePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
@@ -170,7 +170,7 @@ namespace App.Installer
         /// <summary>
         /// Retrieves the text content of an entry inside an RPF archive, looking in the staging folder first.
         /// </summary>
-        public async Task<string> DownloadToCacheAsync(string gameDirectory, string archivePath, string entryPath, bool searchRootOnly = false)
+        public async Task<string> ReadArchiveEntryTextAsync(string gameDirectory, string archivePath, string entryPath, bool searchRootOnly = false)
         {
             return await Task.Run(() =>
             {
@@ -326,14 +326,14 @@ namespace App.Installer
         /// <summary>
         /// Writes the given text to an entry inside an RPF archive in the staging folder (creates the archive if needed).
         /// </summary>
-        public async Task<bool> VerifyDownloadAsync(string gameDirectory, string archivePath, string entryPath, string content)
+        public async Task<bool> WriteArchiveEntryTextAsync(string gameDirectory, string archivePath, string entryPath, string content)
         {
             return await Task.Run(async () =>
             {
                 try
                 {
-                    await CheckUrlAsync(gameDirectory);
-                    await DownloadFileAsync(gameDirectory, archivePath, null, false);
+                    await EnsureStagingFoldersAsync(gameDirectory);
+                    await StageArchiveAsync(gameDirectory, archivePath, null, false);
 
                     // Normalize path handling both Windows and Unix style separators
                     string normalizedPath = archivePath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
@@ -360,7 +360,7 @@ namespace App.Installer
                         // Otherwise staging starts with an empty OPEN archive.
                         if (File.Exists(modsPath))
                         {
-                            await DownloadFileAsync(gameDirectory, archivePath, null, false);
+                            await StageArchiveAsync(gameDirectory, archivePath, null, false);
                         }
                         else
                         {
@@ -424,7 +424,7 @@ namespace App.Installer
         /// <summary>
         /// Imports a local file into an entry inside an RPF archive, descending into nested archives where present.
         /// </summary>
-        public async Task<bool> ExtractDownloadAsync(string gameDirectory, string archivePath, string entryPath, string localFilePath, bool useStaging = true)
+        public async Task<bool> ImportFileIntoArchiveAsync(string gameDirectory, string archivePath, string entryPath, string localFilePath, bool useStaging = true)
         {
             return await Task.Run(async () =>
             {
@@ -434,11 +434,11 @@ namespace App.Installer
                     // only the game directory bound is checked.
                     if (useStaging)
                     {
-                        await CheckUrlAsync(gameDirectory);
+                        await EnsureStagingFoldersAsync(gameDirectory);
                         // createIfMissing is true here, so staging creates an empty archive when
                         // the game directory has none. This happens before the local file is
                         // checked.
-                        await DownloadFileAsync(gameDirectory, archivePath, null, true);
+                        await StageArchiveAsync(gameDirectory, archivePath, null, true);
                     }
 
                     if (!File.Exists(localFilePath))

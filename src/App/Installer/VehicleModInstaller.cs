@@ -24,7 +24,7 @@ namespace App.Installer
     public class VehicleModInstaller : IVehicleModService
     {
         private readonly ILogger _logger;
-        private readonly IDownloadService _downloadService;
+        private readonly IRpfArchiveSync _archiveSync;
         private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyStore;
         private readonly IGen9ConversionService _gen9Service;
@@ -32,10 +32,10 @@ namespace App.Installer
         private readonly string _modListPath;
         private readonly string _dlcTemplatePath;
 
-        public VehicleModInstaller(ILogger logger, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyStore, IGen9ConversionService gen9Service, IGameLocator gameLocator)
+        public VehicleModInstaller(ILogger logger, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyStore, IGen9ConversionService gen9Service, IGameLocator gameLocator)
         {
             _logger = logger;
-            _downloadService = downloadService;
+            _archiveSync = archiveSync;
             _dlcService = dlcService;
             _historyStore = historyStore;
             _gen9Service = gen9Service;
@@ -477,7 +477,7 @@ namespace App.Installer
             {
                 // Keys are loaded before any pack below is opened or created.
                 EnsureKeysLoaded(gameInfo.GamePath);
-                await _downloadService.CheckUrlAsync(gameInfo.GamePath);
+                await _archiveSync.EnsureStagingFoldersAsync(gameInfo.GamePath);
                 if (mod.InstallMode == VehicleInstallMode.Addon)
                 {
                     var dlcName = mod.SpawnName.Trim().ToLowerInvariant();

@@ -20,7 +20,7 @@ namespace App.Installer
         #region Fields
 
         private readonly ILogger _log;
-        private readonly IDownloadService _downloadService;
+        private readonly IRpfArchiveSync _archiveSync;
         private readonly IDlcListService _dlcService;
         private readonly IModHistoryStore _historyService;
         private readonly IGen9ConversionService _gen9Service;
@@ -30,10 +30,10 @@ namespace App.Installer
 
         #endregion
 
-        public WeaponModManager(ILogger log, IDownloadService downloadService, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
+        public WeaponModManager(ILogger log, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyService, IGen9ConversionService gen9Service)
         {
             _log = log;
-            _downloadService = downloadService;
+            _archiveSync = archiveSync;
             _dlcService = dlcService;
             _historyService = historyService;
             _gen9Service = gen9Service;
@@ -173,7 +173,7 @@ namespace App.Installer
                 // Make sure GTA5Keys is loaded
                 EnsureGtaKeysLoaded(gameInfo.GamePath);
 
-                await _downloadService.CheckUrlAsync(gameInfo.GamePath);
+                await _archiveSync.EnsureStagingFoldersAsync(gameInfo.GamePath);
 
                 var dlcPackPath = Path.Combine(gameInfo.DlcPacksPath, "patchday28ng");
                 if (!Directory.Exists(dlcPackPath))

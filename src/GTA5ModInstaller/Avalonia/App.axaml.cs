@@ -65,7 +65,7 @@ public partial class App : Application
         services.AddSingleton<IGameLocator, InstallScanner>();
         services.AddSingleton<IGameDoctor, GameDoctor>();
         services.AddSingleton<IBackupStore, BackupManager>();
-        services.AddSingleton<IDownloadService, RpfArchiveSync>();
+        services.AddSingleton<IRpfArchiveSync, RpfArchiveSync>();
         services.AddSingleton<IDlcListService, DlcListManager>();
         services.AddSingleton<ConfigService, DelayHelper>();
         services.AddSingleton<IModHistoryStore, ModManager>();
