@@ -33,7 +33,7 @@ class Program
 
             if (!NexusGuardNative.VerifyAndStartGuard())
             {
-                MessageDialog.Show("GTA V installation not found. Please ensure GTA V is installed and restart the app.", "GTA V Not Found", MessageButtons.OK, MessageButtons2.Error);
+                MessageDialog.Show("GTA V installation not found. Please ensure GTA V is installed and restart the app.", "GTA V Not Found", MessageButtons.OK, MessageIcon.Error);
                 System.Environment.Exit(1);
             }
             // On failure the process exits with code 1 and shows no dialog, unlike the check

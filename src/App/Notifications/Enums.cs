@@ -11,7 +11,7 @@ namespace App.Notifications
     public enum MessageButtons { OK, Ok = OK, OkCancel, YesNo, YesNoCancel }
 
     /// <summary>The icon of a message box.</summary>
-    public enum MessageButtons2 { None, Information, Question, Warning, Error }
+    public enum MessageIcon { None, Information, Question, Warning, Error }
 
     public enum ContentSource { OnLoad }
 }

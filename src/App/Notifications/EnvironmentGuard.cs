@@ -93,7 +93,7 @@ namespace App.Notifications
 							{
 								// The first disallowed file shows a warning and stops the check,
 								// so later files are not reported.
-								MessageDialog.Show(Messages.klp() + fileName + Messages.klq(), Messages.klr(), MessageButtons.Ok, MessageButtons2.Warning);
+								MessageDialog.Show(Messages.klp() + fileName + Messages.klq(), Messages.klr(), MessageButtons.Ok, MessageIcon.Warning);
 								return false;
 							}
 						}

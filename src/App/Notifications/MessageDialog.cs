@@ -9,7 +9,7 @@ namespace App.Notifications
 		/// Button values fill the low bits and icon values 0x10–0x40, so OR-ing combines them; e.g.
 		/// YesNo with Warning gives 4 | 0x30 = 0x34.
 		/// </summary>
-		public static MessageResult Show(string message, string title = "Nexus ModMaster", MessageButtons buttons = MessageButtons.Ok, MessageButtons2 icon = MessageButtons2.None)
+		public static MessageResult Show(string message, string title = "Nexus ModMaster", MessageButtons buttons = MessageButtons.Ok, MessageIcon icon = MessageIcon.None)
 		{
 			uint num = 0u;
 			switch (buttons)
@@ -29,16 +29,16 @@ namespace App.Notifications
 			}
 			switch (icon)
 			{
-			case MessageButtons2.Error:
+			case MessageIcon.Error:
 				num |= 0x10u;
 				break;
-			case MessageButtons2.Question:
+			case MessageIcon.Question:
 				num |= 0x20u;
 				break;
-			case MessageButtons2.Warning:
+			case MessageIcon.Warning:
 				num |= 0x30u;
 				break;
-			case MessageButtons2.Information:
+			case MessageIcon.Information:
 				num |= 0x40u;
 				break;
 			}

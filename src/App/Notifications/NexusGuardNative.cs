@@ -92,12 +92,12 @@ namespace App.Notifications
             {
                 // The library loads on the first native call, so a missing DLL surfaces here and
                 // not when the class is first touched.
-                MessageDialog.Show(BindingMetadata.Messages.ktz() + ex.Message, BindingMetadata.Messages.kua(), MessageButtons.OK, MessageButtons2.Error);
+                MessageDialog.Show(BindingMetadata.Messages.ktz() + ex.Message, BindingMetadata.Messages.kua(), MessageButtons.OK, MessageIcon.Error);
                 return false;
             }
             catch (Exception ex)
             {
-                MessageDialog.Show(BindingMetadata.Messages.kub() + ex.Message, BindingMetadata.Messages.kua(), MessageButtons.OK, MessageButtons2.Error);
+                MessageDialog.Show(BindingMetadata.Messages.kub() + ex.Message, BindingMetadata.Messages.kua(), MessageButtons.OK, MessageIcon.Error);
                 return false;
             }
         }

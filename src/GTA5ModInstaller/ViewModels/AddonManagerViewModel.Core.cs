@@ -610,7 +610,7 @@ namespace GTA5ModInstaller.ViewModels
                     $"Vui lòng gửi đóng góp ý kiến (+2 lượt) hoặc nâng cấp gói VIP Gamer / Studio Vĩnh Viễn để mod không giới hạn!",
                     "Hết Lượt Sử Dụng Hôm Nay",
                     MessageButtons.OK,
-                    MessageButtons2.Warning);
+                    MessageIcon.Warning);
                 return false;
             }
 

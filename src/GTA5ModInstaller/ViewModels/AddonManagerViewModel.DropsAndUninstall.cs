@@ -223,7 +223,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         // game folder, because detection depends on it.
         if (_gameDetectionService.SelectedInstall == null)
         {
-            MessageDialog.Show("Vui lòng chọn đường dẫn thư mục GTA 5 trước khi cài đặt Script / Plugin!", "Chưa Chọn Game", MessageButtons.OK, MessageButtons2.Warning);
+            MessageDialog.Show("Vui lòng chọn đường dẫn thư mục GTA 5 trước khi cài đặt Script / Plugin!", "Chưa Chọn Game", MessageButtons.OK, MessageIcon.Warning);
             return;
         }
 
@@ -240,7 +240,7 @@ public partial class AddonManagerViewModel : BaseViewModel
             }
             else
             {
-                MessageDialog.Show("Không nhận diện được file script (.dll, .asi, .cs) hoặc cấu hình ELS (.xml) trong các tệp vừa kéo thả!", "Không Tìm Thấy Script Hợp Lệ", MessageButtons.OK, MessageButtons2.Information);
+                MessageDialog.Show("Không nhận diện được file script (.dll, .asi, .cs) hoặc cấu hình ELS (.xml) trong các tệp vừa kéo thả!", "Không Tìm Thấy Script Hợp Lệ", MessageButtons.OK, MessageIcon.Information);
             }
         }
         catch (Exception ex)
@@ -310,7 +310,7 @@ public partial class AddonManagerViewModel : BaseViewModel
         var gameInfo = _gameDetectionService.SelectedInstall;
         if (gameInfo == null) return;
 
-        if (MessageDialog.Show("Bạn có chắc chắn muốn gỡ bỏ hoàn toàn Script / Plugin '" + item.ModName + "' khỏi game không?\n\nThao tác này sẽ xóa các file đã cài tương ứng một cách an toàn.", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageButtons2.Question) != MessageResult.Yes)
+        if (MessageDialog.Show("Bạn có chắc chắn muốn gỡ bỏ hoàn toàn Script / Plugin '" + item.ModName + "' khỏi game không?\n\nThao tác này sẽ xóa các file đã cài tương ứng một cách an toàn.", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageIcon.Question) != MessageResult.Yes)
         {
             return;
         }

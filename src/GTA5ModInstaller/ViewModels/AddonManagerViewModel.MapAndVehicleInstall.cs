@@ -403,7 +403,7 @@ namespace GTA5ModInstaller.ViewModels
             }
 
             // The prompt appears only after a game folder is found.
-            bool confirmed = MessageDialog.Show($"Bạn có chắc chắn muốn gỡ cài đặt mod Script '{item.ModName}'?", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageButtons2.Question) == MessageResult.Yes;
+            bool confirmed = MessageDialog.Show($"Bạn có chắc chắn muốn gỡ cài đặt mod Script '{item.ModName}'?", "Xác Nhận Gỡ Bỏ Script", MessageButtons.YesNo, MessageIcon.Question) == MessageResult.Yes;
             if (!confirmed) return;
 
             _logger.LogInfo($"⏳ Đang gỡ hoàn tất file dll của mod script '{item.ModName}'...");

@@ -305,11 +305,11 @@ public partial class AddonManagerViewModel : BaseViewModel
                 StagedScript = null;
                 HasStagedScript = false;
                 await LoadInstalledScriptsAsync();
-                MessageDialog.Show("Cài đặt thành công Script / Plugin vào game!", "Thành Công", MessageButtons.OK, MessageButtons2.Information);
+                MessageDialog.Show("Cài đặt thành công Script / Plugin vào game!", "Thành Công", MessageButtons.OK, MessageIcon.Information);
             }
             else
             {
-                MessageDialog.Show("Cài đặt script thất bại. Vui lòng kiểm tra log để biết thêm chi tiết!", "Lỗi Cài Đặt", MessageButtons.OK, MessageButtons2.Error);
+                MessageDialog.Show("Cài đặt script thất bại. Vui lòng kiểm tra log để biết thêm chi tiết!", "Lỗi Cài Đặt", MessageButtons.OK, MessageIcon.Error);
             }
         }
         catch (Exception ex)

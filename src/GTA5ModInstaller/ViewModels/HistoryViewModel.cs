@@ -561,7 +561,7 @@ namespace GTA5ModInstaller.ViewModels
                     "Tính năng [KHÔI PHỤC BẢN GỐC (CLEAN VANILLA 1-CLICK)] tự động cách ly toàn bộ file mod, dọn dẹp thư mục và phục hồi game nguyên bản 100% sạch sẽ mà không phải tải lại 100GB game.\n\nBạn có muốn mở trang đăng ký nâng cấp gói VIP Gamer (499.000đ vĩnh viễn) ngay bây giờ không?",
                     "👑 Đặc Quyền VIP Gamer & Studio",
                     MessageButtons.YesNo,
-                    MessageButtons2.Information);
+                    MessageIcon.Information);
 
                 if (result == MessageResult.Yes)
                 {
@@ -622,7 +622,7 @@ namespace GTA5ModInstaller.ViewModels
                     "Tính năng Khôi phục Game Bản Gốc là đặc quyền của gói VIP Gamer & Studio!",
                     "Đặc Quyền VIP",
                     MessageButtons.OK,
-                    MessageButtons2.Warning);
+                    MessageIcon.Warning);
                 return;
             }
 

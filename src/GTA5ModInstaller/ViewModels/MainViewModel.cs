@@ -1648,7 +1648,7 @@ public partial class MainViewModel : BaseViewModel
         else
         {
             _logger.LogError("Thư mục được chọn không chứa file GTA5.exe hợp lệ: " + folder);
-            MessageDialog.Show("Thư mục được chọn không chứa file GTA5.exe hợp lệ:\n" + folder + "\n\nVui lòng chọn đúng thư mục chứa game GTA 5!", "Thông Báo", MessageButtons.OK, MessageButtons2.Warning);
+            MessageDialog.Show("Thư mục được chọn không chứa file GTA5.exe hợp lệ:\n" + folder + "\n\nVui lòng chọn đúng thư mục chứa game GTA 5!", "Thông Báo", MessageButtons.OK, MessageIcon.Warning);
         }
     }
 
@@ -1738,7 +1738,7 @@ public partial class MainViewModel : BaseViewModel
             {
                 if (!hasRphDefault)
                 {
-                    MessageDialog.Show("Không tìm thấy file RAGEPluginHook.exe trong thư mục game:\n" + SelectedGame.GamePath + "\n\nBạn có thể chuột phải vào nút 'Mở LSPDFR' để chọn file .exe khởi động tùy chỉnh!", "Thông Báo LSPDFR", MessageButtons.OK, MessageButtons2.Warning);
+                    MessageDialog.Show("Không tìm thấy file RAGEPluginHook.exe trong thư mục game:\n" + SelectedGame.GamePath + "\n\nBạn có thể chuột phải vào nút 'Mở LSPDFR' để chọn file .exe khởi động tùy chỉnh!", "Thông Báo LSPDFR", MessageButtons.OK, MessageIcon.Warning);
                 }
             }
         }
