@@ -14,7 +14,7 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Crash diagnosis and history (jobs 6, 7) through the service the App registers as ConfigService,
+/// Crash diagnosis and history (jobs 6, 7) through the service the App registers as CrashDiagnosisService,
 /// and the ScriptHookV comparison of the Game Doctor (job 4) through its IAppUpdater.
 /// </summary>
 [Collection(nameof(PageViewsTests))]
@@ -42,7 +42,7 @@ public class CrashDiagnosisTests : IDisposable
             "   at TrafficMod.Main.OnTick(Object sender, EventArgs e)\n" +
             "   at SHVDN.Script.MainLoop()\n" +
             "[20:15:40] [WARNING] Aborted script TrafficMod.Main.\n");
-        var service = AppServices.Get<ConfigService>();
+        var service = AppServices.Get<CrashDiagnosisService>();
 
         var result = await service.RunDiagnosticsAsync(_info, false);
         await service.RunDiagnosticsAsync(_info, false);
@@ -65,7 +65,7 @@ public class CrashDiagnosisTests : IDisposable
         var data = RpfFile.CreateDirectory(RpfFile.CreateDirectory(rpf.Root!, "common"), "data");
         RpfFile.CreateFile(data, "dlclist.xml", Encoding.UTF8.GetBytes(
             "<SMandatoryPacksData><Paths><Item>dlcpacks:/mycar/</Item></Paths></SMandatoryPacksData>"));
-        var service = AppServices.Get<ConfigService>();
+        var service = AppServices.Get<CrashDiagnosisService>();
 
         var result = await service.RunDiagnosticsAsync(_info, false);
         await service.ClearCrashHistoryAsync(_game);

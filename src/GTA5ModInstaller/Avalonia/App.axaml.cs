@@ -67,7 +67,7 @@ public partial class App : Application
         services.AddSingleton<IBackupStore, BackupManager>();
         services.AddSingleton<IRpfArchiveSync, RpfArchiveSync>();
         services.AddSingleton<IDlcListService, DlcListManager>();
-        services.AddSingleton<ConfigService, DelayHelper>();
+        services.AddSingleton<CrashDiagnosisService, DelayHelper>();
         services.AddSingleton<IModHistoryStore, ModManager>();
         services.AddSingleton<ICoreModService, ModInstallService>();
         services.AddSingleton<IOivService, OivInstallService>();

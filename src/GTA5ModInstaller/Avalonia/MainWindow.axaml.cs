@@ -18,7 +18,7 @@ namespace GTA5ModInstaller.Avalonia
         private readonly LoginViewModel _loginViewModel;
         private readonly IAuthService _authService;
         private readonly IGameLocator _gameLocator;
-        private readonly ConfigService _configService;
+        private readonly CrashDiagnosisService _crashDiagnosticService;
         private readonly OverlayDialogService _dialogService;
         private readonly IUpdateChecker _updateChecker;
 
@@ -57,7 +57,7 @@ namespace GTA5ModInstaller.Avalonia
 
         public MainWindow(MainViewModel mainVm, LoginViewModel loginVm,
             IAuthService authService, IGameLocator gameLocator, OverlayDialogService dialogService,
-            ConfigService configService, IUpdateChecker updateChecker)
+            CrashDiagnosisService crashDiagnosticService, IUpdateChecker updateChecker)
             : this()
         {
             _mainViewModel = mainVm;
@@ -65,7 +65,7 @@ namespace GTA5ModInstaller.Avalonia
             _authService = authService;
             _gameLocator = gameLocator;
             _dialogService = dialogService;
-            _configService = configService;
+            _crashDiagnosticService = crashDiagnosticService;
             _updateChecker = updateChecker;
 
             DataContext = _mainViewModel;

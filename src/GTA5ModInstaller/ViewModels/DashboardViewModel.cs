@@ -16,7 +16,7 @@ namespace GTA5ModInstaller.ViewModels;
 public partial class DashboardViewModel : BaseViewModel
 {
     private readonly IGameDoctor _doctorService;
-    private readonly ConfigService _crashDiagnosticService;
+    private readonly CrashDiagnosisService _crashDiagnosticService;
     private readonly IGameLocator _gameDetectionService;
     private readonly IConfigReader _launcherService;
     private readonly IAuthService _authService;
@@ -213,7 +213,7 @@ public partial class DashboardViewModel : BaseViewModel
 
     public DashboardViewModel(
         IGameDoctor doctorService,
-        ConfigService crashDiagnosticService,
+        CrashDiagnosisService crashDiagnosticService,
         IGameLocator gameDetectionService,
         IConfigReader launcherService,
         IAuthService authService,

@@ -58,14 +58,14 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
         }
 
         /// <summary>
-        /// Any failure is swallowed and leaves the panels as they were. If ConfigService cannot be
+        /// Any failure is swallowed and leaves the panels as they were. If CrashDiagnosisService cannot be
         /// resolved, nothing is updated.
         /// </summary>
         private async Task LoadDataAsync()
         {
             try
             {
-                var historyService = App.GetServiceProvider?.GetService<ConfigService>();
+                var historyService = App.GetServiceProvider?.GetService<CrashDiagnosisService>();
                 if (historyService == null) return;
 
                 var history = await historyService.GetCrashHistoryAsync(_gamePath);
@@ -171,7 +171,7 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             // With no dialog service available, the history is cleared without asking.
             if (dialogService == null || await dialogService.Confirm(config))
             {
-                var historyService = App.GetServiceProvider?.GetService<ConfigService>();
+                var historyService = App.GetServiceProvider?.GetService<CrashDiagnosisService>();
                 if (historyService != null)
                 {
                     await historyService.ClearCrashHistoryAsync(_gamePath);

@@ -9,7 +9,7 @@ namespace App.Notifications;
 /// Crash diagnosis: reads the game's crash traces, keeps a crash history, and can be told to stop
 /// watching the game for a while.
 /// </summary>
-public abstract class ConfigService
+public abstract class CrashDiagnosisService
 {
     /// <summary>
     /// A crash found is kept in the history. isAutomatic: the run comes from a watcher rather than
