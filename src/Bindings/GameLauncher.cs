@@ -7,7 +7,7 @@ using BindingMetadata;
 using GTA5ModInstaller.Models;
 namespace Bindings;
 
-public class GameLauncher : IConfigReader
+public class GameLauncher : IGameLauncher
 {
     private readonly ILogger logger;
 

@@ -78,7 +78,7 @@ public partial class App : Application
         services.AddSingleton<IPedModService, PedModInstaller>();
         services.AddSingleton<IWeaponModService, WeaponModManager>();
         services.AddSingleton<IScriptModService, ScriptModInstaller>();
-        services.AddSingleton<IConfigReader, GameLauncher>();
+        services.AddSingleton<IGameLauncher, GameLauncher>();
         services.AddSingleton<IModProfileService, PresetInstaller>();
         services.AddSingleton<IGameconfigService, GameConfigService>();
         services.AddSingleton<IGen9ConversionService, Gen9ConversionService>();

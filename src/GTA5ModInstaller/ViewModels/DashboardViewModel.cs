@@ -18,7 +18,7 @@ public partial class DashboardViewModel : BaseViewModel
     private readonly IGameDoctor _doctorService;
     private readonly CrashDiagnosisService _crashDiagnosticService;
     private readonly IGameLocator _gameDetectionService;
-    private readonly IConfigReader _launcherService;
+    private readonly IGameLauncher _launcherService;
     private readonly IAuthService _authService;
     private readonly ILogger _logger;
     private readonly OverlayDialogService _overlayDialogService;
@@ -215,7 +215,7 @@ public partial class DashboardViewModel : BaseViewModel
         IGameDoctor doctorService,
         CrashDiagnosisService crashDiagnosticService,
         IGameLocator gameDetectionService,
-        IConfigReader launcherService,
+        IGameLauncher launcherService,
         IAuthService authService,
         ILogger logger,
         OverlayDialogService overlayDialogService,

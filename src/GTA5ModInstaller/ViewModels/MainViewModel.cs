@@ -25,7 +25,7 @@ public partial class MainViewModel : BaseViewModel
     /// </summary>
     private readonly IGameLocator _gameDetectionService;
     private readonly IGameDoctor _doctorService;
-    private readonly IConfigReader _launcherService;
+    private readonly IGameLauncher _launcherService;
     private readonly ILogger _logger;
     private readonly IAuthService _authService;
 
@@ -301,7 +301,7 @@ public partial class MainViewModel : BaseViewModel
     public MainViewModel(
         IGameLocator gameDetectionService,
         IGameDoctor doctorService,
-        IConfigReader launcherService,
+        IGameLauncher launcherService,
         ILogger logger,
         IAuthService authService,
         IDlcListService dlcListService,

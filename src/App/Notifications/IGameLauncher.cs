@@ -6,7 +6,7 @@ namespace App.Notifications;
 /// <summary>
 /// Starts the game (or LSPDFR) and tells whether it is already running.
 /// </summary>
-public interface IConfigReader
+public interface IGameLauncher
 {
     bool IsConflictingProcessRunning();
     Task<bool> LaunchAsync(GameInstallInfo gameInfo, bool ignoreInstallerRunning = false, bool releaseLogOnClose = false, bool saveLogging = false);
