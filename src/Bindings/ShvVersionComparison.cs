@@ -8,7 +8,7 @@ public class ShvVersionComparison
     public string RepoVersionString { get; set; } = string.Empty;
 }
 
-/// <summary>The result of an update check of the tool's script hook copy (its callers read the comparison through PrepareUpdateContext).</summary>
+/// <summary>The result of an update check of the tool's script hook copy (its callers read the comparison through CompareScriptHookVersions).</summary>
 public class ShvUpdateCheckResult
 {
 }

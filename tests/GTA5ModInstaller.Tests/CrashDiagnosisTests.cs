@@ -15,7 +15,7 @@ namespace GTA5ModInstaller.Tests;
 
 /// <summary>
 /// Crash diagnosis and history (jobs 6, 7) through the service the App registers as CrashDiagnosisService,
-/// and the ScriptHookV comparison of the Game Doctor (job 4) through its IAppUpdater.
+/// and the ScriptHookV comparison of the Game Doctor (job 4) through its IScriptHookUpdater.
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class CrashDiagnosisTests : IDisposable
@@ -85,16 +85,16 @@ public class CrashDiagnosisTests : IDisposable
         {
             File.Copy(typeof(Assert).Assembly.Location, Path.Combine(_game, Messages.ScriptHookVFileName()));
             File.Copy(typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, Path.Combine(repo, Messages.ScriptHookVFileName()));
-            var updater = AppServices.Get<IAppUpdater>();
+            var updater = AppServices.Get<IScriptHookUpdater>();
 
-            var before = updater.PrepareUpdateContext(_info);
-            bool applied = await updater.ApplyAppUpdateAsync();
+            var before = updater.CompareScriptHookVersions(_info);
+            bool applied = await updater.UpdateScriptHookAsync();
 
             Assert.True(before.RepoIsNewer);
             Assert.StartsWith("2.", before.InstalledVersionString);
             Assert.StartsWith("13.", before.RepoVersionString);
             Assert.True(applied);
-            Assert.False(updater.PrepareUpdateContext(_info).RepoIsNewer);
+            Assert.False(updater.CompareScriptHookVersions(_info).RepoIsNewer);
         }
         finally
         {

@@ -84,7 +84,7 @@ public partial class App : Application
         services.AddSingleton<IGen9ConversionService, Gen9ConversionService>();
         services.AddSingleton<HandlingService, HandlingFileService>();
         services.AddSingleton<IPackageDownloader, FileDownloader>();
-        services.AddSingleton<IAppUpdater, FileWatcher>();
+        services.AddSingleton<IScriptHookUpdater, ScriptHookVUpdater>();
         services.AddSingleton<IFiveMConverter, FiveMConverter>();
         services.AddSingleton<IFiveMStoryConverter, FiveMStoryConverter>();
         services.AddSingleton<OverlayDialogService, DialogService>();

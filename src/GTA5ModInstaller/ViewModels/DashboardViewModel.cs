@@ -22,7 +22,7 @@ public partial class DashboardViewModel : BaseViewModel
     private readonly IAuthService _authService;
     private readonly ILogger _logger;
     private readonly OverlayDialogService _overlayDialogService;
-    private readonly IAppUpdater _shvUpdateService;
+    private readonly IScriptHookUpdater _shvUpdateService;
     /// <summary>
     /// Set once the missing-core-mods prompt has been queued. It stays set for the life of this
     /// view model, so later doctor checks never repeat that prompt.
@@ -219,7 +219,7 @@ public partial class DashboardViewModel : BaseViewModel
         IAuthService authService,
         ILogger logger,
         OverlayDialogService overlayDialogService,
-        IAppUpdater shvUpdateService)
+        IScriptHookUpdater shvUpdateService)
     {
         _doctorService = doctorService;
         _crashDiagnosticService = crashDiagnosticService;
@@ -393,7 +393,7 @@ public partial class DashboardViewModel : BaseViewModel
                 });
             }
 
-            var shvComparison = _shvUpdateService.PrepareUpdateContext(CurrentGame);
+            var shvComparison = _shvUpdateService.CompareScriptHookVersions(CurrentGame);
             // The update prompt appears only when the repository copy is newer and no update is
             // already pending. In that case auto-update is switched on before the prompt is shown.
             if (shvComparison.RepoIsNewer && !_shvUpdateService.HasPendingUpdate())

@@ -4,17 +4,17 @@ using GTA5ModInstaller.Models;
 
 namespace Bindings;
 
-public interface IAppUpdater
+public interface IScriptHookUpdater
 {
-    Task<ShvUpdateCheckResult> CheckAppUpdateAsync();
-    Task<bool> ApplyAppUpdateAsync(IProgress<string>? progress = null);
+    Task<ShvUpdateCheckResult> CheckScriptHookUpdateAsync();
+    Task<bool> UpdateScriptHookAsync(IProgress<string>? progress = null);
     string GetUpdateChannel();
     bool IsUpdateInProgress();
     string GetUpdateLog();
     /// <summary>
     /// Takes an install and returns a version comparison, not a flag.
     /// </summary>
-    ShvVersionComparison PrepareUpdateContext(GameInstallInfo gameInfo);
+    ShvVersionComparison CompareScriptHookVersions(GameInstallInfo gameInfo);
     bool HasPendingUpdate();
     void SetAutoUpdate(bool enabled);
 }

@@ -16,7 +16,7 @@ namespace Bindings;
 /// kept in the tool's core-mod store beside the program (the folder ModInstallService keeps its
 /// mod files in), and copies the newer files of that copy into the game folder.
 /// </summary>
-public class FileWatcher : IAppUpdater
+public class ScriptHookVUpdater : IScriptHookUpdater
 {
     private readonly ILogger _logger;
     private readonly StringBuilder _updateLog = new StringBuilder();
@@ -25,7 +25,7 @@ public class FileWatcher : IAppUpdater
     private bool _autoUpdate;
     private volatile bool _updating;
 
-    public FileWatcher(ILogger logger)
+    public ScriptHookVUpdater(ILogger logger)
     {
         _logger = logger;
     }
@@ -36,7 +36,7 @@ public class FileWatcher : IAppUpdater
     /// RepoIsNewer only when both copies exist and carry a version and the tool's is higher. A
     /// missing copy shows as "Unknown". The install is kept for the check and update calls.
     /// </summary>
-    public ShvVersionComparison PrepareUpdateContext(GameInstallInfo gameInfo)
+    public ShvVersionComparison CompareScriptHookVersions(GameInstallInfo gameInfo)
     {
         _lastGame = gameInfo;
         string? repoFile = FindRepoScriptHook();
@@ -58,9 +58,9 @@ public class FileWatcher : IAppUpdater
         return comparison;
     }
 
-    public async Task<ShvUpdateCheckResult> CheckAppUpdateAsync()
+    public async Task<ShvUpdateCheckResult> CheckScriptHookUpdateAsync()
     {
-        var comparison = await Task.Run(() => PrepareUpdateContext(_lastGame));
+        var comparison = await Task.Run(() => CompareScriptHookVersions(_lastGame));
         Note($"[ScriptHookV] Bản trong game: {comparison.InstalledVersionString}. Kho Tool hiện tại: {comparison.RepoVersionString}", null);
         return new ShvUpdateCheckResult();
     }
@@ -70,7 +70,7 @@ public class FileWatcher : IAppUpdater
     /// the tool's copy into the last install checked. False when there is nothing newer, no
     /// install, an update already running, or a copy fails.
     /// </summary>
-    public async Task<bool> ApplyAppUpdateAsync(IProgress<string>? progress = null)
+    public async Task<bool> UpdateScriptHookAsync(IProgress<string>? progress = null)
     {
         if (_updating) return false;
         _updating = true;
@@ -82,7 +82,7 @@ public class FileWatcher : IAppUpdater
                 Note("[ScriptHookV] Chưa chọn thư mục game để cập nhật.", progress);
                 return false;
             }
-            var comparison = await Task.Run(() => PrepareUpdateContext(game));
+            var comparison = await Task.Run(() => CompareScriptHookVersions(game));
             if (!comparison.RepoIsNewer)
             {
                 Note($"[ScriptHookV] Không có bản mới hơn ({comparison.InstalledVersionString}).", progress);
@@ -107,7 +107,7 @@ public class FileWatcher : IAppUpdater
                 }
             });
 
-            PrepareUpdateContext(game);
+            CompareScriptHookVersions(game);
             Note("[ScriptHookV] Đã cập nhật ScriptHookV lên bản mới nhất.", progress);
             return true;
         }
