@@ -42,7 +42,7 @@ public class MapModInstaller : IMapModService
         // directory, so they stay the same however the tool is started.
         string baseDir = AppDomain.CurrentDomain.BaseDirectory;
         _mapModLibraryFilePath = Path.Combine(baseDir, AppConfig.MapModFolderName, "MapModLibrary.json");
-        _extractedRpfPath = Path.Combine(baseDir, AppConfig.ExtractedFolderName, AppConfig.UpdateRpfPath);
+        _extractedRpfPath = Path.Combine(baseDir, AppConfig.ExtractedFolderName, AppConfig.DlcRpfFileName);
     }
 
     #region Map Mod Addition Workflows
@@ -62,7 +62,7 @@ public class MapModInstaller : IMapModService
         {
             // The packed DLC archive is preferred. A map file is used only when no such archive
             // exists anywhere in the folder tree.
-            string? probableRpf = Directory.GetFiles(sourcePath, AppConfig.UpdateRpfPath, SearchOption.AllDirectories).FirstOrDefault()
+            string? probableRpf = Directory.GetFiles(sourcePath, AppConfig.DlcRpfFileName, SearchOption.AllDirectories).FirstOrDefault()
                                   ?? Directory.GetFiles(sourcePath, "*.ymap", SearchOption.AllDirectories).FirstOrDefault();
 
             if (probableRpf != null)
@@ -110,9 +110,9 @@ public class MapModInstaller : IMapModService
                         string[] reservedFolderNames =
                         {
                             AppConfig.DlcPacksFolderName,
-                            AppConfig.CommonRootFolderName,
-                            AppConfig.DataFolderName,
-                            AppConfig.AddonDlcRootName,
+                            AppConfig.ModsFolderName,
+                            AppConfig.UpdateFolderName,
+                            AppConfig.X64FolderName,
                             AppConfig.LibraryFolderName,
                             AppConfig.PluginsFolderName,
                             AppConfig.ScriptsFolderName,
@@ -138,7 +138,7 @@ public class MapModInstaller : IMapModService
                     Directory.CreateDirectory(tempCloneDir);
                     ArchiveExtractor.ExtractArchive(sourcePath, tempCloneDir);
 
-                    string? probableRpf = Directory.GetFiles(tempCloneDir, AppConfig.UpdateRpfPath, SearchOption.AllDirectories).FirstOrDefault();
+                    string? probableRpf = Directory.GetFiles(tempCloneDir, AppConfig.DlcRpfFileName, SearchOption.AllDirectories).FirstOrDefault();
 
                     if (probableRpf != null)
                     {
@@ -148,7 +148,7 @@ public class MapModInstaller : IMapModService
                         string innerParent = Path.GetFileName(Path.GetDirectoryName(probableRpf)!);
                         // The add-on root name is a bucket, not a mod name. A pack found directly
                         // under it keeps the name chosen so far.
-                        if (!string.IsNullOrEmpty(innerParent) && !innerParent.Equals(AppConfig.AddonDlcRootName, StringComparison.OrdinalIgnoreCase))
+                        if (!string.IsNullOrEmpty(innerParent) && !innerParent.Equals(AppConfig.X64FolderName, StringComparison.OrdinalIgnoreCase))
                         {
                             name = innerParent;
                             folderName = innerParent.ToLowerInvariant().Replace(" ", "_");
@@ -265,7 +265,7 @@ public class MapModInstaller : IMapModService
                     MapType = MapType.AddonDlc,
                     SourceFilePath = sourcePath,
                     FileNames = new List<string> { Path.GetFileName(sourcePath) },
-                    TargetDestination = $"{AppConfig.AddonDlcRootName}\\{folderName}\\{AppConfig.RpfExtension}"
+                    TargetDestination = $"{AppConfig.X64FolderName}\\{folderName}\\{AppConfig.RpfExtension}"
                 };
             }
             catch (Exception ex)
@@ -292,7 +292,7 @@ public class MapModInstaller : IMapModService
         {
             // The names are compared ignoring case, so entries match whatever casing the archive
             // uses.
-            if (entry == null || !string.Equals(entry.NameLower, AppConfig.ItemSetsFileName, StringComparison.OrdinalIgnoreCase) ||
+            if (entry == null || !string.Equals(entry.NameLower, AppConfig.SetupXmlFileName, StringComparison.OrdinalIgnoreCase) ||
                 entry is not CodeWalker.GameFiles.RpfFileEntry fileEntry)
             {
                 continue;
@@ -321,7 +321,7 @@ public class MapModInstaller : IMapModService
 
         foreach (CodeWalker.GameFiles.RpfEntry entry in archiveFile.AllEntries)
         {
-            if (entry == null || !string.Equals(entry.NameLower, AppConfig.UpdateXmlPath, StringComparison.OrdinalIgnoreCase) ||
+            if (entry == null || !string.Equals(entry.NameLower, AppConfig.ContentXmlFileName, StringComparison.OrdinalIgnoreCase) ||
                 entry is not CodeWalker.GameFiles.RpfFileEntry fileEntry)
             {
                 continue;
@@ -401,7 +401,7 @@ public class MapModInstaller : IMapModService
                         string cleanName = Path.GetFileName(xml).ToLowerInvariant();
                         // DLC list, update, item-sets and map-metadata XML files belong to DLC
                         // packs, not to map placements, so they are left out.
-                        if (cleanName != AppConfig.DlcListFileName && cleanName != AppConfig.UpdateXmlPath && cleanName != AppConfig.ItemSetsFileName && !cleanName.EndsWith(AppConfig.MapMetaExt))
+                        if (cleanName != AppConfig.DlcListFileName && cleanName != AppConfig.ContentXmlFileName && cleanName != AppConfig.SetupXmlFileName && !cleanName.EndsWith(AppConfig.MapMetaExt))
                         {
                             addedMenyooFilePaths.Add(xml);
                         }
@@ -420,7 +420,7 @@ public class MapModInstaller : IMapModService
                     foreach (string xml in Directory.GetFiles(testDir, AppConfig.XmlExt, SearchOption.AllDirectories))
                     {
                         string cleanName = Path.GetFileName(xml).ToLowerInvariant();
-                        if (cleanName != AppConfig.DlcListFileName && cleanName != AppConfig.UpdateXmlPath && cleanName != AppConfig.ItemSetsFileName && !cleanName.EndsWith(AppConfig.MapMetaExt))
+                        if (cleanName != AppConfig.DlcListFileName && cleanName != AppConfig.ContentXmlFileName && cleanName != AppConfig.SetupXmlFileName && !cleanName.EndsWith(AppConfig.MapMetaExt))
                         {
                             addedMenyooFilePaths.Add(xml);
                         }
@@ -589,7 +589,7 @@ public class MapModInstaller : IMapModService
                 Directory.CreateDirectory(targetDlcPackPath);
             }
 
-            string destRpf = Path.Combine(targetDlcPackPath, AppConfig.UpdateRpfPath);
+            string destRpf = Path.Combine(targetDlcPackPath, AppConfig.DlcRpfFileName);
             string sourceExt = Path.GetExtension(map.SourceFilePath).ToLowerInvariant();
 
             if (sourceExt == AppConfig.RpfExtension)
@@ -603,14 +603,14 @@ public class MapModInstaller : IMapModService
                 Directory.CreateDirectory(extractTempDir);
 
                 ArchiveExtractor.ExtractArchive(map.SourceFilePath, extractTempDir);
-                string? found = Directory.GetFiles(extractTempDir, AppConfig.UpdateRpfPath, SearchOption.AllDirectories).FirstOrDefault();
+                string? found = Directory.GetFiles(extractTempDir, AppConfig.DlcRpfFileName, SearchOption.AllDirectories).FirstOrDefault();
                 if (found != null)
                 {
                     File.Copy(found, destRpf, true);
                 }
                 else
                 {
-                    _installLog.LogError($"[ERROR] Could not locate '{AppConfig.UpdateRpfPath}' in archive {map.SourceFilePath}", null);
+                    _installLog.LogError($"[ERROR] Could not locate '{AppConfig.DlcRpfFileName}' in archive {map.SourceFilePath}", null);
                     // Returns before the library or history is touched. The created target folder
                     // is left in place.
                     return false;
@@ -660,10 +660,10 @@ public class MapModInstaller : IMapModService
                     ModType = ModType.AddonDlc,
                     Author = "Dropped File / Manual Extract",
                     InstalledAt = map.InstalledAt,
-                    InstalledFiles = new List<string> { Path.Combine(AppConfig.CommonRootFolderName, AppConfig.DataFolderName, AppConfig.AddonDlcRootName, AppConfig.DlcPacksFolderName, map.FolderName) },
+                    InstalledFiles = new List<string> { Path.Combine(AppConfig.ModsFolderName, AppConfig.UpdateFolderName, AppConfig.X64FolderName, AppConfig.DlcPacksFolderName, map.FolderName) },
                     XmlModifications = new List<XmlModificationEntry>
                     {
-                        new XmlModificationEntry { InternalPath = AppConfig.DlcListFileName, AddedLine = $"{AppConfig.XmlInsertDataFile} = {AppConfig.DlcPackPlatformPrefix}{map.FolderName}/" }
+                        new XmlModificationEntry { InternalPath = AppConfig.DlcListFileName, AddedLine = $"{AppConfig.DlcListItemTag} = {AppConfig.DlcPackPlatformPrefix}{map.FolderName}/" }
                     }
                 };
                 await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
@@ -691,9 +691,9 @@ public class MapModInstaller : IMapModService
     {
         try
         {
-            _installLog.LogInfo($"[INFO] Installing Menyoo Map Mod '{map.Name}' to Grand Theft V/{AppConfig.ModsFolderName}/{AppConfig.MenyooFolderName}...");
+            _installLog.LogInfo($"[INFO] Installing Menyoo Map Mod '{map.Name}' to Grand Theft V/{AppConfig.MenyooStuffFolderName}/{AppConfig.MenyooFolderName}...");
 
-            string mapsDir = Path.Combine(game.GamePath, AppConfig.ModsFolderName, AppConfig.MenyooFolderName);
+            string mapsDir = Path.Combine(game.GamePath, AppConfig.MenyooStuffFolderName, AppConfig.MenyooFolderName);
             if (!Directory.Exists(mapsDir))
             {
                 Directory.CreateDirectory(mapsDir);
@@ -710,7 +710,7 @@ public class MapModInstaller : IMapModService
                 foreach (string xml in xmls)
                 {
                     string cleanName = Path.GetFileName(xml).ToLowerInvariant();
-                    if (cleanName == AppConfig.DlcListFileName || cleanName == AppConfig.UpdateXmlPath || cleanName == AppConfig.ItemSetsFileName || cleanName.EndsWith(AppConfig.MapMetaExt))
+                    if (cleanName == AppConfig.DlcListFileName || cleanName == AppConfig.ContentXmlFileName || cleanName == AppConfig.SetupXmlFileName || cleanName.EndsWith(AppConfig.MapMetaExt))
                     {
                         continue;
                     }
@@ -733,7 +733,7 @@ public class MapModInstaller : IMapModService
                 foreach (string xml in Directory.GetFiles(map.SourceFilePath, AppConfig.XmlExt, SearchOption.AllDirectories))
                 {
                     string cleanName = Path.GetFileName(xml).ToLowerInvariant();
-                    if (cleanName == AppConfig.DlcListFileName || cleanName == AppConfig.UpdateXmlPath || cleanName == AppConfig.ItemSetsFileName || cleanName.EndsWith(AppConfig.MapMetaExt))
+                    if (cleanName == AppConfig.DlcListFileName || cleanName == AppConfig.ContentXmlFileName || cleanName == AppConfig.SetupXmlFileName || cleanName.EndsWith(AppConfig.MapMetaExt))
                     {
                         continue;
                     }
@@ -771,7 +771,7 @@ public class MapModInstaller : IMapModService
                     ModType = ModType.Script,
                     Author = "Dropped File / Manual Extract",
                     InstalledAt = map.InstalledAt,
-                    InstalledFiles = new List<string> { Path.Combine(AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath)) }
+                    InstalledFiles = new List<string> { Path.Combine(AppConfig.MenyooStuffFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath)) }
                 };
                 await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
             }
@@ -813,7 +813,7 @@ public class MapModInstaller : IMapModService
                 Directory.CreateDirectory(targetDlcPackPath);
             }
 
-            string dlcRpfPath = Path.Combine(targetDlcPackPath, AppConfig.UpdateRpfPath);
+            string dlcRpfPath = Path.Combine(targetDlcPackPath, AppConfig.DlcRpfFileName);
             // Must run before dlcRpfPath is opened below, since the next step reads that archive.
             await DlcPackManager.EnsureDlcPackAsync(game, _installLog, _dlcService, _extractedRpfPath);
 
@@ -824,8 +824,8 @@ public class MapModInstaller : IMapModService
             // Reuses the existing add-on root directory inside the pack and creates it only when
             // missing.
             CodeWalker.GameFiles.RpfDirectoryEntry rootData =
-                dlcArchive.Root.Directories.FirstOrDefault(d => string.Equals(d.NameLower, AppConfig.AddonDlcRootName, StringComparison.OrdinalIgnoreCase))
-                ?? CodeWalker.GameFiles.RpfFile.CreateDirectory(dlcArchive.Root, AppConfig.AddonDlcRootName);
+                dlcArchive.Root.Directories.FirstOrDefault(d => string.Equals(d.NameLower, AppConfig.X64FolderName, StringComparison.OrdinalIgnoreCase))
+                ?? CodeWalker.GameFiles.RpfFile.CreateDirectory(dlcArchive.Root, AppConfig.X64FolderName);
 
             CodeWalker.GameFiles.RpfFile? mapsRpf = null;
             if (dlcArchive.Children != null)
@@ -1053,7 +1053,7 @@ public class MapModInstaller : IMapModService
 
                 case MapType.MenyooXml:
                     // Delete the XML map files from the game's Menyoo folder
-                    string menyooFile = Path.Combine(game.GamePath, AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath));
+                    string menyooFile = Path.Combine(game.GamePath, AppConfig.MenyooStuffFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath));
                     if (File.Exists(menyooFile))
                     {
                         File.Delete(menyooFile);
@@ -1061,7 +1061,7 @@ public class MapModInstaller : IMapModService
 
                     foreach (string file in map.FileNames ?? new List<string>())
                     {
-                        string copiedXml = Path.Combine(game.GamePath, AppConfig.ModsFolderName, AppConfig.MenyooFolderName, Path.GetFileName(file));
+                        string copiedXml = Path.Combine(game.GamePath, AppConfig.MenyooStuffFolderName, AppConfig.MenyooFolderName, Path.GetFileName(file));
                         if (File.Exists(copiedXml))
                         {
                             File.Delete(copiedXml);

@@ -154,9 +154,9 @@ namespace Bindings
         private static string ToModsPath(string relativePath)
         {
             var parts = SplitPath(relativePath);
-            return parts[0].Equals(GameDirectoryService.ModsFoldersName, StringComparison.OrdinalIgnoreCase)
+            return parts[0].Equals(GameDirectoryService.ModsFolderName, StringComparison.OrdinalIgnoreCase)
                 ? Path.Combine(parts)
-                : Path.Combine(GameDirectoryService.ModsFoldersName, Path.Combine(parts));
+                : Path.Combine(GameDirectoryService.ModsFolderName, Path.Combine(parts));
         }
 
         private string FullPath(string relativePath)

@@ -127,8 +127,8 @@ public class ModManager : IModHistoryStore
                     Id = modId,
                     ModName = dlcName,
                     ModType = ModType.AddonDlc,
-                    InstalledFiles = new List<string> { Path.Combine(GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, dlcName) },
-                    XmlModifications = new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.UpdateRpfGzipName, AddedLine = $"<Item>{dlcName}</Item>" } }
+                    InstalledFiles = new List<string> { Path.Combine(GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, dlcName) },
+                    XmlModifications = new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.DlcListFileName, AddedLine = $"<Item>{dlcName}</Item>" } }
                 };
             }
             else if (modId.StartsWith("Script:", StringComparison.OrdinalIgnoreCase))
@@ -216,7 +216,7 @@ public class ModManager : IModHistoryStore
             // 2. Очистка физических папок по названию мода
             string? modNameToClean = null;
             // The cleanup name is ModName for add-on DLCs. For other types it is the text of the
-            // first <Item>…</Item> in a modification that targets UpdateRpfGzipName. The match is
+            // first <Item>…</Item> in a modification that targets DlcListFileName. The match is
             // non-greedy, so "<Item>a</Item><Item>b</Item>" gives "a".
             if (modToUninstall.ModType == ModType.AddonDlc || modId.StartsWith(Messages.DlcIdPrefix(), StringComparison.OrdinalIgnoreCase))
             {
@@ -224,7 +224,7 @@ public class ModManager : IModHistoryStore
             }
             else
             {
-                var addedEntry = modToUninstall.XmlModifications?.FirstOrDefault(x => x.InternalPath.Contains(GameDirectoryService.UpdateRpfGzipName, StringComparison.OrdinalIgnoreCase));
+                var addedEntry = modToUninstall.XmlModifications?.FirstOrDefault(x => x.InternalPath.Contains(GameDirectoryService.DlcListFileName, StringComparison.OrdinalIgnoreCase));
 
                 if (addedEntry != null)
                 {
@@ -238,15 +238,15 @@ public class ModManager : IModHistoryStore
 
             if (!string.IsNullOrEmpty(modNameToClean))
             {
-                // Covers the pack folder both with and without the ModsFoldersName prefix, each
+                // Covers the pack folder both with and without the ModsFolderName prefix, each
                 // with and without DlcRpfExt appended. Only directories are checked here, and
                 // delete errors are ignored.
                 var pathsToClean = new[]
                 {
-                    Path.Combine(gtaPath, GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, modNameToClean),
-                    Path.Combine(gtaPath, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, modNameToClean),
-                    Path.Combine(gtaPath, GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, modNameToClean + GameDirectoryService.DlcRpfExt),
-                    Path.Combine(gtaPath, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, modNameToClean + GameDirectoryService.DlcRpfExt)
+                    Path.Combine(gtaPath, GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, modNameToClean),
+                    Path.Combine(gtaPath, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, modNameToClean),
+                    Path.Combine(gtaPath, GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, modNameToClean + GameDirectoryService.DlcRpfExt),
+                    Path.Combine(gtaPath, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, modNameToClean + GameDirectoryService.DlcRpfExt)
                 };
 
                 foreach (var folderToClean in pathsToClean)
@@ -306,7 +306,7 @@ public class ModManager : IModHistoryStore
                 {
                     try
                     {
-                        if (!modification.InternalPath.Contains(GameDirectoryService.UpdateRpfGzipName, StringComparison.OrdinalIgnoreCase))
+                        if (!modification.InternalPath.Contains(GameDirectoryService.DlcListFileName, StringComparison.OrdinalIgnoreCase))
                             continue;
 
                         var match = Regex.Match(modification.AddedLine, @"<Item>(.*?)</Item>", RegexOptions.IgnoreCase);
@@ -419,10 +419,10 @@ public class ModManager : IModHistoryStore
                         Author = "",
                         InstalledAt = DateTime.UtcNow,
                         InstalledFiles = isAddon 
-                            ? new List<string> { Path.Combine(GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, vehicle.SpawnName) } 
+                            ? new List<string> { Path.Combine(GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, vehicle.SpawnName) } 
                             : vehicle.FilePaths ?? new List<string>(),
                         XmlModifications = isAddon 
-                            ? new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.UpdateRpfGzipName, AddedLine = $"<Item>{vehicle.SpawnName}</Item>" } } 
+                            ? new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.DlcListFileName, AddedLine = $"<Item>{vehicle.SpawnName}</Item>" } } 
                             : new List<XmlModificationEntry>()
                     };
                 }
@@ -455,10 +455,10 @@ public class ModManager : IModHistoryStore
                         Author = "",
                         InstalledAt = map.InstalledAt,
                         InstalledFiles = isAddon
-                            ? new List<string> { Path.Combine(GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, map.FolderName) }
+                            ? new List<string> { Path.Combine(GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, map.FolderName) }
                             : new List<string>(),
                         XmlModifications = isAddon
-                            ? new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.UpdateRpfGzipName, AddedLine = $"<Item>{map.FolderName}</Item>" } }
+                            ? new List<XmlModificationEntry> { new XmlModificationEntry { InternalPath = GameDirectoryService.DlcListFileName, AddedLine = $"<Item>{map.FolderName}</Item>" } }
                             : new List<XmlModificationEntry>()
                     };
                 }
@@ -607,7 +607,7 @@ public class ModManager : IModHistoryStore
         {
             // The fixed container archive inside the mods tree; if it is absent there is nothing
             // to clean.
-            var rpfPath = Path.Combine(gtaPath, GameDirectoryService.ModsFoldersName, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name, Messages.RpfContainerFolder(), Messages.RpfContainerFile());
+            var rpfPath = Path.Combine(gtaPath, GameDirectoryService.ModsFolderName, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName, Messages.RpfContainerFolder(), Messages.RpfContainerFile());
             if (!File.Exists(rpfPath))
                 return;
 
@@ -772,12 +772,12 @@ public class ModManager : IModHistoryStore
                     {
                         rootEntries.Add(parts[0]);
                         // A line with at least four segments under
-                        // ModsUpdateName\ModsRpfName\X64Name marks its fourth segment as an
+                        // UpdateFolderName\X64FolderName\DlcPacksFolderName marks its fourth segment as an
                         // original DLC pack.
                         if (parts.Length >= 4 &&
-                            parts[0].Equals(GameDirectoryService.ModsUpdateName, StringComparison.OrdinalIgnoreCase) &&
-                            parts[1].Equals(GameDirectoryService.ModsRpfName, StringComparison.OrdinalIgnoreCase) &&
-                            parts[2].Equals(GameDirectoryService.X64Name, StringComparison.OrdinalIgnoreCase))
+                            parts[0].Equals(GameDirectoryService.UpdateFolderName, StringComparison.OrdinalIgnoreCase) &&
+                            parts[1].Equals(GameDirectoryService.X64FolderName, StringComparison.OrdinalIgnoreCase) &&
+                            parts[2].Equals(GameDirectoryService.DlcPacksFolderName, StringComparison.OrdinalIgnoreCase))
                         {
                             manifestDlcPacks.Add(parts[3]);
                         }
@@ -796,7 +796,7 @@ public class ModManager : IModHistoryStore
             var keepFolders = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             {
                 Messages.KeepFolderA(), Messages.KeepFolderB(), Messages.KeepFolderC(), Messages.KeepFolderD(),
-                GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName
+                GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName
             };
 
             var keepFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -817,7 +817,7 @@ public class ModManager : IModHistoryStore
             // Папки модов переносятся целиком
             var modFolders = new[]
             {
-                GameDirectoryService.ModsFoldersName, GameDirectoryService.ScriptHookScriptsDir, Messages.DlcListFolder(),
+                GameDirectoryService.ModsFolderName, GameDirectoryService.ScriptHookScriptsDir, Messages.DlcListFolder(),
                 Messages.ModFolderA(), Messages.ModFolderB(), Messages.ModFolderC(), Messages.ModFolderD(),
                 Messages.DlcConfigFolder(), Messages.ModFolderE(), Messages.ModFolderF(), Messages.ModFolderG()
             };
@@ -923,7 +923,7 @@ public class ModManager : IModHistoryStore
             }
 
             // DLC-паки, которых нет в манифесте
-            var dlcPacksDir = Path.Combine(gtaPath, GameDirectoryService.ModsUpdateName, GameDirectoryService.ModsRpfName, GameDirectoryService.X64Name);
+            var dlcPacksDir = Path.Combine(gtaPath, GameDirectoryService.UpdateFolderName, GameDirectoryService.X64FolderName, GameDirectoryService.DlcPacksFolderName);
             // Pack folders not named in the manifest are moved under a separate backup subfolder,
             // so they cannot collide with root folders of the same name.
             if (Directory.Exists(dlcPacksDir) && manifestDlcPacks.Count > 0)
@@ -948,7 +948,7 @@ public class ModManager : IModHistoryStore
             }
 
             // Файлы в папке update, которых нет в манифесте
-            var updateDir = Path.Combine(gtaPath, GameDirectoryService.ModsUpdateName);
+            var updateDir = Path.Combine(gtaPath, GameDirectoryService.UpdateFolderName);
             if (Directory.Exists(updateDir) && manifestEntries.Count > 0)
             {
                 foreach (var file in Directory.GetFiles(updateDir))
@@ -1000,7 +1000,7 @@ public class ModManager : IModHistoryStore
             {
                 Messages.RequiredFileA(), Messages.RequiredFileB(), Messages.RequiredFileC(), Messages.RequiredFileD(),
                 Messages.RequiredFileE(), Messages.RequiredFileF(),
-                Path.Combine(GameDirectoryService.ModsUpdateName, Messages.UpdateRequiredFile()),
+                Path.Combine(GameDirectoryService.UpdateFolderName, Messages.UpdateRequiredFile()),
                 Messages.RequiredFileG()
             };
 

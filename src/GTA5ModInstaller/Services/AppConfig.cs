@@ -7,11 +7,11 @@ namespace GTA5ModInstaller.Services
     {
         public const string AddonDlcPlaceholderName = "Addon Map";
         // Folder above dlcpacks in mods/update/x64/dlcpacks, and the data folder inside a dlc.rpf.
-        public const string AddonDlcRootName = "x64";
-        public const string CommonRootFolderName = "mods";
+        public const string X64FolderName = "x64";
+        public const string ModsFolderName = "mods";
         // YMAP maps go into the shared pack that DlcPackManager.EnsureDlcPackAsync prepares (same hidden name).
         public static readonly string CustomMapsFolderName = BindingMetadata.Messages.ktw();
-        public const string DataFolderName = "update";
+        public const string UpdateFolderName = "update";
         public const string DlcListFileName = "dlclist.xml";
         public const string DlcPackPlatformPrefix = "dlcpacks:/";
         public const string DlcPacksFolderName = "dlcpacks";
@@ -23,7 +23,7 @@ namespace GTA5ModInstaller.Services
         public const string ExtractedFolderName = "Data";
         // setup2.xml of a DLC pack: <nameHash>name</nameHash>, <deviceName>dlc_name</deviceName>.
         public const string ItemSetsAltNamePattern = @"<deviceName>\s*dlc_([^<]+?)\s*</deviceName>";
-        public const string ItemSetsFileName = "setup2.xml";
+        public const string SetupXmlFileName = "setup2.xml";
         public const string ItemSetsNamePattern = @"<nameHash>\s*([^<]+?)\s*</nameHash>";
         public const string LibraryFolderName = "Library";
         public const string MapFileSearchPattern = "*.*";
@@ -34,7 +34,7 @@ namespace GTA5ModInstaller.Services
         public const string MapRpfFileName = "maps.rpf";
         // Menyoo reads Spooner maps from menyooStuff/Spooner in the game folder.
         public const string MenyooFolderName = "Spooner";
-        public const string ModsFolderName = "menyooStuff";
+        public const string MenyooStuffFolderName = "menyooStuff";
         public const string PluginsFolderName = "plugins";
         // File name (without extension) of every pack archive: too generic to name a mod.
         public const string ReplaceRootName = "dlc";
@@ -42,14 +42,14 @@ namespace GTA5ModInstaller.Services
         public const string ScriptsFolderName = "scripts";
         // A pack's archive name; also used as a Directory.GetFiles pattern.
         // A DLC pack's archive, named as DlcPackManager names it.
-        public static readonly string UpdateRpfPath = BindingMetadata.Messages.ktu();
+        public static readonly string DlcRpfFileName = BindingMetadata.Messages.ktu();
         // content.xml of a DLC pack: <filename>dlc_name:/…</filename>.
         public const string UpdateXmlAltNamePattern = @"<filename>\s*([^:<]+):/";
         public const string UpdateXmlNamePattern = @"<filename>\s*dlc_([^:<]+):/";
-        public const string UpdateXmlPath = "content.xml";
+        public const string ContentXmlFileName = "content.xml";
         // A Directory.GetFiles pattern.
         public const string XmlExt = "*.xml";
-        public const string XmlInsertDataFile = "Item";
+        public const string DlcListItemTag = "Item";
         public const string YbnExt = ".ybn";
         public const string YdrExt = ".ydr";
         public const string YftExt = ".yft";

@@ -7,13 +7,13 @@ namespace GTA5ModInstaller.Services
     public static class GameDirectoryService
     {
         public const string DlcRpfExt = ".rpf";
-        public const string ModsFoldersName = "mods";
-        public const string ModsRpfName = "x64";
-        public const string ModsUpdateName = "update";
+        public const string ModsFolderName = "mods";
+        public const string X64FolderName = "x64";
+        public const string UpdateFolderName = "update";
         public const string ScriptHookScriptsDir = "scripts";
         public const string SourcesDir = "sources";
         // InternalPath of the dlclist.xml edits in the history (as HistoryViewModel records them).
-        public const string UpdateRpfGzipName = "dlclist.xml";
-        public const string X64Name = "dlcpacks";
+        public const string DlcListFileName = "dlclist.xml";
+        public const string DlcPacksFolderName = "dlcpacks";
     }
 }
