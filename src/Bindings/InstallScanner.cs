@@ -183,8 +183,8 @@ namespace Bindings
             {
                 var epicManifestsPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                    AppConstants.Paths.ManifestsSub,
-                    AppConstants.Paths.LauncherManifestsSub,
+                    AppConstants.Paths.EpicFolderName,
+                    AppConstants.Paths.EpicLauncherFolderName,
                     AppConstants.Paths.ItemManifestsSub
                 );
 

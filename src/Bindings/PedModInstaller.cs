@@ -363,7 +363,7 @@ public class PedModInstaller : IPedModService
             
             // Either the ped metadata file or the root manifest name, found anywhere among the
             // entries, marks the RPF as a DLC pack. Its contents are then not extracted.
-            bool hasPedMeta = rpfFile.AllEntries.Any(e => string.Equals(e.NameLower, AppConstants.VanillaPeds.StreamedPedDebugYmt, StringComparison.OrdinalIgnoreCase));
+            bool hasPedMeta = rpfFile.AllEntries.Any(e => string.Equals(e.NameLower, AppConstants.VanillaPeds.SetupXmlFileName, StringComparison.OrdinalIgnoreCase));
             bool hasManifest = rpfFile.AllEntries.Any(e => string.Equals(e.NameLower, AppConstants.RpfPaths.RootManifestFile, StringComparison.OrdinalIgnoreCase));
             
             if (hasPedMeta || hasManifest)
@@ -466,7 +466,7 @@ public class PedModInstaller : IPedModService
             if (entry == null) continue;
 
             // Only entries named exactly like the ped metadata file are read, at any depth.
-            if (string.Equals(entry.NameLower, AppConstants.VanillaPeds.StreamedPedDebugYmt, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(entry.NameLower, AppConstants.VanillaPeds.SetupXmlFileName, StringComparison.OrdinalIgnoreCase))
             {
                 if (entry is RpfFileEntry ymtEntry)
                 {
@@ -517,11 +517,11 @@ public class PedModInstaller : IPedModService
     /// </summary>
     private static string GetCleanPedName(string filename)
     {
-        // When the name ends with the generated suffix, exactly two characters are cut, then
-        // surrounding whitespace is trimmed.
+        // When the name ends with the generated suffix, it is cut, then surrounding whitespace is
+        // trimmed.
         string name = Path.GetFileNameWithoutExtension(filename);
         if (name.EndsWith(AppConstants.DlcNaming.GeneratedRemoveSuffix, StringComparison.OrdinalIgnoreCase))
-            name = name.Substring(0, name.Length - 2);
+            name = name.Substring(0, name.Length - AppConstants.DlcNaming.GeneratedRemoveSuffix.Length);
         return name.Trim();
     }
     #endregion
@@ -986,7 +986,7 @@ public class PedModInstaller : IPedModService
             // The default device name is used unless a metadata file at the root provides one
             // through the first capture group.
             string deviceName = AppConstants.PedContent.DefaultDeviceName;
-            var setupEntry = dlcRpf.Root.Files.FirstOrDefault(f => string.Equals(f.NameLower, AppConstants.VanillaPeds.StreamedPedDebugYmt, StringComparison.OrdinalIgnoreCase));
+            var setupEntry = dlcRpf.Root.Files.FirstOrDefault(f => string.Equals(f.NameLower, AppConstants.VanillaPeds.SetupXmlFileName, StringComparison.OrdinalIgnoreCase));
             if (setupEntry != null)
             {
                 var setupData = dlcRpf.ExtractFile(setupEntry);

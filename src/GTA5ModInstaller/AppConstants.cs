@@ -125,12 +125,11 @@ namespace GTA5ModInstaller
             public const string StartingFullScan = "Starting full game scan...";
         }
 
-        public static class Number
+        public static class FileSuffixes
         {
-            // GetModBaseName cuts 3, 3 and 2 characters for these suffixes.
-            public const string HubnutThreadSuffix = "_hi";
+            public const string HighDetailModelSuffix = "_hi";
             public const string TwoCharSuffix = "_l";
-            public const string WheelTyreSuffix = "+hi";
+            public const string HighDetailTextureSuffix = "+hi";
         }
 
         public static class Paths
@@ -138,8 +137,8 @@ namespace GTA5ModInstaller
             public const string DlcTemplateFolder = "Data";
             // C:\ProgramData\Epic\EpicGamesLauncher\Data\Manifests, joined with Path.Combine.
             public const string ItemManifestsSub = "Data/Manifests";
-            public const string LauncherManifestsSub = "EpicGamesLauncher";
-            public const string ManifestsSub = "Epic";
+            public const string EpicLauncherFolderName = "EpicGamesLauncher";
+            public const string EpicFolderName = "Epic";
             public const string WeaponModsCacheFile = "weapon_mods.json";
         }
 
@@ -264,7 +263,7 @@ namespace GTA5ModInstaller
             public const string PlayersDlcPathPrefix = "dlcpacks:/";
             public const string PlayersDlcPathSuffix = "/";
             // The pack's setup2.xml: its presence marks a DLC archive; it holds nameHash and deviceName.
-            public const string StreamedPedDebugYmt = "setup2.xml";
+            public const string SetupXmlFileName = "setup2.xml";
         }
 
         public static class WeaponModIds

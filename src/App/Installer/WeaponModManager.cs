@@ -438,19 +438,17 @@ namespace App.Installer
             var fileName = Path.GetFileNameWithoutExtension(filePath);
 
             // Remove file suffix
-            if (fileName.EndsWith(AppConstants.Number.WheelTyreSuffix, StringComparison.OrdinalIgnoreCase))
+            if (fileName.EndsWith(AppConstants.FileSuffixes.HighDetailTextureSuffix, StringComparison.OrdinalIgnoreCase))
             {
-                // Cuts exactly three characters, so WheelTyreSuffix must stay three characters
-                // long. The same holds for HubnutThreadSuffix, and TwoCharSuffix must stay two.
-                fileName = fileName.Substring(0, fileName.Length - 3);
+                fileName = fileName.Substring(0, fileName.Length - AppConstants.FileSuffixes.HighDetailTextureSuffix.Length);
             }
-            else if (fileName.EndsWith(AppConstants.Number.HubnutThreadSuffix, StringComparison.OrdinalIgnoreCase))
+            else if (fileName.EndsWith(AppConstants.FileSuffixes.HighDetailModelSuffix, StringComparison.OrdinalIgnoreCase))
             {
-                fileName = fileName.Substring(0, fileName.Length - 3);
+                fileName = fileName.Substring(0, fileName.Length - AppConstants.FileSuffixes.HighDetailModelSuffix.Length);
             }
-            else if (fileName.EndsWith(AppConstants.Number.TwoCharSuffix, StringComparison.OrdinalIgnoreCase))
+            else if (fileName.EndsWith(AppConstants.FileSuffixes.TwoCharSuffix, StringComparison.OrdinalIgnoreCase))
             {
-                fileName = fileName.Substring(0, fileName.Length - 2);
+                fileName = fileName.Substring(0, fileName.Length - AppConstants.FileSuffixes.TwoCharSuffix.Length);
             }
 
             // Removal of weapon suffix (order: specific first, then generic)
