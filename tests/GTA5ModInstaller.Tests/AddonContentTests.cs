@@ -14,9 +14,9 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Ped, add-on DLC map, YMAP and Menyoo map installs (jobs 13, 14, 15) through the App's
+/// Ped, add-on DLC map, YMAP and Menyoo map installs through the App's
 /// AddonManagerViewModel, for a Free session. Peds and YMAPs go into the shared base pack
-/// (dlcpacks/Messages.ktw()/Messages.ktu()), which the install makes and registers (job 10's pack step).
+/// (dlcpacks/Messages.ktw()/Messages.ktu()), which the install makes and registers.
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class AddonContentTests : IDisposable

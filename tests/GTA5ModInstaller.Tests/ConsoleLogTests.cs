@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Console log (job 36): the logger the App registers as ILogger, whose text ExportLogs writes and ClearLogs empties.</summary>
+/// <summary>Console log: the logger the App registers as ILogger, whose text ExportLogs writes and ClearLogs empties.</summary>
 [Collection(nameof(PageViewsTests))]
 public class ConsoleLogTests
 {

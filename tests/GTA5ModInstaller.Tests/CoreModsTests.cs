@@ -16,7 +16,7 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Core mods (job 20) through the App's CoreModsViewModel. The add form's file list
+/// Core mods through the App's CoreModsViewModel. The add form's file list
 /// is filled only by the file dialog, so the component is added through the two service calls its
 /// confirm command makes (AddCoreModAsync, SaveCoreModsAsync); the scripts-destination test, whose fault
 /// lies in that command, fills the list as the dialog does and runs the command itself.

@@ -14,8 +14,8 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Crash diagnosis and history (jobs 6, 7) through the service the App registers as CrashDiagnosisService,
-/// and the ScriptHookV comparison of the Game Doctor (job 4) through its IScriptHookUpdater.
+/// Crash diagnosis and history through the service the App registers as CrashDiagnosisService,
+/// and the ScriptHookV comparison of the Game Doctor through its IScriptHookUpdater.
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class CrashDiagnosisTests : IDisposable

@@ -11,7 +11,7 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// FiveM conversion both ways (jobs 25, 26) is a Studio feature; a Free session (the only kind the
+/// FiveM conversion both ways is a Studio feature; a Free session (the only kind the
 /// loopback stand-in grants) is refused before any package is read. Behind that gate the page calls
 /// the App's IFiveMConverter, tested here directly.
 /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Finding the game folder (job 1) through the scanner the App registers as IGameLocator.</summary>
+/// <summary>Finding the game folder through the scanner the App registers as IGameLocator.</summary>
 [Collection(nameof(PageViewsTests))]
 public class GameLocatorTests : IDisposable
 {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Gameconfig editor (job 22) through the App's GameconfigViewModel.</summary>
+/// <summary>Gameconfig editor through the App's GameconfigViewModel.</summary>
 [Collection(nameof(PageViewsTests))]
 public class GameconfigTests
 {

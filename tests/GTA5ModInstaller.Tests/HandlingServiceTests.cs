@@ -11,7 +11,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Handling editor (job 24) through the HandlingFileService the App registers as HandlingService.</summary>
+/// <summary>Handling editor through the HandlingFileService the App registers as HandlingService.</summary>
 [Collection(nameof(PageViewsTests))]
 public class HandlingServiceTests : IDisposable
 {

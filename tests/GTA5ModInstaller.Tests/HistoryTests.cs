@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>History, uninstall and reset to vanilla (jobs 27, 28) through the App's HistoryViewModel.</summary>
+/// <summary>History, uninstall and reset to vanilla through the App's HistoryViewModel.</summary>
 [Collection(nameof(PageViewsTests))]
 public class HistoryTests
 {

@@ -9,7 +9,7 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Mod isolation (job 8) through the App's DashboardViewModel. With no vanilla
+/// Mod isolation through the App's DashboardViewModel. With no vanilla
 /// file list beside the program, only the built-in mod folder and file names move; the test's
 /// mod folder and file carry two of those hidden names (Messages.kqg(), Messages.kqt()).
 /// </summary>

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>The title bar's language toggle (job 37): L and the converter the views translate through.</summary>
+/// <summary>The title bar's language toggle: L and the converter the views translate through.</summary>
 // The first test is not from the App's container: L and the converter are static; the App only hooks its resources into L.
 // The second goes through the App's main window, whose bindings put the view models' texts through the converter.
 [Collection(nameof(PageViewsTests))]

@@ -13,8 +13,8 @@ using Xunit;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// The installers no screen reaches, from the App's container: mod presets (job 30,
-/// IModProfileService) and the patchday_custom "SuperMod" pack (job 31, IModInstallService).
+/// The installers no screen reaches, from the App's container: mod presets
+/// (IModProfileService) and the patchday_custom "SuperMod" pack (IModInstallService).
 /// </summary>
 [Collection(nameof(PageViewsTests))]
 public class NoScreenInstallTests

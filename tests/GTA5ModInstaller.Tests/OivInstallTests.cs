@@ -17,7 +17,7 @@ using M = BindingMetadata.Messages;
 namespace GTA5ModInstaller.Tests;
 
 /// <summary>
-/// Installing an .oiv package (job 21) through the service the App registers as IOivService. The
+/// Installing an .oiv package through the service the App registers as IOivService. The
 /// package's element and attribute names come through the placeholder table, as PackageLoader reads
 /// them. The package is a zip file loaded as the OIV tab loads it (LoadOivManifestAsync, PackageLoader.Open).
 /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Extra tokens of a Free session (job 33): the referral and feedback claims of the referral modal, through LicenseManager.</summary>
+/// <summary>Extra tokens of a Free session: the referral and feedback claims of the referral modal, through LicenseManager.</summary>
 [Collection(nameof(PageViewsTests))]
 public class TokenTests : IDisposable
 {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GTA5ModInstaller.Tests;
 
-/// <summary>Add-on vehicle install (job 11) through the VehicleModInstaller the App registers as IVehicleModService.</summary>
+/// <summary>Add-on vehicle install through the VehicleModInstaller the App registers as IVehicleModService.</summary>
 [Collection(nameof(PageViewsTests))]
 public class VehicleInstallTests
 {
