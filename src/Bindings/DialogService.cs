@@ -20,15 +20,15 @@ namespace Bindings
 
         public Func<CrashDiagnosticResult, string?, Task>? CrashReportHandler { get; set; }
 
-        public Func<string?, Task>? MessageHandler { get; set; }
+        public Func<string?, Task>? CrashHistoryHandler { get; set; }
 
         public Func<UpdateInfo, Task>? UpdateHandler { get; set; }
 
-        public Func<string, string?, Task<string?>>? PathPromptHandler { get; set; }
+        public Func<string, string?, Task<string?>>? PasswordPromptHandler { get; set; }
 
-        public override async Task<string?> PromptForPath(string prompt, string? errorMessage = null)
+        public override async Task<string?> PromptForPassword(string prompt, string? errorMessage = null)
         {
-            if (PathPromptHandler != null)
+            if (PasswordPromptHandler != null)
             {
                 var dispatcher = AppHost.Instance?.Dispatcher;
                 // With no dispatcher available, or when already on the UI thread, the handler is
@@ -38,9 +38,9 @@ namespace Bindings
                     // InvokeAsync yields a task of the handler's task. Unwrap makes the await wait
                     // until the dialog itself completes, not just until the handler has been
                     // started on the UI thread.
-                    return await dispatcher.InvokeAsync(() => PathPromptHandler(prompt, errorMessage)).TypedTask.Unwrap();
+                    return await dispatcher.InvokeAsync(() => PasswordPromptHandler(prompt, errorMessage)).TypedTask.Unwrap();
                 }
-                return await PathPromptHandler(prompt, errorMessage);
+                return await PasswordPromptHandler(prompt, errorMessage);
             }
             // Without a handler no path is returned, and callers get the same null as an empty
             // answer.
@@ -102,17 +102,17 @@ namespace Bindings
             }
         }
 
-        public override async Task ShowMessage(string? gamePath)
+        public override async Task ShowCrashHistory(string? gamePath)
         {
-            if (MessageHandler != null)
+            if (CrashHistoryHandler != null)
             {
                 var dispatcher = AppHost.Instance?.Dispatcher;
                 if (dispatcher != null && !dispatcher.CheckAccess())
                 {
-                    await dispatcher.InvokeAsync(() => MessageHandler(gamePath)).TypedTask.Unwrap();
+                    await dispatcher.InvokeAsync(() => CrashHistoryHandler(gamePath)).TypedTask.Unwrap();
                     return;
                 }
-                await MessageHandler(gamePath);
+                await CrashHistoryHandler(gamePath);
             }
         }
 

@@ -9,10 +9,10 @@ namespace App.Notifications;
 /// </summary>
 public abstract class OverlayDialogService
 {
-    public abstract Task<string?> PromptForPath(string prompt, string? errorMessage = null);
+    public abstract Task<string?> PromptForPassword(string prompt, string? errorMessage = null);
     public abstract Task<bool> Confirm(ModernConfirmDialogConfig config);
     public abstract Task CopyFiles(string source, string destination, string mode);
     public abstract Task ReportCrash(CrashDiagnosticResult diagResult, string? gamePath);
-    public abstract Task ShowMessage(string? gamePath);
+    public abstract Task ShowCrashHistory(string? gamePath);
     public abstract Task ShowUpdate(UpdateInfo updateInfo);
 }

@@ -82,9 +82,9 @@ namespace GTA5ModInstaller.Avalonia
                 dialogHandlers.ConfirmDialogHandler = ShowConfirmDialogAsync;
                 dialogHandlers.CopyFilesHandler = ShowLicenseBlockedDialogAsync;
                 dialogHandlers.CrashReportHandler = ShowCrashDiagnosticDialogAsync;
-                dialogHandlers.MessageHandler = ShowLogReportedAsync;
+                dialogHandlers.CrashHistoryHandler = ShowCrashHistoryAsync;
                 dialogHandlers.UpdateHandler = ShowUpdateDialogAsync;
-                dialogHandlers.PathPromptHandler = ShowPasswordPromptAsync;
+                dialogHandlers.PasswordPromptHandler = ShowPasswordPromptAsync;
             }
 
             // Wire up archive password prompt
@@ -246,7 +246,7 @@ namespace GTA5ModInstaller.Avalonia
             if (overlay != null) await overlay.ShowAndWaitAsync(diagnostic, path);
         }
 
-        private async Task ShowLogReportedAsync(string path)
+        private async Task ShowCrashHistoryAsync(string path)
         {
             var overlay = this.FindControl<WorkstationCrashHistoryOverlay>(BindingMetadata.Messages.lga());
             if (overlay != null) await overlay.ShowAndWaitAsync(path);
@@ -285,7 +285,7 @@ namespace GTA5ModInstaller.Avalonia
                 // overlay.
                 return null;
             }
-            return await _dialogService.PromptForPath(s, err);
+            return await _dialogService.PromptForPassword(s, err);
         }
 
         private void LicenseService_LicenseLoggedOut(string title, string supportEmail)

@@ -615,7 +615,7 @@ public partial class DashboardViewModel : BaseViewModel
     {
         try
         {
-            await _overlayDialogService.ShowMessage(CurrentGame?.GamePath);
+            await _overlayDialogService.ShowCrashHistory(CurrentGame?.GamePath);
 
             // Sau khi đóng popup lịch sử, tự động cập nhật lại nhãn lần sự cố cuối cùng trên Dashboard
             await RefreshLastCrashDisplayAsync();
