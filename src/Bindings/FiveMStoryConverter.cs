@@ -13,11 +13,11 @@ namespace Bindings
 {
     public class FiveMStoryConverter : IFiveMStoryConverter
     {
-        private readonly ILogger _ids;
+        private readonly ILogger _logger;
 
-        public FiveMStoryConverter(ILogger ids)
+        public FiveMStoryConverter(ILogger logger)
         {
-            _ids = ids;
+            _logger = logger;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Bindings
                 };
 
                 statusCallback?.Invoke(Messages.nvy());
-                _ids.LogInfo(Messages.nvz() + Path.GetFileName(sourceModPath));
+                _logger.LogInfo(Messages.nvz() + Path.GetFileName(sourceModPath));
 
                 if (Directory.Exists(sourceModPath))
                 {
@@ -272,7 +272,7 @@ namespace Bindings
                 if (hasEscrow)
                 {
                     res.EscrowWarningMessage = Messages.nwn();
-                    _ids.LogWarning(Messages.nwo() + res.EscrowWarningMessage);
+                    _logger.LogWarning(Messages.nwo() + res.EscrowWarningMessage);
                 }
 
                 // --- Генерация контента для предварительного просмотра в UI ---
@@ -283,7 +283,7 @@ namespace Bindings
                 res.Setup2XmlPreview = BuildSetup2Xml(res.DlcName);
                 res.ContentXmlPreview = BuildContentXml(res, null);
 
-                _ids.LogSuccess($"{Messages.nwq()}{res.ModelsCount}{Messages.nwr()}{res.VehicleModsCount}{Messages.nws()}{res.TexturesCount}{Messages.nwt()}{res.MetasCount}{Messages.nwu()}");
+                _logger.LogSuccess($"{Messages.nwq()}{res.ModelsCount}{Messages.nwr()}{res.VehicleModsCount}{Messages.nws()}{res.TexturesCount}{Messages.nwt()}{res.MetasCount}{Messages.nwu()}");
 
                 return res;
             });
@@ -309,7 +309,7 @@ namespace Bindings
                 if (File.Exists(finalContentRpfPath)) File.Delete(finalContentRpfPath);
 
                 statusCallback?.Invoke(Messages.nwv() + dlcName + Messages.lyb());
-                _ids.LogInfo(Messages.nww() + finalContentRpfPath);
+                _logger.LogInfo(Messages.nww() + finalContentRpfPath);
 
                 // Создаем временную папку для паковки RPF
                 string tempPackDir = Path.Combine(sourceFiles.TempWorkingDir, Messages.nwx());
@@ -384,7 +384,7 @@ namespace Bindings
                             }
                         }
                         vehicleRpfBinaryData = File.ReadAllBytes(vehicleRpfPath);
-                        _ids.LogInfo($"{Messages.nxb()}{vehicleRpfName}{Messages.nxc()}{sourceFiles.VehicleModFiles.Count}{Messages.nxd()}");
+                        _logger.LogInfo($"{Messages.nxb()}{vehicleRpfName}{Messages.nxc()}{sourceFiles.VehicleModFiles.Count}{Messages.nxd()}");
                     }
 
                     statusCallback?.Invoke(Messages.nxe());
@@ -437,7 +437,7 @@ namespace Bindings
                     {
                         byte[] vehiclesMetaData = Encoding.UTF8.GetBytes(GetDefaultRawVehiclesMeta(sourceFiles.SpawnName));
                         RpfFile.CreateFile(appDataDir, Messages.mrs(), vehiclesMetaData, true);
-                        _ids.LogInfo(Messages.nxj() + sourceFiles.SpawnName + Messages.kni());
+                        _logger.LogInfo(Messages.nxj() + sourceFiles.SpawnName + Messages.kni());
                     }
 
                     var commonDir = RpfFile.CreateDirectory(contentRpfFile.Root, Messages.kpn());
@@ -467,7 +467,7 @@ namespace Bindings
                     }
 
                     sourceFiles.ExportedDlcRpfPath = finalContentRpfPath;
-                    _ids.LogSuccess(Messages.nxp() + finalContentRpfPath);
+                    _logger.LogSuccess(Messages.nxp() + finalContentRpfPath);
 
                     return finalContentRpfPath;
                 }

@@ -43,7 +43,7 @@ namespace Bindings
             await Task.Delay(TimeSpan.FromSeconds(25.0));
             logger.LogInfo("Executing clean game restore...");
             // Returns true only if at least one process was killed; false when none were running.
-            return await Task.Run<bool>(new Func<bool>(this.TerminateGameProcesses));
+            return await Task.Run(TerminateGameProcesses);
         }
 
         private void RunHealthChecks(GameDoctorReport report, GameInstallInfo installInfo)
@@ -231,15 +231,13 @@ namespace Bindings
             bool result = false;
             // Names without extension, as GetProcessesByName expects. The log message appends
             // ".exe" itself.
-            string[] array = new string[6] { "GTA5", "GTA5_Enhanced", "PlayGTAV", "RageFire", "FiveM", "FiveHeal" };
-            string[] array2 = array;
-            foreach (string text in array2)
+            foreach (string processName in new[] { "GTA5", "GTA5_Enhanced", "PlayGTAV", "RageFire", "FiveM", "FiveHeal" })
             {
                 // The try wraps each name, so a failure on one name does not stop the remaining
                 // names. It does skip any other processes of that same name.
                 try
                 {
-                    Process[] processesByName = Process.GetProcessesByName(text);
+                    Process[] processesByName = Process.GetProcessesByName(processName);
                     foreach (Process process in processesByName)
                     {
                         process.Kill();
@@ -247,12 +245,12 @@ namespace Bindings
                         // has not exited by then.
                         process.WaitForExit(3000);
                         result = true;
-                        logger.LogSuccess("💥 Terminated stubborn corrupted background signal worker: " + text + ".exe");
+                        logger.LogSuccess("💥 Terminated stubborn corrupted background signal worker: " + processName + ".exe");
                     }
                 }
                 catch (Exception ex)
                 {
-                    logger.LogWarning("⚠️ Signal block shutting down " + text + ": " + ex.Message);
+                    logger.LogWarning("⚠️ Signal block shutting down " + processName + ": " + ex.Message);
                 }
             }
             return result;

@@ -20,7 +20,7 @@ public class MapModInstaller : IMapModService
     private readonly ILogger _installLog;
     private readonly IRpfArchiveSync _archiveSync;
     private readonly IDlcListService _dlcService;
-    private readonly IModHistoryStore _xmlStorage;
+    private readonly IModHistoryStore _historyStore;
     private readonly IGen9ConversionService _gen9Service;
     private readonly string _mapModLibraryFilePath;
     private readonly string _extractedRpfPath;
@@ -29,13 +29,13 @@ public class MapModInstaller : IMapModService
         ILogger installLog,
         IRpfArchiveSync archiveSync,
         IDlcListService dlcService,
-        IModHistoryStore xmlStorage,
+        IModHistoryStore historyStore,
         IGen9ConversionService gen9Service)
     {
         _installLog = installLog;
         _archiveSync = archiveSync;
         _dlcService = dlcService;
-        _xmlStorage = xmlStorage;
+        _historyStore = historyStore;
         _gen9Service = gen9Service;
 
         // Library and extraction paths hang off the application's base directory, not the working
@@ -666,7 +666,7 @@ public class MapModInstaller : IMapModService
                         new XmlModificationEntry { InternalPath = AppConfig.DlcListFileName, AddedLine = $"{AppConfig.DlcListItemTag} = {AppConfig.DlcPackPlatformPrefix}{map.FolderName}/" }
                     }
                 };
-                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
+                await _historyStore.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {
@@ -773,7 +773,7 @@ public class MapModInstaller : IMapModService
                     InstalledAt = map.InstalledAt,
                     InstalledFiles = new List<string> { Path.Combine(AppConfig.MenyooStuffFolderName, AppConfig.MenyooFolderName, Path.GetFileName(map.SourceFilePath)) }
                 };
-                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
+                await _historyStore.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {
@@ -944,7 +944,7 @@ public class MapModInstaller : IMapModService
                     InstalledAt = map.InstalledAt,
                     InstalledFiles = sourceFiles.Select(f => Path.GetFileName(f)).ToList()
                 };
-                await _xmlStorage.RecordHistoryAsync(game.GamePath, historyItem);
+                await _historyStore.RecordHistoryAsync(game.GamePath, historyItem);
             }
             catch (Exception logEx)
             {

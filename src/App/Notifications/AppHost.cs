@@ -37,7 +37,7 @@ namespace App.Notifications
 		/// Prefers an orderly shutdown through the desktop lifetime. Exit code 0 is forced only
 		/// when no classic desktop lifetime exists.
 		/// </summary>
-		public void Shutdown2()
+		public void Shutdown()
 		{
 			if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
 			{

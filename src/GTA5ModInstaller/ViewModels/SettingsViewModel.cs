@@ -277,7 +277,7 @@ namespace GTA5ModInstaller.ViewModels
                 }
 
                 // Shut down current instance
-                AppHost.Instance?.Shutdown2();
+                AppHost.Instance?.Shutdown();
             }
         }
 
