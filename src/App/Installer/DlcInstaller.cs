@@ -29,7 +29,7 @@ namespace App.Installer
                 try
                 {
                     await Owner._archiveSync.EnsureStagingFoldersAsync(Install.GamePath);
-                    string dlcDir = System.IO.Path.Combine(Install.DlcPacksPath, "patchday_custom");
+                    string dlcDir = System.IO.Path.Combine(Install.DlcPacksPath, DlcName);
                     if (!System.IO.Directory.Exists(dlcDir)) System.IO.Directory.CreateDirectory(dlcDir);
                     string markerPath = System.IO.Path.Combine(dlcDir, "patchday_custom_content.txt");
                     // An existing marker is left untouched, whatever it contains.
@@ -39,7 +39,7 @@ namespace App.Installer
                         Owner._logger.LogInfo("Marked patchday_custom for manual repair");
                     }
                     // The pack is disabled on every run, even when the marker already existed.
-                    await Owner._dlcService.AddDlcListEntryAsync(Install.GamePath, "patchday_custom");
+                    await Owner._dlcService.AddDlcListEntryAsync(Install.GamePath, DlcName);
                     return true;
                 }
                 catch (System.Exception ex) { Owner._logger.LogError("EnsureSuperModDlc failed: " + ex.Message, ex); return false; }
@@ -58,7 +58,7 @@ namespace App.Installer
                     await Owner.RemoveModFilesAsync(Install);
 
                     var historyItem = new ModHistoryItem{ ModName = "SuperMod " + ModName, ModType = ModType.Replace, InstalledAt = DateTime.UtcNow };
-                    var targetDir = System.IO.Path.Combine(System.IO.Path.Combine(Install.DlcPacksPath, "patchday_custom"), "content_files");
+                    var targetDir = System.IO.Path.Combine(System.IO.Path.Combine(Install.DlcPacksPath, DlcName), "content_files");
                     if (!System.IO.Directory.Exists(targetDir)) System.IO.Directory.CreateDirectory(targetDir);
                     foreach (string file in Files)
                     {
