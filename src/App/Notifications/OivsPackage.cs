@@ -49,10 +49,10 @@ public class OivsPackage : IDisposable
         }
     }
 
-    public static OivsPackage Open(string a)
+    public static OivsPackage Open(string path)
     {
         var instance = new OivsPackage();
-        instance.Load(a);
+        instance.Load(path);
         return instance;
     }
 
@@ -84,16 +84,16 @@ public class OivsPackage : IDisposable
         {
             ParseSettings(settingsNode);
         }
-        string generate7 = Messages.kzv();
-        string generate6 = Messages.kzw();
-        string generate5 = Messages.kzx();
-        string generate4 = Messages.kzy();
-        string generate3 = Messages.kzz();
-        string[] array = new string[5] { generate7, generate6, generate5, generate4, generate3 };
-        string[] array2 = array;
-        foreach (string text in array2)
+        string packageFileName1 = Messages.kzv();
+        string packageFileName2 = Messages.kzw();
+        string packageFileName3 = Messages.kzx();
+        string packageFileName4 = Messages.kzy();
+        string packageFileName5 = Messages.kzz();
+        string[] packageFileNames = new string[5] { packageFileName1, packageFileName2, packageFileName3, packageFileName4, packageFileName5 };
+        string[] namesToTry = packageFileNames;
+        foreach (string fileName in namesToTry)
         {
-            string candidate = Path.Combine(workingRoot, text);
+            string candidate = Path.Combine(workingRoot, fileName);
             if (File.Exists(candidate))
             {
                 PackagePath = candidate;
@@ -105,11 +105,11 @@ public class OivsPackage : IDisposable
         {
             try
             {
-                string[] array3 = Directory.GetFiles(workingRoot, Messages.laa(), System.IO.SearchOption.AllDirectories);
-                if (array3.Length != 0)
+                string[] foundPackages = Directory.GetFiles(workingRoot, Messages.laa(), System.IO.SearchOption.AllDirectories);
+                if (foundPackages.Length != 0)
                 {
-                    PackagePath = array3[0];
-                    PackageBytes = File.ReadAllBytes(array3[0]);
+                    PackagePath = foundPackages[0];
+                    PackageBytes = File.ReadAllBytes(foundPackages[0]);
                 }
             }
             catch
@@ -132,21 +132,21 @@ public class OivsPackage : IDisposable
         XmlNode componentsNode = documentElement.SelectSingleNode(Messages.lcq());
         if (componentsNode != null)
         {
-            foreach (XmlNode childNode in componentsNode.ChildNodes)
+            foreach (XmlNode componentNode in componentsNode.ChildNodes)
             {
-                if (childNode.NodeType != XmlNodeType.Element || !(childNode.Name == Messages.lcr()))
+                if (componentNode.NodeType != XmlNodeType.Element || !(componentNode.Name == Messages.lcr()))
                 {
                     continue;
                 }
                 var item = new ComponentItem
                 {
-                    Name = GetAttribute(childNode, Messages.lcs()),
-                    Description = GetAttribute(childNode, Messages.lal()),
-                    IsSelected = ParseBool(GetAttribute(childNode, Messages.lct()), defaultValue: false),
-                    IsRequired = ParseBool(GetAttribute(childNode, Messages.lcu()), defaultValue: false)
+                    Name = GetAttribute(componentNode, Messages.lcs()),
+                    Description = GetAttribute(componentNode, Messages.lal()),
+                    IsSelected = ParseBool(GetAttribute(componentNode, Messages.lct()), defaultValue: false),
+                    IsRequired = ParseBool(GetAttribute(componentNode, Messages.lcu()), defaultValue: false)
                 };
                 item.IsIncluded = item.IsSelected || item.IsRequired;
-                ReadComponentData(item, childNode);
+                ReadComponentData(item, componentNode);
                 Components.Add(item);
             }
         }
@@ -155,35 +155,35 @@ public class OivsPackage : IDisposable
         {
             return;
         }
-        foreach (XmlNode childNode2 in groupsNode.ChildNodes)
+        foreach (XmlNode groupNode in groupsNode.ChildNodes)
         {
-            if (childNode2.NodeType != XmlNodeType.Element || !(childNode2.Name == Messages.lcw()))
+            if (groupNode.NodeType != XmlNodeType.Element || !(groupNode.Name == Messages.lcw()))
             {
                 continue;
             }
             string attributemulti = Messages.lcs();
             string attributesingle = Messages.lbp();
             string generateListText = Messages.lcj();
-            string singleVal = (string.IsNullOrEmpty(GetAttribute(childNode2, attributesingle)) ? generateListText : GetAttribute(childNode2, attributesingle));
+            string singleVal = (string.IsNullOrEmpty(GetAttribute(groupNode, attributesingle)) ? generateListText : GetAttribute(groupNode, attributesingle));
             var group = new OptionGroup
             {
-                Name = GetAttribute(childNode2, attributemulti),
+                Name = GetAttribute(groupNode, attributemulti),
                 Title = singleVal,
-                Tooltip = GetAttribute(childNode2, Messages.lcx()),
-                IsEnabled = ParseBool(GetAttribute(childNode2, Messages.lcy()), defaultValue: true),
-                DefaultOption = string.IsNullOrEmpty(GetAttribute(childNode2, Messages.lcu())) ? Messages.lck() : GetAttribute(childNode2, Messages.lcu()),
-                Value = GetChildText(childNode2, Messages.laq())
+                Tooltip = GetAttribute(groupNode, Messages.lcx()),
+                IsEnabled = ParseBool(GetAttribute(groupNode, Messages.lcy()), defaultValue: true),
+                DefaultOption = string.IsNullOrEmpty(GetAttribute(groupNode, Messages.lcu())) ? Messages.lck() : GetAttribute(groupNode, Messages.lcu()),
+                Value = GetChildText(groupNode, Messages.laq())
             };
-            foreach (XmlNode childNodes in childNode2.ChildNodes)
+            foreach (XmlNode optionNode in groupNode.ChildNodes)
             {
-                if (childNodes.NodeType == XmlNodeType.Element && !(childNodes.Name != Messages.lcz()))
+                if (optionNode.NodeType == XmlNodeType.Element && !(optionNode.Name != Messages.lcz()))
                 {
                     var option = new OptionItem
                     {
-                        Name = GetAttribute(childNodes, Messages.lcs()),
-                        Description = GetAttribute(childNodes, Messages.lal())
+                        Name = GetAttribute(optionNode, Messages.lcs()),
+                        Description = GetAttribute(optionNode, Messages.lal())
                     };
-                    ReadComponentData(option, childNodes);
+                    ReadComponentData(option, optionNode);
                     group.Options.Add(option);
                 }
             }
@@ -192,111 +192,111 @@ public class OivsPackage : IDisposable
         }
     }
 
-    private void ReadComponentData(ComponentBase a, XmlNode b)
+    private void ReadComponentData(ComponentBase component, XmlNode node)
     {
-        a.Identifier = GetChildText(b, Messages.laq());
-        XmlNode xmlNode = b.SelectSingleNode(Messages.lda());
-        if (xmlNode != null)
+        component.Identifier = GetChildText(node, Messages.laq());
+        XmlNode conditionsNode = node.SelectSingleNode(Messages.lda());
+        if (conditionsNode != null)
         {
-            foreach (XmlNode childNode in xmlNode.ChildNodes)
+            foreach (XmlNode conditionNode in conditionsNode.ChildNodes)
             {
-                if (childNode.NodeType != XmlNodeType.Element)
+                if (conditionNode.NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
-                if (childNode.Name == Messages.ldb())
+                if (conditionNode.Name == Messages.ldb())
                 {
-                    List<ComponentCondition> conditions = a.Conditions;
+                    List<ComponentCondition> conditions = component.Conditions;
                     var condition = new ComponentCondition
                     {
-                        Name = GetAttribute(childNode, Messages.lcx()),
-                        FilePath = GetAttribute(childNode, Messages.ldc()),
-                        RegistryKey = GetAttribute(childNode, Messages.ldd())
+                        Name = GetAttribute(conditionNode, Messages.lcx()),
+                        FilePath = GetAttribute(conditionNode, Messages.ldc()),
+                        RegistryKey = GetAttribute(conditionNode, Messages.ldd())
                     };
                     conditions.Add(condition);
                 }
-                else if (childNode.Name == Messages.lde())
+                else if (conditionNode.Name == Messages.lde())
                 {
-                    List<ComponentCondition> conditions = a.Conditions;
+                    List<ComponentCondition> conditions = component.Conditions;
                     var condition = new ComponentCondition
                     {
-                        Target = GetAttribute(childNode, Messages.kpe()),
-                        Expected = GetAttribute(childNode, Messages.ldf())
+                        Target = GetAttribute(conditionNode, Messages.kpe()),
+                        Expected = GetAttribute(conditionNode, Messages.ldf())
                     };
                     conditions.Add(condition);
                 }
             }
         }
-        XmlNode xmlNode2 = b.SelectSingleNode(Messages.ldg());
-        if (xmlNode2 == null)
+        XmlNode filesNode = node.SelectSingleNode(Messages.ldg());
+        if (filesNode == null)
         {
             return;
         }
-        foreach (XmlNode childNode2 in xmlNode2.ChildNodes)
+        foreach (XmlNode entryNode in filesNode.ChildNodes)
         {
-            if (childNode2.NodeType == XmlNodeType.Element)
+            if (entryNode.NodeType == XmlNodeType.Element)
             {
-                if (childNode2.Name == Messages.kzp())
+                if (entryNode.Name == Messages.kzp())
                 {
-                    a.XmlSources.Add(childNode2);
+                    component.XmlSources.Add(entryNode);
                 }
-                else if (childNode2.Name == Messages.ldh())
+                else if (entryNode.Name == Messages.ldh())
                 {
-                    a.FolderPaths.Add(GetAttribute(childNode2, Messages.lbt()));
+                    component.FolderPaths.Add(GetAttribute(entryNode, Messages.lbt()));
                 }
             }
         }
     }
 
-    private void ParseMetadata(XmlNode a)
+    private void ParseMetadata(XmlNode metadataNode)
     {
-        Options.SetName(GetChildText(a, Messages.lal()));
-        XmlNode xmlNode = a.SelectSingleNode(Messages.lam());
-        if (xmlNode != null)
+        Options.SetName(GetChildText(metadataNode, Messages.lal()));
+        XmlNode versionNode = metadataNode.SelectSingleNode(Messages.lam());
+        if (versionNode != null)
         {
-            int.TryParse(GetChildText(xmlNode, Messages.lan()), out var result);
-            int.TryParse(GetChildText(xmlNode, Messages.lao()), out var result2);
-            Options.VersionMajor = (result > 0) ? result : 1;
-            Options.VersionMinor = result2;
-            Options.VersionTag = GetChildText(xmlNode, Messages.lap());
+            int.TryParse(GetChildText(versionNode, Messages.lan()), out var majorVersion);
+            int.TryParse(GetChildText(versionNode, Messages.lao()), out var minorVersion);
+            Options.VersionMajor = (majorVersion > 0) ? majorVersion : 1;
+            Options.VersionMinor = minorVersion;
+            Options.VersionTag = GetChildText(versionNode, Messages.lap());
         }
-        XmlNode xmlNode2 = a.SelectSingleNode(Messages.laq());
-        if (xmlNode2 != null)
+        XmlNode descriptionNode = metadataNode.SelectSingleNode(Messages.laq());
+        if (descriptionNode != null)
         {
-            Options.SetDescription(xmlNode2.InnerText);
+            Options.SetDescription(descriptionNode.InnerText);
         }
-        XmlNode xmlNode3 = a.SelectSingleNode(Messages.lau());
-        if (xmlNode3 != null)
+        XmlNode licenseNode = metadataNode.SelectSingleNode(Messages.lau());
+        if (licenseNode != null)
         {
-            Options.License = xmlNode3.InnerText;
+            Options.License = licenseNode.InnerText;
         }
-        XmlNode xmlNode4 = a.SelectSingleNode(Messages.lav());
-        if (xmlNode4 != null)
+        XmlNode authorNode = metadataNode.SelectSingleNode(Messages.lav());
+        if (authorNode != null)
         {
-            Options.SetAuthor(GetChildText(xmlNode4, Messages.law()));
-            Options.AuthorActionLink = GetChildText(xmlNode4, Messages.lay());
+            Options.SetAuthor(GetChildText(authorNode, Messages.law()));
+            Options.AuthorActionLink = GetChildText(authorNode, Messages.lay());
             if (string.IsNullOrEmpty(Options.AuthorActionLink))
             {
-                Options.AuthorActionLink = GetChildText(xmlNode4, Messages.lax());
+                Options.AuthorActionLink = GetChildText(authorNode, Messages.lax());
             }
-            Options.AuthorWeb = GetChildText(xmlNode4, Messages.laz());
-            Options.AuthorYoutube = GetChildText(xmlNode4, Messages.lba());
+            Options.AuthorWeb = GetChildText(authorNode, Messages.laz());
+            Options.AuthorYoutube = GetChildText(authorNode, Messages.lba());
         }
     }
 
-    private void ParseSettings(XmlNode a)
+    private void ParseSettings(XmlNode settingsNode)
     {
-        XmlNode xmlNode = a.SelectSingleNode(Messages.lbd());
-        if (xmlNode != null)
+        XmlNode headerBackgroundNode = settingsNode.SelectSingleNode(Messages.lbd());
+        if (headerBackgroundNode != null)
         {
-            Options.HeaderBackground = xmlNode.InnerText;
-            XmlAttribute xmlAttribute = xmlNode.Attributes?[Messages.lbe()];
-            if (xmlAttribute != null && bool.TryParse(xmlAttribute.Value, out var result))
+            Options.HeaderBackground = headerBackgroundNode.InnerText;
+            XmlAttribute blackTextAttribute = headerBackgroundNode.Attributes?[Messages.lbe()];
+            if (blackTextAttribute != null && bool.TryParse(blackTextAttribute.Value, out var useBlackText))
             {
-                Options.UseBlackTextColor = result;
+                Options.UseBlackTextColor = useBlackText;
             }
         }
-        Options.IconBackground = GetChildText(a, Messages.lbf());
+        Options.IconBackground = GetChildText(settingsNode, Messages.lbf());
     }
 
     public SelectionState CaptureDefaultSelection()
@@ -333,19 +333,19 @@ public class OivsPackage : IDisposable
         return state;
     }
 
-    public List<ManifestEntry> CollectSelectedFiles(SelectionState a)
+    public List<ManifestEntry> CollectSelectedFiles(SelectionState selection)
     {
         var list = new List<ManifestEntry>();
         foreach (ComponentItem component in Components)
         {
-            if (component.IsSelected || a.SelectedNames.Contains(component.Name))
+            if (component.IsSelected || selection.SelectedNames.Contains(component.Name))
             {
                 AddComponentFiles(component, list);
             }
         }
         foreach (OptionGroup group in Groups)
         {
-            if (!a.Choices.TryGetValue(group.Name, out var value))
+            if (!selection.Choices.TryGetValue(group.Name, out var value))
             {
                 value = group.DefaultOption ?? Messages.lck();
             }
@@ -361,55 +361,55 @@ public class OivsPackage : IDisposable
         return list;
     }
 
-    private void AddComponentFiles(ComponentBase a, List<ManifestEntry> b)
+    private void AddComponentFiles(ComponentBase component, List<ManifestEntry> files)
     {
-        foreach (XmlNode xmlNode in a.XmlSources)
+        foreach (XmlNode sourceNode in component.XmlSources)
         {
-            PackageLoader.ParseChildren(xmlNode, b);
+            PackageLoader.ParseChildren(sourceNode, files);
         }
-        foreach (string folderPath in a.FolderPaths)
+        foreach (string folderPath in component.FolderPaths)
         {
             if (string.IsNullOrWhiteSpace(folderPath))
             {
                 continue;
             }
-            string text = folderPath.Replace(Messages.kwe(), Messages.kwf()).TrimStart('\\');
-            string text2 = Path.GetFullPath(Path.Combine(ContentRoot, text));
+            string relativePath = folderPath.Replace(Messages.kwe(), Messages.kwf()).TrimStart('\\');
+            string fullPath = Path.GetFullPath(Path.Combine(ContentRoot, relativePath));
             string root = Path.GetFullPath(ContentRoot).TrimEnd('\\', '/');
-            if (!Directory.Exists(text2) || (!text2.Equals(root, StringComparison.OrdinalIgnoreCase) && !text2.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)))
+            if (!Directory.Exists(fullPath) || (!fullPath.Equals(root, StringComparison.OrdinalIgnoreCase) && !fullPath.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)))
             {
                 continue;
             }
-            foreach (string text3 in Directory.EnumerateFiles(text2, Messages.kqa(), System.IO.SearchOption.AllDirectories))
+            foreach (string filePath in Directory.EnumerateFiles(fullPath, Messages.kqa(), System.IO.SearchOption.AllDirectories))
             {
-                string item = text3.Substring(text2.Length).TrimStart('\\', '/');
+                string item = filePath.Substring(fullPath.Length).TrimStart('\\', '/');
                 var entry = new BinaryFileEntry();
-                entry.SetSource(Path.Combine(text, item));
+                entry.SetSource(Path.Combine(relativePath, item));
                 entry.SetTarget(item);
-                b.Add(entry);
+                files.Add(entry);
             }
         }
     }
 
-    public PackageLoader CreateInstallPlan(SelectionState a)
+    public PackageLoader CreateInstallPlan(SelectionState selection)
     {
-        List<ManifestEntry> files = CollectSelectedFiles(a);
+        List<ManifestEntry> files = CollectSelectedFiles(selection);
         return PackageLoader.Create(Options, ContentRoot, files, PackageBytes);
     }
 
-    private static string GetAttribute(XmlNode a, string b)
+    private static string GetAttribute(XmlNode node, string name)
     {
-        return a?.Attributes?[b]?.Value ?? string.Empty;
+        return node?.Attributes?[name]?.Value ?? string.Empty;
     }
 
-    private static string GetChildText(XmlNode a, string b)
+    private static string GetChildText(XmlNode node, string xpath)
     {
-        return a?.SelectSingleNode(b)?.InnerText.Trim() ?? string.Empty;
+        return node?.SelectSingleNode(xpath)?.InnerText.Trim() ?? string.Empty;
     }
 
-    private static bool ParseBool(string a, bool defaultValue)
+    private static bool ParseBool(string value, bool defaultValue)
     {
-        if (!bool.TryParse(a, out var result))
+        if (!bool.TryParse(value, out var result))
         {
             return defaultValue;
         }
