@@ -9,31 +9,31 @@ public static class TempPaths
     private const double SpaceFactor = 1.15;
     private const long SpaceReserve = 268435456L;
 
-    public static string CreateWorkingDirectory(string a, string b = "OIVInstaller_")
+    public static string CreateWorkingDirectory(string sourcePath, string prefix = "OIVInstaller_")
     {
-        string text = b + Guid.NewGuid().ToString(Messages.kom());
-        long num = 0L;
+        string directoryName = prefix + Guid.NewGuid().ToString(Messages.kom());
+        long requiredBytes = 0L;
         try
         {
-            var fileInfo = new FileInfo(a);
+            var fileInfo = new FileInfo(sourcePath);
             if (fileInfo.Exists)
             {
-                num = (long)((double)fileInfo.Length * SpaceFactor) + SpaceReserve;
+                requiredBytes = (long)((double)fileInfo.Length * SpaceFactor) + SpaceReserve;
             }
         }
         catch
         {
         }
-        string[] array = GetCandidateRoots(a);
-        foreach (string text2 in array)
+        string[] candidateRoots = GetCandidateRoots(sourcePath);
+        foreach (string root in candidateRoots)
         {
-            if (string.IsNullOrEmpty(text2) || (num > 0 && GetAvailableSpace(text2) < num))
+            if (string.IsNullOrEmpty(root) || (requiredBytes > 0 && GetAvailableSpace(root) < requiredBytes))
             {
                 continue;
             }
             try
             {
-                string path = Path.Combine(text2, text);
+                string path = Path.Combine(root, directoryName);
                 Directory.CreateDirectory(path);
                 return path;
             }
@@ -41,34 +41,34 @@ public static class TempPaths
             {
             }
         }
-        string text3 = Path.Combine(Path.GetTempPath(), text);
-        Directory.CreateDirectory(text3);
-        return text3;
+        string fallbackPath = Path.Combine(Path.GetTempPath(), directoryName);
+        Directory.CreateDirectory(fallbackPath);
+        return fallbackPath;
     }
 
-    private static string[] GetCandidateRoots(string a)
+    private static string[] GetCandidateRoots(string sourcePath)
     {
         string tempPath = Path.GetTempPath();
-        string text = null;
+        string siblingRoot = null;
         try
         {
-            string text2 = Path.GetDirectoryName(Path.GetFullPath(a));
-            if (!string.IsNullOrEmpty(text2))
+            string sourceDirectory = Path.GetDirectoryName(Path.GetFullPath(sourcePath));
+            if (!string.IsNullOrEmpty(sourceDirectory))
             {
-                text = Path.Combine(text2, Messages.ldi());
+                siblingRoot = Path.Combine(sourceDirectory, Messages.ldi());
             }
         }
         catch
         {
         }
-        return new string[2] { tempPath, text }.Where((string? it) => !string.IsNullOrEmpty(it)).Select((string? it) => it).ToArray();
+        return new string[2] { tempPath, siblingRoot }.Where((string? it) => !string.IsNullOrEmpty(it)).Select((string? it) => it).ToArray();
     }
 
-    private static long GetAvailableSpace(string a)
+    private static long GetAvailableSpace(string path)
     {
         try
         {
-            string pathRoot = Path.GetPathRoot(Path.GetFullPath(a));
+            string pathRoot = Path.GetPathRoot(Path.GetFullPath(path));
             if (pathRoot != null)
             {
                 var driveInfo = new DriveInfo(pathRoot);
