@@ -12,54 +12,54 @@ namespace App.Notifications
         private const string UppercaseLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 
         /// <summary>
-        /// Runs the exact path first and rewrites it only when that finds nothing. c is true only
+        /// Runs the exact path first and rewrites it only when that finds nothing. foundByRewrite is true only
         /// when the rewritten path found the node. Only the rewritten lookup is wrapped in try.
         /// </summary>
-        public static System.Xml.XmlNode SelectSingleNodeOrFallback(System.Xml.XmlNode a, string b, out bool c)
+        public static System.Xml.XmlNode SelectSingleNodeOrFallback(System.Xml.XmlNode node, string xpath, out bool foundByRewrite)
         {
-            c = false;
-            XmlNode d = a.SelectSingleNode(b);
-            if (d != null)
+            foundByRewrite = false;
+            XmlNode result = node.SelectSingleNode(xpath);
+            if (result != null)
             {
-                return d;
+                return result;
             }
-            string e = ReplaceWithCaseVariant(b);
+            string rewrittenXpath = ReplaceWithCaseVariant(xpath);
             // When the rewrite changes nothing, the same query would just run again, so null is
             // returned directly.
-            if (e == b)
+            if (rewrittenXpath == xpath)
             {
                 return null;
             }
             try
             {
-                d = a.SelectSingleNode(e);
+                result = node.SelectSingleNode(rewrittenXpath);
             }
             catch
             {
                 return null;
             }
-            c = d != null;
-            return d;
+            foundByRewrite = result != null;
+            return result;
         }
 
-        internal static string ReplaceWithCaseVariant(string a)
+        internal static string ReplaceWithCaseVariant(string xpath)
         {
-            return Regex.Replace(a,
+            return Regex.Replace(xpath,
                 BindingMetadata.Messages.ldj(),
-                delegate(Match e)
+                delegate(Match match)
                 {
-                    string value = e.Groups[BindingMetadata.Messages.nlp()].Value;
+                    string value = match.Groups[BindingMetadata.Messages.nlp()].Value;
                     // A group with no letters has no case variant, so the match stays as it was.
                     if (!value.Any(char.IsLetter))
                     {
-                        return e.Value;
+                        return match.Value;
                     }
                     // An XPath string literal cannot contain its own delimiter, so the delimiter
                     // depends on whether the value holds a double quote.
-                    string value2 = value.Contains('"') ? BindingMetadata.Messages.mki() : BindingMetadata.Messages.mcb();
-                    return $"{BindingMetadata.Messages.nlq()}{e.Groups[BindingMetadata.Messages.nlr()].Value}{BindingMetadata.Messages.nls()}"
+                    string quote = value.Contains('"') ? BindingMetadata.Messages.mki() : BindingMetadata.Messages.mcb();
+                    return $"{BindingMetadata.Messages.nlq()}{match.Groups[BindingMetadata.Messages.nlr()].Value}{BindingMetadata.Messages.nls()}"
                         + $"{BindingMetadata.Messages.nlt()}{BindingMetadata.Messages.nlu()}{BindingMetadata.Messages.nlv()}{BindingMetadata.Messages.nlw()}"
-                        + $"{value2}{value.ToUpperInvariant()}{value2}";
+                        + $"{quote}{value.ToUpperInvariant()}{quote}";
                 });
         }
     }
