@@ -6,22 +6,22 @@ namespace App.Notifications
 {
     public static class VersionPrefixHelper
     {
-        public static string PreserveVersionPrefix(string a, string b)
+        public static string PreserveVersionPrefix(string source, string target)
         {
-            if (string.IsNullOrEmpty(a) || string.IsNullOrEmpty(b))
+            if (string.IsNullOrEmpty(source) || string.IsNullOrEmpty(target))
             {
-                return b;
+                return target;
             }
-            Match c = Regex.Match(a, BindingMetadata.Messages.ldk());
-            Match d = Regex.Match(b, BindingMetadata.Messages.ldk());
-            // b is returned unchanged when either string lacks a match or both matches are already
+            Match sourcePrefix = Regex.Match(source, BindingMetadata.Messages.ldk());
+            Match targetPrefix = Regex.Match(target, BindingMetadata.Messages.ldk());
+            // target is returned unchanged when either string lacks a match or both matches are already
             // equal.
-            if (!c.Success || !d.Success || c.Value == d.Value)
+            if (!sourcePrefix.Success || !targetPrefix.Success || sourcePrefix.Value == targetPrefix.Value)
             {
-                return b;
+                return target;
             }
-            // Replaces the first d.Length characters of b with a's match and keeps the rest of b.
-            return c.Value + b.Substring(d.Length);
+            // Replaces the first targetPrefix.Length characters of target with source's match and keeps the rest of target.
+            return sourcePrefix.Value + target.Substring(targetPrefix.Length);
         }
     }
 }
