@@ -41,8 +41,8 @@ public class OptionGroup : ObservableObject
         }
     }
 
-    public OptionItem? FindOption(string a)
+    public OptionItem? FindOption(string name)
     {
-        return Options.Find((OptionItem option) => string.Equals(option.Name, a, StringComparison.OrdinalIgnoreCase));
+        return Options.Find((OptionItem option) => string.Equals(option.Name, name, StringComparison.OrdinalIgnoreCase));
     }
 }
