@@ -20,9 +20,9 @@ namespace Bindings
         /// throws InvalidCastException. A null argument gets through the cast and then throws
         /// NullReferenceException when the property is read.
         /// </summary>
-        private static object ReadMapIsYmap(object a)
+        private static object ReadMapIsYmap(object instance)
         {
-            return ((GTA5ModInstaller.Models.MapModItem)(a)).IsYmap;
+            return ((GTA5ModInstaller.Models.MapModItem)(instance)).IsYmap;
         }
         
         /// <summary>
@@ -49,9 +49,9 @@ namespace Bindings
         /// <summary>
         /// Same cast rule as the IsYmap reader: only a MapModItem is accepted.
         /// </summary>
-        private static object ReadMapIsMenyoo(object a)
+        private static object ReadMapIsMenyoo(object instance)
         {
-            return ((GTA5ModInstaller.Models.MapModItem)(a)).IsMenyoo;
+            return ((GTA5ModInstaller.Models.MapModItem)(instance)).IsMenyoo;
         }
         
         /// <summary>
@@ -68,9 +68,9 @@ namespace Bindings
             return CachedPropertyInfo170;
         }
         
-        private static object ReadMapFileCountDisplay(object a)
+        private static object ReadMapFileCountDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.MapModItem)(a)).FileCountDisplay;
+            return ((GTA5ModInstaller.Models.MapModItem)(instance)).FileCountDisplay;
         }
         
         /// <summary>
@@ -92,9 +92,9 @@ namespace Bindings
         /// This reader and the other command readers below take the view model, not an item.
         /// Passing a MapModItem here throws InvalidCastException.
         /// </summary>
-        private static object ReadInstallStagedMapCommand(object a)
+        private static object ReadInstallStagedMapCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).InstallStagedMapCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).InstallStagedMapCommand;
         }
         
         /// <summary>
@@ -111,18 +111,18 @@ namespace Bindings
             return CachedPropertyInfo172;
         }
         
-        private static object ReadIsInstallingMap(object a)
+        private static object ReadIsInstallingMap(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsInstallingMap;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsInstallingMap;
         }
         
         /// <summary>
-        /// b is unboxed straight to bool. A null b throws NullReferenceException, and a boxed value
+        /// value is unboxed straight to bool. A null value throws NullReferenceException, and a boxed value
         /// of any other type throws InvalidCastException.
         /// </summary>
-        private static void WriteIsInstallingMap(object a, object b)
+        private static void WriteIsInstallingMap(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsInstallingMap = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsInstallingMap = ((bool)(value));
         }
         
         /// <summary>
@@ -142,9 +142,9 @@ namespace Bindings
         /// <summary>
         /// The fee is an int and is boxed on every read.
         /// </summary>
-        private static object ReadBatchMapTotalFee(object a)
+        private static object ReadBatchMapTotalFee(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BatchMapTotalFee;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BatchMapTotalFee;
         }
         
         /// <summary>
@@ -160,9 +160,9 @@ namespace Bindings
             return CachedPropertyInfo174;
         }
         
-        private static object ReadCancelStagedMapCommand(object a)
+        private static object ReadCancelStagedMapCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CancelStagedMapCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CancelStagedMapCommand;
         }
         
         /// <summary>
@@ -178,9 +178,9 @@ namespace Bindings
             return CachedPropertyInfo175;
         }
         
-        private static object ReadBrowseUnifiedMapFilesCommand(object a)
+        private static object ReadBrowseUnifiedMapFilesCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BrowseUnifiedMapFilesCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BrowseUnifiedMapFilesCommand;
         }
         
         /// <summary>
@@ -196,17 +196,17 @@ namespace Bindings
             return CachedPropertyInfo176;
         }
         
-        private static object ReadHasStagedWeapon(object a)
+        private static object ReadHasStagedWeapon(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).HasStagedWeapon;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).HasStagedWeapon;
         }
         
         /// <summary>
         /// Same unboxing rule as the other bool writers: null or a non-bool value throws.
         /// </summary>
-        private static void WriteHasStagedWeapon(object a, object b)
+        private static void WriteHasStagedWeapon(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).HasStagedWeapon = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).HasStagedWeapon = ((bool)(value));
         }
         
         /// <summary>
@@ -222,18 +222,18 @@ namespace Bindings
             return CachedPropertyInfo177;
         }
         
-        private static object ReadStagedWeapon(object a)
+        private static object ReadStagedWeapon(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedWeapon;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedWeapon;
         }
         
         /// <summary>
         /// The cast to WeaponModItem lets null through, so a binding can clear the staged weapon. A
         /// value of any other type throws InvalidCastException.
         /// </summary>
-        private static void WriteStagedWeapon(object a, object b)
+        private static void WriteStagedWeapon(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedWeapon = ((GTA5ModInstaller.Models.WeaponModItem)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedWeapon = ((GTA5ModInstaller.Models.WeaponModItem)(value));
         }
         
         /// <summary>
@@ -253,14 +253,14 @@ namespace Bindings
         /// <summary>
         /// From here on the argument is the staged weapon item, not the view model.
         /// </summary>
-        private static object ReadWeaponName(object a)
+        private static object ReadWeaponName(object instance)
         {
-            return ((GTA5ModInstaller.Models.WeaponModItem)(a)).Name;
+            return ((GTA5ModInstaller.Models.WeaponModItem)(instance)).Name;
         }
         
-        private static void WriteWeaponName(object a, object b)
+        private static void WriteWeaponName(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.WeaponModItem)(a)).Name = ((string)(b));
+            ((GTA5ModInstaller.Models.WeaponModItem)(instance)).Name = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo WeaponNameProperty()
@@ -275,9 +275,9 @@ namespace Bindings
             return CachedPropertyInfo179;
         }
         
-        private static object ReadWeaponTypeDisplay(object a)
+        private static object ReadWeaponTypeDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.WeaponModItem)(a)).TypeDisplay;
+            return ((GTA5ModInstaller.Models.WeaponModItem)(instance)).TypeDisplay;
         }
         
         /// <summary>
@@ -293,9 +293,9 @@ namespace Bindings
             return CachedPropertyInfo180;
         }
         
-        private static object ReadWeaponDestinationPath(object a)
+        private static object ReadWeaponDestinationPath(object instance)
         {
-            return ((GTA5ModInstaller.Models.WeaponModItem)(a)).DestinationPath;
+            return ((GTA5ModInstaller.Models.WeaponModItem)(instance)).DestinationPath;
         }
         
         /// <summary>
@@ -312,9 +312,9 @@ namespace Bindings
             return CachedPropertyInfo181;
         }
         
-        private static object ReadWeaponFileCountDisplay(object a)
+        private static object ReadWeaponFileCountDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.WeaponModItem)(a)).FileCountDisplay;
+            return ((GTA5ModInstaller.Models.WeaponModItem)(instance)).FileCountDisplay;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo WeaponFileCountDisplayProperty()
@@ -327,17 +327,17 @@ namespace Bindings
             return CachedPropertyInfo182;
         }
         
-        private static object ReadWeaponFormattedSize(object a)
+        private static object ReadWeaponFormattedSize(object instance)
         {
-            return ((GTA5ModInstaller.Models.WeaponModItem)(a)).FormattedSize;
+            return ((GTA5ModInstaller.Models.WeaponModItem)(instance)).FormattedSize;
         }
         
         /// <summary>
         /// A string cast accepts null, so a binding can store null here without an exception.
         /// </summary>
-        private static void WriteWeaponFormattedSize(object a, object b)
+        private static void WriteWeaponFormattedSize(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.WeaponModItem)(a)).FormattedSize = ((string)(b));
+            ((GTA5ModInstaller.Models.WeaponModItem)(instance)).FormattedSize = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo WeaponFormattedSizeProperty()
@@ -352,14 +352,14 @@ namespace Bindings
             return CachedPropertyInfo183;
         }
         
-        private static object ReadIsMultipleStagedWeapons(object a)
+        private static object ReadIsMultipleStagedWeapons(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsMultipleStagedWeapons;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsMultipleStagedWeapons;
         }
         
-        private static void WriteIsMultipleStagedWeapons(object a, object b)
+        private static void WriteIsMultipleStagedWeapons(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsMultipleStagedWeapons = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsMultipleStagedWeapons = ((bool)(value));
         }
         
         /// <summary>
@@ -375,9 +375,9 @@ namespace Bindings
             return CachedPropertyInfo184;
         }
         
-        private static object ReadOpenBatchWeaponModalCommand(object a)
+        private static object ReadOpenBatchWeaponModalCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).OpenBatchWeaponModalCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).OpenBatchWeaponModalCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo OpenBatchWeaponModalCommandProperty()
@@ -391,18 +391,18 @@ namespace Bindings
             return CachedPropertyInfo185;
         }
         
-        private static object ReadStagedWeapons(object a)
+        private static object ReadStagedWeapons(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedWeapons;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedWeapons;
         }
         
         /// <summary>
         /// The writer replaces the whole collection instance rather than editing its contents. The
         /// value must be an ObservableCollection&lt;WeaponModItem&gt;, or null.
         /// </summary>
-        private static void WriteStagedWeapons(object a, object b)
+        private static void WriteStagedWeapons(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedWeapons = ((System.Collections.ObjectModel.ObservableCollection<GTA5ModInstaller.Models.WeaponModItem>)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedWeapons = ((System.Collections.ObjectModel.ObservableCollection<GTA5ModInstaller.Models.WeaponModItem>)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo StagedWeaponsProperty()
@@ -423,9 +423,9 @@ namespace Bindings
         /// from the StagedWeapons reader can be passed straight in. Three staged weapons read as a
         /// boxed 3, and an empty collection reads as 0.
         /// </summary>
-        private static object ReadStagedWeaponCount(object a)
+        private static object ReadStagedWeaponCount(object instance)
         {
-            return ((System.Collections.ObjectModel.Collection<GTA5ModInstaller.Models.WeaponModItem>)(a)).Count;
+            return ((System.Collections.ObjectModel.Collection<GTA5ModInstaller.Models.WeaponModItem>)(instance)).Count;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo StagedWeaponCountProperty()
@@ -439,9 +439,9 @@ namespace Bindings
             return CachedPropertyInfo187;
         }
         
-        private static object ReadInstallStagedWeaponCommand(object a)
+        private static object ReadInstallStagedWeaponCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).InstallStagedWeaponCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).InstallStagedWeaponCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo InstallStagedWeaponCommandProperty()
@@ -455,18 +455,18 @@ namespace Bindings
             return CachedPropertyInfo188;
         }
         
-        private static object ReadIsInstallingWeapon(object a)
+        private static object ReadIsInstallingWeapon(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsInstallingWeapon;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsInstallingWeapon;
         }
         
         /// <summary>
         /// Writable busy flag for the weapon install, with the same unboxing rule as the other bool
         /// writers.
         /// </summary>
-        private static void WriteIsInstallingWeapon(object a, object b)
+        private static void WriteIsInstallingWeapon(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsInstallingWeapon = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsInstallingWeapon = ((bool)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo IsInstallingWeaponProperty()
@@ -479,9 +479,9 @@ namespace Bindings
             return CachedPropertyInfo189;
         }
         
-        private static object ReadBatchWeaponTotalFee(object a)
+        private static object ReadBatchWeaponTotalFee(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BatchWeaponTotalFee;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BatchWeaponTotalFee;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo BatchWeaponTotalFeeProperty()
@@ -495,9 +495,9 @@ namespace Bindings
             return CachedPropertyInfo190;
         }
         
-        private static object ReadCancelStagedWeaponCommand(object a)
+        private static object ReadCancelStagedWeaponCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CancelStagedWeaponCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CancelStagedWeaponCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo CancelStagedWeaponCommandProperty()
@@ -511,9 +511,9 @@ namespace Bindings
             return CachedPropertyInfo191;
         }
         
-        private static object ReadBrowseWeaponFilesCommand(object a)
+        private static object ReadBrowseWeaponFilesCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BrowseWeaponFilesCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BrowseWeaponFilesCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo BrowseWeaponFilesCommandProperty()
@@ -526,17 +526,17 @@ namespace Bindings
             return CachedPropertyInfo192;
         }
         
-        private static object ReadWeaponPreview(object a)
+        private static object ReadWeaponPreview(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).WeaponPreview;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).WeaponPreview;
         }
         
         /// <summary>
         /// The value must be a ModelPreview or null. Any other type throws InvalidCastException.
         /// </summary>
-        private static void WriteWeaponPreview(object a, object b)
+        private static void WriteWeaponPreview(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).WeaponPreview = ((GTA5ModInstaller.Avalonia.Preview.ViewModels.ModelPreview)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).WeaponPreview = ((GTA5ModInstaller.Avalonia.Preview.ViewModels.ModelPreview)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo WeaponPreviewProperty()
@@ -551,17 +551,17 @@ namespace Bindings
             return CachedPropertyInfo193;
         }
         
-        private static object ReadHasStagedScript(object a)
+        private static object ReadHasStagedScript(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).HasStagedScript;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).HasStagedScript;
         }
         
         /// <summary>
         /// Writable flag for whether a script is staged.
         /// </summary>
-        private static void WriteHasStagedScript(object a, object b)
+        private static void WriteHasStagedScript(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).HasStagedScript = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).HasStagedScript = ((bool)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo HasStagedScriptProperty()
@@ -574,17 +574,17 @@ namespace Bindings
             return CachedPropertyInfo194;
         }
         
-        private static object ReadStagedScript(object a)
+        private static object ReadStagedScript(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedScript;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedScript;
         }
         
         /// <summary>
         /// Accepts a ScriptModItem or null, like the staged weapon writer.
         /// </summary>
-        private static void WriteStagedScript(object a, object b)
+        private static void WriteStagedScript(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).StagedScript = ((GTA5ModInstaller.Models.ScriptModItem)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).StagedScript = ((GTA5ModInstaller.Models.ScriptModItem)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo StagedScriptProperty()
@@ -602,14 +602,14 @@ namespace Bindings
         /// <summary>
         /// From here the argument is the staged script item.
         /// </summary>
-        private static object ReadScriptName(object a)
+        private static object ReadScriptName(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).Name;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).Name;
         }
         
-        private static void WriteScriptName(object a, object b)
+        private static void WriteScriptName(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptModItem)(a)).Name = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptModItem)(instance)).Name = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptNameProperty()
@@ -624,14 +624,14 @@ namespace Bindings
             return CachedPropertyInfo196;
         }
         
-        private static object ReadScriptCategoryBadge(object a)
+        private static object ReadScriptCategoryBadge(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).CategoryBadge;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).CategoryBadge;
         }
         
-        private static void WriteScriptCategoryBadge(object a, object b)
+        private static void WriteScriptCategoryBadge(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptModItem)(a)).CategoryBadge = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptModItem)(instance)).CategoryBadge = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptCategoryBadgeProperty()
@@ -645,14 +645,14 @@ namespace Bindings
             return CachedPropertyInfo197;
         }
         
-        private static object ReadScriptFormattedSize(object a)
+        private static object ReadScriptFormattedSize(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).FormattedSize;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).FormattedSize;
         }
         
-        private static void WriteScriptFormattedSize(object a, object b)
+        private static void WriteScriptFormattedSize(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptModItem)(a)).FormattedSize = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptModItem)(instance)).FormattedSize = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptFormattedSizeProperty()
@@ -665,14 +665,14 @@ namespace Bindings
             return CachedPropertyInfo198;
         }
         
-        private static object ReadScriptDestinationPath(object a)
+        private static object ReadScriptDestinationPath(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).DestinationPath;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).DestinationPath;
         }
         
-        private static void WriteScriptDestinationPath(object a, object b)
+        private static void WriteScriptDestinationPath(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptModItem)(a)).DestinationPath = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptModItem)(instance)).DestinationPath = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptDestinationPathProperty()
@@ -686,9 +686,9 @@ namespace Bindings
             return CachedPropertyInfo199;
         }
         
-        private static object ReadScriptFileCountDisplay(object a)
+        private static object ReadScriptFileCountDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).FileCountDisplay;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).FileCountDisplay;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptFileCountDisplayProperty()
@@ -702,18 +702,18 @@ namespace Bindings
             return CachedPropertyInfo200;
         }
         
-        private static object ReadScriptDetailedFiles(object a)
+        private static object ReadScriptDetailedFiles(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptModItem)(a)).DetailedFiles;
+            return ((GTA5ModInstaller.Models.ScriptModItem)(instance)).DetailedFiles;
         }
         
         /// <summary>
         /// The writer replaces the whole list. List&lt;T&gt; raises no collection-change events, so
         /// editing its contents in place sends a bound view no change notice.
         /// </summary>
-        private static void WriteScriptDetailedFiles(object a, object b)
+        private static void WriteScriptDetailedFiles(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptModItem)(a)).DetailedFiles = ((System.Collections.Generic.List<GTA5ModInstaller.Models.ScriptFileDetail>)(b));
+            ((GTA5ModInstaller.Models.ScriptModItem)(instance)).DetailedFiles = ((System.Collections.Generic.List<GTA5ModInstaller.Models.ScriptFileDetail>)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptDetailedFilesProperty()
@@ -731,14 +731,14 @@ namespace Bindings
         /// <summary>
         /// From here the argument is a single ScriptFileDetail entry from DetailedFiles.
         /// </summary>
-        private static object ReadScriptFileName(object a)
+        private static object ReadScriptFileName(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).FileName;
+            return ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).FileName;
         }
         
-        private static void WriteScriptFileName(object a, object b)
+        private static void WriteScriptFileName(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).FileName = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).FileName = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptFileNameProperty()
@@ -752,14 +752,14 @@ namespace Bindings
             return CachedPropertyInfo202;
         }
         
-        private static object ReadScriptFileDestinationFolder(object a)
+        private static object ReadScriptFileDestinationFolder(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).DestinationFolder;
+            return ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).DestinationFolder;
         }
         
-        private static void WriteScriptFileDestinationFolder(object a, object b)
+        private static void WriteScriptFileDestinationFolder(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).DestinationFolder = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).DestinationFolder = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptFileDestinationFolderProperty()
@@ -773,14 +773,14 @@ namespace Bindings
             return CachedPropertyInfo203;
         }
         
-        private static object ReadScriptFileSizeDisplay(object a)
+        private static object ReadScriptFileSizeDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).SizeDisplay;
+            return ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).SizeDisplay;
         }
         
-        private static void WriteScriptFileSizeDisplay(object a, object b)
+        private static void WriteScriptFileSizeDisplay(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.ScriptFileDetail)(a)).SizeDisplay = ((string)(b));
+            ((GTA5ModInstaller.Models.ScriptFileDetail)(instance)).SizeDisplay = ((string)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ScriptFileSizeDisplayProperty()
@@ -794,9 +794,9 @@ namespace Bindings
             return CachedPropertyInfo204;
         }
         
-        private static object ReadInstallStagedScriptCommand(object a)
+        private static object ReadInstallStagedScriptCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).InstallStagedScriptCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).InstallStagedScriptCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo InstallStagedScriptCommandProperty()
@@ -810,9 +810,9 @@ namespace Bindings
             return CachedPropertyInfo205;
         }
         
-        private static object ReadCancelStagedScriptCommand(object a)
+        private static object ReadCancelStagedScriptCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CancelStagedScriptCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CancelStagedScriptCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo CancelStagedScriptCommandProperty()
@@ -826,9 +826,9 @@ namespace Bindings
             return CachedPropertyInfo206;
         }
         
-        private static object ReadBrowseScriptFilesCommand(object a)
+        private static object ReadBrowseScriptFilesCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BrowseScriptFilesCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BrowseScriptFilesCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo BrowseScriptFilesCommandProperty()
@@ -841,18 +841,18 @@ namespace Bindings
             return CachedPropertyInfo207;
         }
         
-        private static object ReadIsBatchVehicleModalOpen(object a)
+        private static object ReadIsBatchVehicleModalOpen(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchVehicleModalOpen;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchVehicleModalOpen;
         }
         
         /// <summary>
         /// Writable, so the view can open or close the batch vehicle dialog by setting this flag
         /// directly, besides using the close command.
         /// </summary>
-        private static void WriteIsBatchVehicleModalOpen(object a, object b)
+        private static void WriteIsBatchVehicleModalOpen(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchVehicleModalOpen = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchVehicleModalOpen = ((bool)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo IsBatchVehicleModalOpenProperty()
@@ -865,9 +865,9 @@ namespace Bindings
             return CachedPropertyInfo208;
         }
         
-        private static object ReadCloseBatchVehicleModalCommand(object a)
+        private static object ReadCloseBatchVehicleModalCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CloseBatchVehicleModalCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CloseBatchVehicleModalCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo CloseBatchVehicleModalCommandProperty()
@@ -884,14 +884,14 @@ namespace Bindings
         /// <summary>
         /// From here the argument is a VehicleModItem in the batch list.
         /// </summary>
-        private static object ReadVehicleIsSelected(object a)
+        private static object ReadVehicleIsSelected(object instance)
         {
-            return ((GTA5ModInstaller.Models.VehicleModItem)(a)).IsSelected;
+            return ((GTA5ModInstaller.Models.VehicleModItem)(instance)).IsSelected;
         }
         
-        private static void WriteVehicleIsSelected(object a, object b)
+        private static void WriteVehicleIsSelected(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.VehicleModItem)(a)).IsSelected = ((bool)(b));
+            ((GTA5ModInstaller.Models.VehicleModItem)(instance)).IsSelected = ((bool)(value));
         }
         
         public static Avalonia.Data.Core.IPropertyInfo VehicleIsSelectedProperty()
@@ -906,9 +906,9 @@ namespace Bindings
             return CachedPropertyInfo210;
         }
         
-        private static object ReadVehicleModeDisplay(object a)
+        private static object ReadVehicleModeDisplay(object instance)
         {
-            return ((GTA5ModInstaller.Models.VehicleModItem)(a)).ModeDisplay;
+            return ((GTA5ModInstaller.Models.VehicleModItem)(instance)).ModeDisplay;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo VehicleModeDisplayProperty()
@@ -922,9 +922,9 @@ namespace Bindings
             return CachedPropertyInfo211;
         }
         
-        private static object ReadRemoveStagedVehicleItemCommand(object a)
+        private static object ReadRemoveStagedVehicleItemCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).RemoveStagedVehicleItemCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).RemoveStagedVehicleItemCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo RemoveStagedVehicleItemCommandProperty()
@@ -939,9 +939,9 @@ namespace Bindings
             return CachedPropertyInfo212;
         }
         
-        private static object ReadInstallSelectedVehiclesCommand(object a)
+        private static object ReadInstallSelectedVehiclesCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).InstallSelectedVehiclesCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).InstallSelectedVehiclesCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo InstallSelectedVehiclesCommandProperty()
@@ -955,9 +955,9 @@ namespace Bindings
             return CachedPropertyInfo213;
         }
         
-        private static object ReadBatchVehiclesTotalFee(object a)
+        private static object ReadBatchVehiclesTotalFee(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).BatchVehiclesTotalFee;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).BatchVehiclesTotalFee;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo BatchVehiclesTotalFeeProperty()
@@ -971,14 +971,14 @@ namespace Bindings
             return CachedPropertyInfo214;
         }
         
-        private static object ReadIsBatchPedModalOpen(object a)
+        private static object ReadIsBatchPedModalOpen(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchPedModalOpen;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchPedModalOpen;
         }
         
-        private static void WriteIsBatchPedModalOpen(object a, object b)
+        private static void WriteIsBatchPedModalOpen(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchPedModalOpen = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchPedModalOpen = ((bool)(value));
         }
         
         /// <summary>
@@ -994,9 +994,9 @@ namespace Bindings
             return CachedPropertyInfo215;
         }
         
-        private static object ReadCloseBatchPedModalCommand(object a)
+        private static object ReadCloseBatchPedModalCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CloseBatchPedModalCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CloseBatchPedModalCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo CloseBatchPedModalCommandProperty()
@@ -1013,9 +1013,9 @@ namespace Bindings
         /// This command is read from a PedModItem, not from the view model, so each ped item
         /// supplies its own toggle.
         /// </summary>
-        private static object ReadToggleGenderCommand(object a)
+        private static object ReadToggleGenderCommand(object instance)
         {
-            return ((GTA5ModInstaller.Models.PedModItem)(a)).ToggleGenderCommand;
+            return ((GTA5ModInstaller.Models.PedModItem)(instance)).ToggleGenderCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo ToggleGenderCommandProperty()
@@ -1028,9 +1028,9 @@ namespace Bindings
             return CachedPropertyInfo217;
         }
         
-        private static object ReadSelectPedForReviewCommand(object a)
+        private static object ReadSelectPedForReviewCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).SelectPedForReviewCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).SelectPedForReviewCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo SelectPedForReviewCommandProperty()
@@ -1044,9 +1044,9 @@ namespace Bindings
             return CachedPropertyInfo218;
         }
         
-        private static object ReadRemoveStagedPedItemCommand(object a)
+        private static object ReadRemoveStagedPedItemCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).RemoveStagedPedItemCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).RemoveStagedPedItemCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo RemoveStagedPedItemCommandProperty()
@@ -1060,14 +1060,14 @@ namespace Bindings
             return CachedPropertyInfo219;
         }
         
-        private static object ReadIsBatchMapModalOpen(object a)
+        private static object ReadIsBatchMapModalOpen(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchMapModalOpen;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchMapModalOpen;
         }
         
-        private static void WriteIsBatchMapModalOpen(object a, object b)
+        private static void WriteIsBatchMapModalOpen(object instance, object value)
         {
-            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchMapModalOpen = ((bool)(b));
+            ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchMapModalOpen = ((bool)(value));
         }
         
         /// <summary>
@@ -1083,9 +1083,9 @@ namespace Bindings
             return CachedPropertyInfo220;
         }
         
-        private static object ReadCloseBatchMapModalCommand(object a)
+        private static object ReadCloseBatchMapModalCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).CloseBatchMapModalCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).CloseBatchMapModalCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo CloseBatchMapModalCommandProperty()
@@ -1102,14 +1102,14 @@ namespace Bindings
         /// <summary>
         /// The argument is a MapModItem, the same type as in the IsYmap and IsMenyoo readers.
         /// </summary>
-        private static object ReadMapIsSelected(object a)
+        private static object ReadMapIsSelected(object instance)
         {
-            return ((GTA5ModInstaller.Models.MapModItem)(a)).IsSelected;
+            return ((GTA5ModInstaller.Models.MapModItem)(instance)).IsSelected;
         }
         
-        private static void WriteMapIsSelected(object a, object b)
+        private static void WriteMapIsSelected(object instance, object value)
         {
-            ((GTA5ModInstaller.Models.MapModItem)(a)).IsSelected = ((bool)(b));
+            ((GTA5ModInstaller.Models.MapModItem)(instance)).IsSelected = ((bool)(value));
         }
         
         /// <summary>
@@ -1126,9 +1126,9 @@ namespace Bindings
             return CachedPropertyInfo222;
         }
         
-        private static object ReadRemoveStagedMapItemCommand(object a)
+        private static object ReadRemoveStagedMapItemCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).RemoveStagedMapItemCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).RemoveStagedMapItemCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo RemoveStagedMapItemCommandProperty()
@@ -1142,9 +1142,9 @@ namespace Bindings
             return CachedPropertyInfo223;
         }
         
-        private static object ReadInstallSelectedMapsCommand(object a)
+        private static object ReadInstallSelectedMapsCommand(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).InstallSelectedMapsCommand;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).InstallSelectedMapsCommand;
         }
         
         public static Avalonia.Data.Core.IPropertyInfo InstallSelectedMapsCommandProperty()
@@ -1161,9 +1161,9 @@ namespace Bindings
         /// <summary>
         /// Reads the open state of the batch weapon dialog. The argument must be the view model.
         /// </summary>
-        private static object ReadIsBatchWeaponModalOpen(object a)
+        private static object ReadIsBatchWeaponModalOpen(object instance)
         {
-            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(a)).IsBatchWeaponModalOpen;
+            return ((GTA5ModInstaller.ViewModels.AddonManagerViewModel)(instance)).IsBatchWeaponModalOpen;
         }
     }
 }
