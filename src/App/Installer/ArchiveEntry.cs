@@ -9,12 +9,12 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nkp();
 
         public string GetTitle() => _title;
-        public void SetTitle(string d) => _title = d;
+        public void SetTitle(string value) => _title = value;
 
         private string _title = "";
 
         public bool IsEnabled() => _enabled;
-        public void SetEnabled(bool d) => _enabled = d;
+        public void SetEnabled(bool value) => _enabled = value;
 
         /// <summary>
         /// Archives start enabled, whereas RecordNode starts disabled.
@@ -22,7 +22,7 @@ namespace App.Installer
         private bool _enabled = true;
 
         public string GetHeader() => _header;
-        public void SetHeader(string d) => _header = d;
+        public void SetHeader(string value) => _header = value;
 
         private string _header = BindingMetadata.Messages.lbq();
 
@@ -31,7 +31,7 @@ namespace App.Installer
         /// Keeps the list it is given rather than a copy, so later changes the caller makes to it
         /// show up here.
         /// </summary>
-        public void SetEntries(List<ManifestEntry> d) => _entries = d;
+        public void SetEntries(List<ManifestEntry> value) => _entries = value;
 
         /// <summary>
         /// Held as the base type, so any manifest entry kind can sit in an archive.
@@ -51,12 +51,12 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nks();
 
         public string GetSource() => _source;
-        public void SetSource(string d) => _source = d;
+        public void SetSource(string value) => _source = value;
 
         private string _source = "";
 
         public string GetTarget() => _target;
-        public void SetTarget(string d) => _target = d;
+        public void SetTarget(string value) => _target = value;
 
         private string _target = "";
 
@@ -71,7 +71,7 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nkt();
 
         public string GetPath() => _path;
-        public void SetPath(string d) => _path = d;
+        public void SetPath(string value) => _path = value;
 
         private string _path = "";
 
@@ -86,12 +86,12 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nku();
 
         public string GetTitle() => _title;
-        public void SetTitle(string d) => _title = d;
+        public void SetTitle(string value) => _title = value;
 
         private string _title = "";
 
         public bool IsEnabled() => _enabled;
-        public void SetEnabled(bool d) => _enabled = d;
+        public void SetEnabled(bool value) => _enabled = value;
 
         /// <summary>
         /// Starts disabled, unlike ArchiveEntry.
@@ -99,22 +99,22 @@ namespace App.Installer
         private bool _enabled;
 
         public List<ChildEntry> GetChildren() => _children;
-        public void SetChildren(List<ChildEntry> d) => _children = d;
+        public void SetChildren(List<ChildEntry> value) => _children = value;
 
         private List<ChildEntry> _children = new List<ChildEntry>();
 
         public List<EventEntry> GetEvents() => _events;
-        public void SetEvents(List<EventEntry> d) => _events = d;
+        public void SetEvents(List<EventEntry> value) => _events = value;
 
         private List<EventEntry> _events = new List<EventEntry>();
 
         public List<LineAppendOperation> GetLineAppends() => _lineAppends;
-        public void SetLineAppends(List<LineAppendOperation> d) => _lineAppends = d;
+        public void SetLineAppends(List<LineAppendOperation> value) => _lineAppends = value;
 
         private List<LineAppendOperation> _lineAppends = new List<LineAppendOperation>();
 
         public List<CallEntry> GetCalls() => _calls;
-        public void SetCalls(List<CallEntry> d) => _calls = d;
+        public void SetCalls(List<CallEntry> value) => _calls = value;
 
         private List<CallEntry> _calls = new List<CallEntry>();
 
@@ -132,7 +132,7 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nkx();
 
         public string GetCategory() => _category;
-        public void SetCategory(string d) => _category = d;
+        public void SetCategory(string value) => _category = value;
 
         /// <summary>
         /// Category and mode start from message-table values rather than empty strings, so a new
@@ -141,17 +141,17 @@ namespace App.Installer
         private string _category = BindingMetadata.Messages.lbw();
 
         public string GetKey() => _key;
-        public void SetKey(string d) => _key = d;
+        public void SetKey(string value) => _key = value;
 
         private string _key = "";
 
         public string GetMode() => _mode;
-        public void SetMode(string d) => _mode = d;
+        public void SetMode(string value) => _mode = value;
 
         private string _mode = BindingMetadata.Messages.kym();
 
         public string GetContent() => _content;
-        public void SetContent(string d) => _content = d;
+        public void SetContent(string value) => _content = value;
 
         private string _content = "";
 
@@ -170,17 +170,17 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nla();
 
         public string GetTarget() => _target;
-        public void SetTarget(string d) => _target = d;
+        public void SetTarget(string value) => _target = value;
 
         private string _target = "";
 
         public string GetMode() => _mode;
-        public void SetMode(string d) => _mode = d;
+        public void SetMode(string value) => _mode = value;
 
         private string _mode = BindingMetadata.Messages.lca();
 
         public string GetContent() => _content;
-        public void SetContent(string d) => _content = d;
+        public void SetContent(string value) => _content = value;
 
         private string _content = "";
 
@@ -197,12 +197,12 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nkt();
 
         public string GetMode() => _mode;
-        public void SetMode(string d) => _mode = d;
+        public void SetMode(string value) => _mode = value;
 
         private string _mode = BindingMetadata.Messages.lca();
 
         public string GetContent() => _content;
-        public void SetContent(string d) => _content = d;
+        public void SetContent(string value) => _content = value;
 
         private string _content = "";
 
@@ -219,7 +219,7 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nks();
 
         public string GetContent() => _content;
-        public void SetContent(string d) => _content = d;
+        public void SetContent(string value) => _content = value;
 
         private string _content = "";
 
@@ -235,22 +235,22 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nle();
 
         public string GetTitle() => _title;
-        public void SetTitle(string d) => _title = d;
+        public void SetTitle(string value) => _title = value;
 
         private string _title = "";
 
         public List<PropertyEntry> GetProperties() => _properties;
-        public void SetProperties(List<PropertyEntry> d) => _properties = d;
+        public void SetProperties(List<PropertyEntry> value) => _properties = value;
 
         private List<PropertyEntry> _properties = new List<PropertyEntry>();
 
         public List<EventNode> GetEventNodes() => _eventNodes;
-        public void SetEventNodes(List<EventNode> d) => _eventNodes = d;
+        public void SetEventNodes(List<EventNode> value) => _eventNodes = value;
 
         private List<EventNode> _eventNodes = new List<EventNode>();
 
         public List<ValueItem> GetValues() => _values;
-        public void SetValues(List<ValueItem> d) => _values = d;
+        public void SetValues(List<ValueItem> value) => _values = value;
 
         private List<ValueItem> _values = new List<ValueItem>();
 
@@ -268,7 +268,7 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nlg();
 
         public string GetKey() => _key;
-        public void SetKey(string d) => _key = d;
+        public void SetKey(string value) => _key = value;
 
         private string _key = "";
 
@@ -277,12 +277,12 @@ namespace App.Installer
         /// object.GetType.
         /// </summary>
         public string GetType_() => _type;
-        public void SetType(string d) => _type = d;
+        public void SetType(string value) => _type = value;
 
         private string _type = BindingMetadata.Messages.lcd();
 
         public string GetValue() => _value;
-        public void SetValue(string d) => _value = d;
+        public void SetValue(string value) => _value = value;
 
         private string _value = "";
 
@@ -297,12 +297,12 @@ namespace App.Installer
         public override string GetName() => BindingMetadata.Messages.nli();
 
         public string GetKey() => _key;
-        public void SetKey(string d) => _key = d;
+        public void SetKey(string value) => _key = value;
 
         private string _key = "";
 
         public string GetValue() => _value;
-        public void SetValue(string d) => _value = d;
+        public void SetValue(string value) => _value = value;
 
         private string _value = "";
 
