@@ -7,7 +7,7 @@ namespace App.Notifications
     public class InstallOptions
     {
         public string GetId() => _id;
-        public void SetId(string d) => _id = d;
+        public void SetId(string value) => _id = value;
 
         /// <summary>
         /// Text fields start as empty strings, so a fresh instance never returns null from a
@@ -16,12 +16,12 @@ namespace App.Notifications
         private string _id = "";
 
         public string GetName() => _name;
-        public void SetName(string d) => _name = d;
+        public void SetName(string value) => _name = value;
 
         private string _name = "";
 
         public int GetOwnerId() => _ownerId;
-        public void SetOwnerId(int d) => _ownerId = d;
+        public void SetOwnerId(int value) => _ownerId = value;
 
         /// <summary>
         /// Owner id starts at 1, while mod id starts at 0.
@@ -29,7 +29,7 @@ namespace App.Notifications
         private int _ownerId = 1;
 
         public int GetModId() => _modId;
-        public void SetModId(int d) => _modId = d;
+        public void SetModId(int value) => _modId = value;
 
         private int _modId;
 
@@ -41,92 +41,92 @@ namespace App.Notifications
         public string GetKey() => $"{GetOwnerId()}{BindingMetadata.Messages.kye()}{GetModId()}";
 
         public ItemKind GetKind() => _kind;
-        public void SetKind(ItemKind d) => _kind = d;
+        public void SetKind(ItemKind value) => _kind = value;
 
         private ItemKind _kind;
 
         public string GetDescription() => _description;
-        public void SetDescription(string d) => _description = d;
+        public void SetDescription(string value) => _description = value;
 
         private string _description = "";
 
         public string GetStatus() => _status;
-        public void SetStatus(string d) => _status = d;
+        public void SetStatus(string value) => _status = value;
 
         private string _status = "";
 
         public string GetDefaultStatus() => _defaultStatus;
-        public void SetDefaultStatus(string d) => _defaultStatus = d;
+        public void SetDefaultStatus(string value) => _defaultStatus = value;
 
         private string _defaultStatus = "";
 
         public string GetDefaultIncludes() => _defaultIncludes;
-        public void SetDefaultIncludes(string d) => _defaultIncludes = d;
+        public void SetDefaultIncludes(string value) => _defaultIncludes = value;
 
         private string _defaultIncludes = "";
 
         public string GetAuthor() => _author;
-        public void SetAuthor(string d) => _author = d;
+        public void SetAuthor(string value) => _author = value;
 
         private string _author = "";
 
         public string GetGuid() => _guid;
-        public void SetGuid(string d) => _guid = d;
+        public void SetGuid(string value) => _guid = value;
 
         private string _guid = "";
 
         public string GetIdentifier() => _identifier;
-        public void SetIdentifier(string d) => _identifier = d;
+        public void SetIdentifier(string value) => _identifier = value;
 
         private string _identifier = "";
 
         public string GetCreated() => _created;
-        public void SetCreated(string d) => _created = d;
+        public void SetCreated(string value) => _created = value;
 
         private string _created = "";
 
         public string GetModified() => _modified;
-        public void SetModified(string d) => _modified = d;
+        public void SetModified(string value) => _modified = value;
 
         private string _modified = "";
 
         public string GetCategory() => _category;
-        public void SetCategory(string d) => _category = d;
+        public void SetCategory(string value) => _category = value;
 
         private string _category = "";
 
         public string GetVersion() => _version;
-        public void SetVersion(string d) => _version = d;
+        public void SetVersion(string value) => _version = value;
 
         private string _version = "";
 
         public string GetLegacyFolder() => _legacyFolder;
-        public void SetLegacyFolder(string d) => _legacyFolder = d;
+        public void SetLegacyFolder(string value) => _legacyFolder = value;
 
         private string _legacyFolder = "";
 
         public string GetProjectClass() => _projectClass;
-        public void SetProjectClass(string d) => _projectClass = d;
+        public void SetProjectClass(string value) => _projectClass = value;
 
         private string _projectClass = "";
 
         public string GetNamespace() => _namespace;
-        public void SetNamespace(string d) => _namespace = d;
+        public void SetNamespace(string value) => _namespace = value;
 
         private string _namespace = "";
 
         public string GetAssemblyName() => _assemblyName;
-        public void SetAssemblyName(string d) => _assemblyName = d;
+        public void SetAssemblyName(string value) => _assemblyName = value;
 
         private string _assemblyName = "";
 
         public string GetRootNamespace() => _rootNamespace;
-        public void SetRootNamespace(string d) => _rootNamespace = d;
+        public void SetRootNamespace(string value) => _rootNamespace = value;
 
         private string _rootNamespace = "";
 
         public string GetFrameworkVersion() => _frameworkVersion;
-        public void SetFrameworkVersion(string d) => _frameworkVersion = d;
+        public void SetFrameworkVersion(string value) => _frameworkVersion = value;
 
         private string _frameworkVersion = "";
 
@@ -134,7 +134,7 @@ namespace App.Notifications
         /// Starts false; only SetLoaded changes it.
         /// </summary>
         public bool IsLoaded() => _isLoaded;
-        public void SetLoaded(bool d) => _isLoaded = d;
+        public void SetLoaded(bool value) => _isLoaded = value;
 
         private bool _isLoaded;
 
