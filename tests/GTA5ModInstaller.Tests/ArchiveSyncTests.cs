@@ -57,7 +57,7 @@ public class ArchiveSyncTests
         BitConverter.GetBytes(0x52504637u).CopyTo(header, 0);   // RPF7
         BitConverter.GetBytes(1u).CopyTo(header, 4);
         BitConverter.GetBytes(16u).CopyTo(header, 8);
-        BitConverter.GetBytes(0x0FEFFFFFu).CopyTo(header, 12);  // NG: the table needs the game's keys
+        BitConverter.GetBytes((uint)RpfEncryption.NG).CopyTo(header, 12);  // the table needs the game's keys
         File.WriteAllBytes(archive, header);
         var logger = AppServices.Get<ILogger>();
         logger.ClearLog();

@@ -512,7 +512,7 @@ namespace App.Installer
                         if (foundArchive != null) File.Copy(foundArchive, targetArchive, true);
                         try { Directory.Delete(extractDir, true); } catch { }
                     }
-                    // The copied pack is processed again by the archive tool for Enhanced
+                    // The copied pack is converted again by the Gen9 conversion service for Enhanced
                     // installs.
                     if (gameInfo.IsEnhanced && File.Exists(targetArchive))
                     {

@@ -480,8 +480,7 @@ namespace App.Installer
             {
                 var json = await File.ReadAllTextAsync(_weaponModsCacheFile, System.Text.Encoding.UTF8);
                 // A cache holding JSON null also yields an empty list.
-                var mods = Newtonsoft.Json.JsonConvert.DeserializeObject<List<WeaponModItem>>(json) ?? new List<WeaponModItem>();
-                return mods;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<List<WeaponModItem>>(json) ?? new List<WeaponModItem>();
             }
             catch (Exception ex)
             {

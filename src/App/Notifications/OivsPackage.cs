@@ -84,14 +84,7 @@ public class OivsPackage : IDisposable
         {
             ParseSettings(settingsNode);
         }
-        string packageFileName1 = Messages.kzv();
-        string packageFileName2 = Messages.kzw();
-        string packageFileName3 = Messages.kzx();
-        string packageFileName4 = Messages.kzy();
-        string packageFileName5 = Messages.kzz();
-        string[] packageFileNames = new string[5] { packageFileName1, packageFileName2, packageFileName3, packageFileName4, packageFileName5 };
-        string[] namesToTry = packageFileNames;
-        foreach (string fileName in namesToTry)
+        foreach (string fileName in new[] { Messages.kzv(), Messages.kzw(), Messages.kzx(), Messages.kzy(), Messages.kzz() })
         {
             string candidate = Path.Combine(workingRoot, fileName);
             if (File.Exists(candidate))

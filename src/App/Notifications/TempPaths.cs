@@ -18,7 +18,7 @@ public static class TempPaths
             var fileInfo = new FileInfo(sourcePath);
             if (fileInfo.Exists)
             {
-                requiredBytes = (long)((double)fileInfo.Length * SpaceFactor) + SpaceReserve;
+                requiredBytes = (long)(fileInfo.Length * SpaceFactor) + SpaceReserve;
             }
         }
         catch

@@ -77,7 +77,7 @@ namespace GTA5ModInstaller.Avalonia
                 global::Avalonia.Interactivity.RoutingStrategies.Direct | global::Avalonia.Interactivity.RoutingStrategies.Bubble);
 
             // Wire up dialog service
-            if ((object)_dialogService is DialogService dialogHandlers)
+            if (_dialogService is DialogService dialogHandlers)
             {
                 dialogHandlers.ConfirmDialogHandler = ShowConfirmDialogAsync;
                 dialogHandlers.CopyFilesHandler = ShowLicenseBlockedDialogAsync;
@@ -88,8 +88,7 @@ namespace GTA5ModInstaller.Avalonia
             }
 
             // Wire up archive password prompt
-            ArchiveExtractor.PasswordPrompt =
-                new global::System.Func<string, string, global::System.Threading.Tasks.Task<string>>(ResolvePasswordAsync);
+            ArchiveExtractor.PasswordPrompt = ResolvePasswordAsync;
 
             // Wire up license logout
             if (_authService != null)

@@ -443,10 +443,9 @@ namespace GTA5ModInstaller.Avalonia.Views.Overlays
             }
 
             // 👑 VIP COMMERCIAL CHECK – TÍNH NĂNG TỰ ĐỘNG KHẮC PHỤC LỖI SẬP GAME CHỈ DÀNH CHO GÓI VIP GAMER & STUDIO
-            var serviceProvider2 = App.GetServiceProvider;
             // The gate applies only when the auth service resolves and reports offline. If no
             // service is registered, the fixes proceed.
-            var authService = serviceProvider2?.GetService<IAuthService>();
+            var authService = App.GetServiceProvider?.GetService<IAuthService>();
 
             if (authService != null && !authService.IsOnline())
             {
