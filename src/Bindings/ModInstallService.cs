@@ -174,7 +174,7 @@ namespace Bindings
             }
 
             // Heuristic detection on the correct storage triggers
-            ApplyCoreModOrder(gameInfo, builtInResults);
+            RefreshInstalledFlags(gameInfo, builtInResults);
 
             return builtInResults;
         }
@@ -264,7 +264,7 @@ namespace Bindings
             return newModItem;
         }
 
-        public async Task<bool> InstallCoreModAsync(CoreModItem mod, GameInstallInfo gameInfo)
+        public async Task<bool> DeleteCoreModAsync(CoreModItem mod, GameInstallInfo gameInfo)
         {
             return await Task.Run(() =>
             {
@@ -298,7 +298,7 @@ namespace Bindings
             });
         }
 
-        public async Task<bool> UninstallCoreModAsync(GameInstallInfo gameInfo, CoreModItem mod)
+        public async Task<bool> InstallCoreModAsync(GameInstallInfo gameInfo, CoreModItem mod)
         {
             try
             {
@@ -436,7 +436,7 @@ namespace Bindings
         {
             try
             {
-                // Same integrity gate as in UninstallCoreModAsync. Each per-mod call below checks
+                // Same integrity gate as in InstallCoreModAsync. Each per-mod call below checks
                 // it again.
                 if (NexusGuardNative.VerifySystemIntegrity() != 1 || string.IsNullOrEmpty(NexusGuardNative.DerivePayloadKeyText(Messages.nrq())))
                 {
@@ -471,10 +471,10 @@ namespace Bindings
             int successCount = 0;
             foreach (var mod in modsToInstall)
             {
-                // Each mod goes through UninstallCoreModAsync, which does the copying. A failure
+                // Each mod goes through InstallCoreModAsync, which does the copying. A failure
                 // only lowers the count. The method still returns true once at least one mod was
                 // selected.
-                if (await UninstallCoreModAsync(gameInfo, mod))
+                if (await InstallCoreModAsync(gameInfo, mod))
                     successCount++;
             }
 
@@ -487,7 +487,7 @@ namespace Bindings
         /// IsInstalledInGame. Staging, backups and history are left alone, and nothing inside an
         /// archive is changed.
         /// </summary>
-        public async Task<bool> VerifyCoreModAsync(GameInstallInfo gameInfo, CoreModItem mod)
+        public async Task<bool> UninstallCoreModAsync(GameInstallInfo gameInfo, CoreModItem mod)
         {
             _diagnostics.LogInfo(Messages.nsk() + mod.Name + Messages.nsl());
 
@@ -525,7 +525,7 @@ namespace Bindings
             }
         }
 
-        public void ApplyCoreModOrder(GameInstallInfo? gameInfo, List<CoreModItem> availableMods)
+        public void RefreshInstalledFlags(GameInstallInfo? gameInfo, List<CoreModItem> availableMods)
         {
             // With no game info or a missing game folder, every mod reads as not installed rather
             // than keeping an old flag.
@@ -710,7 +710,7 @@ namespace Bindings
         private static bool IsVoiceOrAiMod(CoreModItem mod)
         {
             // Every built-in counts as a match. That is why built-ins are filtered out of the
-            // loaded manifest and why InstallCoreModAsync refuses them.
+            // loaded manifest and why DeleteCoreModAsync refuses them.
             if (mod.IsBuiltIn) return true;
             
             // A null Id or Name is replaced before lowering, so these comparisons never see null.

@@ -13,12 +13,12 @@ public interface ICoreModService
     /// Six of these parameters are strings, so swapped positional arguments still compile.
     /// </summary>
     Task<CoreModItem> AddCoreModAsync(string name, string sourcePath, string version, ModDestinationType destination, string targetPath, string description, string author, List<string> files);
-    Task<bool> InstallCoreModAsync(CoreModItem item, GameInstallInfo gameInfo);
+    Task<bool> DeleteCoreModAsync(CoreModItem item, GameInstallInfo gameInfo);
     /// <summary>
-    /// Unlike InstallCoreModAsync, uninstall and verify take gameInfo before the item.
+    /// Unlike DeleteCoreModAsync, install and uninstall take gameInfo before the item.
     /// </summary>
+    Task<bool> InstallCoreModAsync(GameInstallInfo gameInfo, CoreModItem item);
     Task<bool> UninstallCoreModAsync(GameInstallInfo gameInfo, CoreModItem item);
-    Task<bool> VerifyCoreModAsync(GameInstallInfo gameInfo, CoreModItem item);
     Task<bool> InstallCoreModsAsync(GameInstallInfo gameInfo, List<CoreModItem> items);
-    void ApplyCoreModOrder(GameInstallInfo gameInfo, List<CoreModItem> items);
+    void RefreshInstalledFlags(GameInstallInfo gameInfo, List<CoreModItem> items);
 }

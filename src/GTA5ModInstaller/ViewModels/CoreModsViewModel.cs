@@ -14,9 +14,6 @@ namespace GTA5ModInstaller.ViewModels;
 /// <summary>
 /// The Core Mods tab: the library of core components (built-ins and the user's own), their
 /// install state in the selected game, installing and removing them, and adding a component.
-/// ICoreModService's names do not say what they do: UninstallCoreModAsync copies a component into
-/// the game, VerifyCoreModAsync removes it, InstallCoreModAsync deletes the library copy and
-/// ApplyCoreModOrder refreshes the installed flags.
 /// </summary>
 public partial class CoreModsViewModel : BaseViewModel
 {
@@ -64,7 +61,7 @@ public partial class CoreModsViewModel : BaseViewModel
         try
         {
             foreach (var mod in selected)
-                await _coreModService.UninstallCoreModAsync(game, mod);
+                await _coreModService.InstallCoreModAsync(game, mod);
             await RefreshAsync(game);
         }
         finally { IsBusy = false; }
@@ -89,7 +86,7 @@ public partial class CoreModsViewModel : BaseViewModel
     {
         var game = _gameLocator.SelectedInstall;
         if (game == null || mod == null) return;
-        await _coreModService.VerifyCoreModAsync(game, mod);
+        await _coreModService.UninstallCoreModAsync(game, mod);
         await RefreshAsync(game);
     }
 
@@ -98,7 +95,7 @@ public partial class CoreModsViewModel : BaseViewModel
     {
         var game = _gameLocator.SelectedInstall;
         if (game == null || mod == null || mod.IsBuiltIn) return;
-        if (await _coreModService.InstallCoreModAsync(mod, game))
+        if (await _coreModService.DeleteCoreModAsync(mod, game))
         {
             CoreMods.Remove(mod);
             await _coreModService.SaveCoreModsAsync(CoreMods.ToList());
@@ -146,7 +143,7 @@ public partial class CoreModsViewModel : BaseViewModel
 
     private async Task RefreshAsync(GameInstallInfo game)
     {
-        _coreModService.ApplyCoreModOrder(game, CoreMods.ToList());
+        _coreModService.RefreshInstalledFlags(game, CoreMods.ToList());
         await _coreModService.SaveCoreModsAsync(CoreMods.ToList());
     }
 }
