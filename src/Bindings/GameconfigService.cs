@@ -500,7 +500,7 @@ namespace Bindings
                 }
 
                 // Ranking puts "Alleen versies" first (int.MaxValue), then numeric folders from
-                // high to low, then any non-numeric name (-1) last. GetGameconfigNameAt relies on
+                // high to low, then any non-numeric name (-1) last. GetGameconfigNameForPatch relies on
                 // this order for its fallbacks.
                 return sorted.OrderByDescending(n =>
                 {
@@ -516,7 +516,7 @@ namespace Bindings
             }
         }
 
-        public string? GetGameconfigNameAt(int installedPatch)
+        public string? GetGameconfigNameForPatch(int installedPatch)
         {
             var folders = GetGameconfigNames();
             if (folders.Count == 0) return null;
@@ -551,7 +551,7 @@ namespace Bindings
             return best.ToString();
         }
 
-        public string? NormalizeGameconfigKey(string folder)
+        public string? GetGameconfigPathForVersion(string folder)
         {
             string? path = FindGameDirectory();
             if (path == null) return null;
@@ -564,18 +564,17 @@ namespace Bindings
         /// <summary>
         /// Leest de inhoud van de lokale gameconfig voor de opgegeven versiemap.
         /// </summary>
-        public async Task<string?> ResolveGameconfigPathAsync(string folder)
+        public async Task<string?> ReadGameconfigForVersionAsync(string folder)
         {
             try
             {
-                string? filePath = NormalizeGameconfigKey(folder);
+                string? filePath = GetGameconfigPathForVersion(folder);
                 if (filePath == null)
                 {
                     _logger.LogWarning("Gameconfig niet gevonden voor versie: " + folder);
                     return null;
                 }
 
-                // Returns the file's content, not its path.
                 string content = await File.ReadAllTextAsync(filePath, Encoding.UTF8);
                 _logger.LogSuccess("Gameconfig voor versie '" + folder + "' geladen.");
                 return content;

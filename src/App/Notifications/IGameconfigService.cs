@@ -18,8 +18,8 @@ public interface IGameconfigService
     string SerializeGameconfig(string template, GameconfigModel model);
     string SerializeGameconfigSlot(int slot, GameconfigModel model);
     IReadOnlyList<string> GetGameconfigNames();
-    string GetGameconfigNameAt(int index);
-    Task<string> ResolveGameconfigPathAsync(string gamePath);
-    string NormalizeGameconfigKey(string key);
+    string GetGameconfigNameForPatch(int installedPatch);
+    Task<string> ReadGameconfigForVersionAsync(string folder);
+    string GetGameconfigPathForVersion(string folder);
     Task<List<GameconfigVariant>> LoadVariantsAsync(string modPath);
 }

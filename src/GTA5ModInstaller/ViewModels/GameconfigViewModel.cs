@@ -240,7 +240,7 @@ namespace GTA5ModInstaller.ViewModels
         private void LoadBuiltinVersionsList(int gameBuildNumber)
         {
             var versions = _gameconfigService.GetGameconfigNames();
-            string recommended = _gameconfigService.GetGameconfigNameAt(gameBuildNumber);
+            string recommended = _gameconfigService.GetGameconfigNameForPatch(gameBuildNumber);
 
             BuiltinConfigs.Clear();
             BuiltinGameconfigItem? defaultSelection = null;
@@ -290,7 +290,7 @@ namespace GTA5ModInstaller.ViewModels
             {
                 // The returned string is used as the XML text itself and is loaded only when not
                 // blank.
-                string rawXml = await _gameconfigService.ResolveGameconfigPathAsync(version);
+                string rawXml = await _gameconfigService.ReadGameconfigForVersionAsync(version);
                 if (!string.IsNullOrWhiteSpace(rawXml))
                 {
                     LoadXmlIntoFields(rawXml);
