@@ -36,7 +36,7 @@ namespace Bindings
             return gameDoctorReport;
         }
 
-        public async Task<bool> RepairGameAsync()
+        public async Task<bool> KillGameProcessesAsync()
         {
             // The wait comes before the restore message and process termination, so nothing is
             // logged or closed until it returns.

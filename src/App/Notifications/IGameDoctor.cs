@@ -7,7 +7,7 @@ public interface IGameDoctor
 {
     Task<GameDoctorReport> DiagnoseGameAsync(GameInstallInfo gameInfo);
     /// <summary>
-    /// Repair takes no install, unlike DiagnoseGameAsync.
+    /// Takes no install, unlike DiagnoseGameAsync.
     /// </summary>
-    Task<bool> RepairGameAsync();
+    Task<bool> KillGameProcessesAsync();
 }

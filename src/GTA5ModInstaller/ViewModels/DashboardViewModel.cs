@@ -786,7 +786,7 @@ public partial class DashboardViewModel : BaseViewModel
             _crashDiagnosticService.RequestStopMonitoring(TimeSpan.FromSeconds(25));
             IsBusy = true;
             StatusMessage = "Đang đóng các tiến trình GTA 5...";
-            await _doctorService.RepairGameAsync();
+            await _doctorService.KillGameProcessesAsync();
 
             await CheckGameProcessRealtimeAsync();
             IsBusy = false;
