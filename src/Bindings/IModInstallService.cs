@@ -6,9 +6,9 @@ namespace Bindings;
 
 public interface IModInstallService
 {
-    Task<bool> InstallModFilesAsync(GameInstallInfo gameInfo, List<string> files, string targetPath);
+    Task<bool> InstallModFilesAsync(GameInstallInfo gameInfo, List<string> files, string modName);
     /// <summary>
-    /// Removal takes only the install info, with no file list.
+    /// Takes only the install info, with no file list.
     /// </summary>
-    Task<bool> RemoveModFilesAsync(GameInstallInfo gameInfo);
+    Task<bool> EnsureSuperModDlcAsync(GameInstallInfo gameInfo);
 }

@@ -10,7 +10,7 @@ using GTA5ModInstaller.Models.Enums;
 namespace App.Installer
 {
     /// <summary>
-    /// Installs mod files into the "patchday_custom" DLC pack and disables that pack on removal.
+    /// Installs mod files into the "patchday_custom" DLC pack, which it first makes and registers.
     /// </summary>
     public class DlcInstaller(ILogger logger, IRpfArchiveSync archiveSync, IDlcListService dlcService, IModHistoryStore historyStore) : IModInstallService
     {
@@ -38,7 +38,7 @@ namespace App.Installer
                         await System.IO.File.WriteAllTextAsync(markerPath, "***SUPER_MOD***\n");
                         Owner._logger.LogInfo("Marked patchday_custom for manual repair");
                     }
-                    // The pack is disabled on every run, even when the marker already existed.
+                    // The pack is registered on every run, even when the marker already existed.
                     await Owner._dlcService.AddDlcListEntryAsync(Install.GamePath, DlcName);
                     return true;
                 }
@@ -53,9 +53,9 @@ namespace App.Installer
             {
                 try
                 {
-                    // Every install first runs the removal job, which disables the pack. Its
+                    // Every install first runs the pack job, which makes and registers the pack. Its
                     // result is ignored, so copying still goes ahead when that step returns false.
-                    await Owner.RemoveModFilesAsync(Install);
+                    await Owner.EnsureSuperModDlcAsync(Install);
 
                     var historyItem = new ModHistoryItem{ ModName = "SuperMod " + ModName, ModType = ModType.Replace, InstalledAt = DateTime.UtcNow };
                     var targetDir = System.IO.Path.Combine(System.IO.Path.Combine(Install.DlcPacksPath, DlcName), "content_files");
@@ -84,7 +84,7 @@ namespace App.Installer
             }
         }
 
-        public async Task<bool> RemoveModFilesAsync(GameInstallInfo install)
+        public async Task<bool> EnsureSuperModDlcAsync(GameInstallInfo install)
         {
             var job = new DlcInstaller.InstallPacksJob{ Owner = this, Install = install };
             // Failures are caught inside the job, so this returns false rather than throwing.
