@@ -136,11 +136,11 @@ namespace App.Notifications
 		{
 			try
 			{
-				IFileDialog newStyleHelper = (IFileDialog)new NewStyleHelper();
-				newStyleHelper.SetOptions(96u);
+				IFileDialog dialog = (IFileDialog)new FileOpenDialog();
+				dialog.SetOptions(96u);
 				if (!string.IsNullOrEmpty(Title))
 				{
-					newStyleHelper.SetTitle(Title);
+					dialog.SetTitle(Title);
 				}
 				// Applied only when the folder exists. A failure to create the item is ignored,
 				// and the dialog opens at its default location.
@@ -154,16 +154,16 @@ namespace App.Notifications
 						SHCreateItemFromParsingName(InitialDirectory, IntPtr.Zero, riid, out var ppv);
 						if (ppv != null)
 						{
-							newStyleHelper.SetFolder(ppv);
+							dialog.SetFolder(ppv);
 						}
 					}
 					catch
 					{
 					}
 				}
-				if (newStyleHelper.Show(IntPtr.Zero) == 0)
+				if (dialog.Show(IntPtr.Zero) == 0)
 				{
-					newStyleHelper.GetResult(out var ppsi);
+					dialog.GetResult(out var ppsi);
 					if (ppsi != null)
 					{
 						ppsi.GetDisplayName(2147844096u, out var ppszName);
@@ -183,28 +183,28 @@ namespace App.Notifications
 			}
 			catch
 			{
-				// Reached only through an exception, including one from creating NewStyleHelper.
+				// Reached only through an exception, including one from creating FileOpenDialog.
 				// InitialDirectory is not applied on this path.
 				BrowseInfo bi = new()
 				{
 					Title = Title,
 					Flags = 0x41u
 				};
-				IntPtr intPtr = SHBrowseForFolder(ref bi);
-				if (intPtr != IntPtr.Zero)
+				IntPtr pidl = SHBrowseForFolder(ref bi);
+				if (pidl != IntPtr.Zero)
 				{
 					// The buffer and the item list are both freed whether or not the path lookup
 					// succeeds.
-					IntPtr intPtr2 = Marshal.AllocHGlobal(520);
-					if (SHGetPathFromIDList(intPtr, intPtr2))
+					IntPtr pathBuffer = Marshal.AllocHGlobal(520);
+					if (SHGetPathFromIDList(pidl, pathBuffer))
 					{
-						SelectedPath = Marshal.PtrToStringAuto(intPtr2) ?? string.Empty;
-						Marshal.FreeHGlobal(intPtr2);
-						CoTaskMemFree(intPtr);
+						SelectedPath = Marshal.PtrToStringAuto(pathBuffer) ?? string.Empty;
+						Marshal.FreeHGlobal(pathBuffer);
+						CoTaskMemFree(pidl);
 						return true;
 					}
-					Marshal.FreeHGlobal(intPtr2);
-					CoTaskMemFree(intPtr);
+					Marshal.FreeHGlobal(pathBuffer);
+					CoTaskMemFree(pidl);
 				}
 			}
 			return false;

@@ -11,40 +11,40 @@ namespace App.Notifications
 		/// </summary>
 		public static MessageResult Show(string message, string title = "Nexus ModMaster", MessageButtons buttons = MessageButtons.Ok, MessageIcon icon = MessageIcon.None)
 		{
-			uint num = 0u;
+			uint flags = 0u;
 			switch (buttons)
 			{
 			case MessageButtons.OkCancel:
-				num |= 1u;
+				flags |= 1u;
 				break;
 			case MessageButtons.YesNo:
-				num |= 4u;
+				flags |= 4u;
 				break;
 			case MessageButtons.YesNoCancel:
-				num |= 3u;
+				flags |= 3u;
 				break;
 			default:
-				num |= 0u;
+				flags |= 0u;
 				break;
 			}
 			switch (icon)
 			{
 			case MessageIcon.Error:
-				num |= 0x10u;
+				flags |= 0x10u;
 				break;
 			case MessageIcon.Question:
-				num |= 0x20u;
+				flags |= 0x20u;
 				break;
 			case MessageIcon.Warning:
-				num |= 0x30u;
+				flags |= 0x30u;
 				break;
 			case MessageIcon.Information:
-				num |= 0x40u;
+				flags |= 0x40u;
 				break;
 			}
-			int num2 = MessageBoxW(IntPtr.Zero, message, title, num);
+			int result = MessageBoxW(IntPtr.Zero, message, title, flags);
 			// Any other return value maps to Ok, so callers cannot tell it from a press of OK.
-			return num2 switch
+			return result switch
 			{
 				1 => MessageResult.Ok,
 				2 => MessageResult.Cancel,

@@ -10,7 +10,7 @@ namespace App.Notifications
         /// </summary>
         [ComImport]
         [Guid("DC1C5A9C-E88A-4dde-A5A1-60F82A20AEF7")]
-        private class NewStyleHelper
+        private class FileOpenDialog
         {
         }
     }
