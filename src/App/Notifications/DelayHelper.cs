@@ -9,9 +9,6 @@ namespace App.Notifications;
 /// </summary>
 public partial class DelayHelper
 {
-    /// <summary>Blocks the calling thread for the whole duration.</summary>
-    public static void Wait(TimeSpan duration) => Thread.Sleep(duration);
-
     /// <summary>
     /// Waits the duration; on the UI thread it keeps processing UI jobs meanwhile so the window
     /// stays responsive.
