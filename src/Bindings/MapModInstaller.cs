@@ -979,17 +979,9 @@ public class MapModInstaller : IMapModService
     /// </summary>
     public async Task<List<MapModItem>> LoadModItemsAsync()
     {
-        // A missing library file is not an error. It simply means an empty library.
-        if (!File.Exists(_mapModLibraryFilePath))
-        {
-            return new List<MapModItem>();
-        }
-
         try
         {
-            string json = await File.ReadAllTextAsync(_mapModLibraryFilePath, System.Text.Encoding.UTF8);
-            // A JSON null literal deserializes to null and is treated as empty.
-            return JsonConvert.DeserializeObject<List<MapModItem>>(json) ?? new List<MapModItem>();
+            return await ReadModItemsAsync();
         }
         catch (Exception ex)
         {
@@ -1002,6 +994,8 @@ public class MapModInstaller : IMapModService
 
     private async Task<List<MapModItem>> ReadModItemsAsync()
     {
+        // A missing library file is not an error. It simply means an empty library. A JSON null
+        // literal deserializes to null and is treated as empty.
         if (!File.Exists(_mapModLibraryFilePath)) return new List<MapModItem>();
         string json = await File.ReadAllTextAsync(_mapModLibraryFilePath, System.Text.Encoding.UTF8);
         return JsonConvert.DeserializeObject<List<MapModItem>>(json) ?? new List<MapModItem>();

@@ -738,16 +738,10 @@ public class PedModInstaller : IPedModService
     /// </summary>
     public async Task<List<PedModItem>> GetInstalledPedModsAsync()
     {
-        // A missing file means no peds are installed.
-        if (!File.Exists(_saveFilePath))
-            return new List<PedModItem>();
-        
+        // Unreadable JSON is logged and treated as empty.
         try
         {
-            string json = await File.ReadAllTextAsync(_saveFilePath, Encoding.UTF8);
-            // A JSON "null" also gives an empty list. Unreadable JSON is logged and treated as
-            // empty.
-            return JsonConvert.DeserializeObject<List<PedModItem>>(json) ?? new List<PedModItem>();
+            return await ReadPedModsAsync();
         }
         catch (Exception ex)
         {
@@ -758,6 +752,7 @@ public class PedModInstaller : IPedModService
     
     private async Task<List<PedModItem>> ReadPedModsAsync()
     {
+        // A missing file means no peds are installed. A JSON "null" also gives an empty list.
         if (!File.Exists(_saveFilePath)) return new List<PedModItem>();
         string json = await File.ReadAllTextAsync(_saveFilePath, Encoding.UTF8);
         return JsonConvert.DeserializeObject<List<PedModItem>>(json) ?? new List<PedModItem>();

@@ -709,17 +709,7 @@ namespace App.Installer
         {
             try
             {
-                // No database file yet means no installed mods.
-                if (!File.Exists(_databasePath))
-                {
-                    return new List<ScriptModItem>();
-                }
-
-                var json = await File.ReadAllTextAsync(_databasePath, Encoding.UTF8);
-                var list = JsonConvert.DeserializeObject<List<ScriptModItem>>(json);
-                // A file containing JSON null deserializes to null, so an empty list is returned
-                // instead.
-                return list ?? new List<ScriptModItem>();
+                return await ReadScriptModsAsync();
             }
             catch (Exception ex)
             {
@@ -730,8 +720,11 @@ namespace App.Installer
 
         private async Task<List<ScriptModItem>> ReadScriptModsAsync()
         {
+            // No database file yet means no installed mods.
             if (!File.Exists(_databasePath)) return new List<ScriptModItem>();
             var json = await File.ReadAllTextAsync(_databasePath, Encoding.UTF8);
+            // A file containing JSON null deserializes to null, so an empty list is returned
+            // instead.
             return JsonConvert.DeserializeObject<List<ScriptModItem>>(json) ?? new List<ScriptModItem>();
         }
 

@@ -657,16 +657,11 @@ namespace App.Installer
         public async Task<List<VehicleModItem>> GetInstalledVehicleModsAsync(GameInstallInfo gameInfo)
         {
             var vehicles = new List<VehicleModItem>();
-            if (File.Exists(_modListPath))
+            try
             {
-                try
-                {
-                    var json = await File.ReadAllTextAsync(_modListPath, Encoding.UTF8);
-                    var saved = JsonConvert.DeserializeObject<List<VehicleModItem>>(json);
-                    if (saved != null) vehicles = saved;
-                }
-                catch { }
+                vehicles = await ReadVehicleModsAsync();
             }
+            catch { }
             if (gameInfo != null && Directory.Exists(gameInfo.DlcPacksPath))
             {
                 var entries = await _dlcService.GetDlcEntriesAsync(gameInfo.GamePath);

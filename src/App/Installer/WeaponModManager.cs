@@ -473,14 +473,9 @@ namespace App.Installer
         /// </summary>
         public async Task<List<WeaponModItem>> GetInstalledWeaponModsAsync()
         {
-            if (!File.Exists(_weaponModsCacheFile))
-                return new List<WeaponModItem>();
-
             try
             {
-                var json = await File.ReadAllTextAsync(_weaponModsCacheFile, System.Text.Encoding.UTF8);
-                // A cache holding JSON null also yields an empty list.
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<List<WeaponModItem>>(json) ?? new List<WeaponModItem>();
+                return await ReadWeaponModsAsync();
             }
             catch (Exception ex)
             {
@@ -495,6 +490,7 @@ namespace App.Installer
         {
             if (!File.Exists(_weaponModsCacheFile)) return new List<WeaponModItem>();
             var json = await File.ReadAllTextAsync(_weaponModsCacheFile, System.Text.Encoding.UTF8);
+            // A cache holding JSON null also yields an empty list.
             return Newtonsoft.Json.JsonConvert.DeserializeObject<List<WeaponModItem>>(json) ?? new List<WeaponModItem>();
         }
 
