@@ -36,6 +36,17 @@ public class HeadlessApp : ProgramApp
         ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime();
         base.RegisterServices();
     }
+
+    /// <summary>The overlays that the main window showed when the App had built it, before any test showed it.</summary>
+    public static string[] OverlaysVisibleAtStart = System.Array.Empty<string>();
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        base.OnFrameworkInitializationCompleted();
+        var window = ((IClassicDesktopStyleApplicationLifetime)ApplicationLifetime!).MainWindow!;
+        OverlaysVisibleAtStart = window.GetLogicalDescendants().OfType<UserControl>()
+            .Where(c => c.IsVisible && c.GetType().Namespace!.EndsWith("Views.Overlays")).Select(c => c.Name!).ToArray();
+    }
 }
 
 [Collection(nameof(PageViewsTests))]
@@ -79,8 +90,8 @@ public class AppStartTests
             window.FindControl<WorkstationSplashOverlay>(Messages.lgf()),
         };
         Assert.All(overlays, Assert.NotNull);
-        // Only the splash starts visible.
-        Assert.Equal(new[] { Messages.lgf() }, overlays.Where(o => o!.IsVisible).Select(o => o!.Name));
+        // Only the splash starts visible (read at start: a test that shows the window first runs the splash).
+        Assert.Equal(new[] { Messages.lgf() }, HeadlessApp.OverlaysVisibleAtStart);
 
         // Each tab radio shows its own page and hides the others; FiveM is refused to a non-Studio session.
         window.Show();
