@@ -52,7 +52,7 @@ namespace Bindings
                             return new DownloadResult { Success = false, Error = "Nexus API requires premium for direct downloads. Log into Nexus and use the mod page directly.", NeedsUserIntervention = true, PageUrl = url };
                         }
                         var fileIdMatch = System.Text.RegularExpressions.Regex.Match(json, "\"file_id\"\\s*:\\s*(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        var linkMatch = System.Text.RegularExpressions.Regex.Match(json, "\"(\\S+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        var linkMatch = System.Text.RegularExpressions.Regex.Match(json, "\"key\"\\s*:\\s*\"([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                         var selectedFileId = fileIdMatch.Success ? (fileIdMatch.Groups[1].Success ? fileIdMatch.Groups[1].Value : fileIdMatch.Groups[2].Value) : "0";
                         var linkKey = linkMatch.Success ? (linkMatch.Groups[1].Success ? linkMatch.Groups[1].Value : linkMatch.Groups[2].Value) : null;
 
@@ -86,7 +86,7 @@ namespace Bindings
                 else if (url.Contains("drive.google.com", StringComparison.OrdinalIgnoreCase))
                 {
                     if (url.Contains("/file/d/"))
-                        resolved = url.Replace("/file/d/", "/uc?export=download&id=");
+                        resolved = System.Text.RegularExpressions.Regex.Replace(url, "/file/d/([^/?#]+).*", "/uc?export=download&id=$1");
                     else if (!url.Contains("/uc?export=download&id="))
                         resolved = string.Concat(url, url.Contains("?") ? "&export=download" : "?export=download");
                     resp = await http.GetAsync(resolved, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
