@@ -254,7 +254,8 @@ namespace GTA5ModInstaller.ViewModels
 
         /// <summary>
         /// Ped images are saved under the Ped Previews folder and then copied under the same name
-        /// into Vehicle Previews. Both folders are created first so the copy has a target.
+        /// into Vehicle Previews. Both folders are created first so the copy has a target. The live
+        /// preview is used only when it shows this ped (the staged one).
         /// </summary>
         public void EnsureMenyooPedSnapshotSaved(PedModItem ped)
         {
@@ -277,7 +278,7 @@ namespace GTA5ModInstaller.ViewModels
                 var vehiclePath = Path.Combine(vehiclePreviewDir, $"{safeName}.png");
 
                 bool success = false;
-                if (PedPreview.Model != null)
+                if (PedPreview.Model != null && ReferenceEquals(StagedPed, ped))
                 {
                     // Ped thumbnails are square, 640x640, unlike the 640x360 vehicle images.
                     if (GTA5ModInstaller.Avalonia.Preview.Rendering.VehicleThumbnailRenderer.SaveThumbnail(PedPreview.Model, primaryPath, 640, 640, 0f, 0f))
