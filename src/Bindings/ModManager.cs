@@ -39,10 +39,19 @@ public class ModManager : IModHistoryStore
     /// </summary>
     public async Task<List<ModHistoryItem>> LoadHistoryAsync(string gtaPath)
     {
-        // File I/O runs on the thread pool. A missing file, unreadable JSON, or a file holding the
-        // JSON literal null all give an empty list, never null, so callers can change the result
-        // directly.
-        return await Task.Run(() =>
+        // An unreadable history.json gives an empty list too, never null.
+        return await ReadHistoryAsync(gtaPath) ?? new List<ModHistoryItem>();
+    }
+
+    /// <summary>
+    /// As LoadHistoryAsync, but an unreadable history.json gives null, so that a caller which saves
+    /// the list afterwards does not overwrite the file's records.
+    /// </summary>
+    private async Task<List<ModHistoryItem>?> ReadHistoryAsync(string gtaPath)
+    {
+        // File I/O runs on the thread pool. A missing file or a file holding the JSON literal null
+        // give an empty list, so callers can change the result directly.
+        return await Task.Run<List<ModHistoryItem>?>(() =>
         {
             var historyPath = Path.Combine(gtaPath, "history.json");
             if (!File.Exists(historyPath))
@@ -55,7 +64,7 @@ public class ModManager : IModHistoryStore
             catch (Exception ex)
             {
                 _logger.LogError(Messages.HistoryLoadFailed() + ex.Message, ex);
-                return new List<ModHistoryItem>();
+                return null;
             }
         });
     }
@@ -90,7 +99,8 @@ public class ModManager : IModHistoryStore
         // This is a load, remove, add, save sequence, so recording the same Id twice keeps one
         // entry, moved to the end of the list. The Id match here is exact, so Ids that differ only
         // in case are kept as separate entries.
-        var history = await LoadHistoryAsync(gtaPath);
+        var history = await ReadHistoryAsync(gtaPath);
+        if (history == null) return;
         history.RemoveAll(m => m.Id == historyItem.Id);
         history.Add(historyItem);
         await SaveHistoryAsync(gtaPath, history);
@@ -104,7 +114,8 @@ public class ModManager : IModHistoryStore
     {
         _logger.Log($"🔍 Начинаем удаление '{modId}'...");
 
-        var history = await LoadHistoryAsync(gtaPath);
+        var history = await ReadHistoryAsync(gtaPath);
+        if (history == null) return false;
         // Lookup order is history.json first, then the caller's in-memory item, then a record
         // built from the id prefix, then the mod-list files.
         ModHistoryItem? modToUninstall = history.FirstOrDefault(m => string.Equals(m.Id, modId, StringComparison.OrdinalIgnoreCase));

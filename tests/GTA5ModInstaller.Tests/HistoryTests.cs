@@ -72,6 +72,30 @@ public class HistoryTests
     }
 
     [AvaloniaFact]
+    public async Task AnUnreadableHistoryFileIsNotOverwrittenByAnInstallOrAnUninstall()
+    {
+        using var game = new TestGame();
+        var vm = Build(game);
+        string source = Path.Combine(game.Path, "Trainer.dll");
+        File.WriteAllText(source, "x");
+        string history = Path.Combine(game.Path, "history.json");
+        File.WriteAllText(history, "[{\"ModName\":");
+        var item = new ScriptModItem { Name = "Trainer", TargetSubfolder = "scripts", FilePaths = { source } };
+        try
+        {
+            Assert.True(await AppServices.Get<IScriptModService>().InstallScriptModAsync(AppServices.Get<IGameLocator>().SelectedInstall, item));
+        }
+        finally
+        {
+            File.Delete(Path.Combine(AppContext.BaseDirectory, Messages.ndy()));
+        }
+        Assert.Equal("[{\"ModName\":", File.ReadAllText(history));
+
+        await vm.UninstallModItemCommand.ExecuteAsync(new ModHistoryItem { Id = "Script: Trainer.dll", ModName = "Trainer", ModType = ModType.Script, InstalledFiles = { Path.Combine("scripts", "Trainer.dll") } });
+        Assert.Equal("[{\"ModName\":", File.ReadAllText(history));
+    }
+
+    [AvaloniaFact]
     public async Task UnrecordedPackFolderIsListedAsAddonAndUninstallingUnregistersIt()
     {
         using var game = new TestGame(("dlclist.xml", DlcListTests.VanillaList));
